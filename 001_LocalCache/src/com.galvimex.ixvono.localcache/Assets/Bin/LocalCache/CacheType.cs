@@ -1,0 +1,9 @@
+namespace IxvoNo.LocalCache
+{
+    public enum CacheType
+    {
+        None,
+        Fresh,
+		FallbackFromDisk,
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace ProductCreator.Runtime.Shared.Components
+{
+    public class CustomCollisionCollider : MonoBehaviour
+    {
+        public Collider collider;
+    }
+}

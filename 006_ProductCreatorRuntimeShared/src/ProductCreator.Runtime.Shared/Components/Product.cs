@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace ProductCreator.Runtime.Shared.Components
+{
+    public class Product : MonoBehaviour
+    {
+        public SerializableGuid id;
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace ProductCreator.Runtime.Shared.Components
+{
+    public class ProductThumbnail : MonoBehaviour
+    {
+        public Texture2D thumbnail;
+    }
+}

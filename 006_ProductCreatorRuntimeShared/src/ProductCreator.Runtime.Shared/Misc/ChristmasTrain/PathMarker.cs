@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace ProductCreator.Runtime.Shared.Misc.ChristmasTrain
+{
+    public class PathMarker : MonoBehaviour
+    {
+        public float maxDistanceToNextMarker;
+    }
+}

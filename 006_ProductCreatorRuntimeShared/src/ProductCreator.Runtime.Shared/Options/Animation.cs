@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace ProductCreator.Runtime.Shared.Options
+{
+    public class Animation : ProductOptionBaseWithLocalizationKey
+    {
+        public UnityEngine.Animation animation;
+
+        public float defaultValue;
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace ProductCreator.Runtime.Shared.Options
+{
+    public class ProductOptionBase : MonoBehaviour
+    {
+        public SerializableGuid optionId;
+    }
+}

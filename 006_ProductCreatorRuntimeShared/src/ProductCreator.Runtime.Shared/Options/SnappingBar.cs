@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace ProductCreator.Runtime.Shared.Options
+{
+    public class SnappingBar : ProductOptionBaseWithLocalizationKey
+    {
+        public bool defaultValue;
+
+        public Transform[] barCheckpoints;
+    }
+}

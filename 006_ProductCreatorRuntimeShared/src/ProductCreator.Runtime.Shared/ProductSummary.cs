@@ -1,0 +1,9 @@
+namespace ProductCreator.Runtime.Shared
+{
+    public struct ProductSummary
+    {
+        public SerializableGuid productId;
+        public SerializableGuid thumbnailId;
+        public string developersName;
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace ProductCreator.Runtime.Shared.Enums
+{
+    [Serializable]
+    public enum SliderUnitType : byte
+    {
+        Degree = 10,
+        Percent = 20,
+        MetricUnit = 30,
+        Number = 40,
+    }
+}

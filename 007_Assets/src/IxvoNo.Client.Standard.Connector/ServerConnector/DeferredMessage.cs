@@ -1,0 +1,18 @@
+using IxvoNo.API;
+using IxvoNo.API.Messages;
+using IxvoNo.API.Types;
+using IxvoNo.DTS.Enums;
+
+namespace IxvoNo.ServerConnector
+{
+    [AllowInState(ConnectionState.Authenticated)]
+    public class DeferredMessage : BaseMessage<Empty>
+    {
+        public DeferredMessage(byte[] messageBody)
+        {
+            request = new Packet(messageBody);
+        }
+
+        public override bool AllowDeferredSending { get { return false; } }
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using IxvoNo.Common.Promises;
+using IxvoNo.DTS.Inbox;
+
+namespace IxvoNo.Interfaces {
+
+	public interface IMessages {
+
+		IPromise<Guid[]> GetAll (bool forceUpdateFromServer);
+		IPromise<Message> GetById (Guid messageId);
+		IPromise Send (Guid messageId, Guid[] recipients, string text);
+		IPromise Delete (Guid messageId);
+
+	}
+
+}

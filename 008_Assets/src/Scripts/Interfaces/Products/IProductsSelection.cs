@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace IxvoNo.Interfaces.Products
+{
+    public interface IProductsSelection
+    {
+        Vector3 GetCenter();
+        Vector3 GetBoundsCenter();
+        Bounds GetBounds();
+    }
+}

@@ -1,0 +1,24 @@
+using System;
+using IxvoNo.API.Enums;
+using IxvoNo.API.Types;
+using IxvoNo.DTS;
+using IxvoNo.DTS.Enums;
+
+namespace IxvoNo.API.Messages
+{
+    [AllowInState(ConnectionState.LOGGED)]
+    public class DELETE_TEAM_META_DATA : BaseMessage<Empty>
+    {
+        public DELETE_TEAM_META_DATA(Guid teamId, string key)
+        {
+            request = new Packet(ClientOpCode.DELETE_TEAM_META_DATA, 100)
+                .WriteGuid(teamId)
+                .WriteText(key) as Packet;
+        }
+
+        protected override void PacketToRX(Packet packet, out Empty response, out ServerError error)
+        {
+            error = (ServerError)packet.ReadByte();
+        }
+    }
+}

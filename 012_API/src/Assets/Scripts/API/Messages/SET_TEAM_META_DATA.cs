@@ -1,0 +1,25 @@
+using System;
+using IxvoNo.API.Enums;
+using IxvoNo.DTS.Enums;
+
+namespace IxvoNo.API.Messages
+{
+	using ResponseT = API.Types.Empty;
+
+	[AllowInState(ConnectionState.LoggedIn)]
+	public class SET_TEAM_META_DATA : BaseMessage<ResponseT>
+	{
+		public SET_TEAM_META_DATA(Guid teamId, string key, string value)
+		{
+			request = new Packet(ClientOpCode.OPCODE_SET_TEAM_META_DATA, 200)
+				.WriteGuid(teamId)
+				.WriteText(key)
+				.WriteText(value) as Packet;
+		}
+
+		protected override void PacketToRX(Packet packet, out ResponseT response, out ServerError error)
+		{
+			error = (ServerError) packet.ReadByte();
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace IxvoNo.API
+{
+	public static class Vars
+	{
+		public const ushort clientProtocolVersion = 1326;	// IxvoNo client protocol version
+	}
+}

@@ -1,0 +1,105 @@
+using ProductCreator.Runtime.Bank.Data;
+using ProductCreator.Runtime.Bank.Requirements;
+
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace ProductCreator.Runtime.Bank.Transcoding.Types.Unity.Components
+{
+    internal static class MeshRenderer
+    {
+        private const Data.Component.TypeCode MyTypeCode = Data.Component.TypeCode.MeshRenderer;
+
+        private static readonly ParameterDescriptor<int> ParameterMaterialId = new("material_id");
+
+        [ProductToBank]
+        internal static TranscodeResult ProductToBank(ref ProductToBankTask task)
+        {
+            TranscodeResultAggregator results = new();
+
+            for (int i = 0, n = task.remainingComponents.Count - 1; i <= n; i++)
+            {
+                var genericComponent = task.remainingComponents.Dequeue();
+
+                if (genericComponent is not UnityEngine.MeshRenderer unityMeshRenderer)
+                {
+                    task.remainingComponents.Enqueue(genericComponent);
+                    results.AddResult(TranscodeResult.NoneOfMyBusiness);
+                    continue;
+                }
+
+                var result = task.idGenerators.gameObjects.TryGetByUnityObject(unityMeshRenderer.gameObject,
+                    out int objectId);
+
+                if (result.type != TranscodeResult.ResultType.Success)
+                {
+                    task.remainingComponents.Enqueue(genericComponent);
+                    results.AddResult(result);
+                    continue;
+                }
+
+                result = task.idGenerators.materials.TryGetByUnityObject(unityMeshRenderer.sharedMaterial,
+                    out int sharedMaterialId);
+
+                if (result.type != TranscodeResult.ResultType.Success)
+                {
+                    task.remainingComponents.Enqueue(genericComponent);
+                    task.remainingMaterials.Enqueue(unityMeshRenderer.sharedMaterial);
+                    results.AddResult(result);
+                    continue;
+                }
+
+                Data.Component component = Data.Component.Create(objectId, MyTypeCode);
+                component.data.Write(ParameterMaterialId, sharedMaterialId);
+
+                task.result.components.Add(component);
+                results.AddResult(TranscodeResult.Success);
+            }
+
+            return results.GetAggregatedResult();
+        }
+
+        [BankToProduct]
+        internal static TranscodeResult BankToProduct(ref BankToProductTask task)
+        {
+            TranscodeResultAggregator results = new();
+
+            for (int i = 0, n = task.remainingComponents.Count - 1; i <= n; i++)
+            {
+                var component = task.remainingComponents.Dequeue();
+
+                if (component.componentTypeCode != MyTypeCode)
+                {
+                    task.remainingComponents.Enqueue(component);
+                    results.AddResult(TranscodeResult.NoneOfMyBusiness);
+                    continue;
+                }
+
+                var result =
+                    task.idGenerators.gameObjects.TryGetById(component.gameObjectId, out GameObject gameObject);
+                if (result.type != TranscodeResult.ResultType.Success)
+                {
+                    task.remainingComponents.Enqueue(component);
+                    results.AddResult(result);
+                    continue;
+                }
+
+                result = task.idGenerators.materials.TryGetById(component.data.Read(ParameterMaterialId),
+                    out Material sharedMaterial);
+                if (result.type != TranscodeResult.ResultType.Success)
+                {
+                    task.remainingComponents.Enqueue(component);
+                    results.AddResult(result);
+                    continue;
+                }
+
+                var meshRenderer = gameObject.AddComponent<UnityEngine.MeshRenderer>();
+                meshRenderer.sharedMaterial = sharedMaterial;
+
+                results.AddResult(TranscodeResult.Success);
+            }
+
+            return results.GetAggregatedResult();
+        }
+    }
+}

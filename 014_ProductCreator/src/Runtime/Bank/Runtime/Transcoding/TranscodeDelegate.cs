@@ -1,0 +1,4 @@
+namespace ProductCreator.Runtime.Bank.Transcoding
+{
+  delegate TranscodeResult TranscodeDelegate<T>(ref T task) where T : TranscodeTaskBase;
+}

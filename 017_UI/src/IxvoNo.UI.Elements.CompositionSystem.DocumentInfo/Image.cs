@@ -1,0 +1,37 @@
+using IxvoNo.FenleLin.UI;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace IxvoNo.UI.Elements.CompositionSystem.DocumentInfo
+{
+	public class Image : Extension
+	{
+		[SerializeField] private ElementBase mainImageElement;
+		[SerializeField] private RawImage mainImage;
+		[SerializeField] private ElementBase fallbackImageElement;
+		[SerializeField] private UnityEngine.UI.Image fallbackImage;
+
+		protected override void OnRootInit()
+		{
+			fallbackImage.sprite = Scenario.GetApplicationBrandLogo();
+			mainImageElement.SetVisible(false);
+			fallbackImageElement.SetVisible(true);
+
+			if (InfoRoot.InitData.existing.HasValue)
+			{
+				var existing = InfoRoot.InitData.existing.Value;
+				if (existing.thumbnailId.HasValue)
+				{
+					Scenario.GetImage(existing.thumbnailId.Value)
+					        .Done(texture =>
+					        {
+						        if (this == null) return;
+						        mainImage.texture = texture;
+						        mainImageElement.SetVisible(true);
+						        fallbackImageElement.SetVisible(false);
+					        });
+				}
+			}
+		}
+	}
+}

@@ -1,0 +1,66 @@
+using System;
+using IxvoNo.FenleLin.UI;
+using IxvoNo.Scenario;
+using UnityTools.Common.Extensions;
+using UnityEngine;
+using UnityTools.UnityRuntime.UI;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+namespace IxvoNo.UI.Elements.CompositionSystem
+{
+    public class Draggable : BaseInfoExtension
+    {
+        [SerializeField]
+        private UnityTools.UnityRuntime.UI.ButtonDraggable buttonDraggable;
+        private Canvas individualCanvasWhileDragging;
+
+        protected override void Awake()
+        {
+            base.Awake();
+            buttonDraggable.OnEvent += OnButtonEvent;
+        }
+
+        private void OnButtonEvent(PointerEventType eType, PointerEventData eData)
+        {
+            switch (eType)
+            {
+                case PointerEventType.EndDrag:
+                case PointerEventType.Drop:
+                    RefreshInDragState(false);
+                    break;
+                case PointerEventType.BeginDrag:
+                    RefreshInDragState(true);
+                    break;
+            }
+        }
+
+        private void RefreshInDragState(bool inDragNow)
+        {
+            if(!inDragNow && InfoRoot.InDragNow.Value)
+                InfoRoot.ProcessDropCommand();
+            
+            InfoRoot.SetInDragNow(inDragNow);
+
+            buttonDraggable.ButtonIsDraggable = inDragNow;
+            if (individualCanvasWhileDragging == null)
+            {
+                if (inDragNow)
+                {
+                    individualCanvasWhileDragging = buttonDraggable.gameObject.AddComponent<Canvas>();
+                    var parentCanvas = buttonDraggable.GetComponentInParent<Canvas>();
+                    individualCanvasWhileDragging.sortingOrder = parentCanvas.sortingOrder + 1;
+                    individualCanvasWhileDragging.overrideSorting = true;
+                }
+            }
+
+            if (individualCanvasWhileDragging != null &&
+                !inDragNow)
+            {
+                Destroy(individualCanvasWhileDragging);
+                individualCanvasWhileDragging = null;
+            }
+        }
+    }
+}

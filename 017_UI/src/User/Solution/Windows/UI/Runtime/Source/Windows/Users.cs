@@ -1,0 +1,364 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using IxvoNo.FenleLin.UI;
+using IxvoNo.DTS;
+using IxvoNo.DTS.Enums;
+using IxvoNo.DTS.WindowInit;
+using IxvoNo.FenleLin.Helpers;
+using IxvoNo.UI.Elements.CompositionSystem.UserInfo;
+using IxvoNo.UI.Windows.Shared;
+using UnityEngine;
+using UnityTools.UnityRuntime.UI.ElementSet;
+using WState = IxvoNo.DTS.Enums.WindowState;
+
+namespace IxvoNo.UI.Windows;
+
+public class Users : Collection<DTS.WindowInit.Users>
+{
+	[SerializeField] private ElementSet elementSet;
+
+	private ElementSet<InfoRoot> elementSetTyped;
+
+	private readonly List<UserSummary> dataLocalCache = new();
+	private readonly List<Guid?> displayedElementsLocalCache = new();
+
+	private bool cancelMoveRequested;
+	private readonly HashSet<Guid> selectedForMove = new();
+
+	protected override void OnWindowStateChanged(WState newWindowState)
+	{
+		base.OnWindowStateChanged(newWindowState);
+
+		switch (newWindowState)
+		{
+			case WState.Building:
+				if (Scenario.TryGetUsersFromCache(out var cachedData))
+				{
+					RefreshEverything(cachedData);
+				}
+
+				Scenario.GetUsers()
+					.Done(RefreshEverything)
+					.Fail(HandleRefreshException);
+				break;
+			case WState.Active:
+				Scenario.OnUserCreated += CreateUser;
+				Scenario.OnUserUpdated += UpdateUser;
+				Scenario.OnUserDeleted += DeleteUser;
+				if (Overlay.MoveSelectedButtonBottomCenter != null)
+				{
+					Overlay.MoveSelectedButtonBottomCenter.OnClick += OnMoveSelectedClicked;
+				}
+				if (Overlay.CancelMoveButtonBottomCenter != null)
+				{
+					Overlay.CancelMoveButtonBottomCenter.OnClick += OnCancelMoveClicked;
+				}
+				break;
+			case WState.Initialized:
+				elementSetTyped = elementSet.Typed<InfoRoot>();
+				elementSetTyped.OnElementCreated += OnInfoRootCreated;
+				break;
+			case WState.Destroyed:
+				Scenario.OnUserCreated -= CreateUser;
+				Scenario.OnUserUpdated -= UpdateUser;
+				Scenario.OnUserDeleted -= DeleteUser;
+				if (Overlay.MoveSelectedButtonBottomCenter != null)
+				{
+					Overlay.MoveSelectedButtonBottomCenter.OnClick -= OnMoveSelectedClicked;
+				}
+				if (Overlay.CancelMoveButtonBottomCenter != null)
+				{
+					Overlay.CancelMoveButtonBottomCenter.OnClick -= OnCancelMoveClicked;
+				}
+				cancelMoveRequested = false;
+				selectedForMove.Clear();
+				break;
+			default:
+				break;
+		}
+	}
+
+	protected override void OnConnectionStateChanged(ConnectionState connectionState)
+	{
+		base.OnConnectionStateChanged(connectionState);
+
+		if (connectionState != ConnectionState.Offline)
+		{
+			CloseThisWindow();
+		}
+	}
+
+	protected override void OnClickEntityToDeleteModeChanged(bool clickEntityToDeleteMode)
+	{
+		if (clickEntityToDeleteMode)
+		{
+			Overlay.SelectMoveWidgetBottomCenter?.SetState(false);
+		}
+
+		foreach (var infoRoot in elementSetTyped.ActiveElements)
+		{
+			infoRoot.SetMarkedForDeletion(clickEntityToDeleteMode);
+		}
+	}
+
+	protected override bool SupportsBulkMove => true;
+
+	protected override void OnClickEntityToMoveModeChanged(bool selectMode)
+	{
+		if (selectMode)
+		{
+			Overlay.DeleteWidgetBottomCenter.SetState(false);
+		}
+
+		Guid[] toMove = null;
+		if (!selectMode)
+		{
+			if (!cancelMoveRequested && selectedForMove.Count > 0)
+			{
+				toMove = new List<Guid>(selectedForMove).ToArray();
+			}
+			cancelMoveRequested = false;
+		}
+
+		foreach (var infoRoot in elementSetTyped.ActiveElements)
+		{
+			infoRoot.SetInSelectMode(selectMode);
+			if (!selectMode)
+			{
+				infoRoot.SetMarkedForMove(false);
+			}
+		}
+
+		if (!selectMode)
+		{
+			selectedForMove.Clear();
+		}
+
+		Overlay.CancelMoveButtonBottomCenter?.SetVisible(selectMode);
+		RefreshMoveSelectedButton();
+
+		if (toMove != null)
+		{
+			Scenario.ShowTeamPicker(toMove);
+		}
+	}
+
+	private void OnCancelMoveClicked()
+	{
+		cancelMoveRequested = true;
+		if (Overlay.SelectMoveWidgetBottomCenter != null)
+		{
+			Overlay.SelectMoveWidgetBottomCenter.SetState(false);
+		}
+		else
+		{
+			cancelMoveRequested = false;
+		}
+	}
+
+	private void RefreshEverything(IEnumerable<UserSummary> users)
+	{
+		RefreshLocalCache(users);
+		RefreshView();
+	}
+
+	private void CreateUser(Guid userId)
+	{
+		Scenario.GetUsers().Done(RefreshEverything);
+	}
+
+	private void UpdateUser(Guid userId)
+	{
+		Scenario.GetUsers().Done(users =>
+		{
+			// A slow server response can resolve after the window has been removed.
+			if (this == null) return;
+			RefreshEverything(users);
+		}).Fail(ex =>
+		{
+			// If this window has already been removed (e.g. closed during the request),
+			// the failure is stale and is not surfaced to the user.
+			if (this == null)
+			{
+				return;
+			}
+			Scenario.HandleException(ex);
+		});
+	}
+
+	private void DeleteUser(Guid userId)
+	{
+		if (dataLocalCache.RemoveAll(x => x.id == userId) > 0)
+		{
+			RefreshView();
+		}
+	}
+
+	protected override void OnSearchByTextInputFieldChanged(string searchText)
+	{
+		RefreshView();
+	}
+
+	private void RefreshLocalCache(IEnumerable<UserSummary> users)
+	{
+		var showAutoGeneratedTeams = Scenario.IsFeatureAvailable(SwitchableFeature.Users_ShowAutoGeneratedTeams);
+		
+		dataLocalCache.Clear();
+
+		var currentUserId = Scenario.CurrentUserId;
+		foreach (var u in users)
+		{
+			if (u.isMemberOfAutogeneratedTeam && !showAutoGeneratedTeams)
+			{
+				continue;
+			}
+			
+			if (u.id == currentUserId)
+			{
+				dataLocalCache.Insert(0, u);
+			}
+			else
+			{
+				dataLocalCache.Add(u);
+			}
+		}
+	}
+
+	protected override void RefreshView()
+	{
+		displayedElementsLocalCache.Clear();
+		displayedElementsLocalCache.Add(null); // first element (create new button) exists always
+
+		var tooMuch = false;
+
+		foreach (var e in dataLocalCache)
+		{
+			if (Strings.SearchMatches(e.eMail, Overlay.SearchByTextInputField.UserInput.Value))
+			{
+				displayedElementsLocalCache.Add(e.id);
+			}
+
+			if (displayedElementsLocalCache.Count >= DisplayLimit)
+			{
+				tooMuch = true;
+				break;
+			}
+		}
+
+		SetHasMore(tooMuch);
+
+		// The window may already have been destroyed when a late refresh arrives.
+		if (this == null) return;
+		elementSetTyped.Init(displayedElementsLocalCache.Count, InitializeInfoRoot);
+	}
+
+	private void OnInfoRootCreated(InfoRoot root)
+	{
+		root.OnOpen += OnOpen;
+		root.OnDelete += OnDelete;
+		root.OnMoveToTeam += OnMoveToTeam;
+		root.MarkedForMove.OnValueChanged += marked => OnRowMarkedForMoveChanged(root, marked);
+	}
+
+	private void OnMoveToTeam(InfoRoot root)
+	{
+		var existing = root.InitData.existing;
+		if (existing.HasValue)
+		{
+			Scenario.ShowTeamPicker(existing.Value.userId);
+		}
+	}
+
+	private void OnRowMarkedForMoveChanged(InfoRoot root, bool marked)
+	{
+		var existing = root.InitData.existing;
+		if (!existing.HasValue)
+		{
+			return;
+		}
+
+		var userId = existing.Value.userId;
+		if (marked)
+		{
+			selectedForMove.Add(userId);
+		}
+		else
+		{
+			selectedForMove.Remove(userId);
+		}
+		RefreshMoveSelectedButton();
+	}
+
+	private void RefreshMoveSelectedButton()
+	{
+		if (Overlay.MoveSelectedButtonBottomCenter == null)
+		{
+			return;
+		}
+		var isSelectMode = Overlay.SelectMoveWidgetBottomCenter != null
+			&& Overlay.SelectMoveWidgetBottomCenter.State.Value;
+		Overlay.MoveSelectedButtonBottomCenter.SetVisible(isSelectMode && selectedForMove.Count > 0);
+	}
+
+	private void OnMoveSelectedClicked()
+	{
+		if (selectedForMove.Count == 0)
+		{
+			return;
+		}
+		var userIds = new List<Guid>(selectedForMove).ToArray();
+		if (Overlay.SelectMoveWidgetBottomCenter != null)
+		{
+			Overlay.SelectMoveWidgetBottomCenter.SetState(false);
+		}
+		Scenario.ShowTeamPicker(userIds);
+	}
+
+	private void InitializeInfoRoot(InfoRoot infoRoot, int index)
+	{
+		var existingUserId = displayedElementsLocalCache[index];
+
+		if (existingUserId.HasValue)
+		{
+			infoRoot.InitExisting(existingUserId.Value, showDetailsOnOpenRequest: false);
+			infoRoot.SetSelected(existingUserId.Value == Scenario.CurrentUserId);
+		}
+		else
+		{
+			infoRoot.InitCreateNew();
+			infoRoot.SetSelected(false); // New button is never highlighted
+		}
+
+		infoRoot.SetVisible(true);
+		infoRoot.SetMarkedForDeletion(Overlay.DeleteWidgetBottomCenter.State.Value);
+		var isSelectMode = Overlay.SelectMoveWidgetBottomCenter != null
+			&& Overlay.SelectMoveWidgetBottomCenter.State.Value;
+		infoRoot.SetInSelectMode(isSelectMode);
+		infoRoot.SetMarkedForMove(existingUserId.HasValue && selectedForMove.Contains(existingUserId.Value));
+	}
+
+	private void OnOpen(InfoRoot root)
+	{
+		var existingUser = root.InitData.existing;
+		if (existingUser.HasValue)
+		{
+			Scenario.OpenUser(existingUser.Value.userId);
+		}
+
+		var createNewUser = root.InitData.createNew;
+		if (createNewUser.HasValue)
+		{
+			Scenario.CreateGlobalUser();
+		}
+	}
+
+	private void OnDelete(InfoRoot root)
+	{
+		var existingUser = root.InitData.existing;
+		if (existingUser.HasValue)
+		{
+			Scenario.ShowUserDeleteConfirmation(existingUser.Value.userId, LocalizationKey.General_AskForAssignedUserDeleteConfirmation);
+		}
+	}
+}

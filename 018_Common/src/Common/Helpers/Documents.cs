@@ -1,0 +1,18 @@
+using IxvoNo.DTS.Enums;
+
+namespace IxvoNo.FenleLin.Helpers
+{
+    public static class Documents
+    {
+        public static bool CanOpenDocument(ConnectionState connectionState, DocumentAvailability documentAvailability)
+        {
+            if (connectionState == ConnectionState.Connected)
+                return true;
+
+            if (documentAvailability == DocumentAvailability.Moderation || documentAvailability == DocumentAvailability.Public)
+                return true;
+
+            return false;
+        }
+    }
+}

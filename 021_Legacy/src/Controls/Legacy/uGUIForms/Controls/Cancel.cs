@@ -1,0 +1,9 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace IxvoNo.uGUIForms.Controls
+{
+    public class Cancel : RoundButton
+    {
+    }
+}

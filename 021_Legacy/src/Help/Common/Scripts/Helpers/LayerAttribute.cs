@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace IxvoNo.Helpers
+{
+    public class LayerAttribute : PropertyAttribute
+    {
+
+    }
+}

@@ -1,0 +1,10 @@
+using TMPro;
+using UnityEngine;
+
+namespace IxvoNo.uGUIForms.Controls
+{
+    public class TitledInputMultiline : TitledInput
+    {
+
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace BelnoMex.Products.Clamps
+{
+    public class Clamp : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace IxvoNo.SceneControllers.SmartClamps
+{
+	public enum SmartClampDragInfluenceMode
+	{
+		ClampOnly,
+		DriveConnectedAssembly,
+		FollowLocked,
+	}
+}

@@ -1,0 +1,8 @@
+namespace IxvoNo.SceneControllers.SmartClamps
+{
+	public enum SmartClampSurfaceRole
+	{
+		Wall,
+		Roof,
+	}
+}

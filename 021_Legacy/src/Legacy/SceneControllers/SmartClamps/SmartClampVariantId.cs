@@ -1,0 +1,10 @@
+namespace IxvoNo.SceneControllers.SmartClamps
+{
+	public enum SmartClampVariantId
+	{
+		EGFToEGF,
+		EGFToELB,
+		ELBToEGF,
+		ELBToELB,
+	}
+}

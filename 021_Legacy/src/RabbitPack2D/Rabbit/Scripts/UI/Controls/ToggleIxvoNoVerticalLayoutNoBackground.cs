@@ -1,0 +1,6 @@
+namespace IxvoNo.UI.Controls
+{
+	public class ToggleIxvoNoVerticalLayoutNoBackground : ToggleIxvoNo
+	{
+	}
+}

@@ -1,0 +1,9 @@
+using IxvoNo.Data.Enums;
+
+namespace IxvoNo.SceneControllers
+{
+	public enum GrandFabricLegClampHead
+	{
+		Left, Middle, Right
+	}
+}

@@ -1,0 +1,8 @@
+namespace IxvoNo.SceneControllers.SmartClamps
+{
+	public enum SmartClampFacing
+	{
+		Front,
+		Back,
+	}
+}

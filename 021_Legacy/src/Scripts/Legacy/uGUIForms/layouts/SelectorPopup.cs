@@ -1,0 +1,11 @@
+using IxvoNo.Attributes.LocalResources;
+using UnityEngine.UI;
+
+namespace IxvoNo.uGUIForms.Layouts
+{
+    [ResourcesPath("UI/Layouts/SelectorPopup")]
+    public class SelectorPopup : BasePopup
+    {
+        public VerticalLayoutGroup panel;
+    }
+}

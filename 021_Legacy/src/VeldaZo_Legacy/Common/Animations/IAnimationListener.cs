@@ -1,0 +1,9 @@
+using IxvoNo.DTS;
+
+namespace BelnoMex.Common.Animations
+{
+	public interface IAnimationListener
+	{
+		void OnAnimationEvent(AnimationEventTypes animationEventType);
+	}
+}

@@ -1,0 +1,7 @@
+namespace IxvoNo
+{
+	public interface Destroyable
+	{
+		bool IsAlive { get; }
+	}
+}

@@ -1,0 +1,7 @@
+namespace IxvoNo.RootInterfaces
+{
+	public interface IScenario
+	{
+		void Run();
+	}
+}

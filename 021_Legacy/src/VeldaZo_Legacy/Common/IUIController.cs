@@ -1,0 +1,7 @@
+namespace IxvoNo
+{
+	public interface IUIController : Destroyable
+	{
+		void Switch();
+	}
+}

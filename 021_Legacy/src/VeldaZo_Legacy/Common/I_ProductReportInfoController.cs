@@ -1,0 +1,14 @@
+using IxvoNo.Common.Promises;
+using IxvoNo.DTS;
+using IxvoNo.DTS.SummaryReportSettings;
+
+namespace IxvoNo.RootInterfaces
+{
+	public interface IProductReportInfoController
+	{
+		IPromise SaveAllAvailableProductsToCSV();
+
+		IPromise LoadProductsReportInfoFromCSV(Coverage settingsCoverage);
+
+	}
+}

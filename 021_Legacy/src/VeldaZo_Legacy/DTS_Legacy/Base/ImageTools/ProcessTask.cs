@@ -1,0 +1,11 @@
+using System;
+using UnityEngine;
+
+namespace BelnoMex.ImageTools
+{
+    public struct ProcessTask
+    {
+        public Boolean withTransparency;
+        public Vector2 targetResolution;
+    }
+}

@@ -1,0 +1,7 @@
+namespace IxvoNo.Isolated.UI
+{
+	public interface IUIForm
+	{
+		void Show();
+	}
+}

@@ -1,0 +1,9 @@
+using IxvoNo.DTS;
+
+namespace UnityExtensions.NodeSystem
+{
+	public enum NodesControllerStates
+	{
+		Default = 0
+	}
+}

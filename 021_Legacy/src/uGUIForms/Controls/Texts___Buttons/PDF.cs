@@ -1,0 +1,5 @@
+namespace IxvoNo.uGUIForms.Controls {
+    //=== TYPES =========================================
+    public class PDF : RoundButton {
+    }
+}

@@ -1,0 +1,11 @@
+namespace IxvoNo.DTS.Enums
+{
+    public enum DocumentAvailability : byte
+    {
+        Unknown,
+
+        AvailableOnlineOnly,
+        AvailableOffline,
+        HasPendingChanges
+    }
+}

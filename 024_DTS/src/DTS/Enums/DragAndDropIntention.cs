@@ -1,0 +1,8 @@
+namespace IxvoNo.DTS.Enums
+{
+    public enum DragAndDropIntention
+    {
+        MoveToTrashBin,
+        MergeTwoTeamsIntoOne
+    }
+}

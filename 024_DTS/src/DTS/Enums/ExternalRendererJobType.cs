@@ -1,0 +1,8 @@
+namespace IxvoNo.DTS.Enums
+{
+    public enum ExternalRendererJobType : byte
+    {
+        Image = 20,
+        Video360 = 30
+    }
+}

@@ -1,0 +1,13 @@
+namespace IxvoNo.DTS.WindowInit
+{
+	public struct Documents
+	{
+		public enum Filter
+		{
+			All,
+			My
+		}
+
+		public Filter filter;
+	}
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace IxvoNo.DTS.WindowInit
+{
+	public struct MoveUserToTeam
+	{
+		public Guid userId;
+		public Guid[] userIds;
+	}
+}

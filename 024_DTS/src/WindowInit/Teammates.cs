@@ -1,0 +1,9 @@
+using System;
+
+namespace IxvoNo.DTS.WindowInit
+{
+	public struct Teammates
+	{
+		public Guid teamId;
+	}
+}

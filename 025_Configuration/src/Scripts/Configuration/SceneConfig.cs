@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace IxvoNo.Configuration
+{
+	public class SceneConfig : ScriptableObject
+	{
+		public Material selectionMaterial;
+	}
+}
