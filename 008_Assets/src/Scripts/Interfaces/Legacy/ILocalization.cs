@@ -2,7 +2,7 @@ using IxvoNo.DTS.Enums;
 
 namespace IxvoNo.Interfaces.Legacy
 {
-    public interface ILocalization
+    public partial interface ILocalization
     {
         string Localize(LocalizationKey key);
     }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace IxvoNo.Interfaces.Legacy
 {
-    public interface IProductsProvider
+    public partial interface IProductsProvider
     {
         bool AvailableInCache(HashSet<Guid> productIds);
     }

@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace IxvoNo.Interfaces.Products
 {
-    public interface IProductsSelection
+    public partial interface IProductsSelection
     {
         Vector3 GetCenter();
         Vector3 GetBoundsCenter();

@@ -2,7 +2,6 @@ using UnityEngine;
 using IxvoNo.Common;
 using IxvoNo.Common.Promises;
 using System;
-using Crosstales.Common.Util;
 using Crosstales.FB;
 using BitMiracle.Jpeg;
 using IxvoNo.DTS.Exceptions;

@@ -10,6 +10,11 @@ namespace IxvoNo.LocalResources
     {
         private static readonly Dictionary<System.Type, Object> resourcesCache = new Dictionary<System.Type, Object>();
         
+        public T GetScriptableObject<T>(string customPath = null) where T : ScriptableObject
+        {
+            return GetAssetInternal<T>(true, customPath) as T;
+        }
+
         public T GetPrefab<T>(bool required = true, string customPath = null) where T : UnityEngine.Component
         {
             return GetPrefabInternal<T>(required, customPath);

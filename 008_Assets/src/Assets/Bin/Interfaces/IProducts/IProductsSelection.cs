@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace IxvoNo.Interfaces.Products {
 
-	public interface IProductsSelection : ICloneable {
+	public partial interface IProductsSelection : ICloneable {
 
 		event Action OnSelectionChanged;
 

@@ -2,7 +2,7 @@ using IxvoNo.DTS;
 
 namespace IxvoNo.Interfaces.Legacy {
 
-	public interface ILocalization {
+	public partial interface ILocalization {
 
 		string Get (string key);
 

@@ -11,7 +11,7 @@ using IProduct = IxvoNo.Interfaces.Products.IProduct;
 
 namespace IxvoNo.Interfaces.Legacy {
 
-	public interface IProductsProvider {
+	public partial interface IProductsProvider {
 
 		void LoadList (ProductsList productsList, Action complete, Action<Exception> error);
 		void PreloadAssets (ProductsList productsList, Action complete, Action<Exception> error);

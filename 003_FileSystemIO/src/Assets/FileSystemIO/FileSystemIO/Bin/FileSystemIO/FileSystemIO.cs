@@ -21,7 +21,7 @@ namespace IxvoNo.FileSystemIO
         {
             get
             {
-                return localization.Localize(DTS.Enums.LocalizationKey.IMAGE_UPLOADER_WELCOME);
+                return localization.Localize(DTS.Enums.LocalizationKey.ImageFileUploaderWelcomeText);
             }
         }
 
@@ -29,7 +29,7 @@ namespace IxvoNo.FileSystemIO
         {
             get
             {
-                return localization.Localize(DTS.Enums.LocalizationKey.IMAGE_UPLOADER_WRONG_FORMAT_HEADER);
+                return localization.Localize(DTS.Enums.LocalizationKey.ImageFileUploaderWrongFormatHeader);
             }
         }
 
@@ -37,7 +37,7 @@ namespace IxvoNo.FileSystemIO
         {
             get
             {
-                return localization.Localize(DTS.Enums.LocalizationKey.IMAGE_UPLOADER_WRONG_FORMAT_TEXT);
+                return localization.Localize(DTS.Enums.LocalizationKey.ImageFileUploaderWrongFormatText);
             }
         }
 
@@ -45,7 +45,7 @@ namespace IxvoNo.FileSystemIO
         {
             get
             {
-                return localization.Localize(DTS.Enums.LocalizationKey.OPEN_FILE_DIALOG_TITLE);
+                return localization.Localize(DTS.Enums.LocalizationKey.OpenFileDialogTitle);
             }
         }
 
@@ -53,7 +53,7 @@ namespace IxvoNo.FileSystemIO
         {
             get
             {
-                return localization.Localize(DTS.Enums.LocalizationKey.SAVE_FILE_DIALOG_TITLE);
+                return localization.Localize(DTS.Enums.LocalizationKey.SaveFileDialogTitle);
             }
         }
 

@@ -1,7 +1,6 @@
 using System;
 
 using UnityEngine;
-using UnityEngine.Assertions;
 
 using IxvoNo.Common.Serialization;
 using IxvoNo.Common;

@@ -1,0 +1,22 @@
+using System.IO;
+using UnityEngine;
+
+namespace IxvoNo.Common
+{
+    /// <summary>A file's body in memory with its name, and the full path it came from when it came from disk.</summary>
+    public class FileWrapper
+    {
+        public string FullPath { get; private set; }
+        public string FileName { get; private set; }
+        public byte[] Body { get; private set; }
+
+        public static FileWrapper FromFullPath(string fullPath, byte[] body) =>
+            new FileWrapper { FullPath = fullPath, FileName = Path.GetFileName(fullPath), Body = body };
+
+        public static FileWrapper FromFileName(string fileName, byte[] body) =>
+            new FileWrapper { FileName = fileName, Body = body };
+
+        public static FileWrapper FromTexturePNG(string fileName, Texture2D texture) =>
+            FromFileName(fileName, texture.EncodeToPNG());
+    }
+}

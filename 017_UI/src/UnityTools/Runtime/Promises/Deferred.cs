@@ -1,0 +1,153 @@
+using System;
+using System.Collections.Generic;
+using IxvoNo.Common.Promises;
+
+namespace UnityTools.Runtime.Promises
+{
+    public class Deferred : IPromise
+    {
+        private readonly PromiseState<bool> state = new PromiseState<bool>();
+
+        public static Deferred GetFromPool() => new Deferred();
+
+        public static IPromise Resolved() => new Deferred().Resolve();
+
+        public static IPromise Rejected(Exception exception) => new Deferred().Reject(exception);
+
+        /// <summary>Resolves when every promise resolved; rejects with the first failure, once all settled.</summary>
+        public static IPromise All(IEnumerable<IPromise> promises)
+        {
+            var result = new Deferred();
+            var list = new List<IPromise>(promises);
+            int left = list.Count;
+            Exception firstError = null;
+            if (left == 0) result.Resolve();
+            foreach (var promise in list)
+                promise.Fail(ex => firstError = firstError ?? ex).Always(() =>
+                {
+                    if (--left > 0) return;
+                    if (firstError == null) result.Resolve();
+                    else result.Reject(firstError);
+                });
+            return result;
+        }
+
+        public static IPromise All(params IPromise[] promises) => All((IEnumerable<IPromise>)promises);
+
+        public IPromise Resolve()
+        {
+            state.Resolve(true);
+            return this;
+        }
+
+        public IPromise Reject(Exception exception)
+        {
+            state.Reject(exception);
+            return this;
+        }
+
+        public IPromise Done(Action callback)
+        {
+            state.OnResolved(_ => callback());
+            return this;
+        }
+
+        public IPromise Fail(Action<Exception> callback)
+        {
+            state.OnRejected(callback);
+            return this;
+        }
+
+        public IPromise Always(Action callback)
+        {
+            state.OnSettled(callback);
+            return this;
+        }
+
+        public IPromise Then(Func<IPromise> next) => Chain(this, next);
+
+        internal static IPromise Chain(IPromise first, Func<IPromise> next)
+        {
+            var result = new Deferred();
+            first.Done(() =>
+            {
+                IPromise following;
+                try { following = next(); }
+                catch (Exception ex) { result.Reject(ex); return; }
+                following.Done(() => result.Resolve()).Fail(ex => result.Reject(ex));
+            }).Fail(ex => result.Reject(ex));
+            return result;
+        }
+    }
+
+    public class Deferred<T> : IPromise<T>
+    {
+        private readonly PromiseState<T> state = new PromiseState<T>();
+
+        public static Deferred<T> GetFromPool() => new Deferred<T>();
+
+        public static IPromise<T> Resolved(T value) => new Deferred<T>().Resolve(value);
+
+        public static IPromise<T> Rejected(Exception exception) => new Deferred<T>().Reject(exception);
+
+        public IPromise<T> Resolve(T value)
+        {
+            state.Resolve(value);
+            return this;
+        }
+
+        public IPromise<T> Reject(Exception exception)
+        {
+            state.Reject(exception);
+            return this;
+        }
+
+        public IPromise<T> Done(Action<T> callback)
+        {
+            state.OnResolved(callback);
+            return this;
+        }
+
+        public IPromise<T> Done(Action callback)
+        {
+            state.OnResolved(_ => callback());
+            return this;
+        }
+
+        public IPromise<T> Fail(Action<Exception> callback)
+        {
+            state.OnRejected(callback);
+            return this;
+        }
+
+        public IPromise<T> Always(Action callback)
+        {
+            state.OnSettled(callback);
+            return this;
+        }
+
+        public IPromise Then(Func<IPromise> next) => Deferred.Chain(this, next);
+
+        IPromise IPromise.Done(Action callback) => Done(callback);
+        IPromise IPromise.Fail(Action<Exception> callback) => Fail(callback);
+        IPromise IPromise.Always(Action callback) => Always(callback);
+    }
+
+    public static class PromiseConversions
+    {
+        /// <summary>The same outcome as a promise of this library.</summary>
+        public static IPromise ToNew(this IxvoNo.Common.Promises.IPromise promise)
+        {
+            var result = new Deferred();
+            promise.Done(() => result.Resolve()).Fail(ex => result.Reject(ex));
+            return result;
+        }
+
+        public static IPromise<T> ToNewTyped<T>(this IxvoNo.Common.Promises.IPromise<T> promise)
+        {
+            var result = new Deferred<T>();
+            promise.Done(value => { result.Resolve(value); }).Fail(ex => result.Reject(ex));
+            return result;
+        }
+    }
+}

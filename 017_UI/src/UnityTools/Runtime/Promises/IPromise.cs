@@ -1,0 +1,20 @@
+using System;
+
+namespace UnityTools.Runtime.Promises
+{
+    public interface IPromise
+    {
+        IPromise Done(Action callback);
+        IPromise Fail(Action<Exception> callback);
+        IPromise Always(Action callback);
+        IPromise Then(Func<IPromise> next);
+    }
+
+    public interface IPromise<T> : IPromise
+    {
+        IPromise<T> Done(Action<T> callback);
+        new IPromise<T> Done(Action callback);
+        new IPromise<T> Fail(Action<Exception> callback);
+        new IPromise<T> Always(Action callback);
+    }
+}

@@ -1,0 +1,7 @@
+namespace IxvoNo.DTS.Enums
+{
+    public enum AccessLevel : byte
+    {
+        NotSet = 0,
+    }
+}

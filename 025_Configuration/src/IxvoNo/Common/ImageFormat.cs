@@ -1,0 +1,8 @@
+namespace IxvoNo.Common
+{
+    public enum ImageFormat : byte
+    {
+        PNG,
+        JPG
+    }
+}

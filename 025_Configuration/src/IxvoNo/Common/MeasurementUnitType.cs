@@ -1,0 +1,8 @@
+namespace IxvoNo.Common
+{
+    public enum MeasurementUnitType : byte
+    {
+        Meter,
+        Foot
+    }
+}
