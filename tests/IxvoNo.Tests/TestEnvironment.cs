@@ -16,7 +16,7 @@ namespace IxvoNo.Tests
             Environment.SetEnvironmentVariable("IXVONO_PERSISTENT_DATA_PATH", dataPath);
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             Environment.SetEnvironmentVariable("IXVONO_PERSISTENT_DATA_PATH", null);
             if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);

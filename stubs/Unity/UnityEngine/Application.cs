@@ -12,6 +12,7 @@ namespace UnityEngine
         WindowsEditor = 7,
         LinuxPlayer = 13,
         LinuxEditor = 16,
+        WebGLPlayer = 17,
     }
 
     public static class Application

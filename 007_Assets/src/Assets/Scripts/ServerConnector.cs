@@ -75,7 +75,7 @@ namespace IxvoNo.ServerConnector
             this.clientCfg = clientCfg;
             serverConfig = clientCfg.GetServerConfig();
             
-            if(!localCache.Typed.TryLoad(ref testTools))
+            if(!localCache.Typed.TryLoad(out testTools))
                 testTools = new TestTools();
 
             relay = gameObject.AddComponent<Relay>();

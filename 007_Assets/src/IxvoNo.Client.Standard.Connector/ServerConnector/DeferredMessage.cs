@@ -1,4 +1,5 @@
 using IxvoNo.API;
+using IxvoNo.API.Enums;
 using IxvoNo.API.Messages;
 using IxvoNo.API.Types;
 using IxvoNo.DTS.Enums;
@@ -14,5 +15,10 @@ namespace IxvoNo.ServerConnector
         }
 
         public override bool AllowDeferredSending { get { return false; } }
+
+        protected override void PacketToRX(Packet packet, out Empty response, out ServerError error)
+        {
+            error = (ServerError)packet.ReadByte();
+        }
     }
 }

@@ -121,7 +121,7 @@ namespace IxvoNo.API
                 name = _root[r_name].Value,
                 description = _root[r_desc].Value,
                 measurementUnitId = guidParser(_root[r_measurementUnitId].Value),
-                dimensions = Helpers.TryStringToVector3(_root[r_dimensions], ref _v) ? _v : Vector3.one * 5f,
+                dimensions = Helpers.TryStringToVector3(_root[r_dimensions], out _v) ? _v : Vector3.one * 5f,
                 floorEnabled = _root[r_floorEnabled].AsBool,
                 skyboxBrightness = Helpers.TryStringToFloat(_root[r_skyboxBrightness], out float _f) ? _f : 1f,
                 previewImageId = guidParser(_root[r_previewImageId].Value),
@@ -166,7 +166,7 @@ namespace IxvoNo.API
             {
                 id = guidParser(input[p_id].Value),
                 baseProductId = guidParser(input[p_baseProductId].Value),
-                position = Helpers.TryStringToVector3(input[p_position], ref v) ? v : Vector3.zero,
+                position = Helpers.TryStringToVector3(input[p_position], out v) ? v : Vector3.zero,
                 rotation = Helpers.TryStringToFloat(input[p_rotation], out var f) ? f : 0f,
                 groupId = input[p_groupId].AsInt,
                 options = options,

@@ -14,7 +14,7 @@ namespace IxvoNo.API
         public const byte PacketHeaderSize = 0x06;
         private static readonly RawStream packetHeaderAnalyzerInstance = new RawStream(16, (byte[])null);
 
-        public Packet(Enums.ClientOpCode opCode, int contentLength)
+        public Packet(Enums.ClientOpCode opCode, int contentLength = 0)
             : base(contentLength)
         {
             this.opCode = opCode;

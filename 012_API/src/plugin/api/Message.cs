@@ -8,7 +8,7 @@ using IxvoNo.DTS.Localization;
 using IxvoNo.DTS.Enums;
 using Converter = System.Converter<IxvoNo.API.Types.DocumentShort, IxvoNo.DTS.ClientInfo.Document>;
 using IxvoNo.Common;
-using IxvoNo.DTS.Inbox;
+using static IxvoNo.DTS.Inbox;
 
 namespace IxvoNo.API.Messages
 {
@@ -366,7 +366,7 @@ namespace IxvoNo.API.Messages
 				return;
 			}
 
-			var pairs = packet.ReadArray<KeyValuePair> ();
+			var pairs = packet.ReadArray<IxvoNo.API.Types.KeyValuePair> ();
 
 			response = KeyValuePairs.Empty;
 
@@ -459,7 +459,7 @@ namespace IxvoNo.API.Messages
 		}
 	}
 	
-	[AllowInState(ConnectionState.CONNECTED)]
+	[AllowInState(ConnectionState.TcpConnected)]
 	public class INIT_2 : BaseMessage<INIT_2.RX>
 	{
 		public struct RX

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 
 namespace IxvoNo.Common
@@ -7,5 +8,8 @@ namespace IxvoNo.Common
     {
         public static TAttribute GetAttributeOfType<TAttribute, T>() where TAttribute : Attribute =>
             typeof(T).GetCustomAttribute<TAttribute>(true);
+
+        public static IEnumerable<TAttribute> GetAttributesOfType<TAttribute>(Type type) where TAttribute : Attribute =>
+            type.GetCustomAttributes<TAttribute>(true);
     }
 }

@@ -7,5 +7,22 @@ namespace IxvoNo.DTS.Enums
         Initializing = 30,
         Guest = 40,
         Online = 50,
+
+        // the spellings that the connector and the messages use for the same states
+        None = Offline,
+        ConnectionInitiated = Connecting,
+        TcpConnected = Initializing,
+        DatabaseSelected = Guest,
+        DATABASE_SELECTED = Guest,
+        ServerSelected = Guest,
+        PreLogin = Guest,
+        CONNECTED = Guest,
+        CONNECTED_TO_TEAM = Guest,
+        New = Online,
+        Authenticated = Online,
+        AUTHORISED = Online,
+        LOGGED = Online,
+        LoggedIn = Online,
+        CONNECTED_TO_GLOBAL = Online,
     }
 }

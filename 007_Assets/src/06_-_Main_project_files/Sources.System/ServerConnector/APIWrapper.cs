@@ -5,7 +5,7 @@ using IxvoNo.Common;
 using IxvoNo.Common.Promises;
 using IxvoNo.DTS;
 using IxvoNo.DTS.Enums;
-using IxvoNo.DTS.Inbox;
+using static IxvoNo.DTS.Inbox;
 using IxvoNo.DTS.Localization;
 using IxvoNo.Interfaces;
 

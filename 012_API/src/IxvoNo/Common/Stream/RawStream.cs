@@ -1,3 +1,6 @@
+// The messages chain the fluent writers below on their Packets without importing this namespace.
+global using IxvoNo.Common.Stream;
+
 using System;
 using System.IO;
 using System.Text;

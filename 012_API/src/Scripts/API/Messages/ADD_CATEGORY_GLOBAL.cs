@@ -1,7 +1,7 @@
 using Enums = IxvoNo.API.Enums;
 
 using IxvoNo.Common.Stream;
-using IxvoNo.DTS.CategoriesList;
+using static IxvoNo.DTS.CategoriesList;
 using IxvoNo.API.Types;
 
 namespace IxvoNo.API.Messages

@@ -2,7 +2,7 @@ using System;
 using Enums = IxvoNo.API.Enums;
 
 using IxvoNo.Common.Stream;
-using IxvoNo.DTS.ClientInfo;
+using static IxvoNo.DTS.ClientInfo;
 using IxvoNo.API.Types;
 
 namespace IxvoNo.API.Messages

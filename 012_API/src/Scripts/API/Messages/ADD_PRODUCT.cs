@@ -1,7 +1,7 @@
 using Enums = IxvoNo.API.Enums;
 
 using IxvoNo.Common.Stream;
-using IxvoNo.DTS.ProductsList;
+using static IxvoNo.DTS.ProductsList;
 using IxvoNo.API.Types;
 
 namespace IxvoNo.API.Messages

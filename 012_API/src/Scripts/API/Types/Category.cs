@@ -1,10 +1,11 @@
 using System;
 
 using IxvoNo.DTS;
-using IxvoNo.DTS.CategoriesList;
+using static IxvoNo.DTS.CategoriesList;
 using IxvoNo.DTS.Enums;
 
 using IxvoNo.Common.Stream;
+using IxvoNo.Common.Serialization;
 
 namespace IxvoNo.API.Types
 {

@@ -1,7 +1,7 @@
 using System;
 
 using IxvoNo.DTS;
-using IxvoNo.DTS.ClientInfo;
+using Document = IxvoNo.DTS.ClientInfo.Document;
 
 using IxvoNo.Common;
 using IxvoNo.Common.Stream;

@@ -1,5 +1,5 @@
 using IxvoNo.DTS;
-using IxvoNo.DTS.ProductsList;
+using static IxvoNo.DTS.ProductsList;
 
 using IxvoNo.Common;
 using IxvoNo.Common.Stream;

@@ -1,7 +1,7 @@
 using System;
 
 using IxvoNo.DTS;
-using IxvoNo.DTS.ProductsList;
+using static IxvoNo.DTS.ProductsList;
 
 using IxvoNo.Common;
 using IxvoNo.Common.Stream;

@@ -1,7 +1,7 @@
 using System;
 
 using IxvoNo.DTS;
-using IxvoNo.DTS.SummaryReportPartsList;
+using static IxvoNo.DTS.SummaryReportPartsList;
 
 using IxvoNo.Common;
 using IxvoNo.Common.Extensions;

@@ -1,6 +1,6 @@
 using System;
 
-using IxvoNo.DTS.TeamsList;
+using static IxvoNo.DTS.TeamsList;
 
 using IxvoNo.Common;
 using IxvoNo.Common.Stream;

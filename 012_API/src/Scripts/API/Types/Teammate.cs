@@ -1,7 +1,7 @@
 using System;
 
 using IxvoNo.DTS;
-using IxvoNo.DTS.TeamInfo;
+using static IxvoNo.DTS.TeamInfo;
 
 using IxvoNo.Common;
 using IxvoNo.Common.Stream;

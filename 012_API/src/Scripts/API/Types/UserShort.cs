@@ -1,7 +1,7 @@
 using System;
 
 using IxvoNo.DTS;
-using IxvoNo.DTS.UsersList;
+using static IxvoNo.DTS.UsersList;
 
 using IxvoNo.Common;
 using IxvoNo.Common.Stream;

@@ -12,5 +12,7 @@ namespace IxvoNo.Common.Extensions
             texture.name = name;
             return texture;
         }
+
+        public static byte[] ToBytesPNG(this Texture2D texture) => texture.EncodeToPNG();
     }
 }

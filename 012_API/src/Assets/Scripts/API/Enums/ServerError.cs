@@ -31,5 +31,7 @@ namespace IxvoNo.API.Enums
         ERROR_NO_CHANGES_TO_SAVE	= 0x1A,
         ERROR_SERVER_DNS_RESOLVE	= 0x1B,
 		EUGDPR_REQUIRED 			= 0x1C,
+
+		SUCCESS = ERROR_NONE,
     };
 }

@@ -1,0 +1,10 @@
+using System;
+
+namespace IxvoNo.DTS
+{
+    public struct ExternalRendererJobRequest
+    {
+        public Guid jobId;
+        public ExternalRendererData externalRendererData;
+    }
+}

@@ -1,0 +1,113 @@
+// The stand-in server: accepts connections on 127.0.0.1 (plain TCP, or a web socket on the same port),
+// reads the program's frames ([u16 op code][u32 length][content]) and answers each one, in order, with the
+// same op code and a ServerError byte first.
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
+using IxvoNo.API;
+using IxvoNo.API.Enums;
+
+namespace IxvoNo.Server
+{
+    public class StandInServer : IDisposable
+    {
+        public readonly ServerState State;
+        private readonly Handlers handlers;
+        private TcpListener listener;
+        private readonly CancellationTokenSource stopping = new CancellationTokenSource();
+
+        public StandInServer(ServerState state)
+        {
+            State = state;
+            handlers = new Handlers(state);
+        }
+
+        public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
+
+        /// <summary>Starts listening on 127.0.0.1; port 0 takes a free one.</summary>
+        public void Start(int port)
+        {
+            listener = new TcpListener(IPAddress.Loopback, port);
+            listener.Start();
+            Task.Run(AcceptLoop);
+        }
+
+        public void Dispose()
+        {
+            stopping.Cancel();
+            listener?.Stop();
+        }
+
+        private async Task AcceptLoop()
+        {
+            while (!stopping.IsCancellationRequested)
+            {
+                TcpClient client;
+                try { client = await listener.AcceptTcpClientAsync(stopping.Token); }
+                catch (Exception) { return; }
+                _ = Task.Run(() => Serve(client));
+            }
+        }
+
+        private async Task Serve(TcpClient client)
+        {
+            using (client)
+            using (stopping.Token.Register(client.Close))
+            {
+                try
+                {
+                    var stream = await WebSocketStream.AcceptIfWebSocket(client.GetStream(), stopping.Token);
+                    var session = new Session();
+                    while (!stopping.IsCancellationRequested)
+                    {
+                        var header = new byte[Packet.PacketHeaderSize];
+                        if (!await ReadExactly(stream, header)) return;
+                        var frame = new byte[Packet.PacketHeaderSize + Packet.GetContentLengthFromPacketHeader(header)];
+                        Array.Copy(header, frame, header.Length);
+                        if (!await ReadExactly(stream, frame, header.Length)) return;
+
+                        byte[] reply;
+                        lock (State) reply = handlers.Answer(session, new Packet(frame));
+                        await stream.WriteAsync(reply, 0, reply.Length, stopping.Token);
+                        await stream.FlushAsync(stopping.Token);
+                    }
+                }
+                catch (Exception ex) when (ex is IOException || ex is ObjectDisposedException || ex is OperationCanceledException || ex is SocketException)
+                {
+                }
+            }
+        }
+
+        private async Task<bool> ReadExactly(Stream stream, byte[] buffer, int offset = 0)
+        {
+            while (offset < buffer.Length)
+            {
+                int read = await stream.ReadAsync(buffer, offset, buffer.Length - offset, stopping.Token);
+                if (read == 0) return false;
+                offset += read;
+            }
+            return true;
+        }
+    }
+
+    public class Session
+    {
+        public bool initialized;
+        public Guid? userId;
+    }
+
+    public class ServerErrorException : Exception
+    {
+        public readonly ServerError error;
+        public readonly Action<Packet> writeAfterError;
+
+        public ServerErrorException(ServerError error, Action<Packet> writeAfterError = null) : base(error.ToString())
+        {
+            this.error = error;
+            this.writeAfterError = writeAfterError;
+        }
+    }
+}

@@ -1,0 +1,121 @@
+// A web socket on the stand-in server's port: the client's binary messages are read as one byte stream,
+// and each answer goes back as one binary message.
+using System;
+using System.IO;
+using System.Net.Sockets;
+using System.Net.WebSockets;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace IxvoNo.Server
+{
+    public class WebSocketStream : Stream
+    {
+        private readonly System.Net.WebSockets.WebSocket socket;
+        private byte[] pending = Array.Empty<byte>();
+        private int pendingOffset;
+
+        private WebSocketStream(System.Net.WebSockets.WebSocket socket) { this.socket = socket; }
+
+        /// <summary>A connection that opens with an HTTP upgrade becomes a web socket; any other stays as it is.</summary>
+        public static async Task<Stream> AcceptIfWebSocket(NetworkStream stream, CancellationToken cancel)
+        {
+            var buffered = new BufferedStream(stream);
+            var first = new byte[4];
+            int read = 0;
+            while (read < first.Length)
+            {
+                int n = await buffered.ReadAsync(first, read, first.Length - read, cancel);
+                if (n == 0) return stream;
+                read += n;
+            }
+            if (Encoding.ASCII.GetString(first) != "GET ") return new PrefixedStream(first, buffered);
+
+            var request = new StringBuilder("GET ");
+            while (!request.ToString().EndsWith("\r\n\r\n"))
+            {
+                int b = buffered.ReadByte();
+                if (b < 0) throw new IOException("the web socket handshake ended early");
+                request.Append((char)b);
+            }
+            string key = null;
+            foreach (var line in request.ToString().Split("\r\n"))
+                if (line.StartsWith("Sec-WebSocket-Key:", StringComparison.OrdinalIgnoreCase)) key = line.Substring(18).Trim();
+            var accept = Convert.ToBase64String(SHA1.HashData(Encoding.ASCII.GetBytes(key + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11")));
+            var response = Encoding.ASCII.GetBytes($"HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: {accept}\r\n\r\n");
+            await stream.WriteAsync(response, 0, response.Length, cancel);
+            return new WebSocketStream(System.Net.WebSockets.WebSocket.CreateFromStream(new PrefixedStream(Array.Empty<byte>(), buffered), true, null, TimeSpan.FromSeconds(30)));
+        }
+
+        public override async Task<int> ReadAsync(byte[] buffer, int offset, int count, CancellationToken cancel)
+        {
+            while (pendingOffset >= pending.Length)
+            {
+                var message = new MemoryStream();
+                var chunk = new byte[8192];
+                WebSocketReceiveResult result;
+                do
+                {
+                    result = await socket.ReceiveAsync(new ArraySegment<byte>(chunk), cancel);
+                    if (result.MessageType == WebSocketMessageType.Close) return 0;
+                    message.Write(chunk, 0, result.Count);
+                } while (!result.EndOfMessage);
+                pending = message.ToArray();
+                pendingOffset = 0;
+            }
+            int toCopy = Math.Min(count, pending.Length - pendingOffset);
+            Array.Copy(pending, pendingOffset, buffer, offset, toCopy);
+            pendingOffset += toCopy;
+            return toCopy;
+        }
+
+        public override Task WriteAsync(byte[] buffer, int offset, int count, CancellationToken cancel) =>
+            socket.SendAsync(new ArraySegment<byte>(buffer, offset, count), WebSocketMessageType.Binary, true, cancel);
+
+        public override Task FlushAsync(CancellationToken cancel) => Task.CompletedTask;
+        public override void Flush() { }
+        public override int Read(byte[] buffer, int offset, int count) => ReadAsync(buffer, offset, count, CancellationToken.None).GetAwaiter().GetResult();
+        public override void Write(byte[] buffer, int offset, int count) => WriteAsync(buffer, offset, count, CancellationToken.None).GetAwaiter().GetResult();
+        public override bool CanRead => true;
+        public override bool CanSeek => false;
+        public override bool CanWrite => true;
+        public override long Length => throw new NotSupportedException();
+        public override long Position { get => throw new NotSupportedException(); set => throw new NotSupportedException(); }
+        public override long Seek(long offset, SeekOrigin origin) => throw new NotSupportedException();
+        public override void SetLength(long value) => throw new NotSupportedException();
+
+        /// <summary>The bytes already read to tell the kind of connection, then the rest of the connection.</summary>
+        private class PrefixedStream : Stream
+        {
+            private readonly byte[] prefix;
+            private int prefixOffset;
+            private readonly Stream inner;
+
+            public PrefixedStream(byte[] prefix, Stream inner) { this.prefix = prefix; this.inner = inner; }
+
+            public override async Task<int> ReadAsync(byte[] buffer, int offset, int count, CancellationToken cancel)
+            {
+                if (prefixOffset >= prefix.Length) return await inner.ReadAsync(buffer, offset, count, cancel);
+                int toCopy = Math.Min(count, prefix.Length - prefixOffset);
+                Array.Copy(prefix, prefixOffset, buffer, offset, toCopy);
+                prefixOffset += toCopy;
+                return toCopy;
+            }
+
+            public override Task WriteAsync(byte[] buffer, int offset, int count, CancellationToken cancel) => inner.WriteAsync(buffer, offset, count, cancel);
+            public override Task FlushAsync(CancellationToken cancel) => inner.FlushAsync(cancel);
+            public override void Flush() => inner.Flush();
+            public override int Read(byte[] buffer, int offset, int count) => ReadAsync(buffer, offset, count, CancellationToken.None).GetAwaiter().GetResult();
+            public override void Write(byte[] buffer, int offset, int count) => inner.Write(buffer, offset, count);
+            public override bool CanRead => true;
+            public override bool CanSeek => false;
+            public override bool CanWrite => true;
+            public override long Length => throw new NotSupportedException();
+            public override long Position { get => throw new NotSupportedException(); set => throw new NotSupportedException(); }
+            public override long Seek(long offset, SeekOrigin origin) => throw new NotSupportedException();
+            public override void SetLength(long value) => throw new NotSupportedException();
+        }
+    }
+}
