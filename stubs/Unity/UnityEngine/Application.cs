@@ -30,7 +30,11 @@ namespace UnityEngine
         }
 
         public static bool isEditor => false;
-        public static RuntimePlatform platform => OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
+
+        /// <summary>The player's platform: the one named by the environment variable IXVONO_PLATFORM (a RuntimePlatform name), else this machine's.</summary>
+        public static RuntimePlatform platform =>
+            Enum.TryParse(Environment.GetEnvironmentVariable("IXVONO_PLATFORM"), out RuntimePlatform named) ? named
+            : OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
     }
 
     public static class Debug
