@@ -9,7 +9,7 @@ using IxvoNo.Common.Stream;
 
 namespace IxvoNo.Server
 {
-    public class Handlers
+    public partial class Handlers
     {
         public const ushort ProtocolVersion = 1326;
 
@@ -34,7 +34,10 @@ namespace IxvoNo.Server
                 [ClientOpCode.POST_DOCUMENT_BYTES] = (PostDocumentBytes, true),
                 [ClientOpCode.POST_IMAGE_BYTES] = (PostImageBytes, true),
                 [ClientOpCode.OPCODE_SEND_SYSTEM_LOG] = (SendSystemLog, false),
+                [ClientOpCode.RESET_PASSWORD] = (ResetPassword, false),
+                [ClientOpCode.RESET_PASSWORD_CONFIRM] = (ResetPasswordConfirm, false),
             };
+            AddTeamsAndUsers();
         }
 
         /// <summary>The framed answer to one request.</summary>
@@ -94,7 +97,38 @@ namespace IxvoNo.Server
             var user = state.FindUserByEMail(eMail);
             if (user == null || user.password != password) throw new ServerErrorException(ServerError.ERROR_NOT_FOUND);
             if (user.isBlocked) throw new ServerErrorException(ServerError.ERROR_BLOCKED);
+            SignIn(session, user, reply);
+        }
 
+        private void ResetPassword(Session session, Packet request, Packet reply)
+        {
+            var mail = new ServerState.Mail { kind = "reset password", recipients = request.ReadText(), sender = request.ReadText(), subject = request.ReadText() };
+            var before = request.ReadText();
+            var after = request.ReadText();
+            if (state.FindUserByEMail(mail.recipients) == null) throw new ServerErrorException(ServerError.ERROR_NOT_FOUND);
+            var code = new Random().Next(100000, 1000000).ToString();
+            state.resetCodes[mail.recipients] = code;
+            mail.bodyText = before + code + after;
+            state.mails.Add(mail);
+        }
+
+        private void ResetPasswordConfirm(Session session, Packet request, Packet reply)
+        {
+            var eMail = request.ReadText();
+            var code = request.ReadText();
+            var newPassword = request.ReadText();
+            if (session.userId != null) throw new ServerErrorException(ServerError.ERROR_MUST_NOT_BE_LOGGED);
+            if (string.IsNullOrEmpty(newPassword)) throw new ServerErrorException(ServerError.PASSWORD_CAN_NOT_BE_EMPTY);
+            var user = state.FindUserByEMail(eMail);
+            if (user == null || !state.resetCodes.TryGetValue(eMail, out var expected) || expected != code)
+                throw new ServerErrorException(ServerError.ERROR_NOT_FOUND);
+            state.resetCodes.Remove(eMail);
+            user.password = newPassword;
+            SignIn(session, user, reply);
+        }
+
+        private void SignIn(Session session, ServerState.User user, Packet reply)
+        {
             var token = Guid.NewGuid().ToString("N");
             state.tokens[token] = user.id;
             session.userId = user.id;

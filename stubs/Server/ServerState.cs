@@ -21,6 +21,8 @@ namespace IxvoNo.Server
             public Guid avatarId { get; set; }
             public bool promotionActivated { get; set; }
             public bool isBlocked { get; set; }
+            public Dictionary<string, string> metaData { get; set; } = new Dictionary<string, string>();
+            public Dictionary<string, string> settings { get; set; } = new Dictionary<string, string>();
         }
 
         public class Team
@@ -33,6 +35,7 @@ namespace IxvoNo.Server
             public bool showDocuments { get; set; }
             public bool externalRendererEnabled { get; set; }
             public List<Guid> clientIds { get; set; } = new List<Guid>();
+            public Dictionary<string, string> metaData { get; set; } = new Dictionary<string, string>();
         }
 
         public class Client
@@ -97,6 +100,8 @@ namespace IxvoNo.Server
         public readonly Dictionary<Guid, Image> images = new Dictionary<Guid, Image>();
         public readonly List<Mail> mails = new List<Mail>();
         public readonly Dictionary<string, Guid> tokens = new Dictionary<string, Guid>();
+        public readonly Dictionary<string, string> resetCodes = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        public readonly Dictionary<string, string> sharedSettings = new Dictionary<string, string>();
 
         public static string DefaultSeedPath => Path.Combine(AppContext.BaseDirectory, "seed.json");
 
@@ -112,5 +117,7 @@ namespace IxvoNo.Server
 
         public User FindUserByEMail(string eMail) =>
             users.Values.FirstOrDefault(user => string.Equals(user.eMail, eMail, StringComparison.OrdinalIgnoreCase));
+
+        public IEnumerable<User> Members(Guid teamId) => users.Values.Where(user => user.teamId == teamId);
     }
 }

@@ -71,6 +71,12 @@ namespace UnityEngine
 
     public class YieldInstruction { }
 
+    /// <summary>An operation of the engine's; the stand-in's operations complete at once.</summary>
+    public class AsyncOperation : YieldInstruction
+    {
+        public bool isDone => true;
+    }
+
     public sealed class WaitForSeconds : YieldInstruction
     {
         internal readonly float seconds;

@@ -115,3 +115,21 @@ namespace UnityEngine
         public float height { get => m_Height; set => m_Height = value; }
     }
 }
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct Bounds
+    {
+        public Vector3 center;
+        public Vector3 extents;
+
+        public Bounds(Vector3 center, Vector3 size)
+        {
+            this.center = center;
+            extents = size * 0.5f;
+        }
+
+        public Vector3 size => extents * 2f;
+    }
+}

@@ -30,6 +30,14 @@ namespace UnityEngine
             return systemTypeInstance.IsInstanceOfType(asset) ? asset : null;
         }
 
+        /// <summary>Forgets the loaded assets that were destroyed, so that the next Load reads them again.</summary>
+        public static AsyncOperation UnloadUnusedAssets()
+        {
+            foreach (var path in new List<string>(loaded.Keys))
+                if (!loaded[path]) loaded.Remove(path);
+            return new AsyncOperation();
+        }
+
         private static Object LoadFromDisk(string path)
         {
             var basePath = Path.Combine(RootFolder, path);

@@ -6,6 +6,12 @@ namespace IxvoNo.DTS.Enums
 
         AvailableOnlineOnly,
         AvailableOffline,
-        HasPendingChanges
+        HasPendingChanges,
+
+        // the spellings that the documents module uses for the same states
+        Invalid = Unknown,
+        NeedToDownload = AvailableOnlineOnly,
+        Ready = AvailableOffline,
+        Submitting = HasPendingChanges,
     }
 }

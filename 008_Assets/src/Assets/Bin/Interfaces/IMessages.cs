@@ -1,6 +1,6 @@
 using System;
 using IxvoNo.Common.Promises;
-using IxvoNo.DTS.Inbox;
+using static IxvoNo.DTS.Inbox;
 
 namespace IxvoNo.Interfaces {
 

@@ -1,6 +1,7 @@
 using IxvoNo.Common.Promises;
 using IxvoNo.Interfaces;
 using IxvoNo.Interfaces.Legacy;
+using ILocalization = IxvoNo.Interfaces.ILocalization;
 using UnityEngine;
 
 namespace IxvoNo.Data

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using IxvoNo.Common;
 using IxvoNo.Common.Promises;
 using IxvoNo.Interfaces;
 

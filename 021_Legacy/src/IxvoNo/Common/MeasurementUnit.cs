@@ -1,0 +1,8 @@
+namespace IxvoNo.Common
+{
+    public enum MeasurementUnit : byte
+    {
+        Metric,
+        Imperial
+    }
+}
