@@ -18,56 +18,8 @@ using Xunit;
 
 namespace IxvoNo.Tests
 {
-    public class ServerConnectorTests : TestEnvironment
+    public class ServerConnectorTests : ServerTestBase
     {
-        public const string AdminEMail = "admin@ixvono.test";
-        public const string AdminPassword = "ixvono-admin";
-
-        private StandInServer server = new StandInServer(ServerState.Load(ServerState.DefaultSeedPath));
-        private readonly GameObject root = new GameObject("Root");
-        private readonly int port = FreePort();
-        private IServerConnector connector;
-
-        private static int FreePort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int free = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return free;
-        }
-
-        private IServerConnector Connect(bool serverUp = true, float secondsBetweenPings = 10)
-        {
-            if (serverUp) server.Start(port);
-            var globalConfig = Resources.Load<GlobalConfig>("GlobalConfig");
-            var clientConfig = Resources.Load<ClientConfig>("ClientConfig");
-            var serverConfig = clientConfig.GetServerConfig();
-            serverConfig.socketServers[0].extPort = (ushort)port;
-            serverConfig.webSocketServers[0].extPort = (ushort)port;
-            serverConfig.secondsBetweenPings = secondsBetweenPings;
-            serverConfig.secondsBeforeStartServerListFromBeginning = 0.2f;
-            var localCache = root.AddComponent<IxvoNo.LocalCache.LocalCache>();
-            localCache.Init(globalConfig);
-            localCache.Typed.Save(new TestTools { showNetworkStatisticOngui = true });
-            connector = root.AddComponent<IxvoNo.ServerConnector.ServerConnector>();
-            connector.Init(1, globalConfig, clientConfig, localCache);
-            return connector;
-        }
-
-        private bool Reach(ConnectionState state) => FrameLoop.RunUntil(() => connector.State.Value == state, 10);
-
-        private T Settle<T>(IPromise<T> promise, out Exception error)
-        {
-            T value = default;
-            Exception failure = null;
-            bool settled = false;
-            promise.Done(v => value = v).Fail(ex => failure = ex).Always(() => settled = true);
-            Assert.True(FrameLoop.RunUntil(() => settled, 10));
-            error = failure;
-            return value;
-        }
-
         [Fact]
         public void ConnectsPingsAndReconnectsWhenTheServerIsBack()
         {
@@ -144,8 +96,7 @@ namespace IxvoNo.Tests
             Assert.Equal(server.State.FindUserByEMail(AdminEMail).id, result.userId);
             Assert.Equal(ConnectionState.New, connector.State.Value);
 
-            Settle(PromiseOf(connector.API.Logout()), out error);
-            Assert.Null(error);
+            Assert.Null(Settle(connector.API.Logout()));
             Assert.Equal(ConnectionState.DatabaseSelected, connector.State.Value);
         }
 
@@ -168,7 +119,7 @@ namespace IxvoNo.Tests
                 connector.API.PostImage(Image.Create(imageId, "logo.png", "logo", new byte[] { 1, 2, 3 })),
                 connector.API.SendSystemLog(new SystemLogMail(SystemLogMail.LogTypes.UserReport, "Ada", AdminEMail, "bug", "dev@x", "text", new[] { FileWrapper.FromFileName("log.txt", new byte[] { 9 }) })),
             };
-            Assert.All(sent, promise => Settle(PromiseOf(promise), out _));
+            Assert.All(sent, promise => Assert.Null(Settle(promise)));
             Assert.True(connector.HasDeferredData.Value);
             Assert.Equal(5, root.GetComponent<DeferredSender>().TransmitQueue.Value);
 
@@ -209,18 +160,5 @@ namespace IxvoNo.Tests
             Assert.Contains("requests waiting: 0", view);
         }
 
-        private static IPromise<bool> PromiseOf(IPromise promise)
-        {
-            var result = Deferred<bool>.GetFromPool();
-            promise.Done(() => result.Resolve(true)).Fail(ex => result.Reject(ex));
-            return result;
-        }
-
-        public override void Dispose()
-        {
-            UnityEngine.Object.Destroy(root);
-            server.Dispose();
-            base.Dispose();
-        }
     }
 }

@@ -105,18 +105,16 @@ namespace IxvoNo.Profile
 
         public IPromise Logout(bool forgetUser)
         {
+            reloginer = null;
+            profile.SetNull();
+            if (forgetUser)
+                ClearLastLoggedUser();
+            else if (localCache.Typed.TryLoad(out LastLoggedUser lastUser))
+                localCache.Typed.Save(new LastLoggedUser { user = lastUser.user, team = lastUser.team });
+
             var result = Deferred.GetFromPool();
             var logout = serverConnector.State.Value == ConnectionState.New ? serverConnector.API.Logout() : Deferred.Resolved();
-            logout.Always(() =>
-            {
-                reloginer = null;
-                profile.SetNull();
-                if (forgetUser)
-                    ClearLastLoggedUser();
-                else if (localCache.Typed.TryLoad(out LastLoggedUser lastUser))
-                    localCache.Typed.Save(new LastLoggedUser { user = lastUser.user, team = lastUser.team });
-                result.Resolve();
-            });
+            logout.Always(() => result.Resolve());
             return result;
         }
 
