@@ -38,6 +38,7 @@ namespace IxvoNo.Server
                 [ClientOpCode.RESET_PASSWORD_CONFIRM] = (ResetPasswordConfirm, false),
             };
             AddTeamsAndUsers();
+            AddDocumentsImagesAndFiles();
         }
 
         /// <summary>The framed answer to one request.</summary>
@@ -174,7 +175,7 @@ namespace IxvoNo.Server
             if (state.documents.ContainsKey(documentId)) throw new ServerErrorException(ServerError.ERROR_ALREADY_EXISTS);
             if (!state.clients.TryGetValue(clientId, out var client)) throw new ServerErrorException(ServerError.ERROR_NOT_FOUND);
             var now = (uint)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-            state.documents[documentId] = new ServerState.Document { id = documentId, clientId = clientId, createdDate = now, lastModifiedDate = now };
+            state.documents[documentId] = new ServerState.Document { id = documentId, clientId = clientId, creatorId = session.userId.Value, createdDate = now, lastModifiedDate = now };
             client.documentIds.Add(documentId);
         }
 

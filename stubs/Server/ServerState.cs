@@ -52,6 +52,7 @@ namespace IxvoNo.Server
         {
             public Guid id;
             public Guid clientId;
+            public Guid creatorId;
             public uint createdDate;
             public uint lastModifiedDate;
             public readonly List<Guid> revisionIds = new List<Guid>();
@@ -98,6 +99,7 @@ namespace IxvoNo.Server
         public readonly Dictionary<Guid, Document> documents = new Dictionary<Guid, Document>();
         public readonly Dictionary<Guid, Revision> revisions = new Dictionary<Guid, Revision>();
         public readonly Dictionary<Guid, Image> images = new Dictionary<Guid, Image>();
+        public readonly Dictionary<string, byte[]> files = new Dictionary<string, byte[]>();
         public readonly List<Mail> mails = new List<Mail>();
         public readonly Dictionary<string, Guid> tokens = new Dictionary<string, Guid>();
         public readonly Dictionary<string, string> resetCodes = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
