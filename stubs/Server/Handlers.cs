@@ -2,6 +2,7 @@
 // and writing its answer as the message reads it.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using IxvoNo.API;
 using IxvoNo.API.Enums;
 using IxvoNo.API.Types;
@@ -39,6 +40,7 @@ namespace IxvoNo.Server
             };
             AddTeamsAndUsers();
             AddDocumentsImagesAndFiles();
+            AddCatalogueMessagesAndMails();
         }
 
         /// <summary>The framed answer to one request.</summary>
@@ -49,7 +51,7 @@ namespace IxvoNo.Server
             {
                 if (!handlers.TryGetValue(request.opCode, out var entry)) throw new ServerErrorException(ServerError.ERROR_OPCODE_NOT_FOUND);
                 if (!session.initialized && request.opCode != ClientOpCode.INIT_2) throw new ServerErrorException(ServerError.ERROR_BAD_DATA);
-                if (entry.needsLogin && session.userId == null) throw new ServerErrorException(ServerError.ERROR_MUST_BE_LOGGED);
+                if (entry.needsLogin && session.userId == null && session.rendererId == null) throw new ServerErrorException(ServerError.ERROR_MUST_BE_LOGGED);
                 entry.handler(session, request, reply);
             }
             catch (ServerErrorException ex)
@@ -77,15 +79,17 @@ namespace IxvoNo.Server
             reply.WriteUInt16(ProtocolVersion);
         }
 
+        /// <summary>Whether the user has messages, and whether an external renderer is signed in.</summary>
         private void Ping(Session session, Packet request, Packet reply)
         {
-            reply.WriteBoolean(false).WriteBoolean(false);
+            reply.WriteBoolean(session.userId != null && Inbox(session).Any()).WriteBoolean(state.renderersOnline.Count > 0);
         }
 
+        /// <summary>Whether a render job waits for a renderer.</summary>
         private void PingRenderer(Session session, Packet request, Packet reply)
         {
             request.ReadInt32();
-            reply.WriteBoolean(false);
+            reply.WriteBoolean(state.rendererJobs.Any(job => !job.taken));
         }
 
         private void Login(Session session, Packet request, Packet reply)

@@ -54,7 +54,7 @@ namespace IxvoNo.Server
         }
 
         private void On(ClientOpCode opCode, Handler handler, bool needsLogin = true) => handlers[opCode] = (handler, needsLogin);
-        private void On(ClientOpCode opCode, Action<Packet, Packet> handler) => On(opCode, (session, request, reply) => handler(request, reply));
+        private void On(ClientOpCode opCode, Action<Packet, Packet> handler, bool needsLogin = true) => On(opCode, (session, request, reply) => handler(request, reply), needsLogin);
 
         private ServerState.Team Team(Guid id) => state.teams.TryGetValue(id, out var team) ? team : throw new ServerErrorException(ServerError.ERROR_NOT_FOUND);
         private ServerState.User User(Guid id) => state.users.TryGetValue(id, out var user) ? user : throw new ServerErrorException(ServerError.ERROR_NOT_FOUND);

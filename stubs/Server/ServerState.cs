@@ -83,11 +83,47 @@ namespace IxvoNo.Server
             public string recipients;
             public string subject;
             public string bodyText;
+            public int parts;
             public List<(string name, byte[] body)> attachments = new List<(string, byte[])>();
+        }
+
+        public class Product
+        {
+            public Guid id { get; set; }
+            public string name { get; set; }
+        }
+
+        public class Category
+        {
+            public Guid id { get; set; }
+            public string name { get; set; }
+            public int order { get; set; }
+            public List<Guid> products { get; set; } = new List<Guid>();
+        }
+
+        public class Message
+        {
+            public Guid id;
+            public Guid senderId;
+            public List<Guid> recipients;
+            public string text;
+        }
+
+        public class RendererJob
+        {
+            public Guid id;
+            public string json;
+            public Mail mail;
+            public bool taken;
+            public bool done;
         }
 
         private class Seed
         {
+            public List<Product> products { get; set; } = new List<Product>();
+            public List<Category> categories { get; set; } = new List<Category>();
+            public Dictionary<string, Dictionary<string, string>> translations { get; set; } = new Dictionary<string, Dictionary<string, string>>();
+            public Dictionary<string, string> sharedSettings { get; set; } = new Dictionary<string, string>();
             public List<Team> teams { get; set; } = new List<Team>();
             public List<User> users { get; set; } = new List<User>();
             public List<Client> clients { get; set; } = new List<Client>();
@@ -103,7 +139,14 @@ namespace IxvoNo.Server
         public readonly List<Mail> mails = new List<Mail>();
         public readonly Dictionary<string, Guid> tokens = new Dictionary<string, Guid>();
         public readonly Dictionary<string, string> resetCodes = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-        public readonly Dictionary<string, string> sharedSettings = new Dictionary<string, string>();
+        public Dictionary<string, string> sharedSettings = new Dictionary<string, string>();
+        public readonly Dictionary<Guid, Product> products = new Dictionary<Guid, Product>();
+        public List<Category> globalCategories = new List<Category>();
+        public readonly Dictionary<Guid, List<Category>> teamCategories = new Dictionary<Guid, List<Category>>();
+        public Dictionary<string, Dictionary<string, string>> translations = new Dictionary<string, Dictionary<string, string>>();
+        public readonly Dictionary<Guid, Message> messages = new Dictionary<Guid, Message>();
+        public readonly List<RendererJob> rendererJobs = new List<RendererJob>();
+        public readonly HashSet<string> renderersOnline = new HashSet<string>();
 
         public static string DefaultSeedPath => Path.Combine(AppContext.BaseDirectory, "seed.json");
 
@@ -114,6 +157,10 @@ namespace IxvoNo.Server
             foreach (var team in seed.teams) state.teams[team.id] = team;
             foreach (var user in seed.users) state.users[user.id] = user;
             foreach (var client in seed.clients) state.clients[client.id] = client;
+            foreach (var product in seed.products) state.products[product.id] = product;
+            state.globalCategories = seed.categories;
+            state.translations = seed.translations;
+            state.sharedSettings = seed.sharedSettings;
             return state;
         }
 

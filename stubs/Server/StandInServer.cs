@@ -57,10 +57,10 @@ namespace IxvoNo.Server
             using (client)
             using (stopping.Token.Register(client.Close))
             {
+                var session = new Session();
                 try
                 {
                     var stream = await WebSocketStream.AcceptIfWebSocket(client.GetStream(), stopping.Token);
-                    var session = new Session();
                     while (!stopping.IsCancellationRequested)
                     {
                         var header = new byte[Packet.PacketHeaderSize];
@@ -77,6 +77,10 @@ namespace IxvoNo.Server
                 }
                 catch (Exception ex) when (ex is IOException || ex is ObjectDisposedException || ex is OperationCanceledException || ex is SocketException)
                 {
+                }
+                finally
+                {
+                    lock (State) if (session.rendererId != null) State.renderersOnline.Remove(session.rendererId);
                 }
             }
         }
@@ -97,6 +101,7 @@ namespace IxvoNo.Server
     {
         public bool initialized;
         public Guid? userId;
+        public string rendererId;
     }
 
     public class ServerErrorException : Exception

@@ -22,6 +22,7 @@ namespace IxvoNo.Tests
         protected readonly int port = FreePort();
         protected ILocalCache localCache;
         protected IServerConnector connector;
+        private bool serverStarted;
         protected IData data;
         protected IProfile profile;
 
@@ -36,7 +37,11 @@ namespace IxvoNo.Tests
 
         protected IServerConnector Connect(bool serverUp = true, float secondsBetweenPings = 10)
         {
-            if (serverUp) server.Start(port);
+            if (serverUp && !serverStarted)
+            {
+                server.Start(port);
+                serverStarted = true;
+            }
             var globalConfig = Resources.Load<GlobalConfig>("GlobalConfig");
             var clientConfig = Resources.Load<ClientConfig>("ClientConfig");
             var serverConfig = clientConfig.GetServerConfig();
