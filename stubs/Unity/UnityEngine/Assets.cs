@@ -49,6 +49,14 @@ namespace UnityEngine
 
         public void Apply() { }
 
+        /// <summary>Reads the active render target; the stand-in renders nothing, so the pixels read are blank.</summary>
+        public void ReadPixels(Rect source, int destX, int destY)
+        {
+            for (int y = 0; y < (int)source.height && destY + y < height; y++)
+                for (int x = 0; x < (int)source.width && destX + x < width; x++)
+                    pixels[(destY + y) * width + destX + x] = default;
+        }
+
         /// <summary>Unity's rule: a failed decode leaves the texture as an 8x8 placeholder and returns false.</summary>
         internal bool Decode(byte[] data)
         {
@@ -123,9 +131,26 @@ namespace UnityEngine
         public UnityException(string message) : base(message) { }
     }
 
-    public class Sprite : Object { }
+    public class Sprite : Object
+    {
+        public Texture2D texture { get; private set; }
+        public Rect rect { get; private set; }
+        public Vector4 border { get; private set; }
 
-    public class Material : Object { }
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border) =>
+            new Sprite { texture = texture, rect = rect, border = border, name = texture ? texture.name : "" };
+    }
+
+    public class Material : Object
+    {
+        public Shader shader { get; set; }
+
+        public Material(Shader shader)
+        {
+            this.shader = shader;
+            name = "";
+        }
+    }
 }
 
 namespace UnityEngine.Video

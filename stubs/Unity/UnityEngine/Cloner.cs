@@ -39,6 +39,7 @@ namespace UnityEngine
             {
                 var componentCopy = (Component)Activator.CreateInstance(component.GetType(), true);
                 if (component is Behaviour behaviour) ((Behaviour)componentCopy).SetEnabledSilently(behaviour.enabled);
+                if (component is Transform pose) ((Transform)componentCopy).CopyPose(pose);
                 copy.Attach(componentCopy);
                 map[component] = componentCopy;
             }

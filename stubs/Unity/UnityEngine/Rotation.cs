@@ -16,6 +16,56 @@ namespace UnityEngine
 
         public static Quaternion identity => new Quaternion(0, 0, 0, 1);
 
+        public static Quaternion AngleAxis(float angle, Vector3 axis)
+        {
+            axis = axis.normalized;
+            double half = angle * Math.PI / 360.0;
+            float s = (float)Math.Sin(half);
+            return new Quaternion(axis.x * s, axis.y * s, axis.z * s, (float)Math.Cos(half));
+        }
+
+        /// <summary>Unity's order: a rotation about Z, then about X, then about Y.</summary>
+        public static Quaternion Euler(float x, float y, float z) =>
+            AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
+
+        public static Quaternion Euler(Vector3 euler) => Euler(euler.x, euler.y, euler.z);
+
+        public static Quaternion Inverse(Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, q.w);
+
+        public Vector3 eulerAngles
+        {
+            get
+            {
+                var forward = this * Vector3.forward;
+                var up = this * Vector3.up;
+                var right = this * Vector3.right;
+                double x = Math.Asin(Math.Clamp(-forward.y, -1f, 1f));
+                double y, z;
+                if (Math.Abs(forward.y) < 0.9999f)
+                {
+                    y = Math.Atan2(forward.x, forward.z);
+                    z = Math.Atan2(right.y, up.y);
+                }
+                else
+                {
+                    y = Math.Atan2(-right.z, right.x);
+                    z = 0;
+                }
+                return new Vector3(Degrees(x), Degrees(y), Degrees(z));
+            }
+        }
+
+        private static float Degrees(double radians)
+        {
+            var degrees = (float)(radians * 180.0 / Math.PI) % 360f;
+            return degrees < 0 ? degrees + 360f : degrees;
+        }
+
+        public static bool operator ==(Quaternion a, Quaternion b) => Math.Abs(a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w) > 0.999999f;
+        public static bool operator !=(Quaternion a, Quaternion b) => !(a == b);
+        public override bool Equals(object other) => other is Quaternion q && x.Equals(q.x) && y.Equals(q.y) && z.Equals(q.z) && w.Equals(q.w);
+        public override int GetHashCode() => HashCode.Combine(x, y, z, w);
+
         public static Quaternion operator *(Quaternion a, Quaternion b) => new Quaternion(
             a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
             a.w * b.y + a.y * b.w + a.z * b.x - a.x * b.z,

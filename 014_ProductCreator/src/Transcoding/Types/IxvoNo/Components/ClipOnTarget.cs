@@ -1,8 +1,8 @@
 using ProductCreator.Runtime.Bank.Data;
-using ProductCreator.Runtime.Bank.Data.Component;
+using static ProductCreator.Runtime.Bank.Data.Component;
 using ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options.DataStructures;
 using UnityEngine;
-using Component = ProductCreator.Runtime.Bank.Data.Component.Component;
+using Component = ProductCreator.Runtime.Bank.Data.Component;
 
 namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Components {
   internal static class ClipOnTarget {

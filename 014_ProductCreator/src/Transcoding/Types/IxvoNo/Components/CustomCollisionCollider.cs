@@ -1,6 +1,6 @@
 using ProductCreator.Runtime.Bank.Data;
-using ProductCreator.Runtime.Bank.Data.Component;
-using Component = ProductCreator.Runtime.Bank.Data.Component.Component;
+using static ProductCreator.Runtime.Bank.Data.Component;
+using Component = ProductCreator.Runtime.Bank.Data.Component;
 
 namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Components {
   internal static class CustomCollisionCollider {

@@ -1,8 +1,7 @@
 using ProductCreator.Runtime.Bank.Data;
-using ProductCreator.Runtime.Bank.Data.Component;
-using ProductCreator.Runtime.Bank.Serialization.Components;
+using static ProductCreator.Runtime.Bank.Data.Component;
 using ProductCreator.Runtime.Shared;
-using Component = ProductCreator.Runtime.Bank.Data.Component.Component;
+using Component = ProductCreator.Runtime.Bank.Data.Component;
 
 namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Components {
   internal static class Product {

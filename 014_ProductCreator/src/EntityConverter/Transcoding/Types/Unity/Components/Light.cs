@@ -69,7 +69,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.Unity.Components {
                     continue;
                 }
                 
-                var platformLight = gameObject.GetComponent<UnityEngine.Light>();
+                var platformLight = gameObject.AddComponent<UnityEngine.Light>();
 
                 platformLight.type = (LightType) c.data.Read(ParameterType);
                 platformLight.range = c.data.Read(ParameterRange);

@@ -1,5 +1,4 @@
 using ProductCreator.Runtime.Bank.Data;
-using ProductCreator.Runtime.Bank.Requirements;
 
 using UnityEngine;
 using UnityEngine.UI;
@@ -75,7 +74,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.Unity.Components
                 }
 
                 var result =
-                    task.idGenerators.gameObjects.TryGetById(component.gameObjectId, out GameObject gameObject);
+                    task.idGenerators.gameObjects.TryGetById(component.gameObjectId, out UnityEngine.GameObject gameObject);
                 if (result.type != TranscodeResult.ResultType.Success)
                 {
                     task.remainingComponents.Enqueue(component);
@@ -84,7 +83,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.Unity.Components
                 }
 
                 result = task.idGenerators.meshes.TryGetById(component.data.Read(ParameterMeshId),
-                    out Mesh sharedMesh);
+                    out UnityEngine.Mesh sharedMesh);
                 if (result.type != TranscodeResult.ResultType.Success)
                 {
                     task.remainingComponents.Enqueue(component);

@@ -1,5 +1,4 @@
 using ProductCreator.Runtime.Bank.Data;
-using ProductCreator.Runtime.Bank.Requirements;
 
 using UnityEngine;
 using UnityEngine.UI;
@@ -76,7 +75,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.Unity.Components
                 }
 
                 var result =
-                    task.idGenerators.gameObjects.TryGetById(component.gameObjectId, out GameObject gameObject);
+                    task.idGenerators.gameObjects.TryGetById(component.gameObjectId, out UnityEngine.GameObject gameObject);
                 if (result.type != TranscodeResult.ResultType.Success)
                 {
                     task.remainingComponents.Enqueue(component);
@@ -85,7 +84,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.Unity.Components
                 }
 
                 result = task.idGenerators.materials.TryGetById(component.data.Read(ParameterMaterialId),
-                    out Material sharedMaterial);
+                    out UnityEngine.Material sharedMaterial);
                 if (result.type != TranscodeResult.ResultType.Success)
                 {
                     task.remainingComponents.Enqueue(component);

@@ -1,5 +1,4 @@
 using ProductCreator.Runtime.Bank.Data;
-using ProductCreator.Runtime.Bank.Requirements;
 
 using UnityEngine;
 
@@ -65,7 +64,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.Unity.Components
                 }
 
                 var result =
-                    task.idGenerators.gameObjects.TryGetById(component.gameObjectId, out GameObject gameObject);
+                    task.idGenerators.gameObjects.TryGetById(component.gameObjectId, out UnityEngine.GameObject gameObject);
                 if (result.type != TranscodeResult.ResultType.Success)
                 {
                     task.remainingComponents.Enqueue(component);

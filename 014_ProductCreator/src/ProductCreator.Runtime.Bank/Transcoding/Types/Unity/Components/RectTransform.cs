@@ -1,5 +1,4 @@
 using ProductCreator.Runtime.Bank.Data;
-using ProductCreator.Runtime.Bank.Requirements;
 
 using UnityEngine;
 using UnityEngine.UI;
@@ -100,7 +99,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.Unity.Components
                 }
 
                 var result =
-                    task.idGenerators.gameObjects.TryGetById(component.gameObjectId, out GameObject gameObject);
+                    task.idGenerators.gameObjects.TryGetById(component.gameObjectId, out UnityEngine.GameObject gameObject);
                 if (result.type != TranscodeResult.ResultType.Success)
                 {
                     task.remainingComponents.Enqueue(component);
@@ -109,7 +108,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.Unity.Components
                 }
 
                 result = task.idGenerators.transforms.TryGetById(component.data.Read(ParameterParentTransformId),
-                    out Transform parentTransform);
+                    out UnityEngine.Transform parentTransform);
                 if (result.type != TranscodeResult.ResultType.Success)
                 {
                     task.remainingComponents.Enqueue(component);
@@ -117,7 +116,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.Unity.Components
                     continue;
                 }
 
-                var unityRectTransform = gameObject.GetComponent<UnityEngine.RectTransform>();
+                var unityRectTransform = gameObject.AddComponent<UnityEngine.RectTransform>();
                 
                 // Set transform
                 unityRectTransform.localPosition = component.data.Read(ParameterLocalPosition);

@@ -165,7 +165,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options
                 }
 
                 transcodeResult = task.idGenerators.colliders.TryGetById(component.data.Read(ParameterJunctionElementColliderId), out var junctionElementCollider);
-                if (transcodeResult.type != TranscodeResult.ResultType.Success || !(junctionElementCollider is BoxCollider junctionElementBoxCollider))
+                if (transcodeResult.type != TranscodeResult.ResultType.Success || !(junctionElementCollider is BoxCollider or null))
                 {
                     task.remainingComponents.Enqueue(component);
                     resultAggregator.AddResult(transcodeResult);
@@ -173,7 +173,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options
                 }
                 
                 transcodeResult = task.idGenerators.colliders.TryGetById(component.data.Read(ParameterFullHeightElementColliderId), out var fullHeightElementCollider);
-                if (transcodeResult.type != TranscodeResult.ResultType.Success || !(fullHeightElementCollider is BoxCollider fullHeightElementBoxCollider))
+                if (transcodeResult.type != TranscodeResult.ResultType.Success || !(fullHeightElementCollider is BoxCollider or null))
                 {
                     task.remainingComponents.Enqueue(component);
                     resultAggregator.AddResult(transcodeResult);
@@ -181,7 +181,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options
                 }
                 
                 transcodeResult = task.idGenerators.colliders.TryGetById(component.data.Read(ParameterHalfHeightElementColliderId), out var halfHeightElementCollider);
-                if (transcodeResult.type != TranscodeResult.ResultType.Success || !(halfHeightElementCollider is BoxCollider halfHeightElementBoxCollider))
+                if (transcodeResult.type != TranscodeResult.ResultType.Success || !(halfHeightElementCollider is BoxCollider or null))
                 {
                     task.remainingComponents.Enqueue(component);
                     resultAggregator.AddResult(transcodeResult);
@@ -189,7 +189,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options
                 }
                 
                 transcodeResult = task.idGenerators.colliders.TryGetById(component.data.Read(ParameterProductColliderToAdjustWithSizeId), out var productColliderToAdjustWithSizeCollider);
-                if (transcodeResult.type != TranscodeResult.ResultType.Success || !(productColliderToAdjustWithSizeCollider is BoxCollider productColliderToAdjustWithSizeBoxCollider))
+                if (transcodeResult.type != TranscodeResult.ResultType.Success || !(productColliderToAdjustWithSizeCollider is BoxCollider or null))
                 {
                     task.remainingComponents.Enqueue(component);
                     resultAggregator.AddResult(transcodeResult);
@@ -237,10 +237,10 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options
 
                 productPanelConstructor.optionId = component.data.Read(ParameterOptionId);
                 productPanelConstructor.isCurved = component.data.Read(ParameterIsCurved);
-                productPanelConstructor.junctionElement = junctionElementBoxCollider;
-                productPanelConstructor.fullHeightElement = fullHeightElementBoxCollider;
-                productPanelConstructor.halfHeightElement = halfHeightElementBoxCollider;
-                productPanelConstructor.productColliderToAdjustWithSize = productColliderToAdjustWithSizeBoxCollider;
+                productPanelConstructor.junctionElement = junctionElementCollider as BoxCollider;
+                productPanelConstructor.fullHeightElement = fullHeightElementCollider as BoxCollider;
+                productPanelConstructor.halfHeightElement = halfHeightElementCollider as BoxCollider;
+                productPanelConstructor.productColliderToAdjustWithSize = productColliderToAdjustWithSizeCollider as BoxCollider;
                 productPanelConstructor.verticalPivotOffset = component.data.Read(ParameterVerticalPivotOffset);
                 productPanelConstructor.nonCurvedColliderZSize = component.data.Read(ParameterNonCurvedColliderZSize); 
                 productPanelConstructor.curvedRadius = component.data.Read(ParameterCurvedRadius);

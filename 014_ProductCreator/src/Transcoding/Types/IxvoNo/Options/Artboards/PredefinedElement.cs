@@ -1,6 +1,6 @@
 using ProductCreator.Runtime.Bank.Data;
 using ProductCreator.Runtime.Shared;
-using ProductCreator.Runtime.Shared.Options.Artboards;
+using static ProductCreator.Runtime.Shared.Options.Artboards;
 using UnityEngine;
 
 namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options.DataStructures.Artboards {

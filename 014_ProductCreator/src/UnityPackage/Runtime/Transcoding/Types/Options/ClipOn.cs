@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using ProductCreator.Runtime.Bank.Data;
-using ProductCreator.Runtime.Bank.Transcoding.Extensions;
 using ProductCreator.Runtime.Shared;
 using ProductCreator.Runtime.Shared.Options;
 using ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options.DataStructures;
@@ -105,7 +104,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options
 				// Try to resolve and instantiate
 				TranscodeResult res;
 
-				GameObject ourGameObject;
+				UnityEngine.GameObject ourGameObject;
 				res = task.idGenerators.gameObjects.TryGetById(
 					component.gameObjectId, out ourGameObject);
 				if (res.type != TranscodeResult.ResultType.Success)
@@ -115,7 +114,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options
 					continue;
 				}
 
-				GameObject clipPointGameObject;
+				UnityEngine.GameObject clipPointGameObject;
 				res = task.idGenerators.gameObjects.TryGetById(
 					component.data.Read(ParameterClipPointGameObjectId), out clipPointGameObject);
 				if (res.type != TranscodeResult.ResultType.Success)
@@ -123,7 +122,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options
 					return res;
 				}
 
-				GameObject clipFaceGameObject;
+				UnityEngine.GameObject clipFaceGameObject;
 				res = task.idGenerators.gameObjects.TryGetById(
 					component.data.Read(ParameterClipFaceGameObjectId), out clipFaceGameObject);
 				if (res.type != TranscodeResult.ResultType.Success)

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using ProductCreator.Runtime.Bank.Data;
-using ProductCreator.Runtime.Bank.Transcoding.Extensions;
 using ProductCreator.Runtime.Shared;
 using ProductCreator.Runtime.Shared.Options;
 using ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options.DataStructures;
@@ -100,7 +99,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options
 				// Try to resolve and instantiate
 				TranscodeResult res;
 
-				GameObject ourGameObject;
+				UnityEngine.GameObject ourGameObject;
 				res = task.idGenerators.gameObjects.TryGetById(
 					component.gameObjectId, out ourGameObject);
 				if (res.type != TranscodeResult.ResultType.Success)
@@ -110,7 +109,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options
 					continue;
 				}
 
-				GameObject targetRendererGameObject;
+				UnityEngine.GameObject targetRendererGameObject;
 				res = task.idGenerators.gameObjects.TryGetById(
 					component.data.Read(ParameterTargetRendererGameObjectId),
 					out targetRendererGameObject);

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using ProductCreator.Runtime.Bank.Data;
-using ProductCreator.Runtime.Bank.Transcoding.Extensions;
 using ProductCreator.Runtime.Shared;
 using ProductCreator.Runtime.Shared.Enums;
 using ProductCreator.Runtime.Shared.Options;
@@ -113,7 +112,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options
 				// Try to resolve and instantiate
 				TranscodeResult res;
 
-				GameObject ourGameObject;
+				UnityEngine.GameObject ourGameObject;
 				res = task.idGenerators.gameObjects.TryGetById(
 					component.gameObjectId, out ourGameObject);
 				if (res.type != TranscodeResult.ResultType.Success)
@@ -123,7 +122,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options
 					continue;
 				}
 
-				GameObject transformToMoveGameObject;
+				UnityEngine.GameObject transformToMoveGameObject;
 				res = task.idGenerators.gameObjects.TryGetById(
 					component.data.Read(ParameterTransformToMoveGameObjectId),
 					out transformToMoveGameObject);
@@ -135,7 +134,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options
 				}
 
 				int statesArrayId = component.data.Read(ParameterStatesArrayId);
-				var statesTrResult = DataObjectArrayHelper.TryTranscodeArrayFromBank(
+				var statesTrResult = DataObjectArrayHelper.TryTranscodeArrayFromBank<Shared.Options.DiscreteAnimation.State>(
 					ref task, task.dataObjectsStorage.LoadArray(statesArrayId),
 					DataStructures.DiscreteAnimation.State.TryTranscodeFromBank,
 					out var states);

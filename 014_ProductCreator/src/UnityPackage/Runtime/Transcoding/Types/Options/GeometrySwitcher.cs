@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using ProductCreator.Runtime.Bank.Data;
-using ProductCreator.Runtime.Bank.Transcoding.Extensions;
 using ProductCreator.Runtime.Shared;
 using ProductCreator.Runtime.Shared.Options;
 using ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options.DataStructures;
@@ -97,7 +96,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options
 				// Try to resolve and instantiate
 				TranscodeResult res;
 
-				GameObject ourGameObject;
+				UnityEngine.GameObject ourGameObject;
 				res = task.idGenerators.gameObjects.TryGetById(
 					component.gameObjectId, out ourGameObject);
 				if (res.type != TranscodeResult.ResultType.Success)
@@ -107,7 +106,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options
 					continue;
 				}
 
-				GameObject switchablePartGameObject;
+				UnityEngine.GameObject switchablePartGameObject;
 				res = task.idGenerators.gameObjects.TryGetById(
 					component.data.Read(ParameterSwitchablePartGameObjectId),
 					out switchablePartGameObject);

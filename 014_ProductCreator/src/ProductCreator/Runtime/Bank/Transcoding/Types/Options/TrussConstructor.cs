@@ -120,7 +120,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options
 				}
 
 				var collectCornerElementResult = task.idGenerators.colliders.TryGetById(componentData.data.Read(ParameterCornerElementColliderId), out var cornerElementCollider);
-				if (collectCornerElementResult.type != TranscodeResult.ResultType.Success || cornerElementCollider is not BoxCollider cornerElement)
+				if (collectCornerElementResult.type != TranscodeResult.ResultType.Success || cornerElementCollider is not (BoxCollider or null))
 				{
 					task.remainingComponents.Enqueue(componentData);
 					resultAggregator.AddResult(collectCornerElementResult);
@@ -145,7 +145,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options
 				trussConstructor.optionId = componentData.data.Read(ParameterOptionId);
 				trussConstructor.localizationKey = componentData.data.Read(ParameterLocalizationKey);
 				trussConstructor.defaultValue = componentData.data.Read(ParameterDefaultValue);
-				trussConstructor.cornerElement = cornerElement;
+				trussConstructor.cornerElement = cornerElementCollider as BoxCollider;
 				trussConstructor.axesSettings = axesSettingsArray;
 				
 				resultAggregator.AddResult(TranscodeResult.Success);

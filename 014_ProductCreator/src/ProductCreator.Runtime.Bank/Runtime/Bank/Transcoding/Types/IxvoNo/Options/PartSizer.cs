@@ -144,7 +144,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options {
 					}
 
 					int transformToScaleGameObjectId = component.data.Read(ParameterTransformToScaleGameObjectId);
-					GameObject transformToScaleGameObject;
+					UnityEngine.GameObject transformToScaleGameObject;
 					{
 						var tryTransformToScaleResult = task.idGenerators.gameObjects
 															.TryGetById(transformToScaleGameObjectId,

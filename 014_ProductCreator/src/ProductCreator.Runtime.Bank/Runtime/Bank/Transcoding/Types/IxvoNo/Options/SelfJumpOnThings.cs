@@ -64,7 +64,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options {
 					aggregator.AddResult(TranscodeResult.NoneOfMyBusiness);
 					continue;
 				}
-				GameObject gameObject;
+				UnityEngine.GameObject gameObject;
 				{
 					var tryResult = task.idGenerators.gameObjects.TryGetById(component.gameObjectId, out gameObject);
 					if (tryResult.type != TranscodeResult.ResultType.Success) {

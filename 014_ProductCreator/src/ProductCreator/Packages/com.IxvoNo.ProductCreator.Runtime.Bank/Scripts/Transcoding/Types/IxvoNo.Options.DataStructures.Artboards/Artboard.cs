@@ -1,6 +1,5 @@
-using Scroodge.UnityTools.Extensions;
 using ProductCreator.Runtime.Bank.Data;
-using ProductCreator.Runtime.Shared.Options.Artboards;
+using static ProductCreator.Runtime.Shared.Options.Artboards;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -118,7 +117,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options.DataStruc
             
             result = task.idGenerators.gameObjects.TryGetById(
                 artboardAsDataObject.Read(ParameterRendererGameObjectId),
-                out GameObject rendererGameObject);
+                out UnityEngine.GameObject rendererGameObject);
             if (result.type != TranscodeResult.ResultType.Success)
             {
                 return result;
@@ -126,7 +125,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options.DataStruc
             
             result = task.idGenerators.gameObjects.TryGetById(
                 artboardAsDataObject.Read(ParameterButtonCanvasGameObjectId),
-                out GameObject buttonCanvasGameObject);
+                out UnityEngine.GameObject buttonCanvasGameObject);
             if (result.type != TranscodeResult.ResultType.Success)
             {
                 return result;
@@ -134,7 +133,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options.DataStruc
             
             result = task.idGenerators.gameObjects.TryGetById(
                 artboardAsDataObject.Read(ParameterActivatorButtonGameObjectId),
-                out GameObject activatorButtonGameObject);
+                out UnityEngine.GameObject activatorButtonGameObject);
             if (result.type != TranscodeResult.ResultType.Success)
             {
                 return result;

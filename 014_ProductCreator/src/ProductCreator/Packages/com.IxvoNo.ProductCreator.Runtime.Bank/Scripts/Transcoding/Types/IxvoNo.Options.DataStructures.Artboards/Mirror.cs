@@ -1,4 +1,3 @@
-using Scroodge.UnityTools.Extensions;
 using ProductCreator.Runtime.Bank.Data;
 
 namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options.DataStructures.Artboards

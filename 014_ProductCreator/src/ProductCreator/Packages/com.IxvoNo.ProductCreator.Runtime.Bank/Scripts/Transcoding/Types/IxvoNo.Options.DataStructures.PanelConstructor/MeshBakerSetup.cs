@@ -1,6 +1,4 @@
-using Scroodge.UnityTools.Extensions;
 using ProductCreator.Runtime.Bank.Data;
-using ProductCreator.Runtime.Shared.Extensions;
 using UnityEngine;
 
 namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options.DataStructures.PanelConstructor

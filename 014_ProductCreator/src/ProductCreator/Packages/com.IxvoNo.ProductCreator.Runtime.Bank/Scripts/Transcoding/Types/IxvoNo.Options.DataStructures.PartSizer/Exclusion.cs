@@ -1,4 +1,3 @@
-using Scroodge.UnityTools.Extensions;
 using ProductCreator.Runtime.Bank.Data;
 using UnityEngine;
 

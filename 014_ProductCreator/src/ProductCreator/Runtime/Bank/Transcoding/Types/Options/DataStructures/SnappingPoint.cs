@@ -3,6 +3,7 @@ using UnityEngine;
 
 namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options.DataStructures
 {
+	using SnappingSwitcher = ProductCreator.Runtime.Shared.Options.SnappingSwitcher;
 	internal static class SnappingPoint
 	{
 		#region Parameters

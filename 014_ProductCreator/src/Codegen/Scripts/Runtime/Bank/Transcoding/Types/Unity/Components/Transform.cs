@@ -23,7 +23,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.Unity.Components
 			for (int i = 0, n = task.remainingComponents.Count - 1; i <= n; i++)
 			{
 				var component = task.remainingComponents.Dequeue();
-				if (!(component is UnityEngine.Transform source) || source is RectTransform)
+				if (!(component is UnityEngine.Transform source) || source is UnityEngine.RectTransform)
 				{
 					task.remainingComponents.Enqueue(component);
 					aggregator.AddResult(TranscodeResult.NoneOfMyBusiness);
@@ -78,7 +78,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.Unity.Components
 					continue;
 				}
 
-				var result = task.idGenerators.gameObjects.TryGetById(component.gameObjectId, out GameObject gameObject);
+				var result = task.idGenerators.gameObjects.TryGetById(component.gameObjectId, out UnityEngine.GameObject gameObject);
 				if (result.type != TranscodeResult.ResultType.Success)
 				{
 					task.remainingComponents.Enqueue(component);

@@ -52,13 +52,13 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options.DataStruc
 			TranscodeResult transcodeFromBankResult;
 			
 			transcodeFromBankResult = task.idGenerators.colliders.TryGetById(axisSettingAsDataObject.Read(ParameterElementColliderId), out var element);
-			if (transcodeFromBankResult.type != TranscodeResult.ResultType.Success || element is not BoxCollider boxCollider)
+			if (transcodeFromBankResult.type != TranscodeResult.ResultType.Success || element is not (BoxCollider or null))
 			{
 				return transcodeFromBankResult;
 			}
 			
 			axisSetting.axes = (Shared.Enums.AxesMask)axisSettingAsDataObject.Read(ParameterAxes);
-			axisSetting.element = boxCollider;
+			axisSetting.element = element as BoxCollider;
 			axisSetting.resize = axisSettingAsDataObject.Read(ParameterResize);
 			axisSetting.minElements = axisSettingAsDataObject.Read(ParameterMinElements);
 			axisSetting.maxElements = axisSettingAsDataObject.Read(ParameterMaxElements);

@@ -76,7 +76,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options
 					continue;
 				}
 
-				var result = task.idGenerators.gameObjects.TryGetById(component.gameObjectId, out GameObject gameObject);
+				var result = task.idGenerators.gameObjects.TryGetById(component.gameObjectId, out UnityEngine.GameObject gameObject);
 				if (result.type != TranscodeResult.ResultType.Success)
 				{
 					task.remainingComponents.Enqueue(component);

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using ProductCreator.Runtime.Bank.Data;
-using ProductCreator.Runtime.Bank.Tools;
 using ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options.DataStructures;
 using ProductCreator.Runtime.Shared;
 using ProductCreator.Runtime.Shared.Options;
@@ -93,7 +92,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options
 				var arrayElements    = task.dataObjectsStorage.LoadArray(artboardsArrayId);
 
 				result = DataObjectArrayHelper
-				   .TryTranscodeArrayFromBank(ref task, arrayElements, DataStructures.Artboards.Artboard.TryTranscodeFromBank,
+				   .TryTranscodeArrayFromBank<Shared.Options.Artboards.Artboard>(ref task, arrayElements, DataStructures.Artboards.Artboard.TryTranscodeFromBank,
 											  out var artboards);
 
 				if (result.type != TranscodeResult.ResultType.Success)
