@@ -9,6 +9,8 @@ namespace UnityEngine
         OSXEditor = 0,
         OSXPlayer = 1,
         WindowsPlayer = 2,
+        IPhonePlayer = 8,
+        Android = 11,
         WindowsEditor = 7,
         LinuxPlayer = 13,
         LinuxEditor = 16,

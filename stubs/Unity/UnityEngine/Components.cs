@@ -31,19 +31,47 @@ namespace UnityEngine
 
     public class Collider : Component
     {
+        internal static readonly List<Collider> all = new List<Collider>();
+
+        public Collider() { all.Add(this); }
+
         public bool enabled { get; set; } = true;
+
+        /// <summary>The collider's local box.</summary>
+        internal virtual Bounds localBounds => new Bounds(Vector3.zero, Vector3.zero);
+
+        /// <summary>The world box around the local box's corners.</summary>
+        internal Bounds worldBounds
+        {
+            get
+            {
+                var local = localBounds;
+                var result = new Bounds(transform.TransformPoint(local.center), Vector3.zero);
+                for (int i = 0; i < 8; i++)
+                    result.Encapsulate(transform.TransformPoint(local.center + Vector3.Scale(local.extents, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1))));
+                return result;
+            }
+        }
+
+        internal override void OnDestroyInternal()
+        {
+            all.Remove(this);
+            base.OnDestroyInternal();
+        }
     }
 
     public class BoxCollider : Collider
     {
         public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
+        internal override Bounds localBounds => new Bounds(center, size);
     }
 
     public class SphereCollider : Collider
     {
         public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
+        internal override Bounds localBounds => new Bounds(center, Vector3.one * (radius * 2));
     }
 
     public class CapsuleCollider : Collider
@@ -51,11 +79,22 @@ namespace UnityEngine
         public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2f;
+        internal override Bounds localBounds => new Bounds(center, new Vector3(radius * 2, Math.Max(height, radius * 2), radius * 2));
     }
 
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh { get; set; }
+
+        internal override Bounds localBounds
+        {
+            get
+            {
+                if (sharedMesh == null) return base.localBounds;
+                sharedMesh.RecalculateBounds();
+                return sharedMesh.bounds;
+            }
+        }
     }
 
     public enum LightType { Spot = 0, Directional = 1, Point = 2 }
@@ -82,9 +121,19 @@ namespace UnityEngine
     public class Canvas : Behaviour
     {
         public RenderMode renderMode { get; set; }
+        public Camera worldCamera { get; set; }
     }
 
     public class CanvasRenderer : Component { }
+
+    /// <summary>A reflection probe; the stand-in renders nothing, so a probe render finishes at once.</summary>
+    public class ReflectionProbe : Behaviour
+    {
+        private int renderedId;
+
+        public int RenderProbe() => ++renderedId;
+        public bool IsFinishedRendering(int renderId) => renderId <= renderedId;
+    }
 
     public class Mesh : Object
     {
@@ -134,11 +183,17 @@ namespace UnityEngine
     {
         public static RenderTexture active { get; set; }
 
+        public int antiAliasing { get; set; } = 1;
+
         public RenderTexture(int width, int height, int depth)
         {
             this.width = width;
             this.height = height;
         }
+
+        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth) { }
+
+        public void DiscardContents() { }
 
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format, RenderTextureReadWrite readWrite) =>
             new RenderTexture(width, height, depthBuffer);

@@ -25,7 +25,9 @@ namespace UnityEngine
             foreach (var behaviour in frame) if (behaviour.IsRunning) behaviour.Message("Update");
             foreach (var behaviour in frame) if (behaviour) behaviour.StepCoroutines();
             foreach (var behaviour in frame) if (behaviour.IsRunning) behaviour.Message("LateUpdate");
+            Rendering.RenderPipelineManager.RenderCameras();
             foreach (var behaviour in frame) if (behaviour.IsRunning) behaviour.Message("OnGUI");
+            Input.EndFrame();
         }
 
         /// <summary>Runs frames until the condition holds; false when the time runs out first.</summary>

@@ -142,6 +142,14 @@ namespace UnityEngine
         public float y { get => m_YMin; set => m_YMin = value; }
         public float width { get => m_Width; set => m_Width = value; }
         public float height { get => m_Height; set => m_Height = value; }
+        public float xMin => m_XMin;
+        public float yMin => m_YMin;
+        public float xMax => m_XMin + m_Width;
+        public float yMax => m_YMin + m_Height;
+        public Vector2 size => new Vector2(m_Width, m_Height);
+        public Vector2 center => new Vector2(m_XMin + m_Width / 2, m_YMin + m_Height / 2);
+
+        public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) => new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
     }
 }
 
@@ -160,5 +168,38 @@ namespace UnityEngine
         }
 
         public Vector3 size => extents * 2f;
+        public Vector3 min => center - extents;
+        public Vector3 max => center + extents;
+
+        public void Encapsulate(Vector3 point)
+        {
+            var newMin = new Vector3(Math.Min(min.x, point.x), Math.Min(min.y, point.y), Math.Min(min.z, point.z));
+            var newMax = new Vector3(Math.Max(max.x, point.x), Math.Max(max.y, point.y), Math.Max(max.z, point.z));
+            center = (newMin + newMax) * 0.5f;
+            extents = (newMax - newMin) * 0.5f;
+        }
+
+        /// <summary>The slab test: whether the ray enters the box, and how far from its origin.</summary>
+        public bool IntersectRay(Ray ray, out float distance)
+        {
+            float near = float.NegativeInfinity, far = float.PositiveInfinity;
+            for (int axis = 0; axis < 3; axis++)
+            {
+                float origin = axis == 0 ? ray.origin.x : axis == 1 ? ray.origin.y : ray.origin.z;
+                float direction = axis == 0 ? ray.direction.x : axis == 1 ? ray.direction.y : ray.direction.z;
+                float low = axis == 0 ? min.x : axis == 1 ? min.y : min.z;
+                float high = axis == 0 ? max.x : axis == 1 ? max.y : max.z;
+                if (Math.Abs(direction) < 1e-8f)
+                {
+                    if (origin < low || origin > high) { distance = 0; return false; }
+                    continue;
+                }
+                float t1 = (low - origin) / direction, t2 = (high - origin) / direction;
+                near = Math.Max(near, Math.Min(t1, t2));
+                far = Math.Min(far, Math.Max(t1, t2));
+            }
+            distance = Math.Max(near, 0);
+            return far >= Math.Max(near, 0);
+        }
     }
 }

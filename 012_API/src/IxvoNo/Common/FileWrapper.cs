@@ -18,5 +18,9 @@ namespace IxvoNo.Common
 
         public static FileWrapper FromTexturePNG(string fileName, Texture2D texture) =>
             FromFileName(fileName, texture.EncodeToPNG());
+
+        /// <summary>The texture encoded in the given format; quality counts for JPEG only.</summary>
+        public static FileWrapper FromTexture(string fileName, Texture2D texture, ImageFormat format, int quality) =>
+            format == ImageFormat.JPG ? FromFileName(fileName, texture.EncodeToJPG(quality)) : FromTexturePNG(fileName, texture);
     }
 }

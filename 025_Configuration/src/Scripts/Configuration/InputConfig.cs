@@ -28,6 +28,8 @@ namespace IxvoNo.Configuration
 			CameraSwitch = 200,
 			/////////////// OTHER
 			Delete = 230,
+			/////////////// DROPPED FILES
+			IMAGE_DROP = 240,
 		}
 
 		[System.Serializable]

@@ -20,6 +20,11 @@ namespace IxvoNo.Common.Timers
 
         public static IPromise Wait(float seconds) => WaitForCoroutine(WaitRoutine(seconds));
 
+        /// <summary>Waits real seconds, whatever the time scale.</summary>
+        public static IPromise WaitUnscaled(float seconds) => WaitForCoroutine(WaitUnscaledRoutine(seconds));
+
+        public static IPromise WaitOneFrame() => WaitForCoroutine(WaitFrameRoutine());
+
         public static IPromise WaitForTrue(Func<bool> condition) => WaitForCoroutine(WaitUntilTrue(condition));
 
         public static IPromise WaitForCoroutine(IEnumerator routine)
@@ -38,6 +43,16 @@ namespace IxvoNo.Common.Timers
         private static IEnumerator WaitRoutine(float seconds)
         {
             yield return new WaitForSeconds(seconds);
+        }
+
+        private static IEnumerator WaitUnscaledRoutine(float seconds)
+        {
+            yield return new WaitForSecondsRealtime(seconds);
+        }
+
+        private static IEnumerator WaitFrameRoutine()
+        {
+            yield return null;
         }
 
         private static IEnumerator WaitUntilTrue(Func<bool> condition)

@@ -16,7 +16,8 @@ namespace IxvoNo.DTS.Products
             Bottom,
             Middle,
             Top,
-            TopLocked = 10
+            TopLocked = 10,
+            FrontOverlay = 20
         }
 
         [SerializeField]
