@@ -31,7 +31,7 @@ namespace FFmpegOut
         public string FinishCapture()
         {
             if (folder == null) throw new InvalidOperationException("no frame was captured");
-            File.WriteAllText(Path.Combine(folder, "frame_rate.txt"), frameRate.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            File.WriteAllText(Path.Combine(folder, "capture.txt"), frameRate.ToString(System.Globalization.CultureInfo.InvariantCulture));
             var result = folder + ".zip";
             ZipFile.CreateFromDirectory(folder, result);
             folder = null;
