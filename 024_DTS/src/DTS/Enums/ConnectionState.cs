@@ -24,5 +24,28 @@ namespace IxvoNo.DTS.Enums
         LOGGED = Online,
         LoggedIn = Online,
         CONNECTED_TO_GLOBAL = Online,
+
+        // the spellings that the windows and the legacy forms use
+        Lost = Offline,
+        Establishing = Connecting,
+        Establishing2FA = Initializing,
+        Minimal = Guest,
+        NoAuth = Guest,
+        Connected = Guest,
+        ConnectionEstablished = Guest,
+        Established = Guest,
+        ReadyUnauthentificated = Guest,
+        Busy = Connecting,
+        ConnectingPingingServer = Connecting,
+        RunTestConnection = Initializing,
+        Authorized = Online,
+        ConnectedWithAuth = Online,
+        Stable = Online,
+        GettingInformation = Online,
+
+        // states the forms tell apart that the connector does not reach
+        ClientOutdated = 5,
+        Refresh = 11,
+        UnExpectedDisconnect = 12,
     }
 }
