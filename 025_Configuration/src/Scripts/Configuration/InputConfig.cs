@@ -28,8 +28,14 @@ namespace IxvoNo.Configuration
 			CameraSwitch = 200,
 			/////////////// OTHER
 			Delete = 230,
+			DeleteSelectedGroup = 231,
 			/////////////// DROPPED FILES
 			IMAGE_DROP = 240,
+			/////////////// SCREENSHOT EDITOR
+			ScreenshotToggleButtons = 250,
+			/////////////// THE SPELLINGS THAT THE LEGACY PART USES
+			Copy = CopyToClipboard,
+			Paste = PasteFromClipboard,
 		}
 
 		[System.Serializable]
@@ -45,6 +51,12 @@ namespace IxvoNo.Configuration
 			Control = 1,
 			Alt = 2,
 			Shift = 3,
+			AddMultipleToSelection = 10,
+			AxisRestrictedDrag = 11,
+			CopyGroupOnDragging = 12,
+			ScaleFromCenter = 13,
+			ImageEditor_LockDeltaPosition = 14,
+			TouchSingle = 15,
 		}
 
 		[System.Serializable]

@@ -14,7 +14,14 @@ namespace IxvoNo.DTS
         {
             Products,
             ArtboardElements,
-            Texture
+            Texture,
+
+            // the spellings that the legacy part uses for the same kinds
+            Product = Products,
+            ArtboardElement = ArtboardElements,
+            Image = Texture,
+            artboard = ArtboardElements,
+            image = Texture
         }
         
         public readonly Type type;
