@@ -142,7 +142,7 @@ namespace IxvoNo.Tests
             var logo = new Texture2D(8, 8);
             logo.SetPixels32(Enumerable.Repeat(new Color32(255, 0, 0, 255), 64).ToArray());
             var logoId = Guid.NewGuid();
-            Settle(data.Images.Post(Image.Create(logoId, "logo.png", "", logo.EncodeToPNG())));
+            Settle(data.Images.Post(DTS.Image.Create(logoId, "logo.png", "", logo.EncodeToPNG())));
             var settings = CameraShotSettings.Empty(CameraShotType.Perspective);
             settings.teamLogoId = logoId;
             settings.watermark = new Watermark { addTeamLogoAsWatermark = true, placeholderNormalizedPosition = new Rect(0.8f, 0.05f, 0.15f, 0.15f) };

@@ -10,7 +10,6 @@ using IxvoNo.Data;
 using System.IO;
 using IxvoNo.Data.Enums;
 using IxvoNo.Common;
-using UnityEngine.Networking;
 using IxvoNo.Interfaces;
 using IxvoNo.Root;
 using IxvoNo.NodeSystem.Nodes;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using UnityEngine.Networking;
 using static IxvoNo.Common.LogHelper;
 
 namespace BelnoMex.Common.Serialization
