@@ -9,5 +9,10 @@ namespace ProductCreator.Runtime.Shared.Enums
         Percent = 20,
         MetricUnit = 30,
         Number = 40,
+        None = 0,
+        Degrees = Degree,
+        Percents = Percent,
+        Units = MetricUnit,
+        Numbers = Number,
     }
 }

@@ -3,6 +3,10 @@ namespace IxvoNo.Common
     public enum MeasurementUnit : byte
     {
         Metric,
-        Imperial
+        Imperial,
+        Meters = Metric,
+        m = Metric,
+        Feet = Imperial,
+        ft = Imperial
     }
 }

@@ -4,5 +4,6 @@ namespace IxvoNo.SceneControllers.SmartClamps
 	{
 		EGF,
 		ELB,
+		Edge = EGF,
 	}
 }

@@ -69,6 +69,7 @@ namespace IxvoNo.Data.Enums
 		OptionsMenu = 3,
 		UIBackground = 4,
 		Windows = 5,
+		Layer5Banners = Windows,
 		MainMenu = 6,
 		LoginForms = 7,
 		RootForForms = 200,

@@ -39,6 +39,6 @@ namespace IxvoNo.DTS
         [SerializeField]
 		public string WeightsFormat; //globall,team
 
-		public enum Coverage { Global, Team }
+		public enum Coverage { Global, Team, Database = Global, Store = Global }
     }
 }

@@ -17,7 +17,18 @@ namespace IxvoNo.DTS.Products
             Middle,
             Top,
             TopLocked = 10,
-            FrontOverlay = 20
+            FrontOverlay = 20,
+            Ignore = 30,
+
+            // the legacy image editor's and screenshot editor's spellings
+            Underground = BottomLocked,
+            predefined = BottomLocked,
+            Background = Bottom,
+            Normal = Middle,
+            DrawWorkboard = Middle,
+            Foreground = Top,
+            Ceiling = TopLocked,
+            ScreenshotTeamLogo = FrontOverlay
         }
 
         [SerializeField]
