@@ -1,7 +1,7 @@
 using IxvoNo.Data.Enums;
 using IxvoNo.DTS.Localization;
 using IxvoNo.Helpers;
-using IxvoNo.uGUIForms.Controls.SliderControl;
+using static IxvoNo.uGUIForms.Controls.SliderControl;
 using BelnoMex.Core;
 using UnityEngine;
 

@@ -3,7 +3,7 @@ using IxvoNo.Data.Enums;
 using IxvoNo.uGUIForms.Controls;
 using IxvoNo.Attributes.LocalResources;
 using IxvoNo.DTS;
-using IxvoNo.DTS.Inbox;
+using static IxvoNo.DTS.Inbox;
 using IxvoNo.Common.Promises;
 using IxvoNo.DTS.Enums;
 using IxvoNo.DTS.Exceptions;

@@ -7,7 +7,7 @@ using IxvoNo.Common.Promises;
 using IxvoNo.Common.Serialization;
 using IxvoNo.DTS;
 using IxvoNo.DTS.Enums;
-using IxvoNo.DTS.ProductsList;
+using static IxvoNo.DTS.ProductsList;
 using IxvoNo.Root;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using IxvoNo.Common.Promises;
 using IxvoNo.DTS.Enums;
-using IxvoNo.DTS.SummaryReportSettings;
+using static IxvoNo.DTS.SummaryReportSettings;
 using IxvoNo.API.Enums;
 using IxvoNo.UI.Forms;
 using IxvoNo.UI.Common;

@@ -1,6 +1,6 @@
 using IxvoNo.Common.Promises;
 using IxvoNo.DTS;
-using IxvoNo.DTS.SummaryReportSettings;
+using static IxvoNo.DTS.SummaryReportSettings;
 
 namespace IxvoNo.RootInterfaces
 {

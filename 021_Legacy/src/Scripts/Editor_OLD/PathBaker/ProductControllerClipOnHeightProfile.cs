@@ -1,5 +1,5 @@
 using System;
-using ProductCreator.Runtime.Shared.Components.ClipOnTarget;
+using static ProductCreator.Runtime.Shared.Components.ClipOnTarget;
 using UnityEngine;
 
 namespace IxvoNo.SceneControllers

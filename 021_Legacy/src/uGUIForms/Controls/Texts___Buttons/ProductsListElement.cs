@@ -1,5 +1,5 @@
 using System;
-using IxvoNo.DTS.ProductsList;
+using static IxvoNo.DTS.ProductsList;
 using IxvoNo.uGUIForms.Overrides;
 using TMPro;
 using UnityEngine;

@@ -8,7 +8,7 @@ using IxvoNo.Data.Enums;
 using IxvoNo.DataTransferStructs;
 using IxvoNo.DTS.Enums;
 using IxvoNo.DTS.Products;
-using IxvoNo.DTS.ProductsList;
+using static IxvoNo.DTS.ProductsList;
 using IxvoNo.Intersectorients;
 using IxvoNo.Root;
 using IxvoNo.RootInterfaces;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Configuration;
 using Helpers;
 using ProductCreator.Runtime.Shared;
-using ProductCreator.Runtime.Shared.Components.ClipOnTarget;
+using static ProductCreator.Runtime.Shared.Components.ClipOnTarget;
 using UnityEngine;
 
 namespace IxvoNo.SceneControllers

@@ -4,7 +4,7 @@ using IxvoNo.Configuration;
 using IxvoNo.Data;
 using IxvoNo.Data.Enums;
 using IxvoNo.DTS.Products;
-using IxvoNo.Root.Root;
+using static IxvoNo.Root.Root;
 using IxvoNo.uGUIForms.Overrides;
 using TMPro;
 using UnityEngine;
