@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Common;
 using Common.Json;
 using Common_OLD.Data;
-using Common_OLD.Promises;
 using IxvoNo.Common.Promises;
 using IxvoNo.DTS;
 using IxvoNo.DTS.Enums;

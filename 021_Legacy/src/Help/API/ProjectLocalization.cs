@@ -1,5 +1,4 @@
 using System;
-using Common_OLD.Promises;
 using IxvoNo.Common.Promises;
 using IxvoNo.DTS;
 using IxvoNo.DTS.Enums;

@@ -2,7 +2,6 @@ using IxvoNo.Graphics.MeshBaker;
 using System;
 using UnityEngine;
 using IxvoNo.DTS.Localization;
-using DTS.Localization;
 using ProductCreator.Runtime.Shared.Options;
 using ProductCreator.Runtime.Shared.Enums;
 using IxvoNo.ProductControllers.Options;

@@ -6,7 +6,6 @@ using UnityEngine;
 using ProductCreator.Runtime.Shared.Options;
 using ProductCreator.Runtime.Shared.Enums;
 using IxvoNo.DTS.Localization;
-using DTS.Localization;
 
 namespace IxvoNo.SceneControllers.IxvoNo1IxvoNo2Converters
 {

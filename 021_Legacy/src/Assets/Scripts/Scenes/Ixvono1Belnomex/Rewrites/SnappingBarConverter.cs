@@ -2,7 +2,6 @@ using IxvoNo.ProductControllers.Options;
 using ProductCreator.Runtime.Shared.Options;
 using UnityEngine;
 using IxvoNo.DTS.Localization;
-using DTS.Localization;
 
 namespace IxvoNo.SceneControllers.IxvoNo1IxvoNo2Converters
 {

@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using IxvoNo.DTS.Localization;
-using DTS.Localization;
 
 namespace IxvoNo.SceneControllers.IxvoNo1IxvoNo2Converters
 {

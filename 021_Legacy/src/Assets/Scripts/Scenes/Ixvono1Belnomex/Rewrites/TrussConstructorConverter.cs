@@ -3,7 +3,6 @@ using ProductCreator.Runtime.Shared.Options;
 using System;
 using UnityEngine;
 using IxvoNo.DTS.Localization;
-using DTS.Localization;
 using ProductCreator.Runtime.Shared.Enums;
 
 namespace IxvoNo.SceneControllers.IxvoNo1IxvoNo2Converters
