@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Rendering;
 
 namespace IxvoNo.Graphics
 {
@@ -111,7 +110,6 @@ namespace IxvoNo.Graphics
             var normals = new List<Vector3>();
             var uvs = new List<Vector2>();
             var triangles = new List<int>();
-            bool allHaveNormals = true;
             Matrix4x4 rootWorldToLocal = transform.worldToLocalMatrix;
 
             foreach (var meshFilter in (searchRoot != null ? searchRoot : transform).GetComponentsInChildren<MeshFilter>(false))
@@ -136,7 +134,6 @@ namespace IxvoNo.Graphics
                 Vector2[] partUVs = part.uv;
                 bool hasNormals = partNormals != null && partNormals.Length == partVertices.Length;
                 bool hasUVs = partUVs != null && partUVs.Length == partVertices.Length;
-                allHaveNormals &= hasNormals;
 
                 for (int v = 0; v < partVertices.Length; v++)
                 {
@@ -146,38 +143,45 @@ namespace IxvoNo.Graphics
                 }
 
                 //A mirrored part keeps its faces outwards only with the winding reversed
-                bool mirrored = toRoot.determinant < 0;
+                bool mirrored = Vector3.Dot(Vector3.Cross(toRoot.MultiplyVector(Vector3.right), toRoot.MultiplyVector(Vector3.up)), toRoot.MultiplyVector(Vector3.forward)) < 0;
                 int[] partTriangles = part.triangles;
                 for (int t = 0; t + 2 < partTriangles.Length; t += 3)
                 {
-                    triangles.Add(vertexOffset + partTriangles[t]);
-                    triangles.Add(vertexOffset + (mirrored ? partTriangles[t + 2] : partTriangles[t + 1]));
-                    triangles.Add(vertexOffset + (mirrored ? partTriangles[t + 1] : partTriangles[t + 2]));
+                    int a = vertexOffset + partTriangles[t];
+                    int b = vertexOffset + (mirrored ? partTriangles[t + 2] : partTriangles[t + 1]);
+                    int c = vertexOffset + (mirrored ? partTriangles[t + 1] : partTriangles[t + 2]);
+                    triangles.Add(a);
+                    triangles.Add(b);
+                    triangles.Add(c);
+
+                    if (!hasNormals)
+                    {
+                        //A part without normals gets smooth ones from its faces
+                        Vector3 faceNormal = Vector3.Cross(vertices[b] - vertices[a], vertices[c] - vertices[a]);
+                        normals[a] += faceNormal;
+                        normals[b] += faceNormal;
+                        normals[c] += faceNormal;
+                    }
+                }
+
+                if (!hasNormals)
+                {
+                    for (int v = vertexOffset; v < vertices.Count; v++)
+                    {
+                        normals[v] = normals[v].normalized;
+                    }
                 }
             }
 
             var previousMesh = bakedMesh;
             bakedMesh = new Mesh();
             bakedMesh.name = transform.name + " (baked)";
-            if (vertices.Count > ushort.MaxValue)
-            {
-                bakedMesh.indexFormat = IndexFormat.UInt32;
-            }
-
             bakedVertices = vertices.ToArray();
             originUVs = uvs.ToArray();
             bakedMesh.vertices = bakedVertices;
             bakedMesh.uv = originUVs;
+            bakedMesh.normals = normals.ToArray();
             bakedMesh.triangles = triangles.ToArray();
-            if (allHaveNormals)
-            {
-                bakedMesh.normals = normals.ToArray();
-            }
-            else
-            {
-                bakedMesh.RecalculateNormals();
-            }
-
             bakedMesh.RecalculateBounds();
             rootMeshFilter.sharedMesh = bakedMesh;
 

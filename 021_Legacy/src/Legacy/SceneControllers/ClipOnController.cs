@@ -10,6 +10,8 @@ namespace IxvoNo.SceneControllers
     /// </summary>
     public static class ClipOnController
     {
+        private const float UnmovedEpsilon = 0.000001f;
+
         public struct PathResult
         {
             public ProductControllerClipOnTarget target;
@@ -183,14 +185,17 @@ namespace IxvoNo.SceneControllers
                     continue;
                 }
 
-                Matrix4x4 currentMatrix = target.transform.localToWorldMatrix;
-                if (currentMatrix == capturedMatrices[i])
+                Matrix4x4 deltaMatrix = target.transform.localToWorldMatrix * capturedMatrices[i].inverse;
+                Vector3 deltaForward = deltaMatrix.MultiplyVector(Vector3.forward);
+                Vector3 deltaUp = deltaMatrix.MultiplyVector(Vector3.up);
+                if (deltaMatrix.MultiplyPoint3x4(Vector3.zero).sqrMagnitude <= UnmovedEpsilon &&
+                    (deltaForward - Vector3.forward).sqrMagnitude <= UnmovedEpsilon &&
+                    (deltaUp - Vector3.up).sqrMagnitude <= UnmovedEpsilon)
                 {
                     continue;
                 }
 
-                Matrix4x4 deltaMatrix = currentMatrix * capturedMatrices[i].inverse;
-                Quaternion deltaRotation = deltaMatrix.rotation;
+                Quaternion deltaRotation = Quaternion.LookRotation(deltaForward, deltaUp);
 
                 // The follower list can change while followers re-attach, so walk a copy.
                 var followersCopy = followers.ToArray();

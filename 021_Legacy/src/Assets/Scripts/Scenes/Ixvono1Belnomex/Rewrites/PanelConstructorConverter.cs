@@ -1,4 +1,4 @@
-using IxvoNo.Graphics.MeshBaker;
+using static IxvoNo.Graphics.MeshBaker;
 using System;
 using UnityEngine;
 using IxvoNo.DTS.Localization;

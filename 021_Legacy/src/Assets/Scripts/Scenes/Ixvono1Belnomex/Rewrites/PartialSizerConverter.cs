@@ -1,5 +1,5 @@
 using IxvoNo.Data.Enums;
-using IxvoNo.Graphics.MeshBaker;
+using static IxvoNo.Graphics.MeshBaker;
 using IxvoNo.ProductControllers.Options;
 using System;
 using UnityEngine;
