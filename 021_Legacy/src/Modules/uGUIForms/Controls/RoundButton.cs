@@ -1,6 +1,6 @@
 using System;
 using IxvoNo.Utility;
-using UnityExtensions.Extensions.RectTransformExtensions;
+using UnityExtensions.Extensions;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
