@@ -1,6 +1,7 @@
 // Stand-in for Unity's asset types: textures hold their pixels in memory; PNG/JPEG encoding and
 // decoding is handed on to StbImageSharp / StbImageWriteSharp. Rendering is not rebuilt.
 using System;
+using System.Collections.Generic;
 using System.IO;
 
 namespace UnityEngine
@@ -9,6 +10,7 @@ namespace UnityEngine
     {
         RGB24 = 3,
         RGBA32 = 4,
+        ARGB32 = 5,
     }
 
     public class Texture : Object
@@ -21,6 +23,20 @@ namespace UnityEngine
     {
         internal Color32[] pixels;
         internal TextureFormat format;
+
+        private static Texture2D white;
+
+        /// <summary>Unity's 4x4 white texture.</summary>
+        public static Texture2D whiteTexture
+        {
+            get
+            {
+                if (white) return white;
+                white = new Texture2D(4, 4) { name = "UnityWhite" };
+                for (int i = 0; i < white.pixels.Length; i++) white.pixels[i] = new Color32(255, 255, 255, 255);
+                return white;
+            }
+        }
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
 
@@ -124,6 +140,12 @@ namespace UnityEngine
         public byte a;
 
         public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
+
+        /// <summary>Unity's conversion: each channel clamped to 0..1 and rounded to 0..255.</summary>
+        public static implicit operator Color32(Color c) =>
+            new Color32((byte)Math.Round(Mathf.Clamp01(c.r) * 255f), (byte)Math.Round(Mathf.Clamp01(c.g) * 255f), (byte)Math.Round(Mathf.Clamp01(c.b) * 255f), (byte)Math.Round(Mathf.Clamp01(c.a) * 255f));
+
+        public static implicit operator Color(Color32 c) => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
     }
 
     public class UnityException : Exception
@@ -141,19 +163,131 @@ namespace UnityEngine
             new Sprite { texture = texture, rect = rect, border = border, name = texture ? texture.name : "" };
     }
 
+    [Flags]
+    public enum MaterialGlobalIlluminationFlags { None = 0, RealtimeEmissive = 1, BakedEmissive = 2, EmissiveIsBlack = 4, AnyEmissive = 3 }
+
+    /// <summary>A shader and the property values set on it; the stand-in's shaders have every property.</summary>
+    public class TextAsset : Object
+    {
+        public TextAsset(string text) { this.text = text; name = ""; }
+
+        public string text { get; }
+    }
+
+    /// <summary>The stand-in's asset bundles are zip archives of asset files (PNG/JPEG images as Texture2D, other
+    /// files as TextAsset), looked up by path; data that is not such an archive is no bundle, as Unity returns null.</summary>
+    public class AssetBundle : Object
+    {
+        private readonly Dictionary<string, byte[]> entries = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
+        private readonly List<Object> loaded = new List<Object>();
+
+        public static AssetBundle LoadFromMemory(byte[] binary)
+        {
+            try
+            {
+                var bundle = new AssetBundle { name = "" };
+                using (var archive = new System.IO.Compression.ZipArchive(new MemoryStream(binary), System.IO.Compression.ZipArchiveMode.Read))
+                    foreach (var entry in archive.Entries)
+                    {
+                        if (entry.FullName.EndsWith("/")) continue;
+                        using (var stream = entry.Open())
+                        using (var copy = new MemoryStream())
+                        {
+                            stream.CopyTo(copy);
+                            bundle.entries[entry.FullName] = copy.ToArray();
+                        }
+                    }
+                return bundle;
+            }
+            catch (InvalidDataException)
+            {
+                Debug.LogError("Failed to read data for the AssetBundle.");
+                return null;
+            }
+        }
+
+        /// <summary>The assets' paths in the bundle, lower case as Unity gives them.</summary>
+        public string[] GetAllAssetNames()
+        {
+            var names = new List<string>();
+            foreach (var path in entries.Keys) names.Add(path.ToLowerInvariant());
+            return names.ToArray();
+        }
+
+        /// <summary>The asset by its path in the bundle, with or without its extension (or by its file name).</summary>
+        public T LoadAsset<T>(string name) where T : Object
+        {
+            foreach (var pair in entries)
+            {
+                var path = pair.Key;
+                var withoutExtension = Path.ChangeExtension(path, null);
+                if (!string.Equals(path, name, StringComparison.OrdinalIgnoreCase) && !string.Equals(withoutExtension, name, StringComparison.OrdinalIgnoreCase)
+                    && !string.Equals(Path.GetFileNameWithoutExtension(path), name, StringComparison.OrdinalIgnoreCase)) continue;
+                Object asset;
+                var extension = Path.GetExtension(path).ToLowerInvariant();
+                if (path.EndsWith(".prefab.json", StringComparison.OrdinalIgnoreCase))
+                    asset = Resources.LoadPrefab(System.Text.Encoding.UTF8.GetString(pair.Value), path);
+                else if (extension == ".png" || extension == ".jpg" || extension == ".jpeg")
+                {
+                    var texture = new Texture2D(2, 2);
+                    texture.LoadImage(pair.Value);
+                    asset = texture;
+                }
+                else asset = new TextAsset(System.Text.Encoding.UTF8.GetString(pair.Value));
+                asset.name = Path.GetFileNameWithoutExtension(path.EndsWith(".prefab.json", StringComparison.OrdinalIgnoreCase) ? path.Substring(0, path.Length - 5) : path);
+                if (!(asset is T typed)) continue;
+                loaded.Add(asset);
+                return typed;
+            }
+            return null;
+        }
+
+        public void Unload(bool unloadAllLoadedObjects)
+        {
+            if (unloadAllLoadedObjects) foreach (var asset in loaded) Destroy(asset);
+            loaded.Clear();
+            entries.Clear();
+            Destroy(this);
+        }
+    }
+
     public class Material : Object
     {
+        private readonly Dictionary<string, object> properties = new Dictionary<string, object>();
+
         public Shader shader { get; set; }
+        public int renderQueue { get; set; } = 2000;
+        public MaterialGlobalIlluminationFlags globalIlluminationFlags { get; set; } = MaterialGlobalIlluminationFlags.EmissiveIsBlack;
 
         public Material(Shader shader)
         {
             this.shader = shader;
             name = "";
         }
-    }
-}
 
-namespace UnityEngine.Video
-{
-    public class VideoClip : Object { }
+        /// <summary>A copy of the source's shader and values, as Unity's copy constructor (and Instantiate) makes.</summary>
+        public Material(Material source)
+        {
+            shader = source.shader;
+            renderQueue = source.renderQueue;
+            globalIlluminationFlags = source.globalIlluminationFlags;
+            foreach (var pair in source.properties) properties[pair.Key] = pair.Value;
+            name = source.name;
+        }
+
+        private T Get<T>(string name, T fallback) => properties.TryGetValue(name, out var value) && value is T typed ? typed : fallback;
+
+        public bool HasProperty(string name) => true;
+        public void SetColor(string name, Color value) => properties[name] = value;
+        public Color GetColor(string name) => Get(name, name == "_Color" ? Color.white : Color.black);
+        public void SetFloat(string name, float value) => properties[name] = value;
+        public void SetTexture(string name, Texture value) => properties[name] = value;
+        /// <summary>No keyword is ever enabled in the stand-in.</summary>
+        public void DisableKeyword(string keyword) { }
+
+        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
+        public Texture mainTexture { get => Get<Texture>("_MainTex", null); set => SetTexture("_MainTex", value); }
+        public Vector2 mainTextureOffset { get => Get("_MainTex_ST_Offset", Vector2.zero); set => properties["_MainTex_ST_Offset"] = value; }
+        public Vector2 mainTextureScale { get => Get("_MainTex_ST_Scale", Vector2.one); set => properties["_MainTex_ST_Scale"] = value; }
+    }
 }

@@ -15,6 +15,11 @@ namespace UnityEngine
 
         public Camera() { all.Add(this); }
 
+        /// <summary>The first enabled camera on an active object (the stand-in has no tags).</summary>
+        public static Camera main => Array.Find(allCameras, c => true);
+
+        public static Camera[] allCameras => all.FindAll(c => c && c.enabled && c.gameObject.activeInHierarchy).ToArray();
+
         internal override void OnDestroyInternal()
         {
             all.Remove(this);
@@ -101,9 +106,29 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Vector3 point { get; internal set; }
+        public Vector3 normal { get; internal set; }
         public float distance { get; internal set; }
         public Collider collider { get; internal set; }
         public Transform transform => collider != null ? collider.transform : null;
+
+        /// <summary>A hit at the distance along the ray, on the face of the collider's box that the point lies on.</summary>
+        internal static RaycastHit On(Collider collider, Ray ray, float distance)
+        {
+            var point = ray.GetPoint(distance);
+            var box = collider.worldBounds;
+            var normal = Vector3.zero;
+            float best = float.PositiveInfinity;
+            for (int axis = 0; axis < 3; axis++)
+            {
+                float p = axis == 0 ? point.x : axis == 1 ? point.y : point.z;
+                float low = axis == 0 ? box.min.x : axis == 1 ? box.min.y : box.min.z;
+                float high = axis == 0 ? box.max.x : axis == 1 ? box.max.y : box.max.z;
+                var unit = axis == 0 ? Vector3.right : axis == 1 ? Vector3.up : Vector3.forward;
+                if (Math.Abs(p - low) < best) (best, normal) = (Math.Abs(p - low), -unit);
+                if (Math.Abs(p - high) < best) (best, normal) = (Math.Abs(p - high), unit);
+            }
+            return new RaycastHit { point = point, normal = normal, distance = distance, collider = collider };
+        }
     }
 
     public static class Physics
@@ -118,12 +143,36 @@ namespace UnityEngine
                 if (!collider || !collider.enabled || !collider.gameObject.activeInHierarchy) continue;
                 if (collider.worldBounds.IntersectRay(ray, out float distance) && distance <= maxDistance && (!hit || distance < hitInfo.distance))
                 {
-                    hitInfo = new RaycastHit { point = ray.GetPoint(distance), distance = distance, collider = collider };
+                    hitInfo = RaycastHit.On(collider, ray, distance);
                     hit = true;
                 }
             }
             return hit;
         }
+
+        /// <summary>Every enabled collider whose world bounds the ray enters within the distance, in no set order.</summary>
+        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance) => CastAll(ray, 0f, maxDistance);
+
+        /// <summary>The sphere swept along the ray: the colliders' bounds grown by the radius.</summary>
+        public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance) => CastAll(ray, radius, maxDistance);
+
+        private static RaycastHit[] CastAll(Ray ray, float radius, float maxDistance)
+        {
+            var hits = new List<RaycastHit>();
+            foreach (var collider in Collider.all.ToArray())
+            {
+                if (!collider || !collider.enabled || !collider.gameObject.activeInHierarchy) continue;
+                var box = collider.worldBounds;
+                box.extents += Vector3.one * radius;
+                if (box.IntersectRay(ray, out float distance) && distance <= maxDistance) hits.Add(RaycastHit.On(collider, ray, distance));
+            }
+            return hits.ToArray();
+        }
+
+        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo) => Raycast(new Ray(start, end - start), out hitInfo, (end - start).magnitude);
+
+        /// <summary>The colliders read their transforms when asked, so there is nothing to copy.</summary>
+        public static void SyncTransforms() { }
     }
 
     public static class QualitySettings

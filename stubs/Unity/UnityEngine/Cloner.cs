@@ -9,10 +9,12 @@ namespace UnityEngine
 {
     internal static class Cloner
     {
-        public static Object Clone(Object original, Transform parent)
+        public static Object Clone(Object original, Transform parent, bool worldPositionStays = true)
         {
             var map = new Dictionary<Object, Object>();
             GameObject root = original is Component component ? component.gameObject : original as GameObject;
+            if (original is Material material) return new Material(material) { name = material.name + "(Clone)" };
+            if (original is Mesh mesh) return new Mesh(mesh) { name = mesh.name + "(Clone)" };
             if (root == null)
             {
                 var copy = (Object)Activator.CreateInstance(original.GetType(), true);
@@ -25,7 +27,7 @@ namespace UnityEngine
             foreach (var pair in new List<KeyValuePair<Object, Object>>(map))
                 if (pair.Key is Component && !(pair.Key is Transform)) CopySerializedFields(pair.Key, pair.Value, map);
             rootCopy.name = root.name + "(Clone)";
-            rootCopy.transform.SetParent(parent);
+            rootCopy.transform.SetParent(parent, worldPositionStays);
             AwakenTree(rootCopy);
             return map[original];
         }

@@ -12,21 +12,192 @@ namespace UnityEngine
         public Vector2 anchoredPosition { get; set; }
         public Vector2 sizeDelta { get; set; } = new Vector2(100, 100);
         public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
+
+        /// <summary>The rect in local space: the anchors' span of the parent's rect plus sizeDelta, placed by the
+        /// pivot. A root canvas spans the screen.</summary>
+        public Rect rect
+        {
+            get
+            {
+                var parentSize = parent is RectTransform parentRect ? parentRect.rect.size
+                    : GetComponent<Canvas>() ? new Vector2(Screen.width, Screen.height) : Vector2.zero;
+                var size = parent is RectTransform ? sizeDelta + Vector2.Scale(anchorMax - anchorMin, parentSize) : parentSize == Vector2.zero ? sizeDelta : parentSize;
+                return new Rect(-pivot.x * size.x, -pivot.y * size.y, size.x, size.y);
+            }
+        }
+
+        public Vector2 offsetMin
+        {
+            get => anchoredPosition - Vector2.Scale(sizeDelta, pivot);
+            set
+            {
+                var offset = value - offsetMin;
+                sizeDelta -= offset;
+                anchoredPosition += Vector2.Scale(offset, Vector2.one - pivot);
+            }
+        }
+
+        public Vector2 offsetMax
+        {
+            get => anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - pivot);
+            set
+            {
+                var offset = value - offsetMax;
+                sizeDelta += offset;
+                anchoredPosition += Vector2.Scale(offset, pivot);
+            }
+        }
     }
 
+    /// <summary>Screen and UI-plane conversions: with no camera (an overlay canvas) screen points are world points.</summary>
+    public static class RectTransformUtility
+    {
+        public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) => cam == null ? (Vector2)worldPoint : (Vector2)cam.WorldToScreenPoint(worldPoint);
+
+        public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
+        {
+            localPoint = Vector2.zero;
+            Vector3 world = screenPoint;
+            if (cam != null)
+            {
+                var ray = cam.ScreenPointToRay(screenPoint);
+                var normal = rect.rotation * Vector3.back;
+                float denominator = Vector3.Dot(ray.direction, normal);
+                if (Math.Abs(denominator) < 1e-6f) return false;
+                float distance = Vector3.Dot(rect.position - ray.origin, normal) / denominator;
+                if (distance < 0) return false;
+                world = ray.GetPoint(distance);
+            }
+            localPoint = rect.InverseTransformPoint(world);
+            return true;
+        }
+
+        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam) =>
+            ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out var local) && rect.rect.Contains(local);
+    }
+
+    /// <summary>A renderer's materials and world bounds; nothing is drawn. Reading material(s) gives the renderer its
+    /// own copies first, as Unity does.</summary>
     public class Renderer : Component
     {
+        private Material[] shared = new Material[0];
+        private bool ownsMaterials;
+
         public bool enabled { get; set; } = true;
-        public Material sharedMaterial { get; set; }
+
+        public Material sharedMaterial
+        {
+            get => shared.Length > 0 ? shared[0] : null;
+            set
+            {
+                if (shared.Length == 0) shared = new Material[1];
+                shared[0] = value;
+            }
+        }
+
+        public Material[] sharedMaterials
+        {
+            get => (Material[])shared.Clone();
+            set => shared = value == null ? new Material[0] : (Material[])value.Clone();
+        }
+
+        public void GetSharedMaterials(List<Material> m)
+        {
+            m.Clear();
+            m.AddRange(shared);
+        }
+
+        public Material[] materials
+        {
+            get
+            {
+                if (!ownsMaterials)
+                {
+                    for (int i = 0; i < shared.Length; i++)
+                        if (shared[i] != null) shared[i] = new Material(shared[i]) { name = shared[i].name + " (Instance)" };
+                    ownsMaterials = true;
+                }
+                return (Material[])shared.Clone();
+            }
+            set
+            {
+                sharedMaterials = value;
+                ownsMaterials = true;
+            }
+        }
+
+        public Material material
+        {
+            get
+            {
+                var own = materials;
+                return own.Length > 0 ? own[0] : null;
+            }
+            set
+            {
+                sharedMaterial = value;
+                ownsMaterials = true;
+            }
+        }
+
+        /// <summary>The world box around the mesh of the object's MeshFilter.</summary>
+        public Bounds bounds
+        {
+            get
+            {
+                var filter = GetComponent<MeshFilter>();
+                var mesh = filter ? filter.sharedMesh : null;
+                if (mesh == null) return new Bounds(transform.position, Vector3.zero);
+                mesh.RecalculateBounds();
+                var local = mesh.bounds;
+                var result = new Bounds(transform.TransformPoint(local.center), Vector3.zero);
+                for (int i = 0; i < 8; i++)
+                    result.Encapsulate(transform.TransformPoint(local.center + Vector3.Scale(local.extents, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1))));
+                return result;
+            }
+        }
     }
 
     public class MeshRenderer : Renderer { }
 
     public class SkinnedMeshRenderer : Renderer { }
 
+    public class ParticleSystemRenderer : Renderer { }
+
+    public class LineRenderer : Renderer
+    {
+        public bool useWorldSpace { get; set; } = true;
+        public int positionCount { get; set; } = 2;
+        public float startWidth { get; set; } = 1f;
+        public float endWidth { get; set; } = 1f;
+        public Color startColor { get; set; } = Color.white;
+        public Color endColor { get; set; } = Color.white;
+    }
+
     public class MeshFilter : Component
     {
+        private bool ownsMesh;
+
         public Mesh sharedMesh { get; set; }
+
+        /// <summary>The filter's own mesh: the first read copies the shared mesh, as Unity does.</summary>
+        public Mesh mesh
+        {
+            get
+            {
+                if (!ownsMesh || sharedMesh == null)
+                {
+                    sharedMesh = sharedMesh == null ? new Mesh() : new Mesh(sharedMesh) { name = sharedMesh.name + " Instance" };
+                    ownsMesh = true;
+                }
+                return sharedMesh;
+            }
+            set
+            {
+                sharedMesh = value;
+                ownsMesh = true;
+            }
+        }
     }
 
     public class Collider : Component
@@ -36,6 +207,24 @@ namespace UnityEngine
         public Collider() { all.Add(this); }
 
         public bool enabled { get; set; } = true;
+        public bool isTrigger { get; set; }
+
+        public Bounds bounds => worldBounds;
+
+        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
+        {
+            hitInfo = default;
+            if (!enabled || !worldBounds.IntersectRay(ray, out float distance) || distance > maxDistance) return false;
+            hitInfo = RaycastHit.On(this, ray, distance);
+            return true;
+        }
+
+        /// <summary>The nearest point of the collider's box to the given point (the point itself when inside).</summary>
+        public Vector3 ClosestPoint(Vector3 position)
+        {
+            var box = worldBounds;
+            return new Vector3(Mathf.Clamp(position.x, box.min.x, box.max.x), Mathf.Clamp(position.y, box.min.y, box.max.y), Mathf.Clamp(position.z, box.min.z, box.max.z));
+        }
 
         /// <summary>The collider's local box.</summary>
         internal virtual Bounds localBounds => new Bounds(Vector3.zero, Vector3.zero);
@@ -114,6 +303,7 @@ namespace UnityEngine
     public class Animation : Behaviour
     {
         public AnimationClip clip { get; set; }
+        public bool playAutomatically { get; set; } = true;
     }
 
     public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
@@ -122,9 +312,20 @@ namespace UnityEngine
     {
         public RenderMode renderMode { get; set; }
         public Camera worldCamera { get; set; }
+        public float scaleFactor { get; set; } = 1f;
+        public int sortingOrder { get; set; }
+        public bool overrideSorting { get; set; }
+        public float planeDistance { get; set; } = 100f;
     }
 
-    public class CanvasRenderer : Component { }
+    /// <summary>The colour and alpha a graphic is drawn with; kept, not drawn.</summary>
+    public class CanvasRenderer : Component
+    {
+        private Color color = Color.white;
+
+        public void SetColor(Color color) => this.color = color;
+        public void SetAlpha(float alpha) => color.a = alpha;
+    }
 
     /// <summary>A reflection probe; the stand-in renders nothing, so a probe render finishes at once.</summary>
     public class ReflectionProbe : Behaviour
@@ -135,15 +336,84 @@ namespace UnityEngine
         public bool IsFinishedRendering(int renderId) => renderId <= renderedId;
     }
 
+    /// <summary>A mesh's arrays, with its triangles split into sub-meshes as Unity keeps them.</summary>
     public class Mesh : Object
     {
+        private List<int[]> subMeshes = new List<int[]> { new int[0] };
+
         public Vector3[] vertices { get; set; } = new Vector3[0];
         public Vector3[] normals { get; set; } = new Vector3[0];
+        public Vector4[] tangents { get; set; } = new Vector4[0];
         public Vector2[] uv { get; set; } = new Vector2[0];
-        public int[] triangles { get; set; } = new int[0];
+        public Color[] colors { get; set; } = new Color[0];
         public Bounds bounds { get; private set; }
+        public bool isReadable => true;
 
         public Mesh() { name = ""; }
+
+        /// <summary>A copy of the arrays (Instantiate's copy of a mesh).</summary>
+        internal Mesh(Mesh source)
+        {
+            vertices = (Vector3[])source.vertices.Clone();
+            normals = (Vector3[])source.normals.Clone();
+            tangents = (Vector4[])source.tangents.Clone();
+            uv = (Vector2[])source.uv.Clone();
+            colors = (Color[])source.colors.Clone();
+            subMeshes = source.subMeshes.ConvertAll(t => (int[])t.Clone());
+            bounds = source.bounds;
+            name = source.name;
+        }
+
+        /// <summary>All sub-meshes' triangles; setting them leaves one sub-mesh.</summary>
+        public int[] triangles
+        {
+            get
+            {
+                var all = new List<int>();
+                foreach (var subMesh in subMeshes) all.AddRange(subMesh);
+                return all.ToArray();
+            }
+            set => subMeshes = new List<int[]> { value ?? new int[0] };
+        }
+
+        public int subMeshCount
+        {
+            get => subMeshes.Count;
+            set
+            {
+                while (subMeshes.Count < value) subMeshes.Add(new int[0]);
+                if (subMeshes.Count > value) subMeshes.RemoveRange(value, subMeshes.Count - value);
+            }
+        }
+
+        public int[] GetTriangles(int submesh) => (int[])subMeshes[submesh].Clone();
+        public void SetTriangles(int[] triangles, int submesh) => subMeshes[submesh] = (int[])triangles.Clone();
+        public void SetTriangles(List<int> triangles, int submesh) => subMeshes[submesh] = triangles.ToArray();
+        public void SetVertices(List<Vector3> inVertices) => vertices = inVertices.ToArray();
+        public void SetNormals(List<Vector3> inNormals) => normals = inNormals.ToArray();
+        public void SetTangents(List<Vector4> inTangents) => tangents = inTangents.ToArray();
+
+        public void SetUVs(int channel, List<Vector2> uvs)
+        {
+            if (channel == 0) uv = uvs.ToArray();
+        }
+
+        /// <summary>Each vertex's normal: the normalized sum of the (area-weighted) normals of its triangles.</summary>
+        public void RecalculateNormals()
+        {
+            var sums = new Vector3[vertices.Length];
+            var all = triangles;
+            for (int i = 0; i + 2 < all.Length; i += 3)
+            {
+                int a = all[i], b = all[i + 1], c = all[i + 2];
+                var face = Vector3.Cross(vertices[b] - vertices[a], vertices[c] - vertices[a]);
+                sums[a] += face;
+                sums[b] += face;
+                sums[c] += face;
+            }
+            for (int i = 0; i < sums.Length; i++) sums[i] = sums[i].normalized;
+            normals = sums;
+        }
 
         public void RecalculateBounds()
         {
@@ -174,7 +444,7 @@ namespace UnityEngine
 
     public enum SpriteMeshType { FullRect = 0, Tight = 1 }
 
-    public enum RenderTextureFormat { Default = 7, DefaultHDR = 9 }
+    public enum RenderTextureFormat { ARGB32 = 0, Default = 7, DefaultHDR = 9 }
 
     public enum RenderTextureReadWrite { Default = 0, Linear = 1, sRGB = 2 }
 
@@ -210,6 +480,7 @@ namespace UnityEngine
     {
         public static Color color { get; set; }
         public static void DrawLine(Vector3 from, Vector3 to) { }
+        public static void DrawSphere(Vector3 center, float radius) { }
     }
 
     public struct Keyframe
@@ -227,6 +498,60 @@ namespace UnityEngine
         }
     }
 
+    [Serializable]
+    public struct GradientColorKey
+    {
+        public Color color;
+        public float time;
+    }
+
+    [Serializable]
+    public struct GradientAlphaKey
+    {
+        public float alpha;
+        public float time;
+    }
+
+    /// <summary>Colour and alpha keys blended linearly (Unity's default mode); without keys, white.</summary>
+    [Serializable]
+    public class Gradient
+    {
+        [SerializeField] private GradientColorKey[] m_ColorKeys = { new GradientColorKey { color = Color.white, time = 0 }, new GradientColorKey { color = Color.white, time = 1 } };
+        [SerializeField] private GradientAlphaKey[] m_AlphaKeys = { new GradientAlphaKey { alpha = 1, time = 0 }, new GradientAlphaKey { alpha = 1, time = 1 } };
+
+        public Color Evaluate(float time)
+        {
+            var colors = Array.ConvertAll(m_ColorKeys, k => (k.time, new Vector4(k.color.r, k.color.g, k.color.b, 0)));
+            var alphas = Array.ConvertAll(m_AlphaKeys, k => (k.time, new Vector4(k.alpha, 0, 0, 0)));
+            var rgb = Blend(colors, time);
+            return new Color(rgb.x, rgb.y, rgb.z, Blend(alphas, time).x);
+        }
+
+        private static Vector4 Blend((float time, Vector4 value)[] keys, float time)
+        {
+            if (keys.Length == 0) return new Vector4(1, 1, 1, 1);
+            Array.Sort(keys, (a, b) => a.time.CompareTo(b.time));
+            if (time <= keys[0].time) return keys[0].value;
+            for (int i = 1; i < keys.Length; i++)
+                if (time <= keys[i].time)
+                {
+                    float t = (time - keys[i - 1].time) / Math.Max(keys[i].time - keys[i - 1].time, 1e-6f);
+                    var a = keys[i - 1].value;
+                    var b = keys[i].value;
+                    return new Vector4(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, 0);
+                }
+            return keys[keys.Length - 1].value;
+        }
+    }
+
+    /// <summary>Unity's built-in layer names.</summary>
+    public struct LayerMask
+    {
+        private static readonly string[] builtin = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
+
+        public static int NameToLayer(string layerName) => string.IsNullOrEmpty(layerName) ? -1 : Array.IndexOf(builtin, layerName);
+    }
+
     public class AnimationCurve
     {
         public readonly List<Keyframe> keys = new List<Keyframe>();
@@ -237,9 +562,17 @@ namespace UnityEngine
         }
     }
 
+    public enum WrapMode { Default = 0, Once = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
+
+    /// <summary>A clip's settings; its curves are not kept, so sampling it moves nothing.</summary>
     public class AnimationClip : Object
     {
+        public WrapMode wrapMode { get; set; }
+        public bool legacy { get; set; }
+        public float length => 0f;
+
         public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve) { }
+        public void SampleAnimation(GameObject go, float time) { }
     }
 
     public class PropertyAttribute : Attribute { }
@@ -262,16 +595,45 @@ namespace UnityEngine
 
 namespace UnityEngine.UI
 {
-    public class Button : MonoBehaviour { }
-
     public class GraphicRaycaster : MonoBehaviour { }
 
-    public class CanvasScaler : MonoBehaviour
+    /// <summary>Sets its canvas's scaleFactor each frame, by Unity's rules for the constant and screen-size modes.</summary>
+    [RequireComponent(typeof(Canvas))]
+    public class CanvasScaler : EventSystems.UIBehaviour
     {
         public enum ScaleMode { ConstantPixelSize = 0, ScaleWithScreenSize = 1, ConstantPhysicalSize = 2 }
+
+        public enum ScreenMatchMode { MatchWidthOrHeight = 0, Expand = 1, Shrink = 2 }
 
         public ScaleMode uiScaleMode { get; set; }
         public float scaleFactor { get; set; } = 1f;
         public float referencePixelsPerUnit { get; set; } = 100f;
+        public Vector2 referenceResolution { get; set; } = new Vector2(800, 600);
+        public ScreenMatchMode screenMatchMode { get; set; }
+        public float matchWidthOrHeight { get; set; }
+
+        protected override void OnEnable() => Handle();
+
+        private void Update() => Handle();
+
+        private void Handle()
+        {
+            var canvas = GetComponent<Canvas>();
+            if (!canvas) return;
+            canvas.scaleFactor = uiScaleMode == ScaleMode.ScaleWithScreenSize ? ScreenSizeFactor() : scaleFactor;
+        }
+
+        private float ScreenSizeFactor()
+        {
+            float widthRatio = Screen.width / referenceResolution.x, heightRatio = Screen.height / referenceResolution.y;
+            switch (screenMatchMode)
+            {
+                case ScreenMatchMode.Expand: return Math.Min(widthRatio, heightRatio);
+                case ScreenMatchMode.Shrink: return Math.Max(widthRatio, heightRatio);
+                default:
+                    float log = (float)(Math.Log(widthRatio, 2) * (1 - matchWidthOrHeight) + Math.Log(heightRatio, 2) * matchWidthOrHeight);
+                    return (float)Math.Pow(2, log);
+            }
+        }
     }
 }

@@ -11,6 +11,9 @@ namespace UnityEngine
     public static class FrameLoop
     {
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
+        private static readonly List<(Object target, float at)> pendingDestroys = new List<(Object, float)>();
+
+        internal static void DestroyLater(Object target, float at) => pendingDestroys.Add((target, at));
         private static readonly Stopwatch clock = Stopwatch.StartNew();
         private static double lastFrameSeconds;
 
@@ -27,6 +30,12 @@ namespace UnityEngine
             foreach (var behaviour in frame) if (behaviour.IsRunning) behaviour.Message("LateUpdate");
             Rendering.RenderPipelineManager.RenderCameras();
             foreach (var behaviour in frame) if (behaviour.IsRunning) behaviour.Message("OnGUI");
+            foreach (var pending in pendingDestroys.ToArray())
+                if (Time.time >= pending.at)
+                {
+                    pendingDestroys.Remove(pending);
+                    Object.Destroy(pending.target);
+                }
             Input.EndFrame();
         }
 
@@ -49,6 +58,7 @@ namespace UnityEngine
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
         public static float unscaledTime { get; private set; }
+        public static double unscaledTimeAsDouble { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static float realtimeSinceStartup => (float)System.Diagnostics.Stopwatch.GetTimestamp() / System.Diagnostics.Stopwatch.Frequency;
         public static int frameCount { get; private set; }
@@ -57,6 +67,7 @@ namespace UnityEngine
         {
             deltaTime = unscaledDeltaTime = delta;
             time = unscaledTime = now;
+            unscaledTimeAsDouble = now;
             frameCount++;
         }
     }

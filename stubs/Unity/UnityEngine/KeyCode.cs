@@ -68,6 +68,7 @@ namespace UnityEngine
         LeftControl = 306,
         RightAlt = 307,
         LeftAlt = 308,
+        RightCommand = 309,
         LeftCommand = 310
     }
 }

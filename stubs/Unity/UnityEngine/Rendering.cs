@@ -6,6 +6,10 @@ namespace UnityEngine.Rendering
 {
     public struct ScriptableRenderContext { }
 
+    public enum GraphicsDeviceType { Null = 4 }
+
+    public enum RenderQueue { Background = 1000, Geometry = 2000, AlphaTest = 2450, Transparent = 3000, Overlay = 4000 }
+
     public static class RenderPipelineManager
     {
         public static event Action<ScriptableRenderContext, Camera> endCameraRendering = (context, camera) => { };
@@ -27,5 +31,11 @@ namespace UnityEngine.Rendering.HighDefinition
         public Color backgroundColorHDR = Color.black;
 
         public void CopyTo(HDAdditionalCameraData data) => data.backgroundColorHDR = backgroundColorHDR;
+    }
+
+    /// <summary>HDRP's material helpers; the stand-in's materials need no keywords set up.</summary>
+    public static class HDMaterial
+    {
+        public static void ValidateMaterial(Material material) { }
     }
 }

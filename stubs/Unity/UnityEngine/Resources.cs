@@ -19,6 +19,8 @@ namespace UnityEngine
 
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
 
+        public static Object Load(string path) => Load(path, typeof(Object));
+
         public static Object Load(string path, Type systemTypeInstance)
         {
             if (!loaded.TryGetValue(path, out var asset) || !asset)
@@ -29,6 +31,23 @@ namespace UnityEngine
             }
             return systemTypeInstance.IsInstanceOfType(asset) ? asset : null;
         }
+
+        private static readonly Dictionary<string, Object> builtin = new Dictionary<string, Object>();
+
+        /// <summary>One of the engine's own assets (such as the font "Arial.ttf"): an empty one of the type, by name.</summary>
+        public static T GetBuiltinResource<T>(string path) where T : Object
+        {
+            if (!builtin.TryGetValue(path, out var asset) || !(asset is T))
+            {
+                asset = (Object)Activator.CreateInstance(typeof(T), true);
+                asset.name = Path.GetFileNameWithoutExtension(path);
+                builtin[path] = asset;
+            }
+            return (T)asset;
+        }
+
+        /// <summary>Every live object of the type, inactive ones included.</summary>
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.FindObjectsOfType<T>(true);
 
         /// <summary>Forgets the loaded assets that were destroyed, so that the next Load reads them again.</summary>
         public static AsyncOperation UnloadUnusedAssets()
@@ -51,6 +70,8 @@ namespace UnityEngine
                     texture.name = Path.GetFileName(path);
                     return texture;
                 }
+            foreach (var extension in new[] { ".txt", ".json", ".bytes", "" })
+                if (File.Exists(basePath + extension)) return new TextAsset(File.ReadAllText(basePath + extension)) { name = Path.GetFileName(path) };
             return null;
         }
 
@@ -63,13 +84,14 @@ namespace UnityEngine
             return asset;
         }
 
-        private static GameObject LoadPrefab(string text, string path)
+        internal static GameObject LoadPrefab(string text, string path)
         {
             var json = JsonUtility.Parse(text);
             var fieldsToRead = new List<(Component, JsonObject)>();
             var root = BuildTree(json, null, fieldsToRead);
             foreach (var (component, fields) in fieldsToRead)
                 JsonUtility.ReadObject(fields, component, (reference, type) => Resolve(root, reference, type));
+            foreach (var transform in root.GetComponentsInChildren<Transform>(true)) GameObject.all.Remove(transform.gameObject);
             return root;
         }
 
