@@ -207,7 +207,7 @@ public class Core_old : MonoBehaviour {
     public static IUIController UIController {
         get {
             if (instance.uiController == null || !instance.uiController.IsAlive)
-                instance.uiController = Root.Root.LocalResources.GetInstance<UIController>(instance.transform);
+                instance.uiController = Root.Root.LocalResources.GetInstance<IxvoNo.Isolated.UI.UIController>(instance.transform);
             return instance.uiController;
         }
     }

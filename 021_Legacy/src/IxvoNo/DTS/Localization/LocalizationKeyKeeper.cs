@@ -1,4 +1,5 @@
 using System;
+using IxvoNo.DTS.Enums;
 using UnityEngine;
 
 namespace IxvoNo.DTS.Localization
@@ -12,6 +13,10 @@ namespace IxvoNo.DTS.Localization
         public LocalizationKeyKeeper(string localizationKey)
         {
             this.localizationKey = localizationKey;
+        }
+
+        public LocalizationKeyKeeper(LocalizationKey localizationKey) : this(localizationKey.ToString())
+        {
         }
 
         public string GetLocalizationKey() => localizationKey;

@@ -42,7 +42,10 @@ namespace BelnoMex.UI.WindowParts
 			Root.LocalResources.GetInstance<T>(parent, false);
 	}
 
-	/// <summary>A window part that is a button: a press of its uGUI button raises OnButtonPressed.</summary>
+	/// <summary>
+	/// A window part that is a button: a press of its uGUI button raises OnButtonPressed once; the button stays
+	/// inactive until Reactivate (a press opens or closes something, as the popups and the dialogue choices do).
+	/// </summary>
 	public abstract class BaseButton : BaseWindowPart
 	{
 		[SerializeField] protected UnityEngine.UI.Button button;
@@ -53,8 +56,16 @@ namespace BelnoMex.UI.WindowParts
 		{
 			base.Awake();
 			if (button == null) button = GetComponent<UnityEngine.UI.Button>();
-			if (button != null) button.onClick.AddListener(() => OnButtonPressed());
+			if (button != null) button.onClick.AddListener(Press);
 		}
+
+		private void Press()
+		{
+			button.interactable = false;
+			OnButtonPressed();
+		}
+
+		protected void Reactivate() => button.interactable = true;
 
 		public override void Release()
 		{
