@@ -1,9 +1,7 @@
-using IxvoNo.DTS.Buildings.Floors;
 using IxvoNo.NodeSystem.Nodes;
 using IxvoNo.Root;
 using BelnoMex.Common;
 using BelnoMex.Scene;
-using BelnoMex.UI.Controls.Controls.Managers;
 using BelnoMex.UI.Data;
 using BelnoMex.UI.Interfaces;
 using BelnoMex.UI.WindowParts.Width270;

@@ -1,5 +1,4 @@
 using System;
-using Core;
 using IxvoNo.DTS.Enums;
 using IxvoNo.Helpers;
 using IxvoNo.Root;

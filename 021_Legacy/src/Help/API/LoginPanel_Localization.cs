@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Common;
-using Common.Json;
-using Common_OLD.Data;
 using IxvoNo.Common.Promises;
 using IxvoNo.DTS;
 using IxvoNo.DTS.Enums;
@@ -10,7 +7,6 @@ using IxvoNo.DTS.Localization;
 using IxvoNo.RootInterfaces;
 using IxvoNo.Interfaces;
 using TMPro;
-using UI;
 using UnityEngine;
 using UnityEngine.UI;
 using IxvoNo.Root;

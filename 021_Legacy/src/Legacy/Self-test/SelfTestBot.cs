@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using UnityEngine;
 using IxvoNo.uGUIForms;
-using IxvoNo.Root.Collections;
 using IxvoNo.Attributes.LocalResources;
 
 

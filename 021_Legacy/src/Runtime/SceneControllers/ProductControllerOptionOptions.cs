@@ -1,6 +1,5 @@
 using IxvoNo.DTS.Localization;
 using IxvoNo.Helpers;
-using IxvoNo.Interfaces.Products.Control;
 using BelnoMex.UI.Data;
 using BelnoMex.UI.Interfaces;
 using System;

@@ -5,7 +5,6 @@ using IxvoNo.DTS.Localization;
 using IxvoNo.Extensions;
 using IxvoNo.Graphics;
 using IxvoNo.Helpers;
-using IxvoNo.Interfaces.Products.Control;
 
 using UnityEngine;
 

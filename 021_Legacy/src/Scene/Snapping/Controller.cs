@@ -9,7 +9,6 @@ using UnityExtensions;
 using IxvoNo.Common;
 using IxvoNo.DTS.Enums;
 using IxvoNo.NodeSystem.Nodes;
-using IxvoNo.uGUIForms.SelectionForm.ObjectiveSelection;
 using BelnoMex.Products.Clamps;
 using UnityEngine.UI;
 

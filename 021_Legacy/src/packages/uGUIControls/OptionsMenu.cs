@@ -9,12 +9,9 @@ using IxvoNo.Data.Enums;
 using IxvoNo.DTS;
 using IxvoNo.DTS.Enums;
 using IxvoNo.DTS.Localization;
-using IxvoNo.DTS.PersonalSettings;
 using IxvoNo.DTS.Products;
 using IxvoNo.Interfaces.Products.Options;
-using IxvoNo.LocalDatabase.Commands;
 using IxvoNo.NodeSystem.Nodes;
-using IxvoNo.Provisioning;
 using IxvoNo.Root;
 using IxvoNo.SceneControllers;
 using IxvoNo.SceneControllers.SmartClamps;
@@ -25,7 +22,6 @@ using IxvoNo.Utility;
 using BelnoMex;
 using BelnoMex.Common;
 using BelnoMex.Core;
-using BelnoMex.Core.Serialization;
 using BelnoMex.UI.Data;
 using BelnoMex.UI.Windows;
 using UnityEngine;
@@ -34,7 +30,6 @@ using UnityExtensions;
 using UnityExtensions.Extensions;
 using UnityExtensions.NodeSystem;
 using IxvoNo.RootInterfaces;
-using BelnoMex.Common.Extensions;
 
 namespace IxvoNo.uGUIForms
 {

@@ -2,7 +2,6 @@ using IxvoNo.Attributes.LocalResources;
 using IxvoNo.Common;
 using IxvoNo.Data;
 using IxvoNo.Data.Enums;
-using Common_OLD.DI;
 using IxvoNo.Common.Promises;
 using System;
 using System.Collections.Generic;

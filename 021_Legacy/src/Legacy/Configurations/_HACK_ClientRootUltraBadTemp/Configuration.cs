@@ -1,12 +1,10 @@
 using UnityEngine;
 using IxvoNo.Attributes.LocalResources;
-using IxvoNo.Configurations;
 using IxvoNo.Data;
 using IxvoNo.DTS;
 using IxvoNo.DTS.Enums;
 using IxvoNo.Localization;
 using IxvoNo.Root;
-using IxvoNo.Root.Data.LocalRepository;
 using UnityEngine.Video;
 
 namespace IxvoNo.Common

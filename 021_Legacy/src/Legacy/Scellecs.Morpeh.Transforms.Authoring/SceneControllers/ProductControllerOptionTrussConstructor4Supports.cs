@@ -2,7 +2,6 @@ using IxvoNo.Data.Enums;
 using IxvoNo.DTS.Localization;
 using IxvoNo.Helpers;
 using UnityEngine;
-using SceneOptionsController = IxvoNo.InteractionSolutions.Solutions.ProductMovement.SceneOptions.SceneOptionsController;
 using System.Collections.Generic;
 
 namespace IxvoNo.SceneControllers

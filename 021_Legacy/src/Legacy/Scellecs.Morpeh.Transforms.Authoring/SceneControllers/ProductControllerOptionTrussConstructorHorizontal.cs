@@ -3,7 +3,6 @@ using IxvoNo.DTS.Localization;
 using IxvoNo.Helpers;
 using System;
 using UnityEngine;
-using SceneOptionsController = IxvoNo.InteractionSolutions.Solutions.ProductMovement.SceneOptions.SceneOptionsController;
 using System.Collections.Generic;
 
 namespace IxvoNo.SceneControllers

@@ -1,6 +1,5 @@
 using UnityEngine;
 using IxvoNo.Data.Enums;
-using IxvoNo.InteractionSolutions.Solutions.ProductMovement.SceneOptions;
 
 namespace IxvoNo.SceneControllers
 {

@@ -6,7 +6,6 @@ using IxvoNo.Root;
 using IxvoNo.Utility;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityTools.Tools;
 using IxvoNo.uGUIForms.Layouts;
 using IxvoNo.uGUIForms.Controls;
 

@@ -1,6 +1,5 @@
 using IxvoNo.Common.Promises;
 using IxvoNo.Data.Enums;
-using IxvoNo.Root.Collections;
 using IxvoNo.RootInterfaces;
 using UnityEngine;
 

@@ -1,9 +1,6 @@
 using System.ComponentModel;
 using IxvoNo.Configuration;
 using IxvoNo.Interfaces;
-using IxvoNo.Interfaces.Core;
-using IxvoNo.Interfaces.Scene;
-using IxvoNo.Interfaces.Scene.Jumper;
 using IxvoNo.Helpers;
 using IxvoNo.Interfaces.Products.Options;
 using UnityEngine;

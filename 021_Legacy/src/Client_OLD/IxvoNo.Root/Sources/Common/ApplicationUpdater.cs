@@ -9,7 +9,6 @@ using IxvoNo.Configuration;
 using IxvoNo.DTS;
 using IxvoNo.DTS.Enums;
 using IxvoNo.RootInterfaces;
-using IxvoNo.RootInterfaces.Data;
 using UnityEngine;
 
 namespace IxvoNo.Common {

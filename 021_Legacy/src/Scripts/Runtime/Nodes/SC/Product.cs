@@ -4,7 +4,6 @@ using IxvoNo.Common.Extensions;
 using IxvoNo.Common.Serialization;
 using IxvoNo.DTS;
 using IxvoNo.DTS.Products;
-using IxvoNo.NodeSystem.Core;
 using IxvoNo.SceneControllers;
 using IxvoNo.SceneControllers.IxvoNo1IxvoNo2Converters;
 using System;

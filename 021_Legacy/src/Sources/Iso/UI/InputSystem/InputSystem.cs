@@ -1,6 +1,5 @@
 using IxvoNo.Attributes.LocalResources;
 using IxvoNo.Common;
-using Common_OLD.DI;
 using IxvoNo.Data;
 using IxvoNo.Data.Enums;
 using System;

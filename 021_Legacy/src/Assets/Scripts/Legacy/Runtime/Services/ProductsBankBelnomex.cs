@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using IxvoNo.Common.LocalCaching;
 using IxvoNo.Common.Promises;
 using IxvoNo.RootInterfaces;
 using ProductCreator.Runtime.BankWrapper;
@@ -8,7 +7,6 @@ using ProductCreator.Runtime.Shared;
 using ProductCreator.Runtime.Shared.Interfaces;
 using UnityEngine;
 using UnityTools.Runtime.StatefulEvent;
-using UnityTools.Runtime.Utils;
 using Convert = System.Convert;
 
 namespace IxvoNo.ProductsBank
@@ -17,7 +15,6 @@ namespace IxvoNo.ProductsBank
 	
 	using ProductCreator.Runtime.Shared.Interfaces;
 	
-	using IProduct = Interfaces.Legacy.IProduct;
 	
 	public class ProductsBankBelnomex : IProductsBank, IProductsProvider
 	{

@@ -4,7 +4,6 @@ using UnityEngine;
 using IxvoNo.DTS.Localization;
 using ProductCreator.Runtime.Shared.Options;
 using ProductCreator.Runtime.Shared.Enums;
-using IxvoNo.ProductControllers.Options;
 
 namespace IxvoNo.SceneControllers.IxvoNo1IxvoNo2Converters
 {

@@ -1,6 +1,5 @@
 using IxvoNo.Data.Enums;
 using static IxvoNo.Graphics.MeshBaker;
-using IxvoNo.ProductControllers.Options;
 using System;
 using UnityEngine;
 using ProductCreator.Runtime.Shared.Options;

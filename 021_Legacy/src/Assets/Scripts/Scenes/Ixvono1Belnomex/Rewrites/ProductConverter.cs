@@ -1,4 +1,3 @@
-using IxvoNo.ProductControllers.Options;
 using ProductCreator.Runtime.Shared.Components;
 using ProductCreator.Runtime.Shared.Options;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using IxvoNo.ProductControllers.Options;
 using IxvoNo.SceneControllers;
 using ProductCreator.Runtime.Shared.Options;
 using System;

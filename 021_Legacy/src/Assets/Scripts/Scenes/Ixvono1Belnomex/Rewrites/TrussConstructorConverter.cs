@@ -1,4 +1,3 @@
-using IxvoNo.ProductControllers.Options;
 using ProductCreator.Runtime.Shared.Options;
 using System;
 using UnityEngine;

@@ -5,7 +5,6 @@ using IxvoNo.Common.Promises;
 using IxvoNo.Common.Extensions;
 using IxvoNo.DTS;
 using UnityEngine;
-using IxvoNo.Client;
 using IxvoNo.DTS.Enums;
 using IxvoNo.Root;
 using IxvoNo.Utility;

@@ -10,7 +10,6 @@ using IxvoNo.Utility;
 using IxvoNo.Common.Extensions;
 using IxvoNo.Root;
 
-using TextControl = IxvoNo.UI.Controls.Text;
 using IxvoNo.Data.Enums;
 
 namespace IxvoNo.UI.Controls

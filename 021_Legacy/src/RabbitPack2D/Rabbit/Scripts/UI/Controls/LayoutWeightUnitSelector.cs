@@ -4,7 +4,6 @@ using IxvoNo.uGUIForms.Overrides;
 using UnityEngine;
 using UnityEngine.UI;
 using IxvoNo.DTS.Localization;
-using TextControl = IxvoNo.UI.Controls.Text;
 using IxvoNo.Utility;
 using IxvoNo.UI.Forms;
 using IxvoNo.Localization;

@@ -6,7 +6,6 @@ using IxvoNo.DTS.Enums;
 using IxvoNo.Attributes.LocalResources;
 using IxvoNo.Localization;
 
-using TextControl = IxvoNo.UI.Controls.Text;
 using TMPro;
 
 #pragma warning disable CS0114 //Functions should be hidden with the new keyword

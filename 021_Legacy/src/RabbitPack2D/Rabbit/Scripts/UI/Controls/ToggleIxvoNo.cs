@@ -6,7 +6,6 @@ using UnityEngine.UI;
 using IxvoNo.Localization;
 using IxvoNo.uGUIForms;
 using IxvoNo.UI.Forms;
-using IxvoNo.Common.Animations.Animators;
 using IxvoNo.DTS.Enums;
 using TMPro;
 using IxvoNo.Root;

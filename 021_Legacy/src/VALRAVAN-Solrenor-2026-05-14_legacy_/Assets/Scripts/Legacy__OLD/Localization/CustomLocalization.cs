@@ -1,7 +1,6 @@
 using IxvoNo.Common.Extensions;
 using IxvoNo.DTS;
 using IxvoNo.DTS.Localization;
-using IxvoNo.Network.RestAPI.API;
 using System;
 using UnityEngine;
 namespace IxvoNo.Localization

@@ -4,7 +4,6 @@ using IxvoNo.Core;
 using IxvoNo.Data.Enums;
 using IxvoNo.DTS;
 using IxvoNo.DTS.Enums;
-using IxvoNo.DTS.Extensions;
 using IxvoNo.Localization;
 using IxvoNo.Root;
 using IxvoNo.uGUIForms.Controls;

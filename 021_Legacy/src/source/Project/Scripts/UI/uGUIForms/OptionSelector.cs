@@ -1,6 +1,5 @@
 using IxvoNo.Common.Promises;
 using IxvoNo.DTS.Enums;
-using IxvoNo.DTS.Extensions;
 using IxvoNo.DTS.Localization;
 using IxvoNo.uGUIForms.Controls;
 using IxvoNo.uGUIForms.Layouts;
