@@ -55,6 +55,9 @@ namespace IxvoNo.Common.Promises
             return this;
         }
 
+        /// <summary>Rejects with no reason given: the failure callbacks get an exception that says so.</summary>
+        public IPromise Reject() => Reject(new Exception("Rejected with no reason given"));
+
         public IPromise Done(Action callback)
         {
             state.OnResolved(_ => callback());
@@ -66,6 +69,8 @@ namespace IxvoNo.Common.Promises
             state.OnRejected(callback);
             return this;
         }
+
+        public IPromise Fail(Action callback) => Fail(_ => callback());
 
         public IPromise Always(Action callback)
         {
@@ -121,6 +126,9 @@ namespace IxvoNo.Common.Promises
             return this;
         }
 
+        /// <summary>Rejects with no reason given: the failure callbacks get an exception that says so.</summary>
+        public IPromise<T> Reject() => Reject(new Exception("Rejected with no reason given"));
+
         public IPromise<T> Done(Action<T> callback)
         {
             state.OnResolved(callback);
@@ -139,6 +147,8 @@ namespace IxvoNo.Common.Promises
             return this;
         }
 
+        public IPromise<T> Fail(Action callback) => Fail(_ => callback());
+
         public IPromise<T> Always(Action callback)
         {
             state.OnSettled(callback);
@@ -149,6 +159,7 @@ namespace IxvoNo.Common.Promises
 
         IPromise IPromise.Done(Action callback) => Done(callback);
         IPromise IPromise.Fail(Action<Exception> callback) => Fail(callback);
+        IPromise IPromise.Fail(Action callback) => Fail(callback);
         IPromise IPromise.Always(Action callback) => Always(callback);
     }
 }

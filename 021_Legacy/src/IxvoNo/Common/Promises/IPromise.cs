@@ -6,6 +6,7 @@ namespace IxvoNo.Common.Promises
     {
         IPromise Done(Action callback);
         IPromise Fail(Action<Exception> callback);
+        IPromise Fail(Action callback);
         IPromise Always(Action callback);
         IPromise Then(Func<IPromise> next);
     }
@@ -15,6 +16,7 @@ namespace IxvoNo.Common.Promises
         IPromise<T> Done(Action<T> callback);
         new IPromise<T> Done(Action callback);
         new IPromise<T> Fail(Action<Exception> callback);
+        new IPromise<T> Fail(Action callback);
         new IPromise<T> Always(Action callback);
     }
 }
