@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using IxvoNo.Attributes.LocalResources;
-using IxvoNo.Attributes.Root;
-using IxvoNo.Attributes.UI.Forms;
 using IxvoNo.Common;
 using IxvoNo.Common.Extensions;
 using IxvoNo.Common.Promises;
@@ -27,7 +25,6 @@ using IxvoNo.NodeSystem.Nodes;
 using IxvoNo.Root;
 using IxvoNo.RootInterfaces;
 using IxvoNo.SceneControllers;
-using IxvoNo.SceneControllers.CameraController;
 using IxvoNo.UI.Common;
 using IxvoNo.UI.Forms;
 using IxvoNo.uGUIForms.Controls;
@@ -43,6 +40,8 @@ using UnityExtensions;
 using UnityExtensions.Extensions;
 using UnityExtensions.NodeSystem;
 using Object = UnityEngine.Object;
+using ILocalization = IxvoNo.RootInterfaces.ILocalization;
+using IScenario = IxvoNo.Interfaces.Modules.IScenario;
 
 namespace IxvoNo {
 public class Core_old : MonoBehaviour {
@@ -115,7 +114,7 @@ public class Core_old : MonoBehaviour {
     }
 
     public static IScenario GetScenario() {
-        if (instance.Scenario == null) instance.Scenario = instance.gameObject.AddMissingComponent<Scenario>();
+        if (instance.Scenario == null) instance.Scenario = instance.gameObject.AddMissingComponent<Scenario.Scenario>();
         return instance.Scenario;
     }
 
@@ -250,7 +249,7 @@ public class Artboard : ImageEditor {
         Action<Action<Guid, Texture2D>> onUploadImageRequest
     ) {
         UndoHistory.RememberState();
-        stateForUndo = SceneController.GetCurrent();
+        stateForUndo = BelnoMex.Core.SceneController.GetCurrent();
         
         Initialize(Anchor.UpperLeft,
             callbacks => {
@@ -326,7 +325,7 @@ public class Artboard : ImageEditor {
         return SetContent(
             productsSelection,
             banner,
-            banner.GetBestBannerIndex()
+            IxvoNo.SceneControllers.Helpers.GetBestBannerIndex(banner)
         );
     }
 
@@ -345,7 +344,7 @@ public class Artboard : ImageEditor {
 
         artboardEditorOutputGate = () => {
             var currentState = GetCurrentState();
-            banner.SetDetails(bannerIndex, currentState);
+            banner.SetDetails(bannerIndex, currentState, false);
             lastEditedArtboardCache = currentState;
         };
         EnableActivators(productsSelection, banner);
@@ -509,7 +508,7 @@ public abstract class Base : UI.Forms.Base {
     }
 
     protected T GetControlPrefab<T>() where T : MonoBehaviour {
-        if (AttributeUtil.GetAttributeOfType<ResourcesPathAttribute>(typeof(T)) != null)
+        if (AttributeUtil.GetAttributeOfType<ResourcesPathAttribute, T>() != null)
             return Root.Root.LocalResources.GetPrefab<T>();
         else
             return Root.Root.LocalResources.GetPrefab<ControlsContainer>().GetControl<T>();

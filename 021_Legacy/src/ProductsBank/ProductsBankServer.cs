@@ -10,6 +10,7 @@ using IxvoNo.Data;
 using System.IO;
 using IxvoNo.Data.Enums;
 using IxvoNo.Common;
+using Timers = IxvoNo.Common.Timers;
 using IxvoNo.Interfaces;
 using IxvoNo.Root;
 using IxvoNo.NodeSystem.Nodes;
@@ -874,7 +875,7 @@ namespace IxvoNo.ProductsBank {
                         return;
                     }
                     foreach (var example in downloadCandidates) {
-                        deferred.Reject($"bundles count that are still missing: {downloadCandidates.Count} (example: {example})");
+                        deferred.Reject(new Exception($"bundles count that are still missing: {downloadCandidates.Count} (example: {example})"));
                         return;
                     }
                 }).Fail(ex => deferred.Reject(ex));

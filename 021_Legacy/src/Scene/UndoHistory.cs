@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using BelnoMex;
 using IxvoNo.DTS.Products;
 using UnityEngine;
-using static BelnoMex.Core;
+using BelnoMex.Core;
 
 namespace BelnoMex.Scene
 {

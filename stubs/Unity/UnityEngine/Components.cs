@@ -465,7 +465,7 @@ namespace UnityEngine
 
         public void DiscardContents() { }
 
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format, RenderTextureReadWrite readWrite) =>
+        public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format, RenderTextureReadWrite readWrite = RenderTextureReadWrite.Default) =>
             new RenderTexture(width, height, depthBuffer);
 
         public static void ReleaseTemporary(RenderTexture temp) => Destroy(temp);

@@ -231,6 +231,7 @@ namespace UnityEngine.UI
 
         [SerializeField] private string m_Text = "";
         [SerializeField] private Graphic m_Placeholder;
+        [SerializeField] private Text m_TextComponent;
         [SerializeField] private ContentType m_ContentType;
         [SerializeField] private TouchScreenKeyboardType m_KeyboardType;
         [SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
@@ -250,6 +251,8 @@ namespace UnityEngine.UI
                 m_OnValueChanged.Invoke(m_Text);
             }
         }
+
+        public Text textComponent { get => m_TextComponent; set => m_TextComponent = value; }
 
         public Graphic placeholder
         {

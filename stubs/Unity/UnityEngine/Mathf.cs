@@ -73,5 +73,8 @@ namespace UnityEngine
 
         /// <summary>An integer from min (included) to max (excluded), as Unity's int overload.</summary>
         public static int Range(int minInclusive, int maxExclusive) => maxExclusive <= minInclusive ? minInclusive : generator.Next(minInclusive, maxExclusive);
+
+        /// <summary>A float from min to max (both included), as Unity's float overload.</summary>
+        public static float Range(float minInclusive, float maxInclusive) => minInclusive + (float)generator.NextDouble() * (maxInclusive - minInclusive);
     }
 }

@@ -15,6 +15,31 @@ namespace IxvoNo.DTS
             public Texture2D icon;
         }
 
+        /// <summary>The report's own labels, in the user's language; sent as JSON in <see cref="localization"/>.</summary>
+        [Serializable]
+        public struct Localization
+        {
+            public string YourExhibitionDesignTranslation;
+            public string ItemTranslation;
+            public string CodeTranslation;
+            public string WeightTranslation;
+            public string QuantityTranslation;
+            public string CostTranslation;
+            public string TotalTranslation;
+
+            /// <summary>The English labels, for those that no translation replaces.</summary>
+            public static Localization Default => new Localization
+            {
+                YourExhibitionDesignTranslation = "Your exhibition design",
+                ItemTranslation = "Item",
+                CodeTranslation = "Code",
+                WeightTranslation = "Weight",
+                QuantityTranslation = "Quantity",
+                CostTranslation = "Cost",
+                TotalTranslation = "Total"
+            };
+        }
+
         public string sender;
         public string recipients;
         public string subject;

@@ -17,7 +17,7 @@ namespace IxvoNo.Interfaces
         bool TryGetCached(Guid teamId, Guid userId, out UserSummary userSummary);
         bool TryGetCached(Guid userId, out UserSummary userSummary);
         IPromise<TeamsList> GetList(bool forceUpdateFromServer);
-        IPromise<TeamInfo> Get(Guid teamId, bool forceUpdateFromServer);
+        IPromise<TeamInfo> Get(Guid teamId, bool forceUpdateFromServer = false);
         IPromise Add(TeamCreationKit team);
         IPromise Edit(TeamEditingKit team);
         IPromise Delete(Guid teamId);

@@ -9,6 +9,7 @@ namespace IxvoNo.Common
         public string FullPath { get; private set; }
         public string FileName { get; private set; }
         public byte[] Body { get; private set; }
+        public string BodyAsText => Body == null ? null : System.Text.Encoding.UTF8.GetString(Body);
 
         public static FileWrapper FromFullPath(string fullPath, byte[] body) =>
             new FileWrapper { FullPath = fullPath, FileName = Path.GetFileName(fullPath), Body = body };

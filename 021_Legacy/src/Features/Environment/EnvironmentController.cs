@@ -72,7 +72,7 @@ namespace BelnoMex.Scene.Environment
         {
             if (!skyboxBrightnessValueChangeInProgress)
             {
-                UndoHistory.RememberState();
+                Core.UndoHistory.RememberState();
             }
 
             ApplyBrightness(newValue * 0.01f);

@@ -10,13 +10,11 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using IxvoNo.Root;
-using Core_old.ServerConnection;
 using UnityTools.Runtime.StatefulEvent;
-using Core_old;
 
 namespace IxvoNo.Localization
 {
-    public class Localization : MonoBehaviour, IxvoNo.RootInterfaces.ILocalization, IxvoNo.Interfaces.Legacy.ILocalization
+    public partial class Localization : MonoBehaviour, IxvoNo.RootInterfaces.ILocalization, IxvoNo.Interfaces.Legacy.ILocalization
     {
         private IServerConnector serverConnector;
         private IProfile profile;
@@ -132,7 +130,7 @@ namespace IxvoNo.Localization
 
             if (localizationToApply == null)
             {
-                Core_old.Core_old.GetLogKeeper().LogError(GetType(), LocalizationKey._ERROR_20, "Localization is failed to load, don't you forget to assign it?");
+                Core_old.GetLogKeeper().LogError(GetType(), LocalizationKey._ERROR_20, "Localization is failed to load, don't you forget to assign it?");
                 deferred.Reject();
             }
             else
@@ -142,11 +140,12 @@ namespace IxvoNo.Localization
                     {
                         this.currentLanguage = localizationToApply.Language;
                         this.currentLocalizationData = localizationData;
+                        this.currentLanguagePackNames = localizationToApply.LanguagePackNames;
                         deferred.Resolve();
                     })
                     .Fail(() =>
                     {
-                        Core_old.Core_old.GetLogKeeper().LogError(GetType(), LocalizationKey._ERROR_20, "Localization consolidation failed");
+                        Core_old.GetLogKeeper().LogError(GetType(), LocalizationKey._ERROR_20, "Localization consolidation failed");
                         deferred.Reject();
                     });
             }
@@ -154,7 +153,7 @@ namespace IxvoNo.Localization
 
         private void OnLocalizationDataReceiveFailed(Deferred deferred)
         {
-            Core_old.Core_old.GetLogKeeper().LogError(GetType(), LocalizationKey._ERROR_20, "Loading localization failed");
+            Core_old.GetLogKeeper().LogError(GetType(), LocalizationKey._ERROR_20, "Loading localization failed");
             deferred.Reject();
         }
 
@@ -169,7 +168,7 @@ namespace IxvoNo.Localization
             {
                 if (languagePacks.Length <= currentLanguagePackIndex)
                 {
-                    var customLocalizations = Core_old.Core_old.GetConfiguration().GetCustomLocalizations();
+                    var customLocalizations = Core_old.GetConfiguration().GetCustomLocalizations();
                     if (customLocalizations != null)
                     {
                         for (int i = 0; i < customLocalizations.Length; i++)
@@ -350,7 +349,7 @@ namespace IxvoNo.Localization
             {
                 fontSize = (short)target.fontSize;
             }
-            target.font = Core_old.Core_old.FontsProvider.GetFont(fontSize, currentLanguage);
+            target.font = Core_old.FontsProvider.GetFont(fontSize, currentLanguage);
         }
 
         private void RemoveTarget(Text textControlToRemove)

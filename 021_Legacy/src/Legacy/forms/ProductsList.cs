@@ -232,24 +232,24 @@ namespace IxvoNo.uGUIForms
 
                             productElement.SetDataFromProduct(
                                 productInfo,
-                                onClickButton: () =>
+                                onOpenProductCommand: () =>
                                 {
                                     this.AddToRecentList(productInfo.id);
                                     this.onOpenProductButton(productInfo.id);
                                 },
-                                onDragButton: () =>
+                                onOpenProductWithDragCommand: () =>
                                 {
                                     this.AddToRecentList(productInfo.id);
                                     this.Hide(instant: false);
                                     this.onOpenProductWithDragButton(productInfo.id);
                                 },
-                                onDrag: (PointerEventTypes eType, PointerEventData eData) =>
+                                onDragProductButton: (PointerEventTypes eType, PointerEventData eData) =>
                                 {
                                     this.AddToRecentList(productInfo.id);
                                     this.onDragProductButton(eType, eData);
                                 },
-                                onDestroyResponseByHide: () => this.onBackButton(),
-                                rightScrollRect: this.rightScrollRect);
+                                onDragFinishedCommand: () => this.onBackButton(),
+                                scrollRect: this.rightScrollRect);
 
                             productElement.transform.SetParent(this.rightGroup.transform);
                             productElement.transform.localScale = productTemplate.transform.localScale;

@@ -11,7 +11,6 @@ using IxvoNo.NodeSystem.Nodes.SC;
 using IxvoNo.Root;
 using IxvoNo.SceneControllers;
 using IxvoNo.SceneControllers.SmartClamps;
-using IxvoNo.Statistics;
 using UnityEngine;
 using UnityExtensions.NodeSystem;
 using BelnoMex;
@@ -24,6 +23,8 @@ using DocumentViewMode = IxvoNo.DTS.Enums.DocumentViewMode;
 
 namespace IxvoNo.NodeSystem.Nodes
 {
+    using Core = BelnoMex.Core;
+
     public class SceneController : NodeBase
     {
         public RotationRing RotationRingPrefab;
@@ -254,7 +255,7 @@ namespace IxvoNo.NodeSystem.Nodes
                         {
                             var imageData = Image.Create(data.texture);
                             Root.Root.Data.Images.Post(imageData);
-                            var artboardElement = Helpers.ToArtboardElement(imageData.id, data.texture);
+                            var artboardElement = SceneControllers.Helpers.ToArtboardElement(imageData.id, data.texture);
 
                             foreach (var product in selectedGroup.products)
                             {
@@ -283,7 +284,7 @@ namespace IxvoNo.NodeSystem.Nodes
 
         public void UpdateDocumentOptions()
         {
-            var floorController = Core.FloorController;
+            var floorController = Core.SceneInstance<BelnoMex.Scene.Floor.Controller>.Get();
 
             ExecuteAfterInitialization(() =>
             {
@@ -1131,7 +1132,7 @@ namespace IxvoNo.NodeSystem.Nodes
 
         public void OnSceneFloorMaterialSelectorNeeded(Action<ProductControllerOptionMaterialSwitcher> callback)
         {
-            Timers.Timers.WaitForTrue(() => sceneFloorController != null).Done(() => callback(sceneFloorController.MaterialSelector));
+            Common.Timers.Timers.WaitForTrue(() => sceneFloorController != null).Done(() => callback(sceneFloorController.MaterialSelector));
         }
 
         #endregion

@@ -5,7 +5,6 @@ using BelnoMex.Scene.Snapping;
 using BelnoMex.Utility;
 using UnityEngine;
 using UnityExtensions.Extensions;
-using static BelnoMex.Core;
 
 namespace BelnoMex.Scene.Snapping
 {

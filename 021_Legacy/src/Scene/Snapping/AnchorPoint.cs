@@ -3,7 +3,6 @@ using IxvoNo.Common.Serialization;
 using BelnoMex.Products.Clamps;
 using BelnoMex.Scene.Snapping;
 using UnityEngine;
-using static BelnoMex.Core;
 
 namespace BelnoMex.Scene.Snapping
 {

@@ -6,6 +6,7 @@ using static IxvoNo.DTS.SummaryReportSettings;
 using IxvoNo.API.Enums;
 using IxvoNo.UI.Forms;
 using IxvoNo.UI.Common;
+using Base = IxvoNo.UI.Forms.Base;
 
 namespace IxvoNo.RootInterfaces
 {

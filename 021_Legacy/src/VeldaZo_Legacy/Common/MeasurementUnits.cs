@@ -1,3 +1,4 @@
+using IxvoNo;
 using IxvoNo.DTS.Enums;
 using System;
 using UnityEngine;
@@ -68,7 +69,7 @@ namespace BelnoMex.Common
 			}
 		}
 
-		public static MeasurementUnits FromGuid(Guid guid)
+		public static MeasurementUnits FromGuid(this Guid guid)
 		{
 			if (guid == metersGuid)
 				return MeasurementUnits.Meters;

@@ -5,6 +5,7 @@ using IxvoNo.Data.Enums;
 using IxvoNo.Helpers;
 using IxvoNo.Interfaces.Products.Options;
 using UnityEngine;
+using StatefulEvent = IxvoNo.Common.StatefulEvent;
 using UnityExtensions.Extensions;
 
 namespace IxvoNo.SceneControllers

@@ -5,6 +5,7 @@ using IxvoNo.Data.Enums;
 using IxvoNo.Helpers;
 using IxvoNo.Interfaces.Products.Options;
 using UnityEngine;
+using StatefulEvent = IxvoNo.Common.StatefulEvent;
 
 namespace IxvoNo.SceneControllers
 {

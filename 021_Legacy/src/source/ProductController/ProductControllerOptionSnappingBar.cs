@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using IxvoNo.Configuration;
 using IxvoNo.DTS.Localization;
-using IxvoNo.ProductCreator.Runtime.BankWrapper;
 using IxvoNo.Helpers;
 using IxvoNo.Interfaces.Products.Options;
 using IxvoNo.Root;
@@ -31,7 +30,7 @@ namespace IxvoNo.SceneControllers
         {
             base.Awake();
             snappingAnchorBars = new List<Anchor>(CreateSnappingBars());
-            registeredSnappingController = Core.SnappingController;
+            registeredSnappingController = BelnoMex.Core.SceneInstance<Controller>.Get();
             registeredSnappingController.Register(ProductController, instanceId, snappingAnchorBars);
         }
 
@@ -51,7 +50,7 @@ namespace IxvoNo.SceneControllers
 
                 if (registeredSnappingController == null)
                 {
-                    registeredSnappingController = Core.SnappingController;
+                    registeredSnappingController = BelnoMex.Core.SceneInstance<Controller>.Get();
                 }
                 registeredSnappingController.Unregister(instanceId);
                 if (value)
@@ -85,7 +84,7 @@ namespace IxvoNo.SceneControllers
                 Transform end = SnappingLine[i];
                 if (start && end)
                 {
-                    AnchorBar bar = Root.Root.LocalResources.GetInstance<AnchorBar>(start);
+                    AnchorBar bar = Root.Root.LocalResources.GetInstance<AnchorBar>(start, false);
                     bar.Initialize(end, clampConfigs, clampRotationPriority);
                     bar.SetState(Anchor.States.Hidden);
                     yield return bar;

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using IxvoNo.Configuration;
 using IxvoNo.DTS.Localization;
-using IxvoNo.ProductCreator.Runtime.BankWrapper;
 using IxvoNo.Helpers;
 using IxvoNo.Interfaces;
-using IxvoNo.Interfaces.Core;
 using IxvoNo.Interfaces.Products;
 using IxvoNo.Interfaces.Products.Options;
 using IxvoNo.Root;
@@ -46,7 +44,7 @@ namespace IxvoNo.SceneControllers
         protected override void Awake()
         {
             base.Awake();
-            registeredSnappingController = Core.SnappingController;
+            registeredSnappingController = BelnoMex.Core.SceneInstance<Controller>.Get();
             registeredSnappingController.Register(ProductController, instanceId, CreateSnappingPoints());
         }
 
@@ -108,7 +106,7 @@ namespace IxvoNo.SceneControllers
         {
             if(!snappingAnchorPointsCache.ContainsKey(pointInfo.snapPointMarker))
             {
-                AnchorPoint point = Root.Root.LocalResources.GetInstance<AnchorPoint>(pointInfo.snapPointMarker);
+                AnchorPoint point = Root.Root.LocalResources.GetInstance<AnchorPoint>(pointInfo.snapPointMarker, false);
                 point.Initialize(pointInfo.activateOnlyWhenFree, pointInfo.activateOnlyWhenSnapped, clampConfigs, clampRotationPriority);
                 point.SetState(Anchor.States.Hidden);
                 snappingAnchorPointsCache.Add(pointInfo.snapPointMarker, point);
@@ -121,7 +119,7 @@ namespace IxvoNo.SceneControllers
         {
             if (registeredSnappingController == null)
             {
-                registeredSnappingController = Core.SnappingController;
+                registeredSnappingController = BelnoMex.Core.SceneInstance<Controller>.Get();
             }
             registeredSnappingController.Unregister(instanceId);
             registeredSnappingController.Register(ProductController, instanceId, CreateSnappingPoints());

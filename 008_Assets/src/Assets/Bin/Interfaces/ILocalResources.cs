@@ -7,7 +7,7 @@ namespace IxvoNo.Interfaces {
 		T GetScriptableObject<T> (string customPath = null) where T : ScriptableObject;
 
 		T GetPrefab<T> (bool required = true, string customPath = null) where T : Component;
-		T GetInstance<T> (Transform parent, bool autoCreateIfNoPrefab, string customPath = null) where T : Component;
+		T GetInstance<T> (Transform parent, bool autoCreateIfNoPrefab = false, string customPath = null) where T : Component;
 
 	}
 

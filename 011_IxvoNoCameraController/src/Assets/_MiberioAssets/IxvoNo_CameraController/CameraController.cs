@@ -324,6 +324,10 @@ namespace IxvoNo.CameraController
 					      {
 						      case CameraShotType.RectangularTopDownOrthogonal:
 						      case CameraShotType.Perspective:
+						      case CameraShotType.App:
+						      case CameraShotType.srgb:
+						      case CameraShotType.CustomPerspective:
+						      case CameraShotType.srgb_video_encoding:
 						      {
 							      Matrix4x4 customMatrix = GetMatrix(settings.paddingTopNormalized,
 								      settings.paddingBottomNormalized,
@@ -450,6 +454,8 @@ namespace IxvoNo.CameraController
 			switch (projectionType)
 			{
 				case CameraShotType.RectangularTopDown:
+				case CameraShotType.TopDown:
+				case CameraShotType.BirdEye:
 					contentWidth = docSize.x;
 					contentHeight = docSize.z;
 					contentDepth = docSize.y;
@@ -464,6 +470,7 @@ namespace IxvoNo.CameraController
 					up = Quaternion.AngleAxis(topDownViewYRotation, Vector3.up) * Vector3.forward;
 					break;
 				case CameraShotType.RectangularSideViewXAxisLeft:
+				case CameraShotType.LeftDown:
 					contentWidth = docSize.z;
 					contentHeight = docSize.y;
 					contentDepth = docSize.x;
@@ -471,6 +478,7 @@ namespace IxvoNo.CameraController
 					up = Vector3.up;
 					break;
 				case CameraShotType.RectangularSideViewXAxisRight:
+				case CameraShotType.RightDown:
 					contentWidth = docSize.z;
 					contentHeight = docSize.y;
 					contentDepth = docSize.x;
@@ -478,6 +486,7 @@ namespace IxvoNo.CameraController
 					up = Vector3.up;
 					break;
 				case CameraShotType.RectangularSideViewZAxisForward:
+				case CameraShotType.FrontDown:
 					contentWidth = docSize.x;
 					contentHeight = docSize.y;
 					contentDepth = docSize.z;

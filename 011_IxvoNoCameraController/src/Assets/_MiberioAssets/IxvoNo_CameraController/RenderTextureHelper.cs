@@ -15,6 +15,7 @@ namespace IxvoNo.CameraController
 		{
 			var config = clientConfig.screenshotConfig;
 			Vector2Int size = cameraShotType == CameraShotType.Perspective || cameraShotType == CameraShotType.Orthographic
+			                  || cameraShotType == CameraShotType.App
 			                  || config.screenshotResolutions == null || config.screenshotResolutions.Length == 0
 				? new Vector2Int(Screen.width, Screen.height)
 				: config.screenshotResolutions[0];

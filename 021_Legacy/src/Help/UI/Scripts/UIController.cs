@@ -79,7 +79,7 @@ namespace IxvoNo.Isolated.UI
             else
             {
                 formLayers.Add(formComponent, 0);
-                Core_old.Core_old.GetLogKeeper().LogError(GetType(), DTS.Enums.LocalizationKey._ERROR_9, "UI form {0} doesn't linked to any UI layer", typeof(T).Name);
+                Core_old.GetLogKeeper().LogError(GetType(), DTS.Enums.LocalizationKey._ERROR_9, "UI form {0} doesn't linked to any UI layer", typeof(T).Name);
             }
 
             allForms.Add(formComponent);

@@ -20,5 +20,10 @@ namespace IxvoNo.DTS.Localization
         }
 
         public string GetLocalizationKey() => localizationKey;
+
+        public static bool operator ==(LocalizationKeyKeeper a, LocalizationKeyKeeper b) => a.localizationKey == b.localizationKey;
+        public static bool operator !=(LocalizationKeyKeeper a, LocalizationKeyKeeper b) => !(a == b);
+        public override bool Equals(object obj) => obj is LocalizationKeyKeeper other && this == other;
+        public override int GetHashCode() => localizationKey?.GetHashCode() ?? 0;
     }
 }

@@ -6,7 +6,7 @@ namespace IxvoNo.DTS.Products
 {
     /// <summary>The content of a document revision: its scene settings and the products placed in it.</summary>
     [Serializable]
-    public class RevisionData
+    public partial class RevisionData
     {
         public bool hasParentRevision;
         public GuidSerializable parentRevisionId;

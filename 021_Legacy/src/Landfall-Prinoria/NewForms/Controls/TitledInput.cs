@@ -100,7 +100,7 @@ namespace IxvoNo.uGUIForms.Controls
         {
             title.fontStyle = state ? FontStyles.Bold : FontStyles.Normal;
             title.color = state ? warningColor : normalColor;
-            input.SetMode(state ? MultimodeInput.Mode.Error : MultimodeInput.Mode.Normal);
+            input.SetMode(state ? MultimodeInput.Mode.Warning : MultimodeInput.Mode.Normal);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using IxvoNo.DTS;
 using IxvoNo.Root;
 using IxvoNo.Utility;
 using TMPro;
@@ -17,7 +18,7 @@ namespace IxvoNo.uGUIForms.Controls
 
         public void Initialize(UserInfoLight? userData, bool isSignUpForm, Action onClick = null)
         {
-            Initialize(null, onClick);
+            Initialize((Texture2D)null, onClick);
 
             SetLabel(LocalizationKey.IDS_USER_LABEL);
 

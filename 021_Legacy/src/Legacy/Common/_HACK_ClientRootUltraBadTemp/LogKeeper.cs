@@ -5,7 +5,6 @@ using System;
 using System.Text;
 using System.Linq;
 using IxvoNo.Common.Promises;
-using IxvoNo.Common.Utils.JSON;
 using IxvoNo.Data;
 using IxvoNo.DTS;
 using IxvoNo.RootInterfaces;
@@ -139,7 +138,7 @@ namespace IxvoNo.Common
 						userName = "not logged user";
 					}
 
-					var systemLogMail = new SystemLogMail(SystemLogMail.LogTypes.CrashReport, userName, userEmail, s, recipients, b, a);
+					var systemLogMail = new SystemLogMail(SystemLogMail.LogTypes.CrashLog, userName, userEmail, s, recipients, b, a);
 
 					Root.Root.Data.MailSender.SendSystemLog(systemLogMail).Fail(ex =>
 					{

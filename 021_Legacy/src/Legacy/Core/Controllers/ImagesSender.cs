@@ -19,6 +19,9 @@ using UnityExtensions.NodeSystem;
 
 namespace BelnoMex.ReportSender
 {
+    using UI = IxvoNo.NodeSystem.Nodes.UI;
+    using Document = IxvoNo.uGUIForms.Document;
+
     public class ImagesSender : MonoBehaviour
     {
         private const string defaultProjections = "TLRFB";
@@ -160,7 +163,7 @@ namespace BelnoMex.ReportSender
                         Deferred.Resolved().Then(() => AddTopDownViewImageIfNeeded(screenshotMail.documentName, imageFiles, projectionsToInclude, CameraShotType.TopDown)).Then(() => AddTopDownViewImageIfNeeded(screenshotMail.documentName, imageFiles, projectionsToInclude, CameraShotType.LeftDown)).Then(() => AddTopDownViewImageIfNeeded(screenshotMail.documentName, imageFiles, projectionsToInclude, CameraShotType.RightDown)).Then(() => AddTopDownViewImageIfNeeded(screenshotMail.documentName, imageFiles, projectionsToInclude, CameraShotType.FrontDown)).Then(() => AddTopDownViewImageIfNeeded(screenshotMail.documentName, imageFiles, projectionsToInclude, CameraShotType.BackDown)).Then(() => AddTopDownViewImageIfNeeded(screenshotMail.documentName, imageFiles, projectionsToInclude, CameraShotType.BirdEye)).Done(() =>
                         {
                             SceneController sc = NodesController.GetExistingNode<SceneController>();
-                            sc.SetManualGridVisibleModeForScreenshot();
+                            sc.SetManualGridVisibleModeForScreenshot(null);
                         }).Then(() => GetParts(productsList).Done(parts => summaryReportMail.parts = parts)).Done(() =>
                         {
                             IxvoNo.Root.Root.Profile.GetCurrentTeamLogo().Done(logo =>
@@ -189,7 +192,7 @@ namespace BelnoMex.ReportSender
                                 summaryReportMail.teamLogo = logo;
                                 summaryReportMail.pricesFormat = summaryReportSettings.PricesFormat;
                                 summaryReportMail.weightsFormat = summaryReportSettings.WeightsFormat;
-                                summaryReportMail.useImperialSizes = global::Core.MetaController.GetMeasurementUnit() == MeasurementUnits.Feet;
+                                summaryReportMail.useImperialSizes = BelnoMex.Core.MetaController.GetMeasurementUnit() == MeasurementUnits.Feet;
                                 summaryReportMail.imageFiles = imageFiles.ToArray();
                                 summaryReportMail.localization = localization;
                                 summaryReportMail.useExternalRenderer = true;

@@ -37,10 +37,10 @@ namespace IxvoNo.uGUIForms
 
             InstantiateControl<WelcomeLogo>(Layout.panel.transform)
                 .Initialize(
-                    Legacy.Core_old.GetConfiguration().GetWelcomeFormHeaderSprite(),
+                    Core_old.GetConfiguration().GetWelcomeFormHeaderSprite(),
                     WelcomeLogo.Screens.SignUpSignIn);
 
-            if (Legacy.Core_old.GetConfiguration().GetAllowSignUpFlag())
+            if (Core_old.GetConfiguration().GetAllowSignUpFlag())
             {
                 var signUpButton = InstantiateControl<CenteredButton>(Layout.panel.transform);
                 signUpButton.Initialize(onSignUp);
@@ -51,7 +51,7 @@ namespace IxvoNo.uGUIForms
                     {
                         ConnectionState.ConnectingPingingServer,
                         ConnectionState.RunTestConnection
-                    });
+                    }, 0f);
             }
 
             var signInButton = InstantiateControl<LinkButton>(Layout.panel.transform);
@@ -63,7 +63,7 @@ namespace IxvoNo.uGUIForms
                 {
                     ConnectionState.ConnectingPingingServer,
                     ConnectionState.RunTestConnection
-                });
+                }, 0f);
 
             SignInButton = signInButton.button;
 
@@ -78,7 +78,7 @@ namespace IxvoNo.uGUIForms
                 });
 
             int versionLabelHiddenButtonClickCount = 0;
-            var textLabel = AddTextLabel(anchor: Anchor.LowerRight);
+            var textLabel = AddTextLabel(null, anchor: Anchor.LowerRight);
             textLabel.Initialize(() =>
             {
                 if (startSelfTestOnFiveClicksToVersion)

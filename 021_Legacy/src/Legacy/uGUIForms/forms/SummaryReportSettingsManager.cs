@@ -2,7 +2,6 @@ using IxvoNo.uGUIForms.Layouts;
 using IxvoNo.UI.Controls;
 using IxvoNo.Utility;
 using IxvoNo.Data.Enums;
-using IxvoNo.Legacy;
 using IxvoNo.Common.Promises;
 using System;
 using IxvoNo.DTS;
@@ -47,7 +46,7 @@ namespace IxvoNo.uGUIForms
                         (accessLevel == AccessLevel.RegionalManager ||
                          accessLevel == AccessLevel.StoreManager ||
                          accessLevel == AccessLevel.Manager) &&
-                        Legacy.Core_old.GetConfiguration().GetShowCSVImportForTeamSummaryReportFlag(),
+                        Core_old.GetConfiguration().GetShowCSVImportForTeamSummaryReportFlag(),
 
                     _ => false
                 };
@@ -111,12 +110,12 @@ namespace IxvoNo.uGUIForms
 
         private void OnDownloadCSVButton()
         {
-            Legacy.Core_old.GetProductReportInfoController().SaveAllAvailableProductsToCSV();
+            Core_old.GetProductReportInfoController().SaveAllAvailableProductsToCSV();
         }
 
         private void OnUploadCSVButton(SummaryReportSettings.Coverage settingsCoverage)
         {
-            Legacy.Core_old.GetProductReportInfoController().LoadProductsReportInfoFromCSV(settingsCoverage);
+            Core_old.GetProductReportInfoController().LoadProductsReportInfoFromCSV(settingsCoverage);
         }
     }
 }

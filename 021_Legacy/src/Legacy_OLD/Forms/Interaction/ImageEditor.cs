@@ -110,7 +110,7 @@ namespace IxvoNo.uGUIForms
         {
             if (this == false) return;
 
-            var imageElement = Helpers.ToArtboardElement(localUploadedTextureID, texture);
+            var imageElement = SceneControllers.Helpers.ToArtboardElement(localUploadedTextureID, texture);
             var addedElement = AddImage(imageElement, onElementsChanged, texture);
             SelectElement(addedElement);
         }

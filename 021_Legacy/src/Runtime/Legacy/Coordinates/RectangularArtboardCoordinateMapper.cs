@@ -86,6 +86,12 @@ namespace IxvoNo.uGUIForms.Controls
                 worldPoint);
         }
 
+        public bool ContainsLogical(Vector2 logicalPoint)
+        {
+            return logicalPoint.x >= logicalViewBounds.xMin && logicalPoint.x <= logicalViewBounds.xMax
+                && logicalPoint.y >= logicalViewBounds.yMin && logicalPoint.y <= logicalViewBounds.yMax;
+        }
+
         private static Rect BuildLogicalViewBounds(ArtboardSize artboardSize)
         {
             Vector2 imageCenter =

@@ -12,23 +12,18 @@ using IxvoNo.DataTransfer;
 using IxvoNo.DTS;
 using IxvoNo.DTS.Enums;
 using IxvoNo.DTS.Products;
-using IxvoNo.UI.Visual;
 using IxvoNo.Configuration;
 using IxvoNo.Helpers;
 using IxvoNo.NodeSystem.Nodes;
-using IxvoNo.NodeSystem.Nodes.SharedData;
 using IxvoNo.UI.Controls;
 using IxvoNo.Common.Promises;
 using IxvoNo.Data.Enums;
-using IxvoNo.Utilities.Extensions;
-using IxvoNo.Utility.UbershaderGenerator;
 using Image = IxvoNo.DTS.Image;
 using Object = System.Object;
 
 using IxvoNo.Common.Timers;
 using UnityExtensions;
 using UnityExtensions.Extensions;
-using Attribute = IxvoNo.DTS.Products.Attribute;
 using Rect = UnityEngine.Rect;
 
 

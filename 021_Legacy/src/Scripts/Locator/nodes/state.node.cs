@@ -22,7 +22,7 @@ namespace IxvoNo.NodeSystem.Nodes
         public Guid PreviewImageId { get; set; }
 
 
-        public void SetValuesFromRevisionData(Products.RevisionData data)
+        public void SetValuesFromRevisionData(DTS.Products.RevisionData data)
         {
             Description = data.description;
             Name = data.name;
@@ -61,7 +61,7 @@ namespace IxvoNo.NodeSystem.Nodes
             {
                 var unsavedChanges = BelnoMex.Core.SceneController.GetCurrent().ChangesToSave(currentDocumentRevision.Value);
 
-                if (unsavedChanges != Products.RevisionDelta.NoChanges) Debug.LogError($"document has unsaved changes but you closing it: {unsavedChanges}");
+                if (unsavedChanges != DTS.Products.RevisionDelta.NoChanges) Debug.LogError($"document has unsaved changes but you closing it: {unsavedChanges}");
             }
         }
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
-using static IxvoNo.Common.LogHelper;
+using IxvoNo.Common.LogHelper;
 
 namespace BelnoMex.Common.Serialization
 {

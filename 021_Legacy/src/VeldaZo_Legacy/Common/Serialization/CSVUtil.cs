@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using static IxvoNo.Common.LogHelper;
+using IxvoNo.Common.LogHelper;
 
 namespace BelnoMex.Common.Serialization
 {

@@ -20,7 +20,7 @@ namespace IxvoNo.LocalResources
             return GetPrefabInternal<T>(required, customPath);
         }
 
-        public T GetInstance<T>(Transform parent, bool autoCreateIfNoPrefab, string customPath = null) where T : UnityEngine.Component
+        public T GetInstance<T>(Transform parent, bool autoCreateIfNoPrefab = false, string customPath = null) where T : UnityEngine.Component
         {
             T prefab = GetPrefabInternal<T>(!autoCreateIfNoPrefab, customPath);
             

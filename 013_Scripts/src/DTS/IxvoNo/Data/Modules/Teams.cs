@@ -103,7 +103,7 @@ namespace IxvoNo.Data.Modules
             return resultPromise;
         }
 
-        public IPromise<TeamInfo> Get(Guid teamId, bool forceUpdateFromServer)
+        public IPromise<TeamInfo> Get(Guid teamId, bool forceUpdateFromServer = false)
         {
             if (!forceUpdateFromServer && teamsCache.TryLoadFromMemory(teamId.ToString(), out var teamInfo))
                 return Deferred<TeamInfo>.Resolved(teamInfo);

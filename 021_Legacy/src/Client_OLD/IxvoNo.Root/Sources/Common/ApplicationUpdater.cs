@@ -135,7 +135,7 @@ namespace IxvoNo.Common {
             Core_old.GetWebDownloader().DownloadFileBinary(downloadURL).Done(bytes => {
                 var installerName = "installer_" + Root.Root.GlobalConfig.appVersion + "." + fileExtension;
                 var filePath = Path.Combine(Application.temporaryCachePath, installerName);
-                Root.Root.FileSystemIO.SaveFile(bytes, filePath).Done(() => {
+                Root.Root.FileSystemIO.SaveFile(bytes, filePath, true).Done(() => {
                     if (VerifyDownloadedInstaller(filePath)) {
                         def.Resolve(filePath);
                     } else {

@@ -97,7 +97,7 @@ namespace IxvoNo.Isolated.FontsProvider
                 }
             }
 
-            Core_old.Core_old.GetLogKeeper().LogError(GetType(), LocalizationKey._ERROR_61, "font size: {0}", fontSize);
+            Core_old.GetLogKeeper().LogError(GetType(), LocalizationKey._ERROR_61, "font size: {0}", fontSize);
             return fontsPack.fontFallback;
         }
 

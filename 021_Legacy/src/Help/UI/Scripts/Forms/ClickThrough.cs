@@ -5,7 +5,6 @@ using IxvoNo.Attributes.LocalResources;
 using IxvoNo.Data.Enums;
 using UnityEngine.EventSystems;
 using IxvoNo.Common.Promises;
-using Core_old;
 
 namespace IxvoNo.Isolated.UI.Forms
 {
@@ -20,7 +19,7 @@ namespace IxvoNo.Isolated.UI.Forms
         {
             buttonDraggable.onEvent += (eventType, eventData) =>
             {
-                Core_old.Core_old.InputSystem.HandleDocumentEvent(eventType, eventData);
+                Core_old.InputSystem.HandleDocumentEvent(eventType, eventData);
             };
         }
 

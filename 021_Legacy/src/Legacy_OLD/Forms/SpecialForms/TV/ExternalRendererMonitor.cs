@@ -5,7 +5,6 @@ using System;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using static IxvoNo.DTS.Constants.RuntimeConstants;
 
 namespace IxvoNo.uGUIForms
 {
@@ -47,9 +46,11 @@ namespace IxvoNo.uGUIForms
             }
         }
 
+#if UNITY_EDITOR // the external renderer's behaviour exists in editor builds only
         public void Init(ExternalRendererBehaviour externalRendererBehaviour)
         {
             status = externalRendererBehaviour.Status;
         }
+#endif
     }
 }

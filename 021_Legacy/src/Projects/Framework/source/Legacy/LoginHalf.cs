@@ -27,7 +27,7 @@ namespace IxvoNo.uGUIForms
 		private Cancel noButton;
 		private FloatingLogo floatingLogo;
 
-		private User userControl;
+		private Controls.User userControl;
 		private TitledInput password;
 		private ToggleIxvoNo savePasswordToCacheToggle;
 
@@ -63,7 +63,7 @@ namespace IxvoNo.uGUIForms
 			floatingLogo.gameObject.SetActive(true);
 
 			//-----------------------------------------
-			userControl = InstantiateControl<User>(Layout.panel.transform);
+			userControl = InstantiateControl<Controls.User>(Layout.panel.transform);
 			userControl.transform.SetSiblingIndex(floatingLogo.transform.GetSiblingIndex() + 1);
 			userControl.Initialize(this.lastUser, false, null);
 

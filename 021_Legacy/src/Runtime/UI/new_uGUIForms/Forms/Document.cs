@@ -5,24 +5,18 @@ using IxvoNo.Common.Promises;
 using IxvoNo.Core;
 using IxvoNo.Data;
 using IxvoNo.Data.Enums;
-using IxvoNo.DataTransferStructs;
 using IxvoNo.DTS.Enums;
 using IxvoNo.DTS.Products;
 using static IxvoNo.DTS.ProductsList;
-using IxvoNo.Intersectorients;
 using IxvoNo.Root;
 using IxvoNo.RootInterfaces;
-using IxvoNo.uGUIForms.Configs;
 using IxvoNo.uGUIForms.Controls;
 using IxvoNo.uGUIForms.Layouts;
 using IxvoNo.uGUIForms.Overrides;
 using IxvoNo.Utility;
-using IxvoNo.Widgets;
 using BelnoMex.Core;
 using BelnoMex.Dialogues;
-using BelnoMex.Dialogues.PresetodialConfig;
 using BelnoMex.UI.WindowParts.Dialogue;
-using BelnoMex.WindowSystem;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -245,7 +239,7 @@ namespace IxvoNo.uGUIForms
 			if (!Core_old.GetConfiguration().DocViewerMode)
 			{
 				MenuButton.gameObject.SetActive(false);
-				UnityTools.UnityRuntime.Timers.Timer.Instance.UnityObjectWait(gameObject, 0.25)
+				IxvoNo.Common.Timers.Timers.Wait(0.25f)
 					.Done(() => { ((IxvoNo.Interfaces.IWindowsOverlay.IElement)Core.Core.WindowsManager.Overlay.MainMenuButton).SetVisible(true); });
 				Core.Core.WindowsManager.Overlay.MainMenuButton.OnClick -= ProcessMenuButtonClick;
 				Core.Core.WindowsManager.Overlay.MainMenuButton.OnClick += ProcessMenuButtonClick;

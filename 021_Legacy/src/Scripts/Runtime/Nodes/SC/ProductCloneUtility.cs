@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using IxvoNo.Common.Serialization;
 using IxvoNo.DTS.Products;
-using IxvoNo.DTS.Subway;
+using IxvoNo.DTS;
 using UnityEngine;
 
 namespace IxvoNo.NodeSystem.Nodes.SC

@@ -30,8 +30,8 @@ namespace IxvoNo.SceneControllers.IxvoNo1IxvoNo2Converters
 				unlitArtboard = artboard.unlitArtboard,
 
 				artboardResolution = artboard.artboardResolution,
-				ArtboardWidthScaledWith = artboard.widthScaleWith,
-				ArtboardHeightScaledWith = artboard.heightScaleWith,
+				ArtboardWidthScaledWith = (ProductControllerOptionBannerMulti.BannerInfo.ScaleMode)artboard.widthScaleWith,
+				ArtboardHeightScaledWith = (ProductControllerOptionBannerMulti.BannerInfo.ScaleMode)artboard.heightScaleWith,
 
 				buttonCanvas = artboard.buttonCanvas,
 				activator = artboard.activatorButton,
@@ -69,7 +69,7 @@ namespace IxvoNo.SceneControllers.IxvoNo1IxvoNo2Converters
 		{
 			return new ProductControllerOptionBannerMulti.BannerOptionalPart
 			{
-				partSide = optionalPart.side,
+				partSide = (ProductControllerOptionBannerMulti.PlaneSide)optionalPart.side,
 				partSize = optionalPart.size,
 				linkToProductOption = new IxvoNo.Links.LinkToProductOption(optionalPart.optionIdThatSwitchesPart.ToString())
 			};

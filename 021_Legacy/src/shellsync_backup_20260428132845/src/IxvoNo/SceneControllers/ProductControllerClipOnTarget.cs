@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Configuration;
-using Helpers;
 using ProductCreator.Runtime.Shared;
 using static ProductCreator.Runtime.Shared.Components.ClipOnTarget;
 using UnityEngine;

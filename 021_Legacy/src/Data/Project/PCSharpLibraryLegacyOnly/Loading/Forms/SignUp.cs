@@ -32,7 +32,7 @@ namespace IxvoNo.uGUIForms
         }
 
         Logo teamLogo;
-        User avatar;
+        Controls.User avatar;
         TitledInput teamNameInput;
         UI.Controls.ToggleIxvoNo showAllDocumentsToggle;
         UI.Controls.ToggleIxvoNo externalRendererEnabledToggle;
@@ -372,7 +372,7 @@ namespace IxvoNo.uGUIForms
             {
                 if (editedUserId != null)
                 {
-                    Root.Root.Data.Users.GetLight((Guid)editedUserId)
+                    Root.Root.Data.Users.GetLight((Guid)editedUserId, false)
                         .Done((user) =>
                         {
                             userData = new UserData(user);
@@ -548,7 +548,7 @@ namespace IxvoNo.uGUIForms
             
             var row = AddRow(Layout.panel.transform);
 
-            avatar = InstantiateControl<User>(row.leftPanel.transform);
+            avatar = InstantiateControl<Controls.User>(row.leftPanel.transform);
             avatar.Initialize(null, true, () =>
             {
                 onUploadImageRequest((textureId, texture) =>

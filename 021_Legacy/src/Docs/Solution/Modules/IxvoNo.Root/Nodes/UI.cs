@@ -8,23 +8,13 @@ using IxvoNo.DTS;
 using IxvoNo.DTS.Enums;
 using IxvoNo.Utility;
 using IxvoNo.Common.Promises;
-using IxvoNo.Common.Localization;
 using IxvoNo.Data;
-using IxvoNo.uGUIForms.Artboards;
 using IxvoNo.DTS.Localization;
-using IxvoNo.Common.CommunicationPacket;
-using IxvoNo.API.Response;
-using IxvoNo.API.Request;
-using IxvoNo.Common.Interfaces;
-using IxvoNo.API.Structs;
 using IxvoNo.DTS.Exceptions;
-using IxvoNo.Common.Authorization;
 using IxvoNo.API;
-using IxvoNo.uGUIForms.Enums;
 using IxvoNo.Common.Serialization;
 using IxvoNo.uGUIForms;
 using IxvoNo.Configuration;
-using IxvoNo.Configuration.Enums;
 using IxvoNo.Data.Enums;
 using IxvoNo.Helpers;
 using IxvoNo.Network;
@@ -34,6 +24,8 @@ using IxvoNo.UI.Forms;
 using UnityEngine.Rendering.HighDefinition;
 using IxvoNo.Interfaces;
 using IxvoNo.RootInterfaces;
+using Document = IxvoNo.uGUIForms.Document;
+using ProductsList = IxvoNo.uGUIForms.ProductsList;
 
 namespace IxvoNo.NodeSystem.Nodes
 {
@@ -1247,6 +1239,7 @@ namespace IxvoNo.NodeSystem.Nodes
                            
                         }
                     }),
+                    onGroupUngroupCommand,
                     uGUI_ColorSelector,
                     uGUI_ColorPicker,
                     (newPosition) => quickMenuPosition = newPosition,
@@ -1259,7 +1252,6 @@ namespace IxvoNo.NodeSystem.Nodes
                     {
                         ShowDocumentForm(isQuickMenu: false);
                     },
-                    onGroupUngroupCommand,
                     onSetSelectionWidgetsState,
                     selectedProductsForMenu,
                     onCancelNewDocument
@@ -1710,7 +1702,7 @@ namespace IxvoNo.NodeSystem.Nodes
         {
             IxvoNo.DTS.UserInfo user = default;
             IxvoNo.DTS.TeamInfo team = default;
-            if (Root.Root.Profile.TryGetCurrents(ref user, ref team))
+            if (Root.Root.Profile.TryGetCurrents(out user, out team))
             {
                 SaveCurrentDocument().Done(() =>
                 {

@@ -36,12 +36,12 @@ namespace IxvoNo.UI.Controls
 			}
 		}
 
-		public MainMenuButton Initialize(LocalizationKey buttonTextKey, IconTypes iconType, bool selected, Action onClickAction)
+		public MainMenuButton Initialize(LocalizationKey buttonTextKey, IconTypes iconType, bool selected, Action onClick)
 		{
 			SetIcon(iconType);
 			Localize(buttonText, buttonTextKey);
 			toggle.isOn = selected;
-			toggle.onValueChanged.AddListener((newVal) => { onClickAction(); });
+			toggle.onValueChanged.AddListener((newVal) => { onClick(); });
 
 			return this;
 		}

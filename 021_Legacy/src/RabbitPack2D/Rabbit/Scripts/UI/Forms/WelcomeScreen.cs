@@ -13,6 +13,7 @@ using IxvoNo.UI.Results;
 using IxvoNo.Data.Enums;
 using UnityExtensions;
 using IxvoNo.Root;
+using IxvoNo.Utility;
 
 namespace IxvoNo.UI.Forms
 {

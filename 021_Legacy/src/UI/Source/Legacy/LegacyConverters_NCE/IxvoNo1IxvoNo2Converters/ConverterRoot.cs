@@ -3,7 +3,7 @@ using UnityEngine;
 using Attribute = System.Attribute;
 using Type = System.Type;
 using Delegate = System.Delegate;
-using AttributeUtil = IxvoNo.Common.AttributeUtil;
+using AttributeUtil = ProductCreator.Runtime.Bank.AttributeUtil;
 
 namespace IxvoNo.SceneControllers.IxvoNo1IxvoNo2Converters
 {

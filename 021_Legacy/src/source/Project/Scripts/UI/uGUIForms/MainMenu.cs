@@ -38,7 +38,7 @@ namespace IxvoNo.uGUIForms
 
 		public Button LogoutButton { get; private set; }
 
-		private User userControl;
+		private Controls.User userControl;
 
 		public enum Mode
 		{
@@ -128,7 +128,7 @@ namespace IxvoNo.uGUIForms
 				InitReportBugButton(onReportBugClicked);
 				InitVersionNumber(onVersionNumberClicked);
 
-				Core.Core.WindowsManager.Overlay.ServerConnectionStateWidgetForMainMenu.SetVisible();
+				Core.Core.WindowsManager.Overlay.ServerConnectionStateWidgetForMainMenu.SetVisible(true);
 				Core.Core.WindowsManager.Overlay.ServerConnectionStateWidgetForMainMenu.SetMinimumRequirements(ConnectionState.Established);
 				
 				return Deferred.Resolved();
@@ -138,7 +138,7 @@ namespace IxvoNo.uGUIForms
 
 		private void InitUserControl(UserInfo currentUser, Action onEditUser)
 		{
-			userControl = InstantiateControl<User>(layoutGroup.transform);
+			userControl = InstantiateControl<Controls.User>(layoutGroup.transform);
 			userControl.transform.SetSiblingIndex(0);
 			userControl.Initialize(currentUser, false, onEditUser);
 			userControl.SetCogActive(true);

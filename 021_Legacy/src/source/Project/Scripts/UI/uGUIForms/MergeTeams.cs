@@ -36,7 +36,7 @@ namespace IxvoNo.uGUIForms
 				team2button.SetLabel(team2.name);
 			});
 
-			Core.Core.WindowsManager.Overlay.CancelButtonBottomCenter.SetVisible();
+			Core.Core.WindowsManager.Overlay.CancelButtonBottomCenter.SetVisible(true);
 			Core.Core.WindowsManager.Overlay.CancelButtonBottomCenter.OnClick -= OnCancelButtonClick;
 			Core.Core.WindowsManager.Overlay.CancelButtonBottomCenter.OnClick += OnCancelButtonClick;
 

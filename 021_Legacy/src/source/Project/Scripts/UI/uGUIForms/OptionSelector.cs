@@ -24,7 +24,7 @@ namespace IxvoNo.uGUIForms
 			{
 				var option = options[i];
 				var toggle = InstantiateControl<ProductsListCategory>(Layout.panel.transform);
-				toggle.Initialize(option == currentOption, isOn => {
+				toggle.Initialize(option.Equals(currentOption), isOn => {
 					if (isOn) {
 						foreach(var tgl in toggles) {
 							tgl.isOn = tgl == toggle;

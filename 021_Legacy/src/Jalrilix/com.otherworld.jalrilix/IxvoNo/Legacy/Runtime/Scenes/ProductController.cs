@@ -2,9 +2,6 @@ using IxvoNo.Common.Extensions;
 using IxvoNo.Data.Enums;
 using IxvoNo.DTS;
 using IxvoNo.DTS.Products;
-using IxvoNo.DTS.Products.Options;
-using IxvoNo.Handlers;
-using IxvoNo.Handlers.Utilities.SelectionControlVisualHandlers;
 using IxvoNo.Interfaces;
 using IxvoNo.Interfaces.Products;
 using IxvoNo.Interfaces.Products.Options;
@@ -705,7 +702,7 @@ namespace IxvoNo.SceneControllers
                     clipOn.RecordManualRotationFromCurrentFace();
         }
 
-        public void ApplyNewScale(Transform transformToScale, bool isProductGlobalScale, Vector3 newScale, Vector3? jointPoint)
+        public void ApplyNewScale(Transform transformToScale, bool isProductGlobalScale, Vector3 newScale, Vector3? jointPoint = null)
         {
             var toScale = transformToScale ? transformToScale : transform;
 

@@ -1,5 +1,4 @@
 using System;
-using IxvoNo.Attributes.Behaviors;
 using IxvoNo.Attributes.LocalResources;
 using IxvoNo.Common.Promises;
 using IxvoNo.DTS;
@@ -14,7 +13,6 @@ using IxvoNo.Root;
 using IxvoNo.Common.Extensions;
 using DialogOKCancelResults = IxvoNo.UI.Common.DialogOKCancelResults;
 using LocalizationKey = IxvoNo.DTS.Enums.LocalizationKey;
-using TextControl = IxvoNo.UI.Controls.Text;
 
 namespace IxvoNo.UI.Forms
 {

@@ -2,7 +2,7 @@ using IxvoNo.Configuration;
 using IxvoNo.Data;
 using IxvoNo.Data.Enums;
 using IxvoNo.DTS.Products;
-using IxvoNo.DTS.Products.Options;
+using IxvoNo.DTS;
 using IxvoNo.Helpers;
 using IxvoNo.Interfaces.Products;
 using IxvoNo.Interfaces.Products.Options;

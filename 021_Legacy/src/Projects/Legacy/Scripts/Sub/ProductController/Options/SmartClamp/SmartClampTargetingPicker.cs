@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using IxvoNo.Data.Enums;
+using Image = UnityEngine.UI.Image;
 
 namespace IxvoNo.SceneControllers.SmartClamps
 {
@@ -914,7 +915,7 @@ namespace IxvoNo.SceneControllers.SmartClamps
             string targetName = surface.TargetDisplayName;
             if (surface.role == SmartClampSurfaceRole.Wall)
             {
-                if (surface.kind == SmartClampWallKind.Elb)
+                if (surface.kind == SmartClampSurfaceKind.ELB)
                 {
                     return L("{0} is an ELB/Lightbox backwall. Use ELB to EGF or ELB to ELB for this backwall.", targetName);
                 }

@@ -42,7 +42,7 @@ namespace IxvoNo.DataTransfer
         {
             Deferred deferred = new Deferred();
 
-            Root.FileSystemIO.LoadUserFile("csv")
+            Root.FileSystemIO.LoadUserFile(new[] { "csv" })
                 .Done(file =>
                     Core_old.GetUIRoot()
                         .ShowProductsReportInfoMeasurementUnitsEditorDialog(settingsCoverage, file.FileName)
@@ -165,7 +165,7 @@ namespace IxvoNo.DataTransfer
                             foreach (GeometrySwitcher geometrySwitcher in prefab.GetComponentsInChildren<GeometrySwitcher>())
                             {
                                 Guid optionId = default;
-                                if (geometrySwitcher.optionId.TryGetGuid(ref optionId))
+                                if (geometrySwitcher.optionId.TryGetGuid(out optionId))
                                 {
                                     result.Add(new SummaryReportPartsList.PartConfig()
                                     {
@@ -189,7 +189,7 @@ namespace IxvoNo.DataTransfer
                                 prefab.GetComponentsInChildren<ProductCreator.Runtime.Shared.Options.Options>())
                             {
                                 Guid optionId = default;
-                                if (options.optionId.TryGetGuid(ref optionId))
+                                if (options.optionId.TryGetGuid(out optionId))
                                 {
                                     foreach (ProductCreator.Runtime.Shared.Options.Options.Option option in
                                              options.options)
@@ -416,7 +416,7 @@ namespace IxvoNo.DataTransfer
                 line++;
                 SummaryReportPartsList.PartConfig partConfig = new SummaryReportPartsList.PartConfig();
                 Guid productIdTemp = default;
-                if (Serializator.GuidHelper.TryParse(csvLine[(int) CSVColumn.ProductID], ref productIdTemp))
+                if (Serializator.GuidHelper.TryParse(csvLine[(int) CSVColumn.ProductID], out productIdTemp))
                 {
                     partConfig.productId = productIdTemp;
                 }
@@ -435,7 +435,7 @@ namespace IxvoNo.DataTransfer
                     partConfig.productOptionId = default;
                     partConfig.productOptionValue = default;
                 }
-                else if (Serializator.GuidHelper.TryParse(csvLine[(int) CSVColumn.ProductOptionID], ref productOptionIdTemp))
+                else if (Serializator.GuidHelper.TryParse(csvLine[(int) CSVColumn.ProductOptionID], out productOptionIdTemp))
                 {
                     partConfig.isProductOptionConfig = true;
                     partConfig.productOptionId = productOptionIdTemp;
