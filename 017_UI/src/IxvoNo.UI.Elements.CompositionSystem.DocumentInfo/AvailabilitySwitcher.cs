@@ -4,7 +4,7 @@ using IxvoNo.DTS.Enums;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityTools.Runtime.StatefulEvent;
-using UnityTools.UnityRuntime.UI;
+using IxvoNo.uGUIForms.Overrides;
 
 namespace IxvoNo.UI.Elements.CompositionSystem.DocumentInfo
 {

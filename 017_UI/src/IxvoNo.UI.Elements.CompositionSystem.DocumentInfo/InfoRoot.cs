@@ -41,7 +41,7 @@ namespace IxvoNo.UI.Elements.CompositionSystem.DocumentInfo
 		}
 		public void InitExisting(Guid documentId, bool onlineDataRequest)
 		{
-			if (!ElementBase.Scenario.TryGetDocumentFromCache(documentId, out var documentSummary))
+			if (!ElementBase.Scenario.TryGetDocumentFromCache(documentId, out IxvoNo.DTS.DocumentSummary documentSummary))
 			{
 				ElementBase.Scenario.HandleException(new InvalidOperationException("DocumentSummary is expected to be available in cache"));
 				this.InitEmpty();

@@ -3,7 +3,6 @@ using IxvoNo.DTS.Enums;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityTools.Runtime.StatefulEvent;
-using UnityTools.UnityRuntime.UI;
 
 namespace IxvoNo.UI.Elements.CompositionSystem.DocumentInfo
 {

@@ -1,11 +1,14 @@
+using IxvoNo.Scenario.Windows.WindowInitData.Shared;
+
 namespace IxvoNo.DTS.WindowInit
 {
-	public struct Documents
+	public struct Documents : CollectionInitData
 	{
 		public enum Filter
 		{
 			All,
-			My
+			My,
+			MyDocumentsOnly = My
 		}
 
 		public Filter filter;

@@ -1,8 +1,9 @@
 using System;
+using IxvoNo.Scenario.Windows.WindowInitData.Shared;
 
 namespace IxvoNo.DTS.WindowInit
 {
-	public struct MoveUserToTeam
+	public struct MoveUserToTeam : CollectionInitData
 	{
 		public Guid userId;
 		public Guid[] userIds;

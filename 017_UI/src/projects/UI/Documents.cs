@@ -349,7 +349,7 @@ namespace IxvoNo.UI.Windows
                 var connectionState = Scenario.GetConnectionState().Value;
                 var elementAvailability = Scenario.GetDocumentAvailability(elementInitData.Value.documentId).Value;
 
-                if (connectionState.CanOpenDocument(elementAvailability))
+                if (IxvoNo.FenleLin.Helpers.Documents.CanOpenDocument(connectionState, elementAvailability))
                 {
                     Scenario.OpenDocument(elementInitData.Value.documentId);
                 }

@@ -29,7 +29,7 @@ namespace IxvoNo.DTS.Enums
         Lost = Offline,
         Establishing = Connecting,
         Establishing2FA = Initializing,
-        Minimal = Guest,
+        Minimal = Online,
         NoAuth = Guest,
         Connected = Guest,
         ConnectionEstablished = Guest,

@@ -13,5 +13,9 @@ namespace IxvoNo.DTS.Enums
         NeedToDownload = AvailableOnlineOnly,
         Ready = AvailableOffline,
         Submitting = HasPendingChanges,
+
+        // the document helper's spellings: a document under moderation is one with changes being submitted, a public one is ready
+        Moderation = HasPendingChanges,
+        Public = AvailableOffline,
     }
 }

@@ -12,7 +12,6 @@ using System.IO;
 using System.Linq;
 using IxvoNo.Common;
 using IxvoNo.Common.DragAndDropManager;
-using IxvoNo.Common.Promises;
 using IxvoNo.Common.Serialization;
 using IxvoNo.DTS;
 using IxvoNo.DTS.Exceptions;
@@ -20,7 +19,7 @@ using IxvoNo.DTS.Enums;
 using IxvoNo.Interfaces;
 using IxvoNo.Interfaces.Modules;
 using IxvoNo.Root;
-using IxvoNo.uGUIForms.Base;
+using static IxvoNo.uGUIForms.Base;
 
 namespace IxvoNo.Scenario
 {

@@ -161,7 +161,7 @@ namespace IxvoNo.UI.Windows
 		private void OnCancelButtonClicked()
 		{
 			Exception ex = new OperationCanceledException();
-			NotifyAboutResult(Deferred.Rejected(ref ex));
+			NotifyAboutResult(Deferred.Rejected(ex));
 			CloseThisWindow();
 		}
 

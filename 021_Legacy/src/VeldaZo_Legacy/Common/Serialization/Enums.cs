@@ -37,7 +37,8 @@ namespace IxvoNo.Data.Enums
 		Scroll,
 		Click,
 		DoubleClick,
-		LongTap
+		LongTap,
+		Drop
 	}
 
 

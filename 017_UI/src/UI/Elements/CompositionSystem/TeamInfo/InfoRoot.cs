@@ -4,9 +4,6 @@ using IxvoNo.DTS;
 using IxvoNo.Interfaces;
 using UnityEngine;
 using UnityTools.Runtime.Promises;
-using UnityTools.UnityRuntime.UI.Element;
-using UnityTools.UnityRuntime.UI.Element.Window.Root;
-using UnityTools.UnityRuntime.UI.Text;
 
 
 namespace IxvoNo.UI.Elements.CompositionSystem.TeamInfo
@@ -49,7 +46,7 @@ namespace IxvoNo.UI.Elements.CompositionSystem.TeamInfo
         {
             if(!Scenario.TryGetTeamFromCache(
                     teamId: teamId,
-                    result: out TeamSummary teamSummaryFromCache))
+                    team: out TeamSummary teamSummaryFromCache))
             {
                 Scenario.HandleException(new InvalidOperationException($"{nameof(TeamSummary)} is expected to be available in cache"));
                 InitEmpty();

@@ -1,7 +1,6 @@
 using IxvoNo.DTS;
 using System;
 using UnityEngine;
-using UnityTools.UnityRuntime.UI.Element;
 
 
 namespace IxvoNo.UI.Elements.CompositionSystem.TeamInfo

@@ -16,7 +16,7 @@ namespace IxvoNo.UI.Elements.CompositionSystem.TeamInfo
 
         protected override void OnRootInit()
         {
-            using (CollectionPool<HashSet<GameObject>, GameObject>.Get(out var gameObjectsToKeepActive))
+            using var _ = CollectionPool<HashSet<GameObject>, GameObject>.Get(out var gameObjectsToKeepActive);
             {
                 foreach (var root in rootsEnableWhenEmpty)
                 {

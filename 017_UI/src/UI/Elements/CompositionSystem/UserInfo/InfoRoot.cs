@@ -4,9 +4,6 @@ using IxvoNo.DTS;
 using IxvoNo.Interfaces;
 using UnityEngine;
 using UnityTools.Runtime.Promises;
-using UnityTools.UnityRuntime.UI.Element;
-using UnityTools.UnityRuntime.UI.Element.Window.Root;
-using UnityTools.UnityRuntime.UI.Text;
 
 
 namespace IxvoNo.UI.Elements.CompositionSystem.UserInfo
@@ -48,7 +45,7 @@ namespace IxvoNo.UI.Elements.CompositionSystem.UserInfo
         {
             if (!Scenario.TryGetUserFromCache(
                     userId: userId,
-                    result: out UserSummary userSummaryFromCache))
+                    user: out UserSummary userSummaryFromCache))
             {
                 Scenario.HandleException(new InvalidOperationException($"{nameof(UserSummary)} is expected to be available in cache"));
                 InitEmpty();

@@ -3,7 +3,7 @@ using UnityEngine;
 using IxvoNo.FenleLin.UI;
 using UnityTools.Runtime.StatefulEvent;
 using UnityEngine.Events;
-using IxvoNo.Interfaces.IWindowsOverlay;
+using static IxvoNo.Interfaces.IWindowsOverlay;
 using IxvoNo.UI.Elements;
 using TMPro;
 using UnityEngine.EventSystems;

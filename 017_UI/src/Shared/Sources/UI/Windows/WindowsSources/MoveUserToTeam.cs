@@ -182,7 +182,7 @@ namespace IxvoNo.UI.Windows
             var element = displayedElementsLocalCache[index];
             if (element.HasValue)
             {
-                infoRoot.InitExisting(element.Value, isFullData: false);
+                infoRoot.InitExisting(element.Value, onlineDataRequest: false);
                 infoRoot.SetSelected(element.Value == currentUserTeamId);
             }
 
@@ -227,7 +227,7 @@ namespace IxvoNo.UI.Windows
 
             if(teamHeaderLabel != null)
             {
-                string teamDisplayName = ElementBase.Scenario.TryGetTeamFromCache(teamId, out var cachedTeam)
+                string teamDisplayName = ElementBase.Scenario.TryGetTeamFromCache(teamId, out TeamSummary cachedTeam)
                     ? cachedTeam.displayName
                     : string.Empty;
                 teamHeaderLabel.Init(LocalizationKey.WindowSelectTeamForMoveUserHeaderLabelFormat, teamDisplayName);
@@ -295,7 +295,7 @@ namespace IxvoNo.UI.Windows
                 foreach (var member in team.users)
                 {
                     var instance = Instantiate(memberRowPrefab, membersParent);
-                    instance.InitExisting(member.id, isFullData: true);
+                    instance.InitExisting(member.id, onlineDataRequest: true);
                     instance.SetSelected(member.id == ElementBase.Scenario.CurrentUserId);
                     instance.SetMarkedForDeletion(false);
                     instance.SetVisible(true);

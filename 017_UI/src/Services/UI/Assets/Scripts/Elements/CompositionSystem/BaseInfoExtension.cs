@@ -1,6 +1,5 @@
 using System;
 using IxvoNo.FenleLin.UI;
-using UnityTools.Common.Extensions;
 using IxvoNo.DTS.Enums;
 using UnityEngine;
 using Object = System.Object;

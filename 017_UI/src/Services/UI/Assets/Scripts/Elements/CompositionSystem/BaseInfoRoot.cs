@@ -2,12 +2,10 @@ using System;
 using IxvoNo.FenleLin.UI;
 using IxvoNo.Scenario;
 using UnityTools.Runtime.StatefulEvent;
-using UnityTools.UnityRuntime.UI.ElementSet;
 using IxvoNo.DTS.Enums;
 using UnityTools.Common;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityTools.Common.Extensions;
 
 namespace IxvoNo.UI.Elements.CompositionSystem
 {

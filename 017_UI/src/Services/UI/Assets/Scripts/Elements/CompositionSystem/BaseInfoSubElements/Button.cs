@@ -8,17 +8,17 @@ namespace IxvoNo.UI.Elements.CompositionSystem
     public class Button : BaseInfoExtension
     {
         [SerializeField]
-        private UnityTools.UnityRuntime.UI.ButtonDraggable buttonDraggable;
+        private IxvoNo.uGUIForms.Overrides.ButtonDraggable buttonDraggable;
 
         protected override void Awake()
         {
             base.Awake();
-            buttonDraggable.OnEvent += OnButtonEvent;
+            buttonDraggable.onEvent += OnButtonEvent;
         }
 
-        private void OnButtonEvent(UnityTools.UnityRuntime.UI.PointerEventType eType, PointerEventData eData)
+        private void OnButtonEvent(IxvoNo.Data.Enums.PointerEventTypes eType, PointerEventData eData)
         {
-            if (eType == UnityTools.UnityRuntime.UI.PointerEventType.Click)
+            if (eType == IxvoNo.Data.Enums.PointerEventTypes.Click)
             {
                 if (InfoRoot.InSelectMode.Value)
                 {

@@ -1,9 +1,8 @@
 using System;
 using IxvoNo.FenleLin.UI;
 using IxvoNo.Scenario;
-using UnityTools.Common.Extensions;
 using UnityEngine;
-using UnityTools.UnityRuntime.UI;
+using IxvoNo.Data.Enums;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
@@ -13,24 +12,24 @@ namespace IxvoNo.UI.Elements.CompositionSystem
     public class Draggable : BaseInfoExtension
     {
         [SerializeField]
-        private UnityTools.UnityRuntime.UI.ButtonDraggable buttonDraggable;
+        private IxvoNo.uGUIForms.Overrides.ButtonDraggable buttonDraggable;
         private Canvas individualCanvasWhileDragging;
 
         protected override void Awake()
         {
             base.Awake();
-            buttonDraggable.OnEvent += OnButtonEvent;
+            buttonDraggable.onEvent += OnButtonEvent;
         }
 
-        private void OnButtonEvent(PointerEventType eType, PointerEventData eData)
+        private void OnButtonEvent(PointerEventTypes eType, PointerEventData eData)
         {
             switch (eType)
             {
-                case PointerEventType.EndDrag:
-                case PointerEventType.Drop:
+                case PointerEventTypes.EndDrag:
+                case PointerEventTypes.Drop:
                     RefreshInDragState(false);
                     break;
-                case PointerEventType.BeginDrag:
+                case PointerEventTypes.BeginDrag:
                     RefreshInDragState(true);
                     break;
             }

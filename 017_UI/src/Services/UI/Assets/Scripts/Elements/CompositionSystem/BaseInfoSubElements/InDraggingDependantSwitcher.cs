@@ -1,5 +1,4 @@
 using IxvoNo.FenleLin.UI;
-using UnityTools.Common.Extensions;
 using UnityEngine;
 
 namespace IxvoNo.UI.Elements.CompositionSystem

@@ -1,5 +1,4 @@
 using IxvoNo.FenleLin.UI;
-using UnityTools.Common.Extensions;
 using UnityEngine;
 using UnityEngine.UI;
 

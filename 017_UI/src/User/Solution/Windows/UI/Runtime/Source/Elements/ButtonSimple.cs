@@ -1,6 +1,6 @@
 using System;
 using IxvoNo.FenleLin.UI;
-using IxvoNo.Interfaces.IWindowsOverlay;
+using static IxvoNo.Interfaces.IWindowsOverlay;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,5 +1,5 @@
 using IxvoNo.FenleLin.UI;
-using IxvoNo.Interfaces.IWindowsOverlay;
+using static IxvoNo.Interfaces.IWindowsOverlay;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityTools.Runtime.Promises;

@@ -1,7 +1,7 @@
 using System;
 using IxvoNo.FenleLin.UI;
 using IxvoNo.DTS.Enums;
-using IxvoNo.Interfaces.IWindowsOverlay;
+using static IxvoNo.Interfaces.IWindowsOverlay;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityTools.Runtime.StatefulEvent;

@@ -321,7 +321,7 @@ public class Users : Collection<DTS.WindowInit.Users>
 
 		if (existingUserId.HasValue)
 		{
-			infoRoot.InitExisting(existingUserId.Value, showDetailsOnOpenRequest: false);
+			infoRoot.InitExisting(existingUserId.Value, onlineDataRequest: false);
 			infoRoot.SetSelected(existingUserId.Value == Scenario.CurrentUserId);
 		}
 		else

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using IxvoNo.FenleLin.UI;
 using IxvoNo.DTS.Enums;
-using IxvoNo.Interfaces.IWindowsOverlay;
+using static IxvoNo.Interfaces.IWindowsOverlay;
 using IxvoNo.Scenario.Windows.WindowInitData.Shared;
 using UnityEngine;
 using UnityEngine.UI;
