@@ -13,6 +13,8 @@ using Color = ProductCreator.Runtime.Shared.Options.Color;
 
 namespace IxvoNo.Tests
 {
+    using ProductsBank = ProductCreator.Runtime.Bank.ProductsBank;
+
     public class ProductBankTests : TestEnvironment
     {
         private string BankFolder => Path.Combine(dataPath, "ProductsBank");
