@@ -41,7 +41,7 @@ using UnityExtensions.Extensions;
 using UnityExtensions.NodeSystem;
 using Object = UnityEngine.Object;
 using ILocalization = IxvoNo.RootInterfaces.ILocalization;
-using IScenario = IxvoNo.Interfaces.Modules.IScenario;
+using IScenario = IxvoNo.RootInterfaces.IScenario;
 
 namespace IxvoNo {
 public class Core_old : MonoBehaviour {
@@ -114,7 +114,7 @@ public class Core_old : MonoBehaviour {
     }
 
     public static IScenario GetScenario() {
-        if (instance.Scenario == null) instance.Scenario = instance.gameObject.AddMissingComponent<Scenario.Scenario>();
+        if (instance.Scenario == null) instance.Scenario = instance.gameObject.AddMissingComponent<Root.Scenario>();
         return instance.Scenario;
     }
 

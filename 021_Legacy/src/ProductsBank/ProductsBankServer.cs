@@ -33,7 +33,7 @@ namespace IxvoNo.ProductsBank {
 
         private bool splashScreenIsHidden = false;
         
-        private void Awake() {
+        private void Start() {
             serverConnector = Root.Root.ServerConnector;
             serverConnector.State.OnValueChanged += ConnectionState_OnValueChanged;
             profile = Root.Root.Profile;

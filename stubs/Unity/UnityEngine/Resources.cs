@@ -104,7 +104,7 @@ namespace UnityEngine
                 foreach (var node in components)
                 {
                     var type = FindType(node.AsObject());
-                    var component = type == typeof(Transform) ? gameObject.transform : (Component)Activator.CreateInstance(type, true);
+                    var component = type == typeof(Transform) ? gameObject.transform : type == typeof(RectTransform) ? gameObject.AddComponent(type) : (Component)Activator.CreateInstance(type, true);
                     if (component != gameObject.transform) gameObject.Attach(component);
                     fieldsToRead.Add((component, node.AsObject()));
                 }
