@@ -45,10 +45,10 @@ namespace IxvoNo.Server
             On(ClientOpCode.DELETE_USER_META_DATA, (request, reply) => User(request.ReadGuid()).metaData.Remove(request.ReadText()));
 
             On(ClientOpCode.GET_CLIENT_2, GetClient);
-            On(ClientOpCode.GET_ALL_SETTINGS, (session, request, reply) => WritePairs(reply, state.users[session.userId.Value].settings));
+            On(ClientOpCode.GET_ALL_SETTINGS, (session, request, reply) => WritePairs(reply, session.userId == null ? state.settings : state.users[session.userId.Value].settings), false);
             On(ClientOpCode.OPCODE_SET_SETTING, (session, request, reply) => state.users[session.userId.Value].settings[request.ReadText()] = request.ReadText());
             On(ClientOpCode.DELETE_SETTING, (session, request, reply) => state.users[session.userId.Value].settings.Remove(request.ReadText()));
-            On(ClientOpCode.GET_ALL_SHARED_SETTINGS, (request, reply) => WritePairs(reply, state.sharedSettings));
+            On(ClientOpCode.GET_ALL_SHARED_SETTINGS, (request, reply) => WritePairs(reply, state.sharedSettings), false);
             On(ClientOpCode.OPCODE_SET_SHARED_SETTING, (request, reply) => state.sharedSettings[request.ReadText()] = request.ReadText());
             On(ClientOpCode.DELETE_SHARED_SETTING, (request, reply) => state.sharedSettings.Remove(request.ReadText()));
         }

@@ -123,6 +123,7 @@ namespace IxvoNo.Server
             public List<Product> products { get; set; } = new List<Product>();
             public List<Category> categories { get; set; } = new List<Category>();
             public Dictionary<string, Dictionary<string, string>> translations { get; set; } = new Dictionary<string, Dictionary<string, string>>();
+            public Dictionary<string, string> settings { get; set; } = new Dictionary<string, string>();
             public Dictionary<string, string> sharedSettings { get; set; } = new Dictionary<string, string>();
             public List<Team> teams { get; set; } = new List<Team>();
             public List<User> users { get; set; } = new List<User>();
@@ -139,6 +140,8 @@ namespace IxvoNo.Server
         public readonly List<Mail> mails = new List<Mail>();
         public readonly Dictionary<string, Guid> tokens = new Dictionary<string, Guid>();
         public readonly Dictionary<string, string> resetCodes = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        /// <summary>The database's own settings, which a session gets before it signs in (the project's localization).</summary>
+        public Dictionary<string, string> settings = new Dictionary<string, string>();
         public Dictionary<string, string> sharedSettings = new Dictionary<string, string>();
         public readonly Dictionary<Guid, Product> products = new Dictionary<Guid, Product>();
         public List<Category> globalCategories = new List<Category>();
@@ -160,6 +163,7 @@ namespace IxvoNo.Server
             foreach (var product in seed.products) state.products[product.id] = product;
             state.globalCategories = seed.categories;
             state.translations = seed.translations;
+            state.settings = seed.settings;
             state.sharedSettings = seed.sharedSettings;
             return state;
         }

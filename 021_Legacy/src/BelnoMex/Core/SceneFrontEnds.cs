@@ -49,6 +49,7 @@ namespace BelnoMex.Core
 		private static Scene.Controller Instance => SceneInstance<Scene.Controller>.Get();
 		public static RevisionData GetCurrent() => Instance.GetCurrent();
 		public static IPromise Apply(RevisionData revisionData) => Instance.Apply(revisionData);
+		public static IPromise LoadDocument(RevisionData revisionData) => Instance.LoadDocument(revisionData);
 	}
 
 	public static class EnvironmentController

@@ -1,12 +1,18 @@
+using IxvoNo.API.Enums;
 using IxvoNo.DTS;
+using IxvoNo.DTS.Exceptions;
+using IxvoNo.DTS.Products;
 using IxvoNo.RootInterfaces;
+using IxvoNo.Utility;
 using UnityEngine;
+using UnityExtensions.NodeSystem;
 
 namespace IxvoNo.Root
 {
     /// <summary>
-    /// The legacy start-up that Core_old runs on Start: the UI node gets the document state and the data events, the
-    /// background and the welcome screen show, then the first form (sign-in, with the last signed-in user when there is one).
+    /// The legacy start-up that Core_old runs on Start: the UI node gets the document state and the data events, its
+    /// callbacks go to the scene's controller (and the scene's controller tells it the selection), the background and the
+    /// welcome screen show, then the first form (sign-in, with the last signed-in user when there is one).
     /// </summary>
     public class Scenario : MonoBehaviour, IScenario
     {
@@ -15,11 +21,57 @@ namespace IxvoNo.Root
             var ui = (NodeSystem.Nodes.UI)Core_old.GetUIRoot();
             ui.ApplyStateController(Core_old.GetDocumentState());
             ui.ApplyDataBankAndLocalizator();
+            JoinScene(ui, NodesController.GetExistingNodeOrCreateNew<NodeSystem.Nodes.SceneController>());
             ui.PrepareFirstForm();
             ui.ShowWelcomeScreen();
             Root.Profile.Authentication.GetLastLoggedUserInfo()
                 .Done(user => ui.ShowFirstForm(user))
                 .Fail(_ => ui.ShowFirstForm(null));
         }
+
+        private static void JoinScene(NodeSystem.Nodes.UI ui, NodeSystem.Nodes.SceneController scene)
+        {
+            scene.OnSelectedProductsChanged = ui.SelectedProductsChanged;
+            ui.onDocumentOpened = documentId => Core_old.GetRevisionByDocId(documentId).Done(revision => BelnoMex.Core.SceneController.LoadDocument(revision.data));
+            ui.onNullDocumentOpened = scene.DestroyAll;
+            ui.onCloseDocument = scene.DestroyAll;
+            ui.onDocumentPropertiesChanged = scene.UpdateDocumentOptions;
+            ui.onClearAllArtboardsCommand = scene.ClearAllArtboards;
+            ui.onSaveDocument = SaveDocument;
+            ui.onProductPlacedOnScene = scene.AddProductToScene;
+            ui.onInputEvent = scene.OnInputEvent;
+            ui.onSelectedProductRotationChanged = (rotation, deltaRotation) => scene.RotateSelectedGroup(rotation, deltaRotation, true);
+            ui.onCopySelectedGroup = scene.CopySelectedGroupAndDrag;
+            ui.onDeleteSelectedProducts = scene.DeleteSelectedGroup;
+            ui.onGroupDraggableButtonTouch = scene.GroupDraggableButtonTouched;
+            ui.onGroupUngroupCommand = scene.GroupUngroup;
+            ui.onSetSelectionWidgetsState = scene.SetSelectionWidgetsState;
+            ui.onRemoveSelection = scene.RemoveSelection;
+            ui.onSceneFloorArtboardNeeded = scene.OnSceneFloorArtboardNeeded;
+            ui.onStartSelfTest = () => Root.LocalResources.GetInstance<SelfTestBot>(null, false);
+        }
+
+        /// <summary>The scene as a new revision of the document, unless it does not differ from the document's last one.</summary>
+        private static void SaveDocument(System.Guid documentId, System.Action<ServerError, System.Guid?> onSaved)
+        {
+            Core_old.GetRevisionByDocId(documentId).Done(saved =>
+            {
+                var current = BelnoMex.Core.SceneController.GetCurrent();
+                if (current.ChangesToSave(saved) == RevisionDelta.NoChanges)
+                {
+                    onSaved(ServerError.ServerResponseIsSuccess, saved.isDefaultRevision ? null : (System.Guid?)(System.Guid)saved.id);
+                    return;
+                }
+                var revision = new DocumentRevisionInfo(System.Guid.NewGuid(), Root.Profile.CurrentUserInfo.Value.id, current, false);
+                Root.Profile.UserDocuments.GetClientIdForNewDocuments()
+                    .Done(clientId => Root.Data.Documents.SaveRevision(clientId, documentId, revision)
+                        .Done(() => onSaved(ServerError.ServerResponseIsSuccess, (System.Guid)revision.id))
+                        .Fail(ex => onSaved(ToServerError(ex), null)))
+                    .Fail(ex => onSaved(ToServerError(ex), null));
+            }).Fail(ex => onSaved(ToServerError(ex), null));
+        }
+
+        private static ServerError ToServerError(System.Exception ex) =>
+            ex is NotFoundException ? ServerError.DocumentIdNotFound : ex is DisconnectException ? ServerError.Disconnected : ServerError.InternalError;
     }
 }
