@@ -2,6 +2,7 @@
 //   <path>.asset.json   a ScriptableObject: {"$type": "Full.Type.Name", <serialized fields>}
 //   <path>.prefab.json  a GameObject tree: {"name", "active", "components": [{"$type", <fields>}], "children": [...]}
 //                       an Object field names "./Child/Path" (inside the tree) or a Resources path
+//   <path>.mat.json     a Material: {"shader": "Shader/Name"}
 //   <path>.png / .jpg   a Texture2D
 // An asset is loaded once and answered from memory after that, as Unity does.
 using System;
@@ -62,6 +63,7 @@ namespace UnityEngine
             var basePath = Path.Combine(RootFolder, path);
             if (File.Exists(basePath + ".asset.json")) return LoadScriptableObject(File.ReadAllText(basePath + ".asset.json"), path);
             if (File.Exists(basePath + ".prefab.json")) return LoadPrefab(File.ReadAllText(basePath + ".prefab.json"), path);
+            if (File.Exists(basePath + ".mat.json")) return new Material(Shader.Find((string)JsonUtility.Parse(File.ReadAllText(basePath + ".mat.json"))["shader"])) { name = Path.GetFileName(path) };
             foreach (var extension in new[] { ".png", ".jpg" })
                 if (File.Exists(basePath + extension))
                 {
