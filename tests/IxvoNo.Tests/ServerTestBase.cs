@@ -26,7 +26,7 @@ namespace IxvoNo.Tests
         protected IData data;
         protected IProfile profile;
 
-        private static int FreePort()
+        internal static int FreePort()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
