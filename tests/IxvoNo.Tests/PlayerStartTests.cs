@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using IxvoNo.Configuration;
 using IxvoNo.DTS.Enums;
 using Program = IxvoNo.Player.Program;
@@ -15,19 +16,30 @@ namespace IxvoNo.Tests
     /// stand-in server on a free port, with a fresh persistent data path (no last user: the sign-in form shows).</summary>
     public sealed class PlayerFixture : IDisposable
     {
-        private readonly StandInServer server = new StandInServer(ServerState.Load(ServerState.DefaultSeedPath));
+        private StandInServer server = new StandInServer(ServerState.Load(ServerState.DefaultSeedPath));
         private readonly string dataPath = Path.Combine(Path.GetTempPath(), "IxvoNo.Tests", Guid.NewGuid().ToString("N"));
         private readonly HashSet<GameObject> before = new HashSet<GameObject>(RootObjects());
+        private readonly int port = ServerTestBase.FreePort();
+
+        public ServerState State => server.State;
 
         public PlayerFixture()
         {
             Environment.SetEnvironmentVariable("IXVONO_PERSISTENT_DATA_PATH", dataPath);
-            int port = ServerTestBase.FreePort();
             server.Start(port);
             var serverConfig = Resources.Load<ClientConfig>("ClientConfig").GetServerConfig();
             serverConfig.socketServers[0].extPort = (ushort)port;
             serverConfig.webSocketServers[0].extPort = (ushort)port;
             Program.LoadFirstScene();
+        }
+
+        /// <summary>The server goes away (its connections close); it comes back on the same port with the same state.</summary>
+        public void StopServer() => server.Dispose();
+
+        public void StartServer()
+        {
+            server = new StandInServer(server.State);
+            server.Start(port);
         }
 
         private static IEnumerable<GameObject> RootObjects()
@@ -48,6 +60,10 @@ namespace IxvoNo.Tests
 
     public class PlayerStartTests : IClassFixture<PlayerFixture>
     {
+        private readonly PlayerFixture fixture;
+
+        public PlayerStartTests(PlayerFixture fixture) => this.fixture = fixture;
+
         private const string Login = "LoginFull(Clone)/OneColumnPopup(Clone)/Panel/";
         private const string EMail = Login + "TitledInput(Clone)/Input", Password = Login + "TitledInput(Clone)[1]/Input";
         private const string Accept = "LoginFull(Clone)/Canvas/Accept(Clone)";
@@ -102,9 +118,7 @@ namespace IxvoNo.Tests
             Reach(Login + "TitledButton(Clone)/Button"); // the user is not found: the reset-password offer
             Assert.NotNull(Shown(EMail));
 
-            SignIn(ServerTestBase.AdminPassword);
-            Program.Click(Reach("Tutorial_Expand(Clone)/Canvas/ButtonNext"));
-            Program.Click(Reach("Canvas/WindowsManager(Clone)/MainMenuButton"));
+            SignInAndOpenTheMainMenu();
             Assert.Equal("Ada Admin", TextOf("MainMenu(Clone)/Canvas/LeftPanel/Items/User(Clone)/Name"));
 
             // Signing out shows the sign-in form for the last user; its Cancel (another user) the full form, as at the start.
@@ -114,6 +128,95 @@ namespace IxvoNo.Tests
             Assert.Null(Shown("MainMenu(Clone)"));
             Program.Click(Program.Find("LoginHalf(Clone)/Canvas/Cancel(Clone)"));
             ReachSignInForm();
+        }
+
+        private const string Menu = "MainMenu(Clone)/Canvas/LeftPanel/Items/";
+        private const string Overlay = "Canvas/WindowsManager(Clone)/";
+
+        /// <summary>Signs in from the sign-in form and opens the main menu.</summary>
+        private static void SignInAndOpenTheMainMenu()
+        {
+            ReachSignInForm();
+            SignIn(ServerTestBase.AdminPassword);
+            // the tutorial shows only at the process's first sign-in
+            const string Tutorial = "Tutorial_Expand(Clone)/Canvas/ButtonNext";
+            Assert.True(FrameLoop.RunUntil(() => Shown(Tutorial) != null || Shown(Overlay + "MainMenuButton") != null, 20), "not signed in");
+            if (Shown(Tutorial) != null) Program.Click(Shown(Tutorial));
+            Program.Click(Reach(Overlay + "MainMenuButton"));
+            Reach(Menu + "User(Clone)/Name");
+        }
+
+        /// <summary>The main menu's entry with that text.</summary>
+        private static GameObject MenuEntry(string text)
+        {
+            Reach(Menu + "User(Clone)/Name");
+            Assert.True(FrameLoop.RunUntil(() => Program.Find(Menu.TrimEnd('/')).GetComponentsInChildren<Toggle>().All(toggle => toggle.IsInteractable()), 20), "the main menu is not active");
+            foreach (Transform item in Program.Find(Menu.TrimEnd('/')).transform)
+                if (item.gameObject.activeInHierarchy && item.GetComponentInChildren<Toggle>() != null && item.Find("Text")?.GetComponent<TMPro.TMP_Text>()?.text == text)
+                    return item.gameObject;
+            Assert.Fail("no main menu entry " + text);
+            return null;
+        }
+
+        /// <summary>From the main menu, signs out and comes back to the full sign-in form, as at the start.</summary>
+        private static void SignOutFromTheMainMenu()
+        {
+            Program.Click(Reach("MainMenu(Clone)/Canvas/Exit(Clone)"));
+            Assert.True(FrameLoop.RunUntil(() => Interactable("LoginHalf(Clone)/OneColumnPopup(Clone)/Panel/TitledInput(Clone)/Input"), 20));
+            Program.Click(Program.Find("LoginHalf(Clone)/Canvas/Cancel(Clone)"));
+            ReachSignInForm();
+        }
+
+        [Fact]
+        public void TheMainMenuOpensTheDocumentsTeamsAndUsersWindowsAndTheDocumentEntryClosesThem()
+        {
+            var admin = fixture.State.FindUserByEMail(ServerTestBase.AdminEMail);
+            byte accessLevel = admin.accessLevel;
+            admin.accessLevel = (byte)AccessLevel.SuperAdmin; // the teams and users entries are for super admins
+            try
+            {
+                SignInAndOpenTheMainMenu();
+                foreach (var (entry, window) in new[] { ("My documents", "Documents"), ("All documents", "Documents"),
+                    ("Teammates", "Teammates"), ("My teams", "Teams"), ("Accounts", "Users") })
+                {
+                    Program.Click(MenuEntry(entry));
+                    Reach(Overlay + window + "(Clone)");
+                    Assert.True(FrameLoop.RunUntil(() => Shown("MainMenu(Clone)") == null, 20), "the main menu stays over " + window);
+
+                    // the overlay's menu button brings the main menu back; its Document entry closes the window
+                    Program.Click(Reach(Overlay + "MainMenuButton"));
+                    Program.Click(MenuEntry("Document"));
+                    Assert.True(FrameLoop.RunUntil(() => Shown(Overlay + window + "(Clone)") == null, 20), "not closed: " + window);
+                    Program.Click(Reach(Overlay + "MainMenuButton"));
+                }
+                SignOutFromTheMainMenu();
+            }
+            finally
+            {
+                admin.accessLevel = accessLevel;
+            }
+        }
+
+        [Fact]
+        public void WhenTheServerStopsTheWidgetShowsTheLossAndWhenItComesBackTheProgramSignsInAgain()
+        {
+            SignInAndOpenTheMainMenu();
+            fixture.StopServer();
+            try
+            {
+                Assert.True(FrameLoop.RunUntil(() => Root.Root.ServerConnector.State.Value != ConnectionState.Connected, 20), "the loss is not seen");
+                // the menu's server entries go inactive while the server is away
+                Assert.True(FrameLoop.RunUntil(() => !Interactable(Menu + "MainMenuButtonIndent0(Clone)[1]"), 20), "the main menu does not show the loss");
+            }
+            finally
+            {
+                fixture.StartServer();
+            }
+            Assert.True(FrameLoop.RunUntil(() => Root.Root.ServerConnector.State.Value == ConnectionState.Connected, 30), "no reconnect");
+            Assert.True(FrameLoop.RunUntil(() => Interactable(Menu + "MainMenuButtonIndent0(Clone)[1]"), 20), "the main menu does not come back");
+            Assert.Equal(ServerTestBase.AdminEMail, Root.Root.Profile.CurrentUserInfo.Value.eMail);
+            Assert.Equal("All documents", TextOf(Menu + "MainMenuButtonIndent0(Clone)[1]/Text"));
+            SignOutFromTheMainMenu();
         }
     }
 }
