@@ -131,6 +131,7 @@ namespace IxvoNo.Tests
         }
 
         private const string Menu = "MainMenu(Clone)/Canvas/LeftPanel/Items/";
+        private const string Widget = "Canvas/WindowsManager(Clone)/ServerConnectionStateWidgetForMainMenu/View/StateText";
         private const string Overlay = "Canvas/WindowsManager(Clone)/";
 
         /// <summary>Signs in from the sign-in form and opens the main menu.</summary>
@@ -204,7 +205,7 @@ namespace IxvoNo.Tests
             fixture.StopServer();
             try
             {
-                Assert.True(FrameLoop.RunUntil(() => Root.Root.ServerConnector.State.Value != ConnectionState.Connected, 20), "the loss is not seen");
+                Assert.True(FrameLoop.RunUntil(() => Shown(Widget) != null && TextOf(Widget) == "Connection lost", 30), "the widget does not show the loss");
                 // the menu's server entries go inactive while the server is away
                 Assert.True(FrameLoop.RunUntil(() => !Interactable(Menu + "MainMenuButtonIndent0(Clone)[1]"), 20), "the main menu does not show the loss");
             }
@@ -212,7 +213,7 @@ namespace IxvoNo.Tests
             {
                 fixture.StartServer();
             }
-            Assert.True(FrameLoop.RunUntil(() => Root.Root.ServerConnector.State.Value == ConnectionState.Connected, 30), "no reconnect");
+            Assert.True(FrameLoop.RunUntil(() => Root.Root.ServerConnector.State.Value == ConnectionState.Online, 30), "no sign-in again");
             Assert.True(FrameLoop.RunUntil(() => Interactable(Menu + "MainMenuButtonIndent0(Clone)[1]"), 20), "the main menu does not come back");
             Assert.Equal(ServerTestBase.AdminEMail, Root.Root.Profile.CurrentUserInfo.Value.eMail);
             Assert.Equal("All documents", TextOf(Menu + "MainMenuButtonIndent0(Clone)[1]/Text"));
