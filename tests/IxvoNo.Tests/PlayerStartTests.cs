@@ -114,6 +114,12 @@ namespace IxvoNo.Tests
         public void SigningInShowsTheMainMenuWithTheUsersNameAndSigningOutShowsTheSignInFormAgain()
         {
             ReachSignInForm();
+            // an empty field: the form refuses to send
+            Program.Type(Reach(EMail), ServerTestBase.AdminEMail);
+            Program.Type(Reach(Password), "");
+            FrameLoop.RunFrame();
+            FrameLoop.RunFrame();
+            Assert.False(Interactable(Accept));
             SignIn("wrong");
             Reach(Login + "TitledButton(Clone)/Button"); // the user is not found: the reset-password offer
             Assert.NotNull(Shown(EMail));
