@@ -108,6 +108,9 @@ namespace IxvoNo.Tests
             ReachSignInForm();
             Assert.Equal("E-mail", TextOf(Login + "TitledInput(Clone)/Title"));
             Assert.Equal("Password", TextOf(Login + "TitledInput(Clone)[1]/Title"));
+            // the form's connection widget is up and, connected, keeps its warning hidden
+            Assert.NotNull(Shown(Overlay + "ServerConnectionStateWidgetBottomRight"));
+            Assert.Null(Shown(Overlay + "ServerConnectionStateWidgetBottomRight/View"));
         }
 
         [Fact]
