@@ -180,31 +180,21 @@ namespace IxvoNo.Tests
         [Fact]
         public void TheMainMenuOpensTheDocumentsTeamsAndUsersWindowsAndTheDocumentEntryClosesThem()
         {
-            var admin = fixture.State.FindUserByEMail(ServerTestBase.AdminEMail);
-            byte accessLevel = admin.accessLevel;
-            admin.accessLevel = (byte)AccessLevel.SuperAdmin; // the teams and users entries are for super admins
-            try
+            SignInAndOpenTheMainMenu();
+            foreach (var (entry, window) in new[] { ("My documents", "Documents"), ("All documents", "Documents"),
+                ("Teammates", "Teammates"), ("My teams", "Teams"), ("Accounts", "Users") })
             {
-                SignInAndOpenTheMainMenu();
-                foreach (var (entry, window) in new[] { ("My documents", "Documents"), ("All documents", "Documents"),
-                    ("Teammates", "Teammates"), ("My teams", "Teams"), ("Accounts", "Users") })
-                {
-                    Program.Click(MenuEntry(entry));
-                    Reach(Overlay + window + "(Clone)");
-                    Assert.True(FrameLoop.RunUntil(() => Shown("MainMenu(Clone)") == null, 20), "the main menu stays over " + window);
+                Program.Click(MenuEntry(entry));
+                Reach(Overlay + window + "(Clone)");
+                Assert.True(FrameLoop.RunUntil(() => Shown("MainMenu(Clone)") == null, 20), "the main menu stays over " + window);
 
-                    // the overlay's menu button brings the main menu back; its Document entry closes the window
-                    Program.Click(Reach(Overlay + "MainMenuButton"));
-                    Program.Click(MenuEntry("Document"));
-                    Assert.True(FrameLoop.RunUntil(() => Shown(Overlay + window + "(Clone)") == null, 20), "not closed: " + window);
-                    Program.Click(Reach(Overlay + "MainMenuButton"));
-                }
-                SignOutFromTheMainMenu();
+                // the overlay's menu button brings the main menu back; its Document entry closes the window
+                Program.Click(Reach(Overlay + "MainMenuButton"));
+                Program.Click(MenuEntry("Document"));
+                Assert.True(FrameLoop.RunUntil(() => Shown(Overlay + window + "(Clone)") == null, 20), "not closed: " + window);
+                Program.Click(Reach(Overlay + "MainMenuButton"));
             }
-            finally
-            {
-                admin.accessLevel = accessLevel;
-            }
+            SignOutFromTheMainMenu();
         }
 
         [Fact]
