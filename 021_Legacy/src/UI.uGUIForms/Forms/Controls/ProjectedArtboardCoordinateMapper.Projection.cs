@@ -75,49 +75,7 @@ namespace IxvoNo.uGUIForms.Controls
 
     private bool TryUnprojectRawLocalToUv(Vector2 rawLocal, bool allowExtrapolate, out Vector2 uv)
     {
-      uv = default;
-
-      ArtboardProjectionData.Triangle[] triangles = interactionTriangles;
-      if (triangles == null || triangles.Length == 0) return false;
-
-      float bestScore = float.MaxValue;
-      ArtboardProjectionData.Triangle bestTriangle = null;
-      Vector3 bestBarycentric = default;
-
-      for (int i = 0; i < triangles.Length; i++)
-      {
-        ArtboardProjectionData.Triangle t = triangles[i];
-
-        if (!TryGetBarycentric(rawLocal, t.local0, t.local1, t.local2, out Vector3 bary)) continue;
-
-        if (IsInsideBarycentric(bary))
-        {
-          uv = Interpolate(t.uv0, t.uv1, t.uv2, bary);
-          return true;
-        }
-
-        if (allowExtrapolate)
-        {
-          Vector2 triCenter = (t.local0 + t.local1 + t.local2) / 3f;
-          float score = (rawLocal - triCenter).sqrMagnitude;
-
-          if (score < bestScore)
-          {
-            bestScore = score;
-            bestTriangle = t;
-            bestBarycentric = bary;
-          }
-        }
-      }
-
-      if (allowExtrapolate && bestTriangle != null)
-      {
-        uv = Interpolate(bestTriangle.uv0, bestTriangle.uv1, bestTriangle.uv2, bestBarycentric);
-
-        return true;
-      }
-
-      return false;
+      return TryMapThroughTriangles(rawLocal, false, allowExtrapolate, out uv);
     }
   }
 }

@@ -230,7 +230,16 @@ namespace IxvoNo.uGUIForms.Controls
 
     private bool TryProjectUvToRawLocal(Vector2 uv, bool allowExtrapolate, out Vector2 rawLocal)
     {
-      rawLocal = default;
+      return TryMapThroughTriangles(uv, true, allowExtrapolate, out rawLocal);
+    }
+
+    /// <summary>
+    /// Maps a point through the interaction triangles: from UV to raw local space (fromUv), or back. The triangle that holds
+    /// the point decides; with allowExtrapolate, the triangle whose centre is nearest extrapolates.
+    /// </summary>
+    private bool TryMapThroughTriangles(Vector2 point, bool fromUv, bool allowExtrapolate, out Vector2 mapped)
+    {
+      mapped = default;
 
       ArtboardProjectionData.Triangle[] triangles = interactionTriangles;
       if (triangles == null || triangles.Length == 0) return false;
@@ -242,19 +251,20 @@ namespace IxvoNo.uGUIForms.Controls
       for (int i = 0; i < triangles.Length; i++)
       {
         ArtboardProjectionData.Triangle t = triangles[i];
+        Vector2 from0 = fromUv ? t.uv0 : t.local0, from1 = fromUv ? t.uv1 : t.local1, from2 = fromUv ? t.uv2 : t.local2;
 
-        if (!TryGetBarycentric(uv, t.uv0, t.uv1, t.uv2, out Vector3 bary)) continue;
+        if (!TryGetBarycentric(point, from0, from1, from2, out Vector3 bary)) continue;
 
         if (IsInsideBarycentric(bary))
         {
-          rawLocal = Interpolate(t.local0, t.local1, t.local2, bary);
+          mapped = InterpolateTo(t, fromUv, bary);
           return true;
         }
 
         if (allowExtrapolate)
         {
-          Vector2 triCenter = (t.uv0 + t.uv1 + t.uv2) / 3f;
-          float score = (uv - triCenter).sqrMagnitude;
+          Vector2 triCenter = (from0 + from1 + from2) / 3f;
+          float score = (point - triCenter).sqrMagnitude;
 
           if (score < bestScore)
           {
@@ -267,12 +277,17 @@ namespace IxvoNo.uGUIForms.Controls
 
       if (allowExtrapolate && bestTriangle != null)
       {
-        rawLocal = Interpolate(bestTriangle.local0, bestTriangle.local1, bestTriangle.local2, bestBarycentric);
+        mapped = InterpolateTo(bestTriangle, fromUv, bestBarycentric);
 
         return true;
       }
 
       return false;
+    }
+
+    private static Vector2 InterpolateTo(ArtboardProjectionData.Triangle t, bool fromUv, Vector3 bary)
+    {
+      return fromUv ? Interpolate(t.local0, t.local1, t.local2, bary) : Interpolate(t.uv0, t.uv1, t.uv2, bary);
     }
 
     public bool OverlapsVisualTriangleUvBounds(CachedTriangle triangle, Rect uvRect)
