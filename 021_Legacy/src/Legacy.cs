@@ -623,7 +623,12 @@ public abstract class Base : UI.Forms.Base {
         if (Canvas == null) return;
         if (Canvas.gameObject.GetComponent<CanvasScaler>() != null) return;
 
-        var canvasScaler = Canvas.gameObject.AddComponent<CanvasScaler>();
+        AddCanvasScaler(Canvas.gameObject);
+    }
+
+    /// <summary>The forms' canvas scaler: scaled with the screen from the reference resolution.</summary>
+    public static void AddCanvasScaler(GameObject canvasObject) {
+        var canvasScaler = canvasObject.AddComponent<CanvasScaler>();
         canvasScaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
         canvasScaler.referenceResolution = Defaults.CanvasReferenceResolution;
         canvasScaler.screenMatchMode = CanvasScaler.ScreenMatchMode.MatchWidthOrHeight;

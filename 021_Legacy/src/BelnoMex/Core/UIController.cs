@@ -79,12 +79,7 @@ namespace BelnoMex.Core
 			canvas.renderMode = RenderMode.ScreenSpaceOverlay;
 			canvas.sortingOrder = (int)UILayers.PopupWindows - 5;
 
-			var canvasScaler = rootObject.AddComponent<CanvasScaler>();
-			canvasScaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
-			canvasScaler.referenceResolution = IxvoNo.Data.Defaults.CanvasReferenceResolution;
-			canvasScaler.screenMatchMode = CanvasScaler.ScreenMatchMode.MatchWidthOrHeight;
-			canvasScaler.matchWidthOrHeight = 0.5f;
-			canvasScaler.referencePixelsPerUnit = 100f;
+			IxvoNo.uGUIForms.Base.AddCanvasScaler(rootObject);
 
 			rootObject.AddComponent<GraphicRaycaster>();
 

@@ -27,12 +27,7 @@ namespace IxvoNo.UI.Common
             canvas.renderMode = RenderMode.ScreenSpaceOverlay;
             canvas.sortingOrder = (int)UILayers.RootForForms - 5;
 
-            var canvasScaler = gameObject.AddComponent<CanvasScaler>();
-            canvasScaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
-            canvasScaler.referenceResolution = IxvoNo.Data.Defaults.CanvasReferenceResolution;
-            canvasScaler.screenMatchMode = CanvasScaler.ScreenMatchMode.MatchWidthOrHeight;
-            canvasScaler.matchWidthOrHeight = 0.5f;
-            canvasScaler.referencePixelsPerUnit = 100f;
+            IxvoNo.uGUIForms.Base.AddCanvasScaler(gameObject);
 
             gameObject.AddComponent<GraphicRaycaster>();
         }
