@@ -128,6 +128,7 @@ namespace IxvoNo.Server
             public List<Team> teams { get; set; } = new List<Team>();
             public List<User> users { get; set; } = new List<User>();
             public List<Client> clients { get; set; } = new List<Client>();
+            public Dictionary<string, string> files { get; set; } = new Dictionary<string, string>();
         }
 
         public readonly Dictionary<Guid, User> users = new Dictionary<Guid, User>();
@@ -165,6 +166,7 @@ namespace IxvoNo.Server
             state.translations = seed.translations;
             state.settings = seed.settings;
             state.sharedSettings = seed.sharedSettings;
+            foreach (var file in seed.files) state.files[file.Key] = System.Text.Encoding.UTF8.GetBytes(file.Value);
             return state;
         }
 

@@ -1,6 +1,7 @@
 // The stand-in server: accepts connections on 127.0.0.1 (plain TCP, or a web socket on the same port),
 // reads the program's frames ([u16 op code][u32 length][content]) and answers each one, in order, with the
-// same op code and a ServerError byte first.
+// same op code and a ServerError byte first. A plain HTTP GET on the port gets one of its files (the products
+// bank's bundles host); "{port}" in a shared setting's value stands for the port it listens on.
 using System;
 using System.IO;
 using System.Net;
@@ -30,6 +31,9 @@ namespace IxvoNo.Server
         /// <summary>Starts listening on 127.0.0.1; port 0 takes a free one.</summary>
         public void Start(int port)
         {
+            lock (State)
+                foreach (var setting in new System.Collections.Generic.List<string>(State.sharedSettings.Keys))
+                    State.sharedSettings[setting] = State.sharedSettings[setting].Replace("{port}", port.ToString());
             listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
             Task.Run(AcceptLoop);
@@ -60,7 +64,8 @@ namespace IxvoNo.Server
                 var session = new Session();
                 try
                 {
-                    var stream = await WebSocketStream.AcceptIfWebSocket(client.GetStream(), stopping.Token);
+                    var stream = await WebSocketStream.AcceptIfWebSocket(client.GetStream(), File, stopping.Token);
+                    if (stream == null) return;
                     while (!stopping.IsCancellationRequested)
                     {
                         var header = new byte[Packet.PacketHeaderSize];
@@ -83,6 +88,11 @@ namespace IxvoNo.Server
                     lock (State) if (session.rendererId != null) State.renderersOnline.Remove(session.rendererId);
                 }
             }
+        }
+
+        private byte[] File(string path)
+        {
+            lock (State) return State.files.TryGetValue(path, out var body) ? body : null;
         }
 
         private async Task<bool> ReadExactly(Stream stream, byte[] buffer, int offset = 0)

@@ -19,8 +19,9 @@ namespace IxvoNo.Server
 
         private WebSocketStream(System.Net.WebSockets.WebSocket socket) { this.socket = socket; }
 
-        /// <summary>A connection that opens with an HTTP upgrade becomes a web socket; any other stays as it is.</summary>
-        public static async Task<Stream> AcceptIfWebSocket(NetworkStream stream, CancellationToken cancel)
+        /// <summary>A connection that opens with an HTTP upgrade becomes a web socket; any other stays as it is, but a
+        /// plain HTTP GET is answered with the file at its path (or 404) and gives null.</summary>
+        public static async Task<Stream> AcceptIfWebSocket(NetworkStream stream, Func<string, byte[]> files, CancellationToken cancel)
         {
             var buffered = new BufferedStream(stream);
             var first = new byte[4];
@@ -43,6 +44,15 @@ namespace IxvoNo.Server
             string key = null;
             foreach (var line in request.ToString().Split("\r\n"))
                 if (line.StartsWith("Sec-WebSocket-Key:", StringComparison.OrdinalIgnoreCase)) key = line.Substring(18).Trim();
+            if (key == null)
+            {
+                var body = files(Uri.UnescapeDataString(request.ToString().Split(' ')[1].TrimStart('/')));
+                var head = Encoding.ASCII.GetBytes(body == null ? "HTTP/1.1 404 Not Found\r\nContent-Length: 0\r\n\r\n"
+                    : $"HTTP/1.1 200 OK\r\nContent-Length: {body.Length}\r\nConnection: close\r\n\r\n");
+                await stream.WriteAsync(head, 0, head.Length, cancel);
+                if (body != null) await stream.WriteAsync(body, 0, body.Length, cancel);
+                return null;
+            }
             var accept = Convert.ToBase64String(SHA1.HashData(Encoding.ASCII.GetBytes(key + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11")));
             var response = Encoding.ASCII.GetBytes($"HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: {accept}\r\n\r\n");
             await stream.WriteAsync(response, 0, response.Length, cancel);

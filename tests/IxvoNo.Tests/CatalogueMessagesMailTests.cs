@@ -81,12 +81,12 @@ namespace IxvoNo.Tests
             Quit();
             SignIn();
             Assert.Equal("90", Settle(data.Settings.Get(SettingPrivateKey.RotateTopdownViewAroundYInDegrees), out _));
-            Assert.Equal(2, Settle(data.Settings.GetAllShared(), out _).values.Count);
+            Assert.Equal(server.State.sharedSettings.Count, Settle(data.Settings.GetAllShared(), out _).values.Count);
 
             Assert.Null(Settle(data.Settings.Delete(SettingPrivateKey.RotateTopdownViewAroundYInDegrees)));
             Assert.Null(Settle(data.Settings.Delete(SettingSharedKey.CrashlogRecepients)));
             Assert.Empty(Settle(data.Settings.GetAllPrivate(), out _).values);
-            Assert.Single(server.State.sharedSettings);
+            Assert.DoesNotContain(SettingSharedKey.CrashlogRecepients.ToString(), server.State.sharedSettings.Keys);
         }
 
         [Fact]

@@ -58,7 +58,12 @@ namespace IxvoNo.Tests
         }
     }
 
-    public class PlayerStartTests : IClassFixture<PlayerFixture>
+    /// <summary>The tests that run through the player share its one scene.</summary>
+    [CollectionDefinition("Player")]
+    public class PlayerCollection : ICollectionFixture<PlayerFixture> { }
+
+    [Collection("Player")]
+    public class PlayerStartTests
     {
         private readonly PlayerFixture fixture;
 
@@ -69,26 +74,26 @@ namespace IxvoNo.Tests
         private const string Accept = "LoginFull(Clone)/Canvas/Accept(Clone)";
 
         /// <summary>The active object at the path, or null.</summary>
-        private static GameObject Shown(string path)
+        internal static GameObject Shown(string path)
         {
             try { return Program.Find(path); }
             catch (ArgumentException) { return null; }
         }
 
-        private static GameObject Reach(string path)
+        internal static GameObject Reach(string path)
         {
             Assert.True(FrameLoop.RunUntil(() => Shown(path) != null, 20), "not shown: " + path);
             return Shown(path);
         }
 
-        private static string TextOf(string path)
+        internal static string TextOf(string path)
         {
             var shown = Reach(path);
             var tmpText = shown.GetComponent<TMPro.TMP_Text>();
             return tmpText != null ? tmpText.text : shown.GetComponent<Text>().text;
         }
 
-        private static bool Interactable(string path) => Shown(path)?.GetComponentInChildren<Selectable>()?.IsInteractable() == true;
+        internal static bool Interactable(string path) => Shown(path)?.GetComponentInChildren<Selectable>()?.IsInteractable() == true;
 
         private static void ReachSignInForm() =>
             Assert.True(FrameLoop.RunUntil(() => Root.Root.ServerConnector.State.Value == ConnectionState.Connected
@@ -139,13 +144,19 @@ namespace IxvoNo.Tests
             ReachSignInForm();
         }
 
-        private const string Menu = "MainMenu(Clone)/Canvas/LeftPanel/Items/";
+        internal const string Menu = "MainMenu(Clone)/Canvas/LeftPanel/Items/";
         private const string Widget = "Canvas/WindowsManager(Clone)/ServerConnectionStateWidgetForMainMenu/View/StateText";
-        private const string Overlay = "Canvas/WindowsManager(Clone)/";
+        internal const string Overlay = "Canvas/WindowsManager(Clone)/";
 
         /// <summary>Signs in from the sign-in form and opens the main menu.</summary>
-        private static void SignInAndOpenTheMainMenu()
+        internal static void SignInAndOpenTheMainMenu()
         {
+            // a test that failed midway may have left the user signed in: the program signs her out, forgetting her
+            if (Root.Root.Profile.UserExists.Value && Shown(EMail) == null)
+            {
+                Core.Core.WindowsManager.HideAll();
+                UnityExtensions.NodeSystem.NodesController.GetExistingNode<NodeSystem.Nodes.UI>().Logout(true, null);
+            }
             ReachSignInForm();
             SignIn(ServerTestBase.AdminPassword);
             // the tutorial shows only at the process's first sign-in
@@ -157,7 +168,7 @@ namespace IxvoNo.Tests
         }
 
         /// <summary>The main menu's entry with that text.</summary>
-        private static GameObject MenuEntry(string text)
+        internal static GameObject MenuEntry(string text)
         {
             Reach(Menu + "User(Clone)/Name");
             Assert.True(FrameLoop.RunUntil(() => Program.Find(Menu.TrimEnd('/')).GetComponentsInChildren<Toggle>().All(toggle => toggle.IsInteractable()), 20), "the main menu is not active");
@@ -169,9 +180,10 @@ namespace IxvoNo.Tests
         }
 
         /// <summary>From the main menu, signs out and comes back to the full sign-in form, as at the start.</summary>
-        private static void SignOutFromTheMainMenu()
+        internal static void SignOutFromTheMainMenu()
         {
-            Program.Click(Reach("MainMenu(Clone)/Canvas/Exit(Clone)"));
+            Assert.True(FrameLoop.RunUntil(() => Interactable("MainMenu(Clone)/Canvas/Exit(Clone)"), 20), "the main menu is not active");
+            Program.Click(Program.Find("MainMenu(Clone)/Canvas/Exit(Clone)"));
             Assert.True(FrameLoop.RunUntil(() => Interactable("LoginHalf(Clone)/OneColumnPopup(Clone)/Panel/TitledInput(Clone)/Input"), 20));
             Program.Click(Program.Find("LoginHalf(Clone)/Canvas/Cancel(Clone)"));
             ReachSignInForm();

@@ -82,7 +82,7 @@ namespace IxvoNo.UI.Windows
 		{
 			base.OnConnectionStateChanged(connectionState);
 
-			if (connectionState != ConnectionState.Connected)
+			if (connectionState != ConnectionState.Online)
 			{
 				CloseThisWindow();
 			}
@@ -308,6 +308,7 @@ namespace IxvoNo.UI.Windows
 			Guid[] pendingIds = new List<Guid>(selectedForMove).ToArray();
 			if (WindowBase.Overlay.SelectMoveWidgetBottomCenter != null)
 			{
+				cancelMoveRequested = true; // leaving select mode here does not open the picker a second time
 				WindowBase.Overlay.SelectMoveWidgetBottomCenter.SetState(false);
 			}
 			ElementBase.Scenario.ShowTeamPicker(pendingIds);

@@ -62,7 +62,7 @@ namespace IxvoNo.UI.Windows
 		{
 			base.OnConnectionStateChanged(connectionState);
 
-			if (connectionState != ConnectionState.Connected)
+			if (connectionState != ConnectionState.Online)
 			{
 				CloseThisWindow();
 			}

@@ -9,7 +9,18 @@ namespace UnityEngine
     {
         public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
-        public Vector2 anchoredPosition { get; set; }
+        private Vector2 anchored;
+
+        /// <summary>Moving the anchored position moves the local position with it.</summary>
+        public Vector2 anchoredPosition
+        {
+            get => anchored;
+            set
+            {
+                localPosition += (Vector3)(value - anchored);
+                anchored = value;
+            }
+        }
         public Vector2 sizeDelta { get; set; } = new Vector2(100, 100);
         public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
 
@@ -24,6 +35,17 @@ namespace UnityEngine
                 var size = parent is RectTransform ? sizeDelta + Vector2.Scale(anchorMax - anchorMin, parentSize) : parentSize == Vector2.zero ? sizeDelta : parentSize;
                 return new Rect(-pivot.x * size.x, -pivot.y * size.y, size.x, size.y);
             }
+        }
+
+        internal override void CopyPose(Transform from)
+        {
+            base.CopyPose(from);
+            if (!(from is RectTransform rect)) return;
+            anchorMin = rect.anchorMin;
+            anchorMax = rect.anchorMax;
+            anchored = rect.anchored;
+            sizeDelta = rect.sizeDelta;
+            pivot = rect.pivot;
         }
 
         public Vector2 offsetMin

@@ -439,7 +439,7 @@ namespace UnityEngine.UI
         public virtual float flexibleWidth { get => m_FlexibleWidth; set => m_FlexibleWidth = value; }
     }
 
-    /// <summary>A layout group's settings; the children are not moved.</summary>
+    /// <summary>A layout group's settings.</summary>
     [DisallowMultipleComponent]
     [RequireComponent(typeof(RectTransform))]
     public abstract class LayoutGroup : UIBehaviour
@@ -458,6 +458,21 @@ namespace UnityEngine.UI
         public float spacing { get => m_Spacing; set => m_Spacing = value; }
         public bool childForceExpandWidth { get => m_ChildForceExpandWidth; set => m_ChildForceExpandWidth = value; }
         public bool childForceExpandHeight { get => m_ChildForceExpandHeight; set => m_ChildForceExpandHeight = value; }
+
+        /// <summary>Unity rebuilds layouts before drawing: the active children go one after another from the group's
+        /// top-left corner (down for a vertical group, right for a horizontal one), each at its own size, spaced.</summary>
+        private void LateUpdate()
+        {
+            bool vertical = this is VerticalLayoutGroup;
+            float offset = 0f;
+            foreach (Transform child in transform)
+            {
+                if (!child.gameObject.activeSelf || !(child is RectTransform rect)) continue;
+                rect.anchorMin = rect.anchorMax = rect.pivot = new Vector2(0f, 1f);
+                rect.anchoredPosition = vertical ? new Vector2(0f, -offset) : new Vector2(offset, 0f);
+                offset += (vertical ? rect.rect.height : rect.rect.width) + spacing;
+            }
+        }
     }
 
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }

@@ -253,6 +253,17 @@ namespace IxvoNo.UI
 		/// <summary>Opens again, from the bottom up, the windows that are visible now: the top one and those under popups.</summary>
 		private void ReopenVisibleWindows()
 		{
+			if (stack.Count == 0)
+			{
+				// the last window went by itself: the legacy document form under the windows keeps the main-menu button
+				foreach (var element in OverlayElements.Where(x => x != overlay.MainMenuButton))
+				{
+					element.SetVisible(false);
+				}
+
+				return;
+			}
+
 			overlay.HideAll();
 			for (int i = VisibleFrom(); i < stack.Count; i++)
 			{

@@ -6,7 +6,7 @@ namespace IxvoNo.FenleLin.Helpers
     {
         public static bool CanOpenDocument(ConnectionState connectionState, DocumentAvailability documentAvailability)
         {
-            if (connectionState == ConnectionState.Connected)
+            if (connectionState == ConnectionState.Online)
                 return true;
 
             if (documentAvailability == DocumentAvailability.Moderation || documentAvailability == DocumentAvailability.Public)

@@ -10,7 +10,6 @@ namespace UnityTools.UnityRuntime.UI.ElementSet
     {
         private readonly ElementSet owner;
         private readonly List<T> elements = new List<T>();
-        private readonly HashSet<T> announced = new HashSet<T>();
         private int activeCount;
 
         public event Action<T> OnElementCreated = element => { };
@@ -40,6 +39,7 @@ namespace UnityTools.UnityRuntime.UI.ElementSet
                 if (created == null)
                     throw new InvalidOperationException($"Element prefab of {owner.name} has no {typeof(T).Name}");
                 elements.Add(created);
+                OnElementCreated(created);
             }
 
             activeCount = count;
@@ -48,8 +48,6 @@ namespace UnityTools.UnityRuntime.UI.ElementSet
                 T element = elements[i];
                 if (i < count)
                 {
-                    if (announced.Add(element))
-                        OnElementCreated(element);
                     initializer(element, i);
                 }
                 else
@@ -77,7 +75,6 @@ namespace UnityTools.UnityRuntime.UI.ElementSet
                     element.SetVisible(false);
 
             activeCount = 0;
-            announced.Clear();
             OnElementCreated = element => { };
         }
     }

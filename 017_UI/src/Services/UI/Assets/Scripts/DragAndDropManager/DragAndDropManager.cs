@@ -75,7 +75,9 @@ namespace IxvoNo.Common.DragAndDropManager
             if (IsDestroyed(draggable))
                 return;
 
-            Refresh(draggable);
+            // dropped over the zone it was last seen over (the pointer's release may already have moved it back)
+            if (!hovers.ContainsKey(draggable))
+                Refresh(draggable);
             if (!hovers.TryGetValue(draggable, out var hover))
                 return;
 

@@ -15,6 +15,7 @@ using UnityEngine.UI;
 using UnityTools.Runtime.Promises;
 using UnityTools.UnityRuntime.UI.ElementSet;
 using UserInfoRoot = IxvoNo.UI.Elements.CompositionSystem.UserInfo.InfoRoot;
+using WindowState = IxvoNo.DTS.Enums.WindowState;
 
 namespace IxvoNo.UI.Windows
 {
@@ -65,6 +66,41 @@ namespace IxvoNo.UI.Windows
         private MoveState state = MoveState.List;
 
         private Guid? pendingTargetTeamId;
+
+        protected override void OnWindowStateChanged(WindowState newWindowState)
+        {
+            base.OnWindowStateChanged(newWindowState);
+
+            switch (newWindowState)
+            {
+                case WindowState.Initializing:
+                    elementSetTyped = elementSet.Typed<InfoRoot>();
+                    elementSetTyped.OnElementCreated += OnInfoRootCreated;
+                    confirmButton.OnClick += OnConfirm;
+                    backButton.OnClick += OnBack;
+                    break;
+                case WindowState.Activating:
+                    EnterListState();
+                    ElementBase.Scenario.GetUser(EffectiveUserIds()[0])
+                        .Done(user =>
+                        {
+                            currentUserTeamId = user.teamId;
+                            ReloadTeams(currentUserTeamId);
+                        })
+                        .Fail(HandleRefreshException);
+                    break;
+                case WindowState.Open:
+                    ElementBase.Scenario.OnTeamCreated += ReloadTeams;
+                    ElementBase.Scenario.OnTeamUpdated += ReloadTeams;
+                    ElementBase.Scenario.OnTeamDeleted += DeleteTeam;
+                    break;
+                case WindowState.Closing:
+                    ElementBase.Scenario.OnTeamCreated -= ReloadTeams;
+                    ElementBase.Scenario.OnTeamUpdated -= ReloadTeams;
+                    ElementBase.Scenario.OnTeamDeleted -= DeleteTeam;
+                    break;
+            }
+        }
 
         protected override void OnConnectionStateChanged(ConnectionState connectionState)
         {
@@ -313,6 +349,29 @@ namespace IxvoNo.UI.Windows
             {
                 emptyMembersLabel.SetActive(memberCount == 0);
             }
+        }
+
+        private void OnConfirm()
+        {
+            if (state != MoveState.Detail || moveStarted || !pendingTargetTeamId.HasValue)
+            {
+                return;
+            }
+
+            moveStarted = true;
+            var moves = new List<IPromise>();
+            foreach (var userId in EffectiveUserIds())
+            {
+                moves.Add(ElementBase.Scenario.MoveUserToTeam(userId, pendingTargetTeamId.Value));
+            }
+
+            Deferred.All(moves)
+                .Done(CloseThisWindow)
+                .Fail(ex =>
+                {
+                    moveStarted = false;
+                    ElementBase.Scenario.HandleException(ex);
+                });
         }
 
         private void OnBack()

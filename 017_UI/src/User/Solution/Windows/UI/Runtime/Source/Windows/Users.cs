@@ -83,7 +83,7 @@ public class Users : Collection<DTS.WindowInit.Users>
 	{
 		base.OnConnectionStateChanged(connectionState);
 
-		if (connectionState != ConnectionState.Offline)
+		if (connectionState != ConnectionState.Online)
 		{
 			CloseThisWindow();
 		}
@@ -310,6 +310,7 @@ public class Users : Collection<DTS.WindowInit.Users>
 		var userIds = new List<Guid>(selectedForMove).ToArray();
 		if (Overlay.SelectMoveWidgetBottomCenter != null)
 		{
+			cancelMoveRequested = true; // leaving select mode here does not open the picker a second time
 			Overlay.SelectMoveWidgetBottomCenter.SetState(false);
 		}
 		Scenario.ShowTeamPicker(userIds);

@@ -7,6 +7,7 @@ using IxvoNo.Scenario.Windows.WindowInitData.Shared;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityTools.Runtime.Promises;
+using WindowState = IxvoNo.DTS.Enums.WindowState;
 
 namespace IxvoNo.UI.Windows.Shared;
 
@@ -21,9 +22,39 @@ public abstract class Collection<T> : WindowBase<T> where T : CollectionInitData
 
 	protected int DisplayLimit => Scenario.GetMaxElementsCountInCollectionWindow() * shownPages;
 
+	protected override void OnWindowStateChanged(WindowState newWindowState)
+	{
+		base.OnWindowStateChanged(newWindowState);
+
+		switch (newWindowState)
+		{
+			case WindowState.Showed:
+				Overlay.SearchByTextInputField.UserInput.OnValueChanged += OnSearchByTextInputFieldChanged;
+				Overlay.DeleteWidgetBottomCenter.State.OnValueChanged += OnClickEntityToDeleteModeChanged;
+				if (Overlay.SelectMoveWidgetBottomCenter != null)
+				{
+					Overlay.SelectMoveWidgetBottomCenter.State.OnValueChanged += OnClickEntityToMoveModeChanged;
+				}
+				Scenario.GetConnectionState().OnValueChanged += OnConnectionStateChanged;
+				OnConnectionStateChanged(Scenario.GetConnectionState().Value);
+				HookScrollAutoLoad();
+				break;
+			case WindowState.Hiding:
+				Overlay.SearchByTextInputField.UserInput.OnValueChanged -= OnSearchByTextInputFieldChanged;
+				Overlay.DeleteWidgetBottomCenter.State.OnValueChanged -= OnClickEntityToDeleteModeChanged;
+				if (Overlay.SelectMoveWidgetBottomCenter != null)
+				{
+					Overlay.SelectMoveWidgetBottomCenter.State.OnValueChanged -= OnClickEntityToMoveModeChanged;
+				}
+				Scenario.GetConnectionState().OnValueChanged -= OnConnectionStateChanged;
+				UnhookScrollAutoLoad();
+				break;
+		}
+	}
+
 	protected virtual void OnConnectionStateChanged(ConnectionState connectionState)
 	{
-		var iCanMakeChanges = !Scenario.DocumentViewerMode && connectionState == ConnectionState.Offline;
+		var iCanMakeChanges = !Scenario.DocumentViewerMode && connectionState == ConnectionState.Online;
 
 		Overlay.DeleteWidgetBottomCenter.SetVisible(iCanMakeChanges);
 		if (!iCanMakeChanges)
