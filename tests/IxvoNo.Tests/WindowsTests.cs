@@ -386,5 +386,25 @@ namespace IxvoNo.Tests
             Program.Click(Reach(Overlay + "MainMenuButton"));
             SignOutFromTheMainMenu();
         }
+
+        [Fact]
+        public void AListShowsAPageOfRowsAndScrollingToItsEndShowsTheNext()
+        {
+            int perPage = Root.Root.GlobalConfig.maxElementsCountInCollectionWindow;
+            var bulk = Enumerable.Range(0, perPage + 10).Select(i => AddTeam($"Bulk Team {i:00}")).ToList();
+            try
+            {
+                OpenFromTheMainMenu("My teams", "Teams");
+                // the create-new tile counts in the page
+                Assert.True(FrameLoop.RunUntil(() => Names("Teams").Count == perPage - 1, 20), "a page shows " + Names("Teams").Count);
+                Program.Find(Content("Teams")).GetComponent<UnityEngine.UI.ScrollRect>().normalizedPosition = Vector2.zero;
+                Assert.True(FrameLoop.RunUntil(() => Names("Teams").Count > perPage + 10, 20), "two pages show " + Names("Teams").Count);
+                CloseAndSignOut();
+            }
+            finally
+            {
+                lock (fixture.State) foreach (var team in bulk) fixture.State.teams.Remove(team.id);
+            }
+        }
     }
 }
