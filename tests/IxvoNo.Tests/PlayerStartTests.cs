@@ -161,7 +161,8 @@ namespace IxvoNo.Tests
             SignIn(ServerTestBase.AdminPassword);
             // the tutorial shows only at the process's first sign-in
             const string Tutorial = "Tutorial_Expand(Clone)/Canvas/ButtonNext";
-            Assert.True(FrameLoop.RunUntil(() => Shown(Tutorial) != null || Shown(Overlay + "MainMenuButton") != null, 20), "not signed in");
+            Assert.True(FrameLoop.RunUntil(() => Shown(Tutorial) != null || Shown(Overlay + "MainMenuButton") != null, 20),
+                "not signed in; shown: " + string.Join(", ", UnityEngine.Object.FindObjectsOfType<Canvas>().Select(canvas => canvas.transform.root.name).Distinct()));
             if (Shown(Tutorial) != null) Program.Click(Shown(Tutorial));
             Program.Click(Reach(Overlay + "MainMenuButton"));
             Reach(Menu + "User(Clone)/Name");

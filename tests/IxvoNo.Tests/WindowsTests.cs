@@ -142,6 +142,9 @@ namespace IxvoNo.Tests
 
             const string Picker = Overlay + "MoveUserToTeam(Clone)/";
             Program.Click(Program.Find(Row("Teammates", "Mover One") + "/MoveToTeamButton"));
+            Program.Click(Program.Find(Row("MoveUserToTeam", "Move From")));
+            Assert.True(FrameLoop.RunUntil(() => TextOf(Picker + "DetailRoot/MembersCount") == "3 members", 20), "the team's members are not counted");
+            Program.Click(Program.Find(Picker + "DetailRoot/BackButton"));
             Program.Click(Program.Find(Row("MoveUserToTeam", "Move To")));
             Program.Click(Reach(Picker + "DetailRoot/ConfirmButton"));
             Assert.True(FrameLoop.RunUntil(() => one.teamId == to.id && Shown(Picker) == null, 20), "the user is not moved");
