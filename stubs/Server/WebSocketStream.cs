@@ -32,7 +32,7 @@ namespace IxvoNo.Server
                 if (n == 0) return stream;
                 read += n;
             }
-            if (Encoding.ASCII.GetString(first) != "GET ") return new PrefixedStream(first, buffered);
+            if (Encoding.ASCII.GetString(first) != "GET ") return new PrefixedStream(first, buffered, stream);
 
             var request = new StringBuilder("GET ");
             while (!request.ToString().EndsWith("\r\n\r\n"))
@@ -56,7 +56,7 @@ namespace IxvoNo.Server
             var accept = Convert.ToBase64String(SHA1.HashData(Encoding.ASCII.GetBytes(key + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11")));
             var response = Encoding.ASCII.GetBytes($"HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: {accept}\r\n\r\n");
             await stream.WriteAsync(response, 0, response.Length, cancel);
-            return new WebSocketStream(System.Net.WebSockets.WebSocket.CreateFromStream(new PrefixedStream(Array.Empty<byte>(), buffered), true, null, TimeSpan.FromSeconds(30)));
+            return new WebSocketStream(System.Net.WebSockets.WebSocket.CreateFromStream(new PrefixedStream(Array.Empty<byte>(), buffered, stream), true, null, TimeSpan.FromSeconds(30)));
         }
 
         public override async Task<int> ReadAsync(byte[] buffer, int offset, int count, CancellationToken cancel)
@@ -97,13 +97,16 @@ namespace IxvoNo.Server
         public override void SetLength(long value) => throw new NotSupportedException();
 
         /// <summary>The bytes already read to tell the kind of connection, then the rest of the connection.</summary>
+        /// <summary>Reads the bytes already read, then the buffered reader; writes go straight to the connection (a
+        /// buffered stream that has read ahead cannot be written to).</summary>
         private class PrefixedStream : Stream
         {
             private readonly byte[] prefix;
             private int prefixOffset;
             private readonly Stream inner;
+            private readonly Stream writer;
 
-            public PrefixedStream(byte[] prefix, Stream inner) { this.prefix = prefix; this.inner = inner; }
+            public PrefixedStream(byte[] prefix, Stream inner, Stream writer) { this.prefix = prefix; this.inner = inner; this.writer = writer; }
 
             public override async Task<int> ReadAsync(byte[] buffer, int offset, int count, CancellationToken cancel)
             {
@@ -114,11 +117,11 @@ namespace IxvoNo.Server
                 return toCopy;
             }
 
-            public override Task WriteAsync(byte[] buffer, int offset, int count, CancellationToken cancel) => inner.WriteAsync(buffer, offset, count, cancel);
-            public override Task FlushAsync(CancellationToken cancel) => inner.FlushAsync(cancel);
-            public override void Flush() => inner.Flush();
+            public override Task WriteAsync(byte[] buffer, int offset, int count, CancellationToken cancel) => writer.WriteAsync(buffer, offset, count, cancel);
+            public override Task FlushAsync(CancellationToken cancel) => writer.FlushAsync(cancel);
+            public override void Flush() => writer.Flush();
             public override int Read(byte[] buffer, int offset, int count) => ReadAsync(buffer, offset, count, CancellationToken.None).GetAwaiter().GetResult();
-            public override void Write(byte[] buffer, int offset, int count) => inner.Write(buffer, offset, count);
+            public override void Write(byte[] buffer, int offset, int count) => writer.Write(buffer, offset, count);
             public override bool CanRead => true;
             public override bool CanSeek => false;
             public override bool CanWrite => true;

@@ -346,17 +346,15 @@ namespace IxvoNo.Tests
             team.externalRendererEnabled = true;
             try
             {
-                OpenFromTheMainMenu("My teams", "Teams");
-                // the window's connection widget is up, its warning hidden while connected
-                Reach(Overlay + "ServerConnectionStateWidgetBottomCenter");
-                Assert.Null(Shown(Overlay + "ServerConnectionStateWidgetBottomCenter/View"));
-
-                // as the screenshot editor shows it: with no renderer online only the picture job is offered
-                var switcher = Core.Core.WindowsManager.Overlay.ExternalRendererJobTypeSwitcher;
-                switcher.SetVisible(true);
-                switcher.SetValue(IxvoNo.DTS.Enums.ExternalRendererJobType.Image);
+                // the document form's picture button opens the screenshot editor, which shows the switcher:
+                // with no renderer online only the picture job is offered
+                SignInAndOpenTheMainMenu();
+                Program.Click(MenuEntry("Document"));
+                Assert.True(FrameLoop.RunUntil(() => Interactable("Document(Clone)/Canvas/PDF(Clone)"), 20), "no picture button");
+                Program.Click(Program.Find("Document(Clone)/Canvas/PDF(Clone)"));
                 const string Switcher = Overlay + "ExternalRendererJobTypeSwitcher/";
-                Reach(Switcher + "Image");
+                var switcher = Core.Core.WindowsManager.Overlay.ExternalRendererJobTypeSwitcher;
+                Reach(Switcher + "Image/On");
                 Assert.True(FrameLoop.RunUntil(() => Shown(Switcher + "Video") == null, 20), "the video job is offered with no renderer");
 
                 lock (fixture.State) fixture.State.renderersOnline.Add("test-renderer");
@@ -368,7 +366,14 @@ namespace IxvoNo.Tests
                 lock (fixture.State) fixture.State.renderersOnline.Remove("test-renderer");
                 Assert.True(FrameLoop.RunUntil(() => Shown(Switcher + "Video") == null, 30), "the video job stays offered");
                 Assert.Equal(IxvoNo.DTS.Enums.ExternalRendererJobType.Image, switcher.SelectedValue.Value);
-                switcher.SetVisible(false);
+                Program.Click(Program.Find("ScreenshotEditor(Clone)/Canvas/Cancel(Clone)"));
+                Assert.True(FrameLoop.RunUntil(() => Shown("ScreenshotEditor(Clone)") == null, 20), "the screenshot editor stays");
+
+                // a window's connection widget is up, its warning hidden while connected
+                Program.Click(Reach(Overlay + "MainMenuButton"));
+                Program.Click(MenuEntry("My teams"));
+                Reach(Overlay + "ServerConnectionStateWidgetBottomCenter");
+                Assert.Null(Shown(Overlay + "ServerConnectionStateWidgetBottomCenter/View"));
 
                 // the server goes away: the window, which needs the signed-in connection, closes
                 fixture.StopServer();
