@@ -70,7 +70,6 @@ namespace IxvoNo.Tests
 
         private static void CloseAndSignOut()
         {
-
             Program.Type(Reach(Search), "");
             Program.Click(Reach(Overlay + "MainMenuButton"));
             SignOutFromTheMainMenu();
