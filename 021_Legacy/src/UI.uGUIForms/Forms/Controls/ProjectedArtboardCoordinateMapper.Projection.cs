@@ -13,12 +13,15 @@ namespace IxvoNo.uGUIForms.Controls
       if (TryProjectUvToRawLocal(uv, allowExtrapolate, out Vector2 rawLocal)) return rawLocal;
 
       // no triangle holds the point: the editable UV rectangle laid over the editable local bounds
-      float u = SafeUnclampedInverseLerp(editorUvRect.xMin, editorUvRect.xMax, uv.x);
-      float v = SafeUnclampedInverseLerp(editorUvRect.yMin, editorUvRect.yMax, uv.y);
+      return RemapUnclamped(editorUvRect, rawLocalBounds, uv);
+    }
 
+    /// <summary>The point at the same place in the rectangle `to` as `point` is in `from`, also outside them.</summary>
+    private static Vector2 RemapUnclamped(Rect from, Rect to, Vector2 point)
+    {
       return new Vector2(
-        Mathf.LerpUnclamped(rawLocalBounds.xMin, rawLocalBounds.xMax, u),
-        Mathf.LerpUnclamped(rawLocalBounds.yMin, rawLocalBounds.yMax, v));
+        Mathf.LerpUnclamped(to.xMin, to.xMax, SafeUnclampedInverseLerp(from.xMin, from.xMax, point.x)),
+        Mathf.LerpUnclamped(to.yMin, to.yMax, SafeUnclampedInverseLerp(from.yMin, from.yMax, point.y)));
     }
 
     /// <summary>A point of the local plane on the display: turned around the centre of the local bounds, then scaled to fit.</summary>
@@ -44,12 +47,7 @@ namespace IxvoNo.uGUIForms.Controls
       if (TryUnprojectRawLocalToUv(rawLocal, allowExtrapolate, out Vector2 uv)) return uv;
 
       // no triangle holds the point: the editable local bounds laid over the editable UV rectangle
-      float u = SafeUnclampedInverseLerp(rawLocalBounds.xMin, rawLocalBounds.xMax, rawLocal.x);
-      float v = SafeUnclampedInverseLerp(rawLocalBounds.yMin, rawLocalBounds.yMax, rawLocal.y);
-
-      return new Vector2(
-        Mathf.LerpUnclamped(editorUvRect.xMin, editorUvRect.xMax, u),
-        Mathf.LerpUnclamped(editorUvRect.yMin, editorUvRect.yMax, v));
+      return RemapUnclamped(rawLocalBounds, editorUvRect, rawLocal);
     }
 
     /// <summary>
