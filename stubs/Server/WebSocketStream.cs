@@ -96,8 +96,7 @@ namespace IxvoNo.Server
         public override long Seek(long offset, SeekOrigin origin) => throw new NotSupportedException();
         public override void SetLength(long value) => throw new NotSupportedException();
 
-        /// <summary>The bytes already read to tell the kind of connection, then the rest of the connection.</summary>
-        /// <summary>Reads the bytes already read, then the buffered reader; writes go straight to the connection (a
+        /// <summary>Reads the bytes already read to tell the kind of connection, then the buffered reader; writes go straight to the connection (a
         /// buffered stream that has read ahead cannot be written to).</summary>
         private class PrefixedStream : Stream
         {
