@@ -167,6 +167,7 @@ namespace IxvoNo.Server
             state.settings = seed.settings;
             state.sharedSettings = seed.sharedSettings;
             foreach (var file in seed.files) state.files[file.Key] = System.Text.Encoding.UTF8.GetBytes(file.Value);
+            BundlePacks.Build(Path.Combine(Path.GetDirectoryName(Path.GetFullPath(seedPath)), "Bundles"), state.files);
             return state;
         }
 

@@ -174,8 +174,10 @@ namespace UnityEngine
         public string text { get; }
     }
 
-    /// <summary>The stand-in's asset bundles are zip archives of asset files (PNG/JPEG images as Texture2D, other
-    /// files as TextAsset), looked up by path; data that is not such an archive is no bundle, as Unity returns null.</summary>
+    /// <summary>The stand-in's asset bundles are zip archives of asset files (PNG/JPEG images as Texture2D, prefabs as
+    /// GameObject, materials as Material, other files as TextAsset), looked up by path; data that is not such an archive
+    /// is no bundle, as Unity returns null. Files under "dependencies/" are what Unity packs in implicitly (a prefab's
+    /// materials): a prefab's references find them, GetAllAssetNames does not list them.</summary>
     public class AssetBundle : Object
     {
         private readonly Dictionary<string, byte[]> entries = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
@@ -210,23 +212,31 @@ namespace UnityEngine
         public string[] GetAllAssetNames()
         {
             var names = new List<string>();
-            foreach (var path in entries.Keys) names.Add(path.ToLowerInvariant());
+            foreach (var path in entries.Keys)
+                if (!path.StartsWith(Dependencies, StringComparison.OrdinalIgnoreCase)) names.Add(path.ToLowerInvariant());
             return names.ToArray();
         }
 
         /// <summary>The asset by its path in the bundle, with or without its extension (or by its file name).</summary>
-        public T LoadAsset<T>(string name) where T : Object
+        public T LoadAsset<T>(string name) where T : Object => (T)LoadAsset(name, typeof(T));
+
+        private const string Dependencies = "dependencies/";
+
+        private Object LoadAsset(string name, Type type)
         {
             foreach (var pair in entries)
             {
                 var path = pair.Key;
-                var withoutExtension = Path.ChangeExtension(path, null);
+                var withoutExtension = Path.ChangeExtension(path.EndsWith(".json", StringComparison.OrdinalIgnoreCase) ? Path.ChangeExtension(path, null) : path, null);
                 if (!string.Equals(path, name, StringComparison.OrdinalIgnoreCase) && !string.Equals(withoutExtension, name, StringComparison.OrdinalIgnoreCase)
                     && !string.Equals(Path.GetFileNameWithoutExtension(path), name, StringComparison.OrdinalIgnoreCase)) continue;
                 Object asset;
                 var extension = Path.GetExtension(path).ToLowerInvariant();
                 if (path.EndsWith(".prefab.json", StringComparison.OrdinalIgnoreCase))
-                    asset = Resources.LoadPrefab(System.Text.Encoding.UTF8.GetString(pair.Value), path);
+                    asset = Resources.LoadPrefab(System.Text.Encoding.UTF8.GetString(pair.Value), path,
+                        (reference, referenceType) => LoadAsset(Dependencies + reference, referenceType) ?? Resources.Load(reference, referenceType));
+                else if (path.EndsWith(".mat.json", StringComparison.OrdinalIgnoreCase))
+                    asset = new Material(Shader.Find((string)JsonUtility.Parse(System.Text.Encoding.UTF8.GetString(pair.Value))["shader"]));
                 else if (extension == ".png" || extension == ".jpg" || extension == ".jpeg")
                 {
                     var texture = new Texture2D(2, 2);
@@ -234,10 +244,10 @@ namespace UnityEngine
                     asset = texture;
                 }
                 else asset = new TextAsset(System.Text.Encoding.UTF8.GetString(pair.Value));
-                asset.name = Path.GetFileNameWithoutExtension(path.EndsWith(".prefab.json", StringComparison.OrdinalIgnoreCase) ? path.Substring(0, path.Length - 5) : path);
-                if (!(asset is T typed)) continue;
+                asset.name = Path.GetFileNameWithoutExtension(path.EndsWith(".json", StringComparison.OrdinalIgnoreCase) ? path.Substring(0, path.Length - 5) : path);
+                if (!type.IsInstanceOfType(asset)) continue;
                 loaded.Add(asset);
-                return typed;
+                return asset;
             }
             return null;
         }

@@ -102,31 +102,31 @@ namespace UnityEngine
     /// own copies first, as Unity does.</summary>
     public class Renderer : Component
     {
-        private Material[] shared = new Material[0];
+        [SerializeField] private Material[] m_Materials = new Material[0];
         private bool ownsMaterials;
 
         public bool enabled { get; set; } = true;
 
         public Material sharedMaterial
         {
-            get => shared.Length > 0 ? shared[0] : null;
+            get => m_Materials.Length > 0 ? m_Materials[0] : null;
             set
             {
-                if (shared.Length == 0) shared = new Material[1];
-                shared[0] = value;
+                if (m_Materials.Length == 0) m_Materials = new Material[1];
+                m_Materials[0] = value;
             }
         }
 
         public Material[] sharedMaterials
         {
-            get => (Material[])shared.Clone();
-            set => shared = value == null ? new Material[0] : (Material[])value.Clone();
+            get => (Material[])m_Materials.Clone();
+            set => m_Materials = value == null ? new Material[0] : (Material[])value.Clone();
         }
 
         public void GetSharedMaterials(List<Material> m)
         {
             m.Clear();
-            m.AddRange(shared);
+            m.AddRange(m_Materials);
         }
 
         public Material[] materials
@@ -135,11 +135,11 @@ namespace UnityEngine
             {
                 if (!ownsMaterials)
                 {
-                    for (int i = 0; i < shared.Length; i++)
-                        if (shared[i] != null) shared[i] = new Material(shared[i]) { name = shared[i].name + " (Instance)" };
+                    for (int i = 0; i < m_Materials.Length; i++)
+                        if (m_Materials[i] != null) m_Materials[i] = new Material(m_Materials[i]) { name = m_Materials[i].name + " (Instance)" };
                     ownsMaterials = true;
                 }
-                return (Material[])shared.Clone();
+                return (Material[])m_Materials.Clone();
             }
             set
             {
@@ -273,8 +273,10 @@ namespace UnityEngine
 
     public class BoxCollider : Collider
     {
-        public Vector3 center { get; set; }
-        public Vector3 size { get; set; } = Vector3.one;
+        [SerializeField] private Vector3 m_Center;
+        [SerializeField] private Vector3 m_Size = Vector3.one;
+        public Vector3 center { get => m_Center; set => m_Center = value; }
+        public Vector3 size { get => m_Size; set => m_Size = value; }
         internal override Bounds localBounds => new Bounds(center, size);
     }
 

@@ -86,13 +86,14 @@ namespace UnityEngine
             return asset;
         }
 
-        internal static GameObject LoadPrefab(string text, string path)
+        /// <param name="loadAsset">Finds the assets that the prefab names by path (Resources.Load when not given).</param>
+        internal static GameObject LoadPrefab(string text, string path, Func<string, Type, Object> loadAsset = null)
         {
             var json = JsonUtility.Parse(text);
             var fieldsToRead = new List<(Component, JsonObject)>();
             var root = BuildTree(json, null, fieldsToRead);
             foreach (var (component, fields) in fieldsToRead)
-                JsonUtility.ReadObject(fields, component, (reference, type) => Resolve(root, reference, type));
+                JsonUtility.ReadObject(fields, component, (reference, type) => Resolve(root, reference, type, loadAsset));
             foreach (var transform in root.GetComponentsInChildren<Transform>(true)) GameObject.all.Remove(transform.gameObject);
             return root;
         }
@@ -115,9 +116,9 @@ namespace UnityEngine
             return gameObject;
         }
 
-        private static Object Resolve(GameObject root, string reference, Type type)
+        private static Object Resolve(GameObject root, string reference, Type type, Func<string, Type, Object> loadAsset)
         {
-            if (!reference.StartsWith("./")) return Load(reference, type);
+            if (!reference.StartsWith("./")) return loadAsset != null ? loadAsset(reference, type) : Load(reference, type);
             var target = root.transform;
             foreach (var part in reference.Substring(2).Split('/', StringSplitOptions.RemoveEmptyEntries))
             {
