@@ -44,6 +44,15 @@ namespace IxvoNo.Tests
         private static List<ProductController> Placed() =>
             UnityEngine.Object.FindObjectsOfType<ProductController>().Where(product => product.gameObject.activeInHierarchy).ToList();
 
+        /// <summary>Waits until the scene holds that many products, their options with their values, and a frame more (the
+        /// scene remembers its state for Undo then).</summary>
+        private static void Holds(int count, string what)
+        {
+            Assert.True(FrameLoop.RunUntil(() => Placed().Count == count && Placed().All(product => product.AllOptions.All(option => !option.HasUnsetValue)), 20), what);
+            FrameLoop.RunFrame();
+            FrameLoop.RunFrame();
+        }
+
         /// <summary>Signed in, from the Document form: its button opens the catalogue.</summary>
         private static void OpenTheCatalogue()
         {
@@ -51,7 +60,12 @@ namespace IxvoNo.Tests
             {
                 SignInAndOpenTheMainMenu();
                 Program.Click(MenuEntry("Document"));
+                Assert.True(FrameLoop.RunUntil(() => Shown("MainMenu(Clone)") == null, 20), "the main menu stays open");
             }
+            // the bank has its bundles (it updates them at each sign-in; the busy indicator shows how far)
+            bool ready = false;
+            Core_old.GetProductsBank().PrepareProducts(new List<Guid> { new Guid(Shelf), new Guid(Counter) }).Done(() => ready = true);
+            Assert.True(FrameLoop.RunUntil(() => ready, 20), "the bank does not get its bundles");
             Program.Click(Reach("Document(Clone)/Canvas/ChooseProductForPlace"));
             Reach(Catalogue + "LeftPanel/Back");
         }
@@ -88,7 +102,7 @@ namespace IxvoNo.Tests
         {
             OpenTheCatalogue();
             Program.Click(Reach(Product("Shelf 120")));
-            Assert.True(FrameLoop.RunUntil(() => Placed().Count == 1 && Placed()[0].AllOptions.All(option => !option.HasUnsetValue), 20), "the shelf is not placed");
+            Holds(1, "the shelf is not placed");
             var shelf = Placed()[0];
             Assert.Equal(Shelf, shelf.ID);
             Assert.True(FrameLoop.RunUntil(() => Shown("ProductsList(Clone)") == null, 20), "the catalogue stays open");
@@ -99,7 +113,7 @@ namespace IxvoNo.Tests
 
             OpenTheCatalogue();
             Program.Click(Reach(Product("Counter 80")));
-            Assert.True(FrameLoop.RunUntil(() => Placed().Count == 2, 20), "the counter is not placed");
+            Holds(2, "the counter is not placed");
             var counter = Placed().Single(product => product != shelf);
             // a ProductCreator product: the converters gave it its controller, thumbnail and snapping option
             Assert.Equal(Counter, counter.ID);
@@ -108,7 +122,7 @@ namespace IxvoNo.Tests
             Assert.NotEqual(shelf.transform.position, counter.transform.position);
 
             Program.Click(Reach(Undo));
-            Assert.True(FrameLoop.RunUntil(() => Placed().Count == 1, 20), "Undo does not remove the counter");
+            Holds(1, "Undo does not remove the counter");
             Assert.Equal(Shelf, Placed()[0].ID);
             Program.Click(Reach(Undo));
             Assert.True(FrameLoop.RunUntil(() => Placed().Count == 0, 20), "Undo does not remove the shelf");
@@ -133,7 +147,7 @@ namespace IxvoNo.Tests
 
             OpenTheCatalogue();
             Program.Click(Reach(Product("Shelf 120")));
-            Assert.True(FrameLoop.RunUntil(() => Placed().Count == 1, 20), "the shelf is not placed after the stool");
+            Holds(1, "the shelf is not placed after the stool");
             Program.Click(Reach(Undo));
             Assert.True(FrameLoop.RunUntil(() => Placed().Count == 0, 20));
             SignOut();

@@ -977,8 +977,10 @@ namespace IxvoNo.ProductsBank {
                     result.Resolve(bundle);
                 }).Fail(() => {
                     Core_old.GetLogKeeper().LogError(GetType(), LocalizationKey.ProductsBanks_ProductsBankLoadProductError, $"asset bundle {bundleFileName} can't be found. is it exists on server and available for client?");
+                    cachedAssetBundles.Remove(bundleFileName);
                     result.Reject();
                 });
+                return result;
             }
 
             return cachedAssetBundles[bundleFileName];
