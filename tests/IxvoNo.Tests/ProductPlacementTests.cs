@@ -53,6 +53,22 @@ namespace IxvoNo.Tests
             FrameLoop.RunFrame();
         }
 
+        /// <summary>Shows the category's products (a click on its button, unless it is the one shown).</summary>
+        private static void ChooseCategory(string name)
+        {
+            var categories = Reach(Catalogue + "LeftPanel/Categories").transform;
+            Assert.True(FrameLoop.RunUntil(() => categories.GetComponentsInChildren<IxvoNo.uGUIForms.Controls.ProductsListCategory>().Any(category => category.label.text == name), 20), "no category " + name);
+            var button = categories.GetComponentsInChildren<IxvoNo.uGUIForms.Controls.ProductsListCategory>().First(category => category.label.text == name);
+            if (!button.isOn) Program.Click(button.gameObject);
+        }
+
+        private static void Settles(IxvoNo.Common.Promises.IPromise promise)
+        {
+            bool settled = false;
+            promise.Always(() => settled = true);
+            Assert.True(FrameLoop.RunUntil(() => settled, 20), "no answer from the server");
+        }
+
         /// <summary>Signed in, from the Document form: its button opens the catalogue.</summary>
         private static void OpenTheCatalogue()
         {
@@ -80,13 +96,12 @@ namespace IxvoNo.Tests
         public void TheCatalogueShowsTheCategoriesProductsAndThumbnailsFiltersByNameAndClosesWithBack()
         {
             OpenTheCatalogue();
+            ChooseCategory("Furniture");
             Assert.True(FrameLoop.RunUntil(() => Products().Count(product => product.thumbnail != null) == 2, 20),
                 "the catalogue shows " + string.Join(", ", Products().Select(product => product.name + (product.thumbnail != null ? " (thumbnail)" : ""))));
-            // (the products placed before come first, in the recent ones)
-            Assert.Equal(new[] { "Counter 80", "Shelf 120", "Stool 40" }, Products().Select(product => product.name).OrderBy(name => name));
+            Assert.Equal(new[] { "Shelf 120", "Counter 80", "Stool 40" }, Products().Select(product => product.name));
             Assert.Equal(64, Products().First(product => product.name == "Shelf 120").thumbnail.width);
             Assert.Null(Products().First(product => product.name == "Stool 40").thumbnail); // no bundle, so no thumbnail
-            Assert.Contains("Furniture", Reach(Catalogue + "LeftPanel/Categories").GetComponentsInChildren<TMPro.TMP_Text>().Select(label => label.text));
 
             Program.Type(Reach(Catalogue + "LeftPanel/Search"), "count");
             Assert.True(FrameLoop.RunUntil(() => Products().Select(product => product.name).SequenceEqual(new[] { "Counter 80" }), 20));
@@ -94,6 +109,21 @@ namespace IxvoNo.Tests
 
             Program.Click(Reach(Catalogue + "LeftPanel/Back"));
             Assert.True(FrameLoop.RunUntil(() => Shown("ProductsList(Clone)") == null, 20), "the catalogue stays open");
+
+            // once the team has categories of its own (an administrator adds one), the catalogue shows those instead
+            var teamId = Root.Root.Profile.CurrentTeamInfo.Value.id;
+            var picks = new IxvoNo.DTS.CategoriesList.CategoryInfo { id = Guid.NewGuid(), name = "Team picks", order = 1, products = new IxvoNo.Common.Serialization.GuidSerializable[] { new Guid(Counter) } };
+            Settles(Root.Root.Data.Categories.AddTeam(teamId, picks));
+            try
+            {
+                OpenTheCatalogue();
+                ChooseCategory("Team picks");
+                Assert.True(FrameLoop.RunUntil(() => Products().Select(product => product.name).SequenceEqual(new[] { "Counter 80" }), 20),
+                    "the catalogue shows " + string.Join(", ", Products().Select(product => product.name)));
+                Assert.DoesNotContain("Furniture", Reach(Catalogue + "LeftPanel/Categories").GetComponentsInChildren<TMPro.TMP_Text>().Select(label => label.text));
+                Program.Click(Reach(Catalogue + "LeftPanel/Back"));
+            }
+            finally { Settles(Root.Root.Data.Categories.DeleteTeam(teamId, picks.id)); }
             SignOut();
         }
 
