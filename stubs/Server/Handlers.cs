@@ -115,6 +115,7 @@ namespace IxvoNo.Server
             state.resetCodes[mail.recipients] = code;
             mail.bodyText = before + code + after;
             state.mails.Add(mail);
+            Console.WriteLine($"mail to {mail.recipients}: {mail.subject}: {mail.bodyText}"); // the code, as the user would read it
         }
 
         private void ResetPasswordConfirm(Session session, Packet request, Packet reply)

@@ -111,7 +111,7 @@ namespace IxvoNo.Tests
         public void LanguagePacksAndTranslationsAreListedSetAndDeleted()
         {
             SignIn();
-            Assert.Equal(new[] { "en" }, Settle(data.Localization.GetAll(), out _));
+            Assert.Equal(new[] { "en", "de" }, Settle(data.Localization.GetAll(), out _));
             Assert.True(Settle(data.Localization.GetById("en"), out _).TryGet("Delete", out var text));
             Assert.Equal("Delete", text);
             Assert.Null(Settle(data.Localization.SetTranslation("en", "Delete", "Remove")));

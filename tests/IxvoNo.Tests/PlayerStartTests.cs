@@ -69,9 +69,9 @@ namespace IxvoNo.Tests
 
         public PlayerStartTests(PlayerFixture fixture) => this.fixture = fixture;
 
-        private const string Login = "LoginFull(Clone)/OneColumnPopup(Clone)/Panel/";
-        private const string EMail = Login + "TitledInput(Clone)/Input", Password = Login + "TitledInput(Clone)[1]/Input";
-        private const string Accept = "LoginFull(Clone)/Canvas/Accept(Clone)";
+        internal const string Login = "LoginFull(Clone)/OneColumnPopup(Clone)/Panel/";
+        internal const string EMail = Login + "TitledInput(Clone)/Input", Password = Login + "TitledInput(Clone)[1]/Input";
+        internal const string Accept = "LoginFull(Clone)/Canvas/Accept(Clone)";
 
         /// <summary>The active object at the path, or null.</summary>
         internal static GameObject Shown(string path)
@@ -95,13 +95,20 @@ namespace IxvoNo.Tests
 
         internal static bool Interactable(string path) => Shown(path)?.GetComponentInChildren<Selectable>()?.IsInteractable() == true;
 
-        private static void ReachSignInForm() =>
+        internal const string SignInLink = "SignUpSignIn(Clone)/OneColumnPopup(Clone)/Panel/LinkButton(Clone)";
+
+        /// <summary>The sign-in form; at the start the first form offers to sign up or to sign in: its sign-in link.</summary>
+        internal static void ReachSignInForm()
+        {
+            Assert.True(FrameLoop.RunUntil(() => Interactable(EMail) || Interactable(SignInLink), 20), "neither the first form nor the sign-in form");
+            if (Shown(EMail) == null) Program.Click(Program.Find(SignInLink));
             Assert.True(FrameLoop.RunUntil(() => Root.Root.ServerConnector.State.Value == ConnectionState.Connected
                 && Interactable(EMail) && Interactable(Password), 20), "the sign-in form's inputs are not active");
+        }
 
-        private static void SignIn(string password)
+        internal static void SignIn(string password, string eMail = ServerTestBase.AdminEMail)
         {
-            Program.Type(Reach(EMail), ServerTestBase.AdminEMail);
+            Program.Type(Reach(EMail), eMail);
             Program.Type(Reach(Password), password);
             Assert.True(FrameLoop.RunUntil(() => Interactable(Accept), 5), "Accept is not clickable");
             Program.Click(Program.Find(Accept));
@@ -149,7 +156,7 @@ namespace IxvoNo.Tests
         internal const string Overlay = "Canvas/WindowsManager(Clone)/";
 
         /// <summary>Signs in from the sign-in form and opens the main menu.</summary>
-        internal static void SignInAndOpenTheMainMenu()
+        internal static void SignInAndOpenTheMainMenu(string eMail = ServerTestBase.AdminEMail, string password = ServerTestBase.AdminPassword)
         {
             // a test that failed midway may have left the user signed in: the program signs her out, forgetting her
             if (Root.Root.Profile.UserExists.Value && Shown(EMail) == null)
@@ -158,7 +165,13 @@ namespace IxvoNo.Tests
                 UnityExtensions.NodeSystem.NodesController.GetExistingNode<NodeSystem.Nodes.UI>().Logout(true, null);
             }
             ReachSignInForm();
-            SignIn(ServerTestBase.AdminPassword);
+            SignIn(password, eMail);
+            OpenTheMainMenu();
+        }
+
+        /// <summary>Signed in: past the tutorial (if it shows), the main menu.</summary>
+        internal static void OpenTheMainMenu()
+        {
             // the tutorial shows only at the process's first sign-in
             const string Tutorial = "Tutorial_Expand(Clone)/Canvas/ButtonNext";
             Assert.True(FrameLoop.RunUntil(() => Shown(Tutorial) != null || Shown(Overlay + "MainMenuButton") != null, 20),

@@ -34,9 +34,8 @@ namespace IxvoNo.DTS.Enums
         Connected = Guest,
         ConnectionEstablished = Guest,
         Established = Guest,
-        ReadyUnauthentificated = Guest,
         Busy = Connecting,
-        ConnectingPingingServer = Connecting,
+        ConnectingPingingServer = Guest, // SignUpSignIn's minimum, as LoginFull's Connected
         RunTestConnection = Initializing,
         Authorized = Online,
         ConnectedWithAuth = Online,
@@ -47,5 +46,6 @@ namespace IxvoNo.DTS.Enums
         ClientOutdated = 5,
         Refresh = 11,
         UnExpectedDisconnect = 12,
+        ReadyUnauthentificated = 13, // SignUp closes on it: not the signed-out state in which it signs up
     }
 }

@@ -37,7 +37,8 @@ namespace IxvoNo.uGUIForms
         {
             slidesCount = Mathf.Min(SlideNames.Length, ButtonTexts.Length);
 
-            ButtonNext.onClick.AddListener(() => onNextButtonClicked());
+            // once: the form stays up until the document opens, and a second click opened a second one
+            ButtonNext.onClick.AddListener(() => { ButtonNext.interactable = false; onNextButtonClicked(); });
 
             buttonLeft.onEvent =
                 (eventType, eventData) => HandleEvent(eventType, eventData, -1);
