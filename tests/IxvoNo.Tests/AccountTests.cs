@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using IxvoNo.Server;
 using UnityEngine;
@@ -9,8 +10,8 @@ using static IxvoNo.Tests.PlayerStartTests;
 
 namespace IxvoNo.Tests
 {
-    /// <summary>Signing up, resetting the password, editing oneself, About, the language and the tutorial, driven
-    /// through the player as a user drives them.</summary>
+    /// <summary>Signing up, resetting the password, editing oneself, About, the language, the tutorial and the mailbox,
+    /// driven through the player as a user drives them.</summary>
     [Collection("Player")]
     public class AccountTests
     {
@@ -21,6 +22,7 @@ namespace IxvoNo.Tests
         private const string SignUpAccept = "SignUp(Clone)/Canvas/Accept(Clone)";
         private const string Code = "EnterResetCode(Clone)/OneColumnPopup(Clone)/Panel/TitledInput(Clone)";
         private const string Tutorial = "Tutorial_Expand(Clone)/Canvas/";
+        private const string MailBoxPanel = "MailBox(Clone)/OneColumnPopup(Clone)/Panel/";
 
         private readonly PlayerFixture fixture;
 
@@ -160,6 +162,32 @@ namespace IxvoNo.Tests
             lock (fixture.State) Assert.Single(fixture.State.documents.Values, document => document.creatorId == user.id);
             Assert.True(IxvoNo.uGUIForms.Tutorial.GetAlreadySeenFlag());
             OpenTheMainMenu();
+            SignOutFromTheMainMenu();
+        }
+
+        [Fact]
+        public void AMessageIsSentFromTheMailboxAndTheInboxMessagesPopUpAfterAPingAndAreDeletedAsRead()
+        {
+            SignInAndOpenTheMainMenu();
+            var me = (Guid)Root.Root.Profile.CurrentUserInfo.Value.id;
+            var seeded = Guid.NewGuid();
+            lock (fixture.State)
+                fixture.State.messages[seeded] = new ServerState.Message { id = seeded, senderId = me, recipients = new List<Guid> { me }, text = "Welcome aboard" };
+
+            Program.Click(Reach("MainMenu(Clone)/Canvas/RadioButton(Clone)/Button"));
+            Program.Type(Reach(MailBoxPanel + "TitledInput(Clone)/Input"), "A note to myself");
+            Program.Click(Program.Find(MailBoxPanel + "CenteredButton(Clone)"));
+
+            // the popup's notifications show each message in turn; the read ones go from the server
+            var seen = new HashSet<string>();
+            Assert.True(FrameLoop.RunUntil(() =>
+            {
+                seen.UnionWith(Program.Find("PopupMessage(Clone)/Canvas/InfoMessage(Clone)").GetComponentsInChildren<TMPro.TMP_Text>().Select(text => text.text));
+                return seen.Contains("Welcome aboard") && seen.Contains("A note to myself");
+            }, 30), "shown: " + string.Join(", ", seen));
+            Assert.True(FrameLoop.RunUntil(() => { lock (fixture.State) return !fixture.State.messages.Values.Any(message => message.recipients.Contains(me)); }, 20), "the read messages stay in the inbox");
+
+            Program.Click(Program.Find("MailBox(Clone)/Canvas/Cancel(Clone)"));
             SignOutFromTheMainMenu();
         }
     }

@@ -61,7 +61,10 @@ namespace IxvoNo.uGUIForms.Controls {
             SetLabel(message, args);
         }
         void QueueText() {
-
+            // a copy of the idle text for this notification: the handler shows the queue's first, then destroys it
+            var queued = Instantiate(text, text.transform.parent, false);
+            queued.gameObject.SetActive(false);
+            notificationsQueue.Add(queued);
         }
         //=== COROUTINES ==============================
         IEnumerator NotificationsHandler() {

@@ -278,7 +278,7 @@ namespace IxvoNo.uGUIForms
 		private void InitMailboxButton(Action onMailBoxClicked)
 		{
 			RadioButton mailbox = AddRadioButton(Anchor.MiddleRight);
-			mailbox.Initialize(new string[] { "mail" }, "mail", _ => onMailBoxClicked());
+			mailbox.Initialize(new string[] { "mail" }, null, _ => onMailBoxClicked()); // none selected: the button fires on a change
 		}
 
 		private void InitVersionNumber(Action onVersionNumberClicked)
