@@ -190,5 +190,38 @@ namespace IxvoNo.Tests
             Program.Click(Program.Find("MailBox(Clone)/Canvas/Cancel(Clone)"));
             SignOutFromTheMainMenu();
         }
+
+        [Fact]
+        public void FiveClicksOnTheVersionStartTheSelfTestBotWhichRunsItsStepsAndMailsItsReport()
+        {
+            Root.Root.LocalCache.Typed.Save(new Configuration.TestTools { startSelfTestOnFiveClicksToVersion = true });
+            IxvoNo.uGUIForms.Tutorial.SetAlreadySeenFlag(true);
+            try
+            {
+                // the first form reads the test tools when it comes up: from the sign-in form, its Cancel
+                ReachSignInForm();
+                Press("LoginFull(Clone)/Canvas/Cancel(Clone)");
+                for (int i = 0; i < 5; i++) Press("SignUpSignIn(Clone)/Canvas/TextLabel(Clone)");
+                Press("SignUpSignIn(Clone)/OneColumnPopup(Clone)/Panel/CenteredButton(Clone)[1]");
+                Assert.True(FrameLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<Utility.SelfTestBot>() != null, 5), "the bot does not start");
+
+                // it signs in, opens the documents, makes and names a document and opens the products list; the bank
+                // has no product, so after its minute's wait it stops there and mails its report
+                Assert.True(FrameLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<Utility.SelfTestBot>() == null, 120), "the bot does not end");
+                string report = null;
+                Assert.True(FrameLoop.RunUntil(() => { lock (fixture.State) return (report = fixture.State.mails.LastOrDefault(mail => mail.kind == "system log")?.bodyText) != null; }, 20), "no report");
+                Assert.Contains("starting step 12 of 23: pressing (+) button on document screen", report);
+                Assert.Equal(12, report.Split('\n').Count(line => line.Contains("post-execute check completed success")));
+                Assert.Contains("starting step 13 of 23: check for first available product exists", report);
+                Assert.Contains("... error waiting for condition to start step", report);
+                Assert.True(UnityEngine.Object.FindObjectOfType<UnityEngine.EventSystems.StandaloneInputModule>().enabled);
+            }
+            finally
+            {
+                Root.Root.LocalCache.Typed.Delete<Configuration.TestTools>();
+            }
+            SignInAndOpenTheMainMenu(); // the products list stays over the document: signed out by the program first
+            SignOutFromTheMainMenu();
+        }
     }
 }

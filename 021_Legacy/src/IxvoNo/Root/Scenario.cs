@@ -48,7 +48,8 @@ namespace IxvoNo.Root
             ui.onSetSelectionWidgetsState = scene.SetSelectionWidgetsState;
             ui.onRemoveSelection = scene.RemoveSelection;
             ui.onSceneFloorArtboardNeeded = scene.OnSceneFloorArtboardNeeded;
-            ui.onStartSelfTest = () => Root.LocalResources.GetInstance<SelfTestBot>(null, false);
+            // the bot's report goes as a bug report (by mail), passed or not
+            ui.onStartSelfTest = () => Root.LocalResources.GetInstance<SelfTestBot>(null, false).onReportNeededToSend = (passed, report) => Core_old.GetLogKeeper().SendBugReport(report);
         }
 
         /// <summary>The scene as a new revision of the document, unless it does not differ from the document's last one.</summary>

@@ -118,6 +118,10 @@ namespace IxvoNo.Utility
                 reportForGUI.Add(message);
         }
 
+        // the document form hides its own menu button and hands on the overlay's (Document.Initialize)
+        static Button MainMenuButton() =>
+            (global::IxvoNo.Core.Core.WindowsManager.Overlay.MainMenuButton as global::IxvoNo.UI.Elements.ButtonSimple).GetComponentInChildren<Button>(true);
+
         TestStep[] GenerateTestScenario()
         {
             var clicker = new PointerEventData(EventSystem.current);
@@ -161,8 +165,8 @@ namespace IxvoNo.Utility
 
             testSteps.Add(new TestStep {
                 name = "pressing main menu button on document screen",
-                waitFor = () => FindObjectOfType<Document>() && FindObjectOfType<Document>().MenuButton,
-                doAfter = () => FindObjectOfType<Document>().MenuButton.OnPointerClick(clicker),
+                waitFor = () => FindObjectOfType<Document>() && MainMenuButton().isActiveAndEnabled,
+                doAfter = () => MainMenuButton().OnPointerClick(clicker),
                 checkResult = () => FindObjectOfType<MainMenu>()
             });
 
@@ -274,8 +278,8 @@ namespace IxvoNo.Utility
 
             testSteps.Add(new TestStep {
                 name = "pressing main menu button",
-                waitFor = () => FindObjectOfType<Document>() && FindObjectOfType<Document>().MenuButton,
-                doAfter = () => FindObjectOfType<Document>().MenuButton.OnPointerClick(clicker),
+                waitFor = () => FindObjectOfType<Document>() && MainMenuButton().isActiveAndEnabled,
+                doAfter = () => MainMenuButton().OnPointerClick(clicker),
                 checkResult = () => FindObjectOfType<MainMenu>()
             });
 

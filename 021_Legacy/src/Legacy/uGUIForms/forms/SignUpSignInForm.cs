@@ -98,7 +98,8 @@ namespace IxvoNo.uGUIForms
 
             textLabel.SetLabel(Root.Root.GlobalConfig.appVersion);
 
-            textLabel.gameObject.AddComponent<ServerStatusObjectSwitcher>();
+            textLabel.gameObject.AddComponent<ServerStatusObjectSwitcher>() // shown signed out, as the form's buttons (the default is the signed-in state)
+                .Init(new List<ConnectionState> { ConnectionState.ConnectingPingingServer, ConnectionState.RunTestConnection }, 0f);
 
             var baseForm =
                 Core.Core.WindowsManager.Overlay.ServerConnectionStateWidgetBottomRight;

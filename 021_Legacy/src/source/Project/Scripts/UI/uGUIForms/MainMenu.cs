@@ -32,9 +32,11 @@ namespace IxvoNo.uGUIForms
 		{
 			get
 			{
-				return null;
+				return documentsButton ? documentsButton.GetComponentInChildren<Toggle>() : null;
 			}
 		}
+
+		private MainMenuButton documentsButton;
 
 		public Button LogoutButton { get; private set; }
 
@@ -146,7 +148,7 @@ namespace IxvoNo.uGUIForms
 
 		private void InitDocumentsButton(Mode selectedButton, Action onManageMyDocuments)
 		{
-			var documentsButton = MainMenuButton.Create(layoutGroup.transform, 0);
+			documentsButton = MainMenuButton.Create(layoutGroup.transform, 0);
 			documentsButton.Initialize(LocalizationKey.LC_MENU_MYDOCS, MainMenuButton.IconTypes.Documents, selectedButton == Mode.DocumentsMyList, onClick: onManageMyDocuments);
 		}
 
