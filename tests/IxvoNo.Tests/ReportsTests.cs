@@ -1,0 +1,104 @@
+using System;
+using System.Linq;
+using IxvoNo.DTS;
+using IxvoNo.Server;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using Program = IxvoNo.Player.Program;
+using static IxvoNo.Tests.PlayerStartTests;
+
+namespace IxvoNo.Tests
+{
+    /// <summary>The PDF settings, the summary report, the product report and the bug report, driven through the player
+    /// as a user drives them, signed in as the seeded administrator.</summary>
+    [Collection("Player")]
+    public class ReportsTests
+    {
+        private readonly PlayerFixture fixture;
+
+        public ReportsTests(PlayerFixture fixture) => this.fixture = fixture;
+
+        private const string PdfSettings = "SummaryReportSettingsManager(Clone)/";
+        private const string Body = PdfSettings + "Canvas/SummaryReportSettingsBody(Clone)/";
+        private const string PdfMode = PdfSettings + "Canvas/ToggleIxvoNoFloat(Clone)";
+
+        private static bool IsOn(string path) => Shown(path)?.GetComponent<Toggle>().isOn == true;
+
+        private ServerState.User Admin() { lock (fixture.State) return fixture.State.FindUserByEMail(ServerTestBase.AdminEMail); }
+
+        /// <summary>The PDF settings as the server keeps them for that coverage, or null.</summary>
+        private SummaryReportSettings? Saved(SummaryReportSettings.Coverage coverage)
+        {
+            lock (fixture.State)
+            {
+                var admin = Admin();
+                var values = coverage == SummaryReportSettings.Coverage.Team ? fixture.State.teams[admin.teamId].metaData : admin.settings;
+                return values.TryGetValue(nameof(SummaryReportSettings), out var json) ? JsonUtility.FromJson<SummaryReportSettings>(json) : null;
+            }
+        }
+
+        private void ForgetThePdfSettings()
+        {
+            lock (fixture.State)
+            {
+                var admin = Admin();
+                fixture.State.teams[admin.teamId].metaData.Remove(nameof(SummaryReportSettings));
+                admin.settings.Remove(nameof(SummaryReportSettings));
+            }
+        }
+
+        /// <summary>The main menu's entry opens the PDF settings (once the form it replaces has gone).</summary>
+        private static void OpenThePdfSettings(string entry, string toggleLabel)
+        {
+            Program.Click(MenuEntry(entry));
+            Assert.True(FrameLoop.RunUntil(() => Shown(PdfMode + "/Text") != null && TextOf(PdfMode + "/Text") == toggleLabel && Shown("MainMenu(Clone)") == null
+                && UnityEngine.Object.FindObjectsOfType<IxvoNo.uGUIForms.SummaryReportSettingsManager>().Length == 1, 20), "the PDF settings do not show: " + entry);
+        }
+
+        [Fact]
+        public void ThePdfSettingsOfTheTeamAndOfAllTeamsAreSwitchedSavedAndShownAgain()
+        {
+            try
+            {
+                SignInAndOpenTheMainMenu();
+                OpenThePdfSettings("PDF settings", "PDF mode for the team");
+                Assert.False(IsOn(Body + "TitlePage"));
+
+                // the PDF mode on: every page; the summary page off
+                Program.Click(Program.Find(PdfMode));
+                Assert.True(FrameLoop.RunUntil(() => IsOn(Body + "TitlePage") && IsOn(Body + "ImagesPage/Image3D") && IsOn(Body + "SummaryPage"), 20), "the PDF mode does not turn the pages on");
+                Program.Click(Program.Find(Body + "SummaryPage"));
+                Assert.True(FrameLoop.RunUntil(() => Saved(SummaryReportSettings.Coverage.Team) is { PDFModeEnabled: true, ShowTitlePage: true, ShowSummaryPage: false }, 20), "the team's settings are not saved");
+                Assert.Equal("1", TextOf(Body + "TitlePage/Number"));
+                Assert.Equal("", TextOf(Body + "SummaryPage/Number"));
+
+                // all teams: their own settings, off until switched on
+                Program.Click(Program.Find(PdfSettings + "MinimizableList(Clone)/MenuButton"));
+                OpenThePdfSettings("PDF settings (all teams)", "PDF mode for all teams");
+                Assert.False(IsOn(Body + "TitlePage"));
+                Program.Click(Program.Find(PdfMode));
+                Assert.True(FrameLoop.RunUntil(() => Saved(SummaryReportSettings.Coverage.Global) is { PDFModeEnabled: true, ShowSummaryPage: true }, 20), "the settings of all teams are not saved");
+
+                // reopened, the team's show what was saved
+                Program.Click(Program.Find(PdfSettings + "MinimizableList(Clone)/MenuButton"));
+                OpenThePdfSettings("PDF settings", "PDF mode for the team");
+                Assert.True(FrameLoop.RunUntil(() => IsOn(Body + "TitlePage") && IsOn(Body + "ImagesPage/Image2D") && !IsOn(Body + "SummaryPage"), 20), "the team's settings are not shown again");
+
+                // the PDF mode off: no page
+                Program.Click(Program.Find(PdfMode));
+                Assert.True(FrameLoop.RunUntil(() => Saved(SummaryReportSettings.Coverage.Team) is { PDFModeEnabled: false } && !IsOn(Body + "TitlePage"), 20), "the PDF mode does not turn off");
+
+                Program.Click(Program.Find(PdfSettings + "MinimizableList(Clone)/MenuButton"));
+                Program.Click(MenuEntry("Document"));
+                Assert.True(FrameLoop.RunUntil(() => Shown(PdfSettings) == null, 20), "the PDF settings stay");
+                Program.Click(Reach(Overlay + "MainMenuButton"));
+                SignOutFromTheMainMenu();
+            }
+            finally
+            {
+                ForgetThePdfSettings();
+            }
+        }
+    }
+}
