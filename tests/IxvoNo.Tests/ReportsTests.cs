@@ -100,5 +100,42 @@ namespace IxvoNo.Tests
                 ForgetThePdfSettings();
             }
         }
+
+        private ServerState.Mail[] SystemLogsTo(string recipients)
+        {
+            lock (fixture.State) return fixture.State.mails.Where(mail => mail.kind == "system log" && mail.recipients == recipients).ToArray();
+        }
+
+        [Fact]
+        public void ABugReportWithTheSystemLogReachesItsRecipientsAndAnEmptyOneIsNotSent()
+        {
+            const string Form = "ReportBug(Clone)/OneColumnPopup(Clone)/Panel/";
+            const string Text = Form + "TitledInputMultiline(Clone)/Input", Send = Form + "CenteredButton(Clone)";
+            int before = SystemLogsTo("support@ixvono.test").Length;
+            SignInAndOpenTheMainMenu();
+            Assert.True(FrameLoop.RunUntil(() => Interactable("MainMenu(Clone)/Canvas/LeftPanel/ReportBug"), 20), "no report bug button");
+            Program.Click(Program.Find("MainMenu(Clone)/Canvas/LeftPanel/ReportBug"));
+            Assert.Equal("What happened?", TextOf(Form + "Title(Clone)[1]/Text"));
+
+            // an empty text: the form does not send
+            Program.Type(Reach(Text), "");
+            Assert.False(Interactable(Send));
+            Program.Click(Program.Find(Send));
+            FrameLoop.RunFrame();
+            Assert.Equal(before, SystemLogsTo("support@ixvono.test").Length);
+
+            Program.Type(Program.Find(Text), "The floor turns red");
+            Assert.True(FrameLoop.RunUntil(() => Interactable(Send), 5), "Send stays inactive");
+            Program.Click(Program.Find(Send));
+            Assert.True(FrameLoop.RunUntil(() => SystemLogsTo("support@ixvono.test").Length == before + 1, 20), "no bug report mail");
+            var report = SystemLogsTo("support@ixvono.test").Last();
+            Assert.Equal("The floor turns red", report.bodyText);
+            Assert.Equal(new[] { "ConsoleLog.txt", "screenshot.png", "summary.txt" }, report.attachments.Select(a => a.name));
+            // the log keeper has kept the session's log since the start, and mailed its errors' reports
+            Assert.Contains("[ProductsBankServer]", System.Text.Encoding.UTF8.GetString(report.attachments[0].body));
+            Assert.NotEmpty(SystemLogsTo("crashes@ixvono.test"));
+            Assert.True(FrameLoop.RunUntil(() => Shown("ReportBug(Clone)") == null, 20), "the form stays");
+            SignOutFromTheMainMenu();
+        }
     }
 }
