@@ -127,7 +127,7 @@ namespace IxvoNo.Tests
         {
             SignIn();
             var parts = new SummaryReportPartsList { parts = new List<SummaryReportPartsList.PartConfig> { new SummaryReportPartsList.PartConfig { productId = Shelf, name = "Shelf", showInReport = true } } };
-            Assert.Null(Settle(data.Teams.SetMetaData(TeamId, TeamMetaDataKey.SummaryReportPartsList, JsonUtility.ToJson(parts))));
+            Assert.Null(Settle(data.Teams.SetMetaData(TeamId, TeamMetaDataKey.SummaryReportConfig, JsonUtility.ToJson(parts))));
             var logo = new Texture2D(2, 2) { name = "logo" };
 
             Assert.Null(Settle(data.MailSender.SendScreenshot(new ScreenshotMail { sender = "Ada", subject = "view", bodyText = "look", imageFile = FileWrapper.FromFileName("shot.png", new byte[] { 1 }) })));

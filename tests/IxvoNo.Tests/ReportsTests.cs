@@ -38,14 +38,32 @@ namespace IxvoNo.Tests
             }
         }
 
+        /// <summary>Signed in: the team's and all teams' PDF settings and the team's product report go, through the
+        /// program's data (its caches outlive a sign-out), and from the server.</summary>
         private void ForgetThePdfSettings()
         {
+            if (Root.Root.Profile.UserExists.Value)
+            {
+                var teamId = Root.Root.Profile.CurrentTeamInfo.Value.id;
+                foreach (var promise in new[] { Root.Root.Data.Teams.DeleteMetaData(teamId, IxvoNo.DTS.Enums.TeamMetaDataKey.SummaryReportSettings),
+                    Root.Root.Data.Teams.DeleteMetaData(teamId, IxvoNo.DTS.Enums.TeamMetaDataKey.SummaryReportConfig),
+                    Root.Root.Data.Settings.Delete(IxvoNo.DTS.Enums.SettingPrivateKey.SummaryReportSettings) })
+                    Settle(promise);
+            }
             lock (fixture.State)
             {
                 var admin = Admin();
                 fixture.State.teams[admin.teamId].metaData.Remove(nameof(SummaryReportSettings));
+                fixture.State.teams[admin.teamId].metaData.Remove("SummaryReportConfig");
                 admin.settings.Remove(nameof(SummaryReportSettings));
             }
+        }
+
+        private static void Settle(IxvoNo.Common.Promises.IPromise promise)
+        {
+            bool settled = false;
+            promise.Always(() => settled = true);
+            Assert.True(FrameLoop.RunUntil(() => settled, 10), "the promise did not settle");
         }
 
         /// <summary>The main menu's entry opens the PDF settings (once the form it replaces has gone).</summary>
@@ -62,6 +80,7 @@ namespace IxvoNo.Tests
             try
             {
                 SignInAndOpenTheMainMenu();
+                ForgetThePdfSettings();
                 OpenThePdfSettings("PDF settings", "PDF mode for the team");
                 Assert.False(IsOn(Body + "TitlePage"));
 
@@ -92,6 +111,7 @@ namespace IxvoNo.Tests
                 Program.Click(Program.Find(PdfSettings + "MinimizableList(Clone)/MenuButton"));
                 Program.Click(MenuEntry("Document"));
                 Assert.True(FrameLoop.RunUntil(() => Shown(PdfSettings) == null, 20), "the PDF settings stay");
+                ForgetThePdfSettings();
                 Program.Click(Reach(Overlay + "MainMenuButton"));
                 SignOutFromTheMainMenu();
             }
@@ -136,6 +156,79 @@ namespace IxvoNo.Tests
             Assert.NotEmpty(SystemLogsTo("crashes@ixvono.test"));
             Assert.True(FrameLoop.RunUntil(() => Shown("ReportBug(Clone)") == null, 20), "the form stays");
             SignOutFromTheMainMenu();
+        }
+
+        private ServerState.Mail[] Mails(string kind)
+        {
+            lock (fixture.State) return fixture.State.mails.Where(mail => mail.kind == kind).ToArray();
+        }
+
+        private static bool ShelfsBundleLoaded()
+        {
+            try { return Core_old.GetProductsBank().AvailableInCache(new System.Collections.Generic.HashSet<Guid> { Guid.Parse("a1b2c3d4-0001-4000-8000-000000000001") }); }
+            catch (Exception) { return false; }
+        }
+
+        private static GameObject ShelfInTheCatalogue() =>
+            Shown("ProductsList(Clone)/Canvas/Products/List")?.GetComponentsInChildren<TMPro.TMP_Text>()
+                .FirstOrDefault(name => name.name == "Name" && name.text == "Shelf 120")?.transform.parent.gameObject;
+
+        /// <summary>The document form's picture button, then the screenshot editor's Accept.</summary>
+        private static void SendThePicture()
+        {
+            Assert.True(FrameLoop.RunUntil(() => Interactable("Document(Clone)/Canvas/PDF(Clone)"), 20), "the picture button is not active");
+            Program.Click(Program.Find("Document(Clone)/Canvas/PDF(Clone)"));
+            Program.Click(Reach("ScreenshotEditor(Clone)/Canvas/Accept(Clone)"));
+        }
+
+        [Fact]
+        public void WithThePdfModeOnThePictureButtonSendsTheSummaryReportOfTheScenesProductsAndWithItOffThePicture()
+        {
+            const string Shelf = "a1b2c3d4-0001-4000-8000-000000000001";
+            var parts = new SummaryReportPartsList { parts = new System.Collections.Generic.List<SummaryReportPartsList.PartConfig>
+                { new SummaryReportPartsList.PartConfig { productId = Guid.Parse(Shelf), name = "Shelf 120", showInReport = true } } };
+            var settings = SummaryReportSettings.Default;
+            settings.PDFModeEnabled = settings.ShowTitlePage = settings.ShowImage2D = settings.ShowImage3D = settings.ShowSummaryPage = true;
+            try
+            {
+                SignInAndOpenTheMainMenu();
+                Settle(Root.Root.Profile.SummaryReport.Save(SummaryReportSettings.Coverage.Team, settings));
+                Settle(Root.Root.Profile.SummaryReport.Save(parts));
+                Program.Click(MenuEntry("Document"));
+                Assert.True(FrameLoop.RunUntil(() => Interactable("Document(Clone)/Canvas/ChooseProductForPlace") && ShelfsBundleLoaded(), 20), "the catalogue button is not active or the bundles not loaded");
+                Program.Click(Program.Find("Document(Clone)/Canvas/ChooseProductForPlace"));
+                Assert.True(FrameLoop.RunUntil(() => ShelfInTheCatalogue() != null, 20), "the catalogue does not show the shelf");
+                Program.Click(ShelfInTheCatalogue());
+                Assert.True(FrameLoop.RunUntil(() => Shown("ProductsList(Clone)") == null
+                    && UnityEngine.Object.FindObjectsOfType<IxvoNo.SceneControllers.ProductController>().Any(product => product.ID == Shelf), 20), "the shelf is not placed");
+
+                int reports = Mails("summary report").Length, pictures = Mails("screenshot").Length;
+                SendThePicture();
+                Assert.True(FrameLoop.RunUntil(() => Mails("summary report").Length == reports + 1, 30), "no summary report; mails: " + string.Join(", ", Mails("screenshot").Length, Mails("summary report").Length));
+                var report = Mails("summary report").Last();
+                Assert.Equal(("Your IxvoNo design", 1), (report.subject.Split(';')[0], report.parts));
+                // the team's logo, the 3D picture and the 2D projections
+                Assert.True(report.attachments.Count > 2, "the summary report has " + report.attachments.Count + " attachments");
+
+                // the PDF mode off: the picture alone
+                Program.Click(Reach(Overlay + "MainMenuButton"));
+                OpenThePdfSettings("PDF settings", "PDF mode for the team");
+                Program.Click(Program.Find(PdfMode));
+                Assert.True(FrameLoop.RunUntil(() => Saved(SummaryReportSettings.Coverage.Team) is { PDFModeEnabled: false }, 20), "the PDF mode does not turn off");
+                Program.Click(Program.Find(PdfSettings + "MinimizableList(Clone)/MenuButton"));
+                Program.Click(MenuEntry("Document"));
+                SendThePicture();
+                Assert.True(FrameLoop.RunUntil(() => Mails("screenshot").Length == pictures + 1, 30), "no picture mail");
+                Assert.Equal(reports + 1, Mails("summary report").Length);
+                Assert.Equal(("IxvoNo", "Here are the pictures of your design."), (Mails("screenshot").Last().sender, Mails("screenshot").Last().bodyText));
+                ForgetThePdfSettings();
+                Program.Click(Reach(Overlay + "MainMenuButton"));
+                SignOutFromTheMainMenu();
+            }
+            finally
+            {
+                ForgetThePdfSettings();
+            }
         }
     }
 }

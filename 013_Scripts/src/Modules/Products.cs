@@ -223,7 +223,7 @@ namespace IxvoNo.Data.Modules
 			}
 			else
 			{
-				data.Teams.GetMetaData(teamId, TeamMetaDataKey.SummaryReportPartsList)
+				data.Teams.GetMetaData(teamId, TeamMetaDataKey.SummaryReportConfig)
 				.Done(json =>
 				{
 					if (string.IsNullOrEmpty(json))

@@ -4,7 +4,6 @@ namespace IxvoNo.DTS.Enums
     public enum TeamMetaDataKey
     {
         SummaryReportConfig,
-        SummaryReportPartsList,
         SummaryReportSettings,
     }
 }

@@ -307,7 +307,7 @@ namespace BelnoMex.ReportSender
 
             GuidSerializable currentUserId = IxvoNo.Root.Root.Profile.CurrentUserInfo.Value.id;
 
-            IxvoNo.Root.Root.Data.Users.GetMetaData(currentUserId, UserMetaDataKey.Artboard)
+            IxvoNo.Root.Root.Data.Users.GetMetaData(currentUserId, UserMetaDataKey.WorkboardState)
                 .Done(artboardStateJson =>
                 {
                     ArtboardState prevUserArtboardState = (ArtboardState)artboardStateJson;
