@@ -230,5 +230,83 @@ namespace IxvoNo.Tests
                 ForgetThePdfSettings();
             }
         }
+
+        [Fact]
+        public void TheProductReportIsDownloadedAsCsvAndUploadedBackWithItsUnitsAndACancelledUploadSavesNothing()
+        {
+            const string Dialog = "ProductsReportInfoMeasurementUnitsEditorDialog(Clone)/";
+            var folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "IxvoNo.Tests", Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(folder);
+            var csv = System.IO.Path.Combine(folder, "products.csv");
+            var input = Console.In;
+            var category = Guid.NewGuid();
+            Guid teamId = default;
+            try
+            {
+                SignInAndOpenTheMainMenu();
+                ForgetThePdfSettings();
+                Assert.True(FrameLoop.RunUntil(ShelfsBundleLoaded, 20), "the bundles are not loaded");
+                // the team's own category, of the products that have their bundles (one without holds the download up)
+                Settle(Root.Root.Data.Categories.AddTeam(teamId = Root.Root.Profile.CurrentTeamInfo.Value.id, new CategoriesList.CategoryInfo { id = category, name = "Report",
+                    products = new IxvoNo.Common.Serialization.GuidSerializable[] { Guid.Parse("a1b2c3d4-0001-4000-8000-000000000001"), Guid.Parse("a1b2c3d4-0002-4000-8000-000000000002") } }));
+                // the dialog saves the units into the team's PDF settings, which it needs there (as the PDF settings form saves them)
+                Settle(Root.Root.Profile.SummaryReport.Save(SummaryReportSettings.Coverage.Team, SummaryReportSettings.Default));
+                var report = Core_old.GetProductReportInfoController();
+
+                // the download: the file dialog names the file; a line for each product of the catalogue and each option
+                Console.SetIn(new System.IO.StringReader(csv + "\n" + csv + "\n" + csv + "\n"));
+                Settle(report.SaveAllAvailableProductsToCSV());
+                var lines = System.IO.File.ReadAllLines(csv);
+                Assert.StartsWith("\"ProductID\",\"ProductOptionID\",\"ProductOptionValue\",\"CategoryName\"", lines[0]);
+                var shelf = Array.FindIndex(lines, line => line.StartsWith("\"a1b2c3d4-0001-4000-8000-000000000001\",\"\","));
+                Assert.True(shelf > 0, "no line for the shelf: " + string.Join(" | ", lines));
+                Assert.Contains(lines, line => line.StartsWith("\"a1b2c3d4-0002-4000-8000-000000000002\",\"\","));
+
+                // its notes and price filled in (Unity's JsonUtility keeps no nullable, so the price is not kept), the file goes back with the currency and the weight unit of the dialog
+                var cells = lines[shelf].Split(',');
+                cells[9] = "\"120.50\"";
+                cells[11] = "\"oak only\"";
+                lines[shelf] = string.Join(",", cells);
+                System.IO.File.WriteAllLines(csv, lines);
+                var uploaded = report.LoadProductsReportInfoFromCSV(SummaryReportSettings.Coverage.Team);
+                Assert.Equal("Upload products.csv", TextOf(Dialog + "OneColumnPopup(Clone)/Panel/CenteredButton(Clone)/Label"));
+                Assert.True(FrameLoop.RunUntil(() => InputText(Dialog + "OneColumnPopup(Clone)/Panel/LayoutCurrencyUnitSelector(Clone)/Input") == "USD", 5), "the saved currency is not shown");
+                Program.Type(Program.Find(Dialog + "OneColumnPopup(Clone)/Panel/LayoutCurrencyUnitSelector(Clone)/Input"), "");
+                Assert.False(Interactable(Dialog + "OneColumnPopup(Clone)/Panel/CenteredButton(Clone)")); // no currency
+                Program.Type(Program.Find(Dialog + "OneColumnPopup(Clone)/Panel/LayoutCurrencyUnitSelector(Clone)/Input"), "EUR");
+                Program.Click(Program.Find(Dialog + "OneColumnPopup(Clone)/Panel/LayoutWeightUnitSelector(Clone)/Toggle1"));
+                Assert.True(FrameLoop.RunUntil(() => Interactable(Dialog + "OneColumnPopup(Clone)/Panel/CenteredButton(Clone)"), 5), "OK stays inactive");
+                Program.Click(Program.Find(Dialog + "OneColumnPopup(Clone)/Panel/CenteredButton(Clone)"));
+                Settle(uploaded);
+                Assert.True(FrameLoop.RunUntil(() => Shown(Dialog) == null, 20), "the dialog stays");
+                string saved;
+                lock (fixture.State) saved = fixture.State.teams[Admin().teamId].metaData["SummaryReportConfig"];
+                var part = JsonUtility.FromJson<SummaryReportPartsList>(saved).parts.Single(config => config.productId == Guid.Parse("a1b2c3d4-0001-4000-8000-000000000001") && !config.isProductOptionConfig);
+                Assert.Equal("oak only", part.additionalNotes);
+                Assert.True(Saved(SummaryReportSettings.Coverage.Team) is { PricesFormat: "{0} EUR", WeightsFormat: "{0} lb" }, "the units are not saved");
+
+                // cancelled: nothing is saved
+                lock (fixture.State) fixture.State.teams[Admin().teamId].metaData.Remove("SummaryReportConfig");
+                var cancelled = report.LoadProductsReportInfoFromCSV(SummaryReportSettings.Coverage.Team);
+                Assert.Equal("EUR", InputText(Dialog + "OneColumnPopup(Clone)/Panel/LayoutCurrencyUnitSelector(Clone)/Input"));
+                Program.Click(Reach(Dialog + "Canvas/Cancel(Clone)"));
+                Settle(cancelled);
+                Assert.True(FrameLoop.RunUntil(() => Shown(Dialog) == null, 20), "the dialog stays");
+                lock (fixture.State) Assert.False(fixture.State.teams[Admin().teamId].metaData.ContainsKey("SummaryReportConfig"));
+
+                ForgetThePdfSettings();
+                Settle(Root.Root.Data.Categories.DeleteTeam(teamId, category));
+                SignOutFromTheMainMenu();
+            }
+            finally
+            {
+                Console.SetIn(input);
+                lock (fixture.State) if (fixture.State.teamCategories.TryGetValue(teamId, out var categories)) categories.RemoveAll(c => c.id == category);
+                ForgetThePdfSettings();
+                System.IO.Directory.Delete(folder, true);
+            }
+        }
+
+        private static string InputText(string path) => Reach(path).GetComponent<InputField>().text;
     }
 }
