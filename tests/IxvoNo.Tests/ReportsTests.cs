@@ -221,6 +221,13 @@ namespace IxvoNo.Tests
                 Assert.True(FrameLoop.RunUntil(() => Mails("screenshot").Length == pictures + 1, 30), "no picture mail");
                 Assert.Equal(reports + 1, Mails("summary report").Length);
                 Assert.Equal(("IxvoNo", "Here are the pictures of your design."), (Mails("screenshot").Last().sender, Mails("screenshot").Last().bodyText));
+                // a new document, so that the next sign-in does not open the one with the shelf
+                Program.Click(Reach(Overlay + "MainMenuButton"));
+                Program.Click(MenuEntry("All documents"));
+                Program.Click(Reach(Overlay + "CreateNewDocumentButton"));
+                Assert.True(FrameLoop.RunUntil(() => Interactable("OptionsMenu(Clone)/Canvas/Accept(Clone)"), 20), "no new document");
+                Program.Click(Program.Find("OptionsMenu(Clone)/Canvas/Accept(Clone)"));
+                Assert.True(FrameLoop.RunUntil(() => !UnityEngine.Object.FindObjectsOfType<IxvoNo.SceneControllers.ProductController>().Any(product => product.gameObject.activeInHierarchy), 20), "the new document holds the shelf");
                 ForgetThePdfSettings();
                 Program.Click(Reach(Overlay + "MainMenuButton"));
                 SignOutFromTheMainMenu();
