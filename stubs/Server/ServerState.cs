@@ -129,6 +129,25 @@ namespace IxvoNo.Server
             public List<User> users { get; set; } = new List<User>();
             public List<Client> clients { get; set; } = new List<Client>();
             public Dictionary<string, string> files { get; set; } = new Dictionary<string, string>();
+            public List<SeedDocument> documents { get; set; } = new List<SeedDocument>();
+        }
+
+        /// <summary>A seeded document of a client, with its revisions, each the revision's JSON as an object.</summary>
+        private class SeedDocument
+        {
+            public Guid id { get; set; }
+            public Guid clientId { get; set; }
+            public Guid creatorId { get; set; }
+            public uint createdDate { get; set; }
+            public List<SeedRevision> revisions { get; set; } = new List<SeedRevision>();
+        }
+
+        private class SeedRevision
+        {
+            public Guid id { get; set; }
+            public Guid authorId { get; set; }
+            public string name { get; set; }
+            public System.Text.Json.JsonElement data { get; set; }
         }
 
         public readonly Dictionary<Guid, User> users = new Dictionary<Guid, User>();
@@ -166,6 +185,17 @@ namespace IxvoNo.Server
             state.translations = seed.translations;
             state.settings = seed.settings;
             state.sharedSettings = seed.sharedSettings;
+            foreach (var seeded in seed.documents)
+            {
+                var document = new Document { id = seeded.id, clientId = seeded.clientId, creatorId = seeded.creatorId, createdDate = seeded.createdDate, lastModifiedDate = seeded.createdDate };
+                foreach (var revision in seeded.revisions)
+                {
+                    state.revisions[revision.id] = new Revision { id = revision.id, documentId = document.id, authorId = revision.authorId, name = revision.name, description = "", json = revision.data.GetRawText() };
+                    document.revisionIds.Add(revision.id);
+                }
+                state.documents[document.id] = document;
+                state.clients[document.clientId].documentIds.Add(document.id);
+            }
             foreach (var file in seed.files) state.files[file.Key] = System.Text.Encoding.UTF8.GetBytes(file.Value);
             BundlePacks.Build(Path.Combine(Path.GetDirectoryName(Path.GetFullPath(seedPath)), "Bundles"), state.files);
             return state;

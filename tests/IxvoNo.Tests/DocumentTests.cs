@@ -47,6 +47,16 @@ namespace IxvoNo.Tests
             return Opened.Value;
         }
 
+        /// <summary>A new document from the documents window, named in its menu and accepted (the menu's Accept saves).</summary>
+        private Guid ANewDocumentNamed(string name)
+        {
+            OpenTheDocumentsWindow("All documents");
+            var document = CreateANewDocument();
+            Program.Type(Program.Find(NameInput), name);
+            AcceptTheMenu();
+            return document;
+        }
+
         private static void OpenTheMenu()
         {
             Program.Click(Reach(DocumentForm + "DocumentOptions"));
@@ -83,10 +93,7 @@ namespace IxvoNo.Tests
         [Fact]
         public void TheDocumentsMenuRenamesItAndChangesTheSceneAndItsCancelLeavesTheSceneAsItWas()
         {
-            OpenTheDocumentsWindow("All documents");
-            CreateANewDocument();
-            Program.Type(Program.Find(NameInput), "Showroom");
-            AcceptTheMenu();
+            ANewDocumentNamed("Showroom");
             Assert.Equal("Showroom", TextOf(DocumentForm + "DocumentName"));
 
             OpenTheMenu();
@@ -121,10 +128,7 @@ namespace IxvoNo.Tests
         [Fact]
         public void AnotherNameOffersToRenameOrToSaveAsANewDocument()
         {
-            OpenTheDocumentsWindow("All documents");
-            var original = CreateANewDocument();
-            Program.Type(Program.Find(NameInput), "Original");
-            AcceptTheMenu();
+            var original = ANewDocumentNamed("Original");
 
             OpenTheMenu();
             Program.Type(Program.Find(NameInput), "Renamed");
@@ -147,6 +151,113 @@ namespace IxvoNo.Tests
             Assert.True(FrameLoop.RunUntil(() => Interactable(NameInput), 20), "the copy's menu does not come");
             AcceptTheMenu();
             SignOutFromTheDocument();
+        }
+
+        private int RevisionsCount(Guid id) { lock (fixture.State) return fixture.State.documents[id].revisionIds.Count; }
+
+        /// <summary>The products on the scene whose options are all set.</summary>
+        private static int Placed() =>
+            UnityEngine.Object.FindObjectsOfType<IxvoNo.SceneControllers.ProductController>().Count(product => product.gameObject.activeInHierarchy && product.AllOptions.All(option => !option.HasUnsetValue));
+
+        /// <summary>From the Document form, the catalogue's product of that name.</summary>
+        private static void PlaceAProduct(string name)
+        {
+            int placed = Placed();
+            Assert.True(FrameLoop.RunUntil(WindowsTests.BundlesLoaded, 20), "the products bank has no bundles");
+            Program.Click(Reach(DocumentForm + "ChooseProductForPlace"));
+            const string List = "ProductsList(Clone)/Canvas/Products/List";
+            // (once the bank has its bundle: the product's thumbnail shows)
+            GameObject Element() => Shown(List)?.GetComponentsInChildren<TMPro.TMP_Text>().FirstOrDefault(text => text.text == name)?.transform.parent.gameObject;
+            Assert.True(FrameLoop.RunUntil(() => Element()?.transform.Find("Preview").GetComponent<UnityEngine.UI.RawImage>().texture != null, 20), "the catalogue does not show " + name);
+            var element = Element();
+            Program.Click(element);
+            Assert.True(FrameLoop.RunUntil(() => Placed() == placed + 1 && Shown("ProductsList(Clone)") == null, 20), name + " is not placed");
+        }
+
+        [Fact]
+        public void SavingAChangedSceneMakesARevisionAndSavingItUnchangedSendsNothing()
+        {
+            OpenTheDocumentsWindow("All documents");
+            var document = CreateANewDocument();
+            AcceptTheMenu();
+            PlaceAProduct("Shelf 120");
+            Program.Click(Reach(DocumentForm + "SaveButton(Clone)"));
+            Assert.True(FrameLoop.RunUntil(() => RevisionsCount(document) == 1 && TextOf(DocumentForm + "DocumentInfo").StartsWith("Saved "), 20), "not saved");
+            Assert.Single(Scene.products);
+
+            // unchanged: nothing goes to the server
+            Program.Click(Reach(DocumentForm + "SaveButton(Clone)"));
+            for (int i = 0; i < 20; i++) FrameLoop.RunFrame();
+            Assert.Equal(1, RevisionsCount(document));
+            Assert.True(Interactable(DocumentForm + "SaveButton(Clone)"));
+            SignOutFromTheDocument();
+        }
+
+        private const string Grid = Overlay + "Documents(Clone)/Grid/List/Content";
+
+        /// <summary>The row of the documents window that shows that name, once it is there.</summary>
+        private static GameObject ListedName(string name)
+        {
+            GameObject Found() => Shown(Grid)?.GetComponentsInChildren<TMPro.TMP_Text>().FirstOrDefault(text => text.text == name && text.transform.parent.name == "Name")?.transform.parent.parent.gameObject;
+            Assert.True(FrameLoop.RunUntil(() => Found() != null, 20), "the documents window does not list " + name);
+            return Found();
+        }
+
+        private static readonly Guid Seeded = new Guid("e1f2a3b4-0001-4000-8000-000000000001");
+
+        [Fact]
+        public void TheSeededDocumentIsListedInAllDocumentsAndOpeningItLoadsItsProducts()
+        {
+            // (written by a former teammate: not among the user's own documents, so the first sign-in does not open it)
+            OpenTheDocumentsWindow("All documents");
+            Assert.True(FrameLoop.RunUntil(WindowsTests.BundlesLoaded, 20), "the products bank has no bundles");
+            Program.Click(ListedName("Showroom Demo"));
+            Assert.True(FrameLoop.RunUntil(() => Opened == Seeded && Placed() == 2 && Shown(Overlay + "Documents(Clone)") == null, 20), "the seeded document is not opened with its products");
+            Assert.True(FrameLoop.RunUntil(() => TextOf(DocumentForm + "DocumentName") == "Showroom Demo", 20), "the document form does not name it");
+            Assert.Equal("Oak", Scene.floorMaterial);
+            // (a new document as the last one: signing in again while the bank updates, the program would wait
+            // forever for the availability of a document that a window listed)
+            Program.Click(Reach(Overlay + "MainMenuButton"));
+            Program.Click(MenuEntry("All documents"));
+            CreateANewDocument();
+            AcceptTheMenu();
+            SignOutFromTheDocument();
+        }
+
+        [Fact]
+        public void AChangedSceneIsSavedByItselfOnceThePeriodHasPassedSinceTheLastSave()
+        {
+            var document = ANewDocumentNamed("Autosaved");
+            Assert.True(FrameLoop.RunUntil(() => RevisionsCount(document) == 1, 20), "not saved");
+            PlaceAProduct("Shelf 120");
+            for (int i = 0; i < 10; i++) FrameLoop.RunFrame();
+            Assert.Equal(1, RevisionsCount(document));
+            // the last save, set back by the autosave's period
+            var ui = UnityExtensions.NodeSystem.NodesController.GetExistingNode<NodeSystem.Nodes.UI>();
+            var lastSave = typeof(NodeSystem.Nodes.UI).GetField("lastDocumentSaveTimeUTC", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            lastSave.SetValue(ui, DateTime.UtcNow.AddSeconds(-IxvoNo.Data.Defaults.DocumentAutosavePeriodInSeconds - 1));
+            Assert.True(FrameLoop.RunUntil(() => RevisionsCount(document) == 2, 20), "not saved by itself");
+            SignOutFromTheDocument();
+        }
+
+        [Fact]
+        public void SigningInAgainReopensTheLastDocumentAndDeletingTheOpenDocumentLeavesNoneOpen()
+        {
+            var document = ANewDocumentNamed("Closing");
+            Program.Click(Reach(DocumentForm + "SaveButton(Clone)"));
+            Assert.True(FrameLoop.RunUntil(() => RevisionsCount(document) == 1, 20), "not saved");
+            SignOutFromTheDocument();
+            SignInAndOpenTheMainMenu();
+            Assert.True(FrameLoop.RunUntil(() => Opened == document, 20), "the last document is not reopened");
+
+            Program.Click(MenuEntry("All documents"));
+            ListedName("Closing");
+            Program.Click(Reach(Overlay + "DeleteWidgetBottomCenter"));
+            Program.Click(ListedName("Closing"));
+            Program.Click(Reach(Overlay + "DeleteConfirmation(Clone)/ConfirmButton"));
+            Assert.True(FrameLoop.RunUntil(() => !OnServer(document) && Opened == null, 20), "the deleted document stays open");
+            Program.Click(Reach(Overlay + "MainMenuButton"));
+            SignOutFromTheMainMenu();
         }
     }
 }

@@ -29,9 +29,9 @@ namespace IxvoNo.DTS.Products
 
             var delta = RevisionDelta.None;
             if (saved.name != current.name || saved.description != current.description) delta |= RevisionDelta.Info;
-            if (saved.dimensions != current.dimensions) delta |= RevisionDelta.Dimensions;
+            if (!Same(saved.dimensions, current.dimensions)) delta |= RevisionDelta.Dimensions;
             if (saved.floorEnabled != current.floorEnabled || saved.floorMaterial != current.floorMaterial || saved.floorArtboardInfo != current.floorArtboardInfo) delta |= RevisionDelta.Floor;
-            if (saved.skyboxBrightness != current.skyboxBrightness) delta |= RevisionDelta.Environment;
+            if (!Same(saved.skyboxBrightness, current.skyboxBrightness)) delta |= RevisionDelta.Environment;
             if (saved.measurementUnitId != current.measurementUnitId) delta |= RevisionDelta.MeasurementUnit;
             if (!SameProducts(saved.products, current.products)) delta |= RevisionDelta.Products;
             return delta;
@@ -44,10 +44,15 @@ namespace IxvoNo.DTS.Products
             {
                 if (a[i] == null || b[i] == null) { if (a[i] != b[i]) return false; continue; }
                 if (a[i].id != b[i].id || a[i].baseProductId != b[i].baseProductId || a[i].groupId != b[i].groupId
-                    || a[i].position != b[i].position || a[i].rotation != b[i].rotation || !SameOptions(a[i].options, b[i].options)) return false;
+                    || !Same(a[i].position, b[i].position) || !Same(a[i].rotation, b[i].rotation) || !SameOptions(a[i].options, b[i].options)) return false;
             }
             return true;
         }
+
+        // A revision holds its numbers as text with three decimals: what that text cannot tell apart is the same.
+        private static bool Same(UnityEngine.Vector3 a, UnityEngine.Vector3 b) => Helpers.Serializator.Vector3ToString(a) == Helpers.Serializator.Vector3ToString(b);
+
+        private static bool Same(float a, float b) => Helpers.Serializator.FloatToString(a) == Helpers.Serializator.FloatToString(b);
 
         private static bool SameOptions(KeyValuePairs a, KeyValuePairs b)
         {
