@@ -159,12 +159,25 @@ namespace IxvoNo.Tests
         private static int Placed() =>
             UnityEngine.Object.FindObjectsOfType<IxvoNo.SceneControllers.ProductController>().Count(product => product.gameObject.activeInHierarchy && product.AllOptions.All(option => !option.HasUnsetValue));
 
+        /// <summary>Waits for the products bank to have the shelf's bundle (it updates its bundles at each sign-in).</summary>
+        private static void BankHasTheShelf()
+        {
+            bool ready = false;
+            Core_old.GetProductsBank().PrepareProducts(new System.Collections.Generic.List<Guid> { new Guid("a1b2c3d4-0001-4000-8000-000000000001") }).Done(() => ready = true);
+            Assert.True(FrameLoop.RunUntil(() => ready, 20), "the products bank does not get the shelf's bundle");
+        }
+
         /// <summary>From the Document form, the catalogue's product of that name.</summary>
         private static void PlaceAProduct(string name)
         {
             int placed = Placed();
-            Assert.True(FrameLoop.RunUntil(WindowsTests.BundlesLoaded, 20), "the products bank has no bundles");
+            BankHasTheShelf();
             Program.Click(Reach(DocumentForm + "ChooseProductForPlace"));
+            // the category that holds it (not the recent ones)
+            var categories = Reach("ProductsList(Clone)/Canvas/LeftPanel/Categories").transform;
+            Assert.True(FrameLoop.RunUntil(() => categories.GetComponentsInChildren<IxvoNo.uGUIForms.Controls.ProductsListCategory>().Any(category => category.label.text == "Furniture"), 20), "no category Furniture");
+            var furniture = categories.GetComponentsInChildren<IxvoNo.uGUIForms.Controls.ProductsListCategory>().First(category => category.label.text == "Furniture");
+            if (!furniture.isOn) Program.Click(furniture.gameObject);
             const string List = "ProductsList(Clone)/Canvas/Products/List";
             // (once the bank has its bundle: the product's thumbnail shows)
             GameObject Element() => Shown(List)?.GetComponentsInChildren<TMPro.TMP_Text>().FirstOrDefault(text => text.text == name)?.transform.parent.gameObject;
@@ -210,7 +223,7 @@ namespace IxvoNo.Tests
         {
             // (written by a former teammate: not among the user's own documents, so the first sign-in does not open it)
             OpenTheDocumentsWindow("All documents");
-            Assert.True(FrameLoop.RunUntil(WindowsTests.BundlesLoaded, 20), "the products bank has no bundles");
+            BankHasTheShelf();
             Program.Click(ListedName("Showroom Demo"));
             Assert.True(FrameLoop.RunUntil(() => Opened == Seeded && Placed() == 2 && Shown(Overlay + "Documents(Clone)") == null, 20), "the seeded document is not opened with its products");
             Assert.True(FrameLoop.RunUntil(() => TextOf(DocumentForm + "DocumentName") == "Showroom Demo", 20), "the document form does not name it");

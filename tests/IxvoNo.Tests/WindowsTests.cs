@@ -191,7 +191,7 @@ namespace IxvoNo.Tests
 
         private const string Grid = "Documents(Clone)/Grid";
 
-        internal static bool BundlesLoaded()
+        private static bool BundlesLoaded()
         {
             try { return Core_old.GetProductsBank().AvailableInCache(new HashSet<Guid>()); }
             catch (Exception) { return false; }
