@@ -191,6 +191,8 @@ namespace IxvoNo.Tests
             SignOutFromTheMainMenu();
         }
 
+        private const string ShelfId = "a1b2c3d4-0001-4000-8000-000000000001"; // the catalogue's first product
+
         [Fact]
         public void FiveClicksOnTheVersionStartTheSelfTestBotWhichRunsItsStepsAndMailsItsReport()
         {
@@ -205,22 +207,28 @@ namespace IxvoNo.Tests
                 Press("SignUpSignIn(Clone)/OneColumnPopup(Clone)/Panel/CenteredButton(Clone)[1]");
                 Assert.True(FrameLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<Utility.SelfTestBot>() != null, 5), "the bot does not start");
 
-                // it signs in, opens the documents, makes and names a document and opens the products list; the bank
-                // has no product, so after its minute's wait it stops there and mails its report
+                // it signs in, makes and names a document, places the catalogue's first product, takes a picture, saves,
+                // signs out and cancels the quick sign-in: that brings the sign-in form (with her e-mail), not the
+                // first form its last steps wait for, so after its minute's wait it stops there; its report is a
+                // deferred message, which goes at the next sign-in
                 Assert.True(FrameLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<Utility.SelfTestBot>() == null, 120), "the bot does not end");
-                string report = null;
-                Assert.True(FrameLoop.RunUntil(() => { lock (fixture.State) return (report = fixture.State.mails.LastOrDefault(mail => mail.kind == "system log")?.bodyText) != null; }, 20), "no report");
-                Assert.Contains("starting step 12 of 23: pressing (+) button on document screen", report);
-                Assert.Equal(12, report.Split('\n').Count(line => line.Contains("post-execute check completed success")));
-                Assert.Contains("starting step 13 of 23: check for first available product exists", report);
-                Assert.Contains("... error waiting for condition to start step", report);
                 Assert.True(UnityEngine.Object.FindObjectOfType<UnityEngine.EventSystems.StandaloneInputModule>().enabled);
+                lock (fixture.State)
+                    Assert.True(fixture.State.revisions.Values.Any(revision => revision.name == "test bot's document" && revision.json.Contains(ShelfId)),
+                        "no revision of the bot's document with the shelf: " + string.Join("\n", fixture.State.revisions.Values.Select(revision => revision.name + ": " + revision.json)));
+                SignInAndOpenTheMainMenu();
+                ServerState.Mail report = null;
+                Assert.True(FrameLoop.RunUntil(() => { lock (fixture.State) return (report = fixture.State.mails.LastOrDefault(mail => mail.kind == "system log")) != null; }, 20), "no report");
+                Assert.Equal("[IxvoNo Test Robot] self-test failed", report.subject);
+                Assert.Equal("tests@ixvono.test", report.recipients);
+                Assert.Equal(21, report.bodyText.Split('\n').Count(line => line.Contains("post-execute check completed success")));
+                Assert.Contains("starting step 22 of 23: switching to signup/signin form (clearing quick login)", report.bodyText);
+                Assert.Contains("... error waiting for condition to check executed step", report.bodyText);
             }
             finally
             {
                 Root.Root.LocalCache.Typed.Delete<Configuration.TestTools>();
             }
-            SignInAndOpenTheMainMenu(); // the products list stays over the document: signed out by the program first
             SignOutFromTheMainMenu();
         }
     }

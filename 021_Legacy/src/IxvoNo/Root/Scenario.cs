@@ -48,9 +48,15 @@ namespace IxvoNo.Root
             ui.onSetSelectionWidgetsState = scene.SetSelectionWidgetsState;
             ui.onRemoveSelection = scene.RemoveSelection;
             ui.onSceneFloorArtboardNeeded = scene.OnSceneFloorArtboardNeeded;
-            // the bot's report goes as a bug report (by mail), passed or not
-            ui.onStartSelfTest = () => Root.LocalResources.GetInstance<SelfTestBot>(null, false).onReportNeededToSend = (passed, report) => Core_old.GetLogKeeper().SendBugReport(report);
+            ui.onStartSelfTest = () => Root.LocalResources.GetInstance<SelfTestBot>(null, false).onReportNeededToSend = SendSelfTestReport;
         }
+
+        /// <summary>The bot's report, passed or not, as the test robot's system log to the test results' recipients (a
+        /// deferred message: it goes once a user is signed in).</summary>
+        private static void SendSelfTestReport(bool passed, string report) =>
+            Root.Data.Settings.Get(DTS.Enums.SettingSharedKey.TestResultsRecepients).Done(recipients =>
+                Root.Data.MailSender.SendSystemLog(new SystemLogMail(SystemLogMail.LogTypes.SelftTestBotReport, null, null,
+                    passed ? "self-test passed" : "self-test failed", recipients, report, new Common.FileWrapper[0])));
 
         /// <summary>The scene as a new revision of the document, unless it does not differ from the document's last one.</summary>
         private static void SaveDocument(System.Guid documentId, System.Action<ServerError, System.Guid?> onSaved)
