@@ -12,7 +12,8 @@ namespace IxvoNo.Root
     /// <summary>
     /// The legacy start-up that Core_old runs on Start: the UI node gets the document state and the data events, its
     /// callbacks go to the scene's controller (and the scene's controller tells it the selection), the background and the
-    /// welcome screen show, then the first form (sign-in, with the last signed-in user when there is one).
+    /// welcome screen show, the application updater checks the version, then the first form (sign-in, with the last
+    /// signed-in user when there is one).
     /// </summary>
     public class Scenario : MonoBehaviour, IScenario
     {
@@ -22,11 +23,18 @@ namespace IxvoNo.Root
             ui.ApplyStateController(Core_old.GetDocumentState());
             ui.ApplyDataBankAndLocalizator();
             JoinScene(ui, NodesController.GetExistingNodeOrCreateNew<NodeSystem.Nodes.SceneController>());
-            ui.PrepareFirstForm();
             ui.ShowWelcomeScreen();
-            Root.Profile.Authentication.GetLastLoggedUserInfo()
-                .Done(user => ui.ShowFirstForm(user))
-                .Fail(_ => ui.ShowFirstForm(null));
+            // over the welcome screen the updater compares this version with the server's; an installer made ready to
+            // start is offered by the welcome screen's restart dialog, else the first form comes
+            Core_old.GetApplicationUpdater().CheckThatMyAppVersionIsRecent()
+                .Done(() =>
+                {
+                    ui.PrepareFirstForm();
+                    Root.Profile.Authentication.GetLastLoggedUserInfo()
+                        .Done(user => ui.ShowFirstForm(user))
+                        .Fail(_ => ui.ShowFirstForm(null));
+                })
+                .Fail(() => ui.ShowApplicationRestartDialog());
         }
 
         private static void JoinScene(NodeSystem.Nodes.UI ui, NodeSystem.Nodes.SceneController scene)
