@@ -198,6 +198,10 @@ namespace IxvoNo.Tests
             IxvoNo.uGUIForms.Tutorial.SetAlreadySeenFlag(true);
             try
             {
+                // the catalogue opens on the category and name chosen last (an earlier test's): none, as at the start
+                var ui = UnityExtensions.NodeSystem.NodesController.GetExistingNode<NodeSystem.Nodes.UI>();
+                foreach (var filter in new[] { "productListCategoryFilter", "productListNameFilter" })
+                    typeof(NodeSystem.Nodes.UI).GetField(filter, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(ui, null);
                 // the first form reads the test tools when it comes up: from the sign-in form, its Cancel
                 ReachSignInForm();
                 Press("LoginFull(Clone)/Canvas/Cancel(Clone)");
@@ -205,22 +209,26 @@ namespace IxvoNo.Tests
                 Press("SignUpSignIn(Clone)/OneColumnPopup(Clone)/Panel/CenteredButton(Clone)[1]");
                 Assert.True(FrameLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<Utility.SelfTestBot>() != null, 5), "the bot does not start");
 
-                // it signs in, opens the documents, makes and names a document and opens the products list; the bank
-                // has no product, so after its minute's wait it stops there and mails its report
+                // it signs in, makes and names a document, chooses the catalogue's first product, takes a picture, saves,
+                // signs out and cancels the quick sign-in: that brings the sign-in form (with her e-mail), not the
+                // first form its last steps wait for, so after its minute's wait it stops there; its report is a
+                // deferred message, which goes at the next sign-in
                 Assert.True(FrameLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<Utility.SelfTestBot>() == null, 120), "the bot does not end");
-                string report = null;
-                Assert.True(FrameLoop.RunUntil(() => { lock (fixture.State) return (report = fixture.State.mails.LastOrDefault(mail => mail.kind == "system log")?.bodyText) != null; }, 20), "no report");
-                Assert.Contains("starting step 12 of 23: pressing (+) button on document screen", report);
-                Assert.Equal(12, report.Split('\n').Count(line => line.Contains("post-execute check completed success")));
-                Assert.Contains("starting step 13 of 23: check for first available product exists", report);
-                Assert.Contains("... error waiting for condition to start step", report);
                 Assert.True(UnityEngine.Object.FindObjectOfType<UnityEngine.EventSystems.StandaloneInputModule>().enabled);
+                lock (fixture.State) Assert.Contains(fixture.State.revisions.Values, revision => revision.name == "test bot's document");
+                SignInAndOpenTheMainMenu();
+                ServerState.Mail report = null;
+                Assert.True(FrameLoop.RunUntil(() => { lock (fixture.State) return (report = fixture.State.mails.LastOrDefault(mail => mail.kind == "system log")) != null; }, 20), "no report");
+                Assert.Equal("[IxvoNo Test Robot] self-test failed", report.subject);
+                Assert.Equal("tests@ixvono.test", report.recipients);
+                Assert.Equal(21, report.bodyText.Split('\n').Count(line => line.Contains("post-execute check completed success")));
+                Assert.Contains("starting step 22 of 23: switching to signup/signin form (clearing quick login)", report.bodyText);
+                Assert.Contains("... error waiting for condition to check executed step", report.bodyText);
             }
             finally
             {
                 Root.Root.LocalCache.Typed.Delete<Configuration.TestTools>();
             }
-            SignInAndOpenTheMainMenu(); // the products list stays over the document: signed out by the program first
             SignOutFromTheMainMenu();
         }
     }
