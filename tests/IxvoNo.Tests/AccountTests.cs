@@ -218,9 +218,8 @@ namespace IxvoNo.Tests
                 lock (fixture.State) Assert.Contains(fixture.State.revisions.Values, revision => revision.name == "test bot's document");
                 SignInAndOpenTheMainMenu();
                 ServerState.Mail report = null;
-                Assert.True(FrameLoop.RunUntil(() => { lock (fixture.State) return (report = fixture.State.mails.LastOrDefault(mail => mail.kind == "system log")) != null; }, 20), "no report");
+                Assert.True(FrameLoop.RunUntil(() => { lock (fixture.State) return (report = fixture.State.mails.LastOrDefault(mail => mail.kind == "system log" && mail.recipients == "tests@ixvono.test")) != null; }, 20), "no report");
                 Assert.Equal("[IxvoNo Test Robot] self-test failed", report.subject);
-                Assert.Equal("tests@ixvono.test", report.recipients);
                 Assert.Equal(21, report.bodyText.Split('\n').Count(line => line.Contains("post-execute check completed success")));
                 Assert.Contains("starting step 22 of 23: switching to signup/signin form (clearing quick login)", report.bodyText);
                 Assert.Contains("... error waiting for condition to check executed step", report.bodyText);
