@@ -11,7 +11,8 @@ namespace IxvoNo.Root
 {
     /// <summary>
     /// The legacy start-up that Core_old runs on Start: the UI node gets the document state and the data events, its
-    /// callbacks go to the scene's controller (and the scene's controller tells it the selection), the background and the
+    /// callbacks go to the scene's controller (and the scene's controller tells it the selection), the click-through form
+    /// behind the forms hands the pointer on the scene to the input system, the background and the
     /// welcome screen show, then the first form (sign-in, with the last signed-in user when there is one).
     /// </summary>
     public class Scenario : MonoBehaviour, IScenario
@@ -22,6 +23,7 @@ namespace IxvoNo.Root
             ui.ApplyStateController(Core_old.GetDocumentState());
             ui.ApplyDataBankAndLocalizator();
             JoinScene(ui, NodesController.GetExistingNodeOrCreateNew<NodeSystem.Nodes.SceneController>());
+            Core_old.UIController.Switch();
             ui.PrepareFirstForm();
             ui.ShowWelcomeScreen();
             Root.Profile.Authentication.GetLastLoggedUserInfo()
