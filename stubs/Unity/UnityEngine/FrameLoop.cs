@@ -25,9 +25,9 @@ namespace UnityEngine
 
             var frame = behaviours.ToArray();
             foreach (var behaviour in frame) if (behaviour.IsRunning) behaviour.StartIfNeeded();
-            foreach (var behaviour in frame) if (behaviour.IsRunning) behaviour.Message("Update");
+            foreach (var behaviour in frame) if (behaviour.IsUpdating) behaviour.Message("Update");
             foreach (var behaviour in frame) if (behaviour) behaviour.StepCoroutines();
-            foreach (var behaviour in frame) if (behaviour.IsRunning) behaviour.Message("LateUpdate");
+            foreach (var behaviour in frame) if (behaviour.IsUpdating) behaviour.Message("LateUpdate");
             Rendering.RenderPipelineManager.RenderCameras();
             foreach (var behaviour in frame) if (behaviour.IsRunning) behaviour.Message("OnGUI");
             foreach (var pending in pendingDestroys.ToArray())
