@@ -59,8 +59,18 @@ namespace IxvoNo.Tests
             return Placed().Single(product => !before.Contains(product));
         }
 
-        private static Vector2 At(Component shown) =>
-            Program.ScreenPoint(shown.GetComponentInChildren<Collider>()) ?? throw new InvalidOperationException(shown.name + " is not in view");
+        /// <summary>A screen point where the pointer finds the object: the middle of its collider, or another point of
+        /// it when something else is in front there.</summary>
+        private static Vector2 At(Component shown)
+        {
+            var bounds = shown.GetComponentInChildren<Collider>().bounds;
+            foreach (var offset in new[] { Vector3.zero, Vector3.right, Vector3.left, Vector3.up, Vector3.down, Vector3.forward, Vector3.back })
+            {
+                var point = Camera.main.WorldToScreenPoint(bounds.center + Vector3.Scale(offset, bounds.extents) * 0.6f);
+                if (point.z > 0 && Root.Root.CameraController.Raycast(point, out RaycastHit hit) && hit.collider.transform.IsChildOf(shown.transform)) return point;
+            }
+            throw new InvalidOperationException(shown.name + " is not in view");
+        }
 
         private static DateTime lastPress;
 
@@ -99,7 +109,7 @@ namespace IxvoNo.Tests
             if (Placed().Count > 0)
             {
                 Program.Key(KeyCode.LeftControl, KeyCode.A);
-                Program.Key(KeyCode.LeftControl, KeyCode.Delete);
+                Program.Click(Reach(Footer + "Delete"));
             }
             Assert.True(FrameLoop.RunUntil(() => Placed().Count == 0, 20), "the scene is not empty");
             Program.Click(Reach(Overlay + "MainMenuButton"));
@@ -118,6 +128,164 @@ namespace IxvoNo.Tests
             Tap(Sky);
             ShowsTitle("Scene settings");
             Assert.Null(Shown("RotationRing(Clone)"));
+            ClearTheSceneAndSignOut();
+        }
+
+        private static string InputOf(string path) => Reach(path).GetComponent<UnityEngine.UI.InputField>().text;
+
+        /// <summary>A screen point where the pointer finds the handler (on it, or a little further out), if any.</summary>
+        private static Vector2? Visible(Component handler, Vector3 outwards)
+        {
+            foreach (var step in new[] { 0f, 0.1f, 0.2f })
+            {
+                Vector2 point = Camera.main.WorldToScreenPoint(handler.transform.position + outwards.normalized * step);
+                if (Root.Root.CameraController.Raycast(point, out RaycastHit hit) && hit.collider.transform.IsChildOf(handler.transform)) return point;
+            }
+            return null;
+        }
+
+        private static float Yaw(Component product) => Mathf.Repeat(product.transform.eulerAngles.y, 360f);
+
+        [Fact]
+        public void TheRingTheScaleHandlersAndTheRotationFieldTransformTheSelection()
+        {
+            var shelf = Place("Shelf 120");
+            Tap(At(shelf));
+            ShowsTitle("Shelf 120");
+            // the nearer side's scale handler, drawn outwards, widens it (the sizer's size)
+            Vector2? grip = null;
+            Assert.True(FrameLoop.RunUntil(() => (grip = shelf.GetComponentsInChildren<ScaleHandler>().Where(h => h.Axis.x > 0.5f)
+                .Select(h => Visible(h, h.transform.position - shelf.transform.position)).FirstOrDefault(point => point != null)) != null, 20), "no scale handler in view");
+            DragOnScene(grip.Value, (grip.Value - At(shelf)).normalized * 120);
+            Assert.True(FrameLoop.RunUntil(() => InputOf(Quick + "Dimensions(Clone)/X/Input") != "1.2", 20), "the width stays 1.2");
+            Assert.True(float.Parse(InputOf(Quick + "Dimensions(Clone)/X/Input"), System.Globalization.CultureInfo.InvariantCulture) > 1.2f);
+
+            // the ring turns the selection by the pointer's sideways move
+            var yaw = Yaw(shelf);
+            DragOnScene(At(Reach("RotationRing(Clone)").transform), new Vector2(-100, 0));
+            Assert.True(FrameLoop.RunUntil(() => InputOf(Rotation) == "30", 20), "the menu's rotation shows " + InputOf(Rotation));
+            Assert.Equal(30f, Mathf.Abs(Mathf.DeltaAngle(yaw, Yaw(shelf))), 1);
+
+            // the menu's rotation field sets the angle
+            Program.Type(Reach(Rotation), "90");
+            Assert.True(FrameLoop.RunUntil(() => Mathf.Abs(Mathf.DeltaAngle(yaw, Yaw(shelf))) > 89, 20), "the field does not turn it: " + Yaw(shelf));
+            ClearTheSceneAndSignOut();
+        }
+
+        [Fact]
+        public void ALongPressShowsTheCopyHandlersAndDraggingOneCopiesTheProduct()
+        {
+            var shelf = Place("Shelf 120");
+            var point = At(shelf);
+            Press(point);
+            Program.LongPress();
+            const string CopyHandler = "Document(Clone)/Canvas/ProductCopyHandler1";
+            Assert.True(FrameLoop.RunUntil(() => Shown(CopyHandler) != null && Shown("Document(Clone)/Canvas/ProductCopyHandler2") != null, 20), "no copy handlers");
+            Assert.Single(Placed());
+
+            Program.Press(Program.Find(CopyHandler), point + new Vector2(80, 0));
+            FrameLoop.RunFrame();
+            Program.Move(point + new Vector2(200, 0));
+            FrameLoop.RunFrame();
+            Program.Move(point + new Vector2(300, 20));
+            Program.Release();
+            Assert.True(FrameLoop.RunUntil(() => Placed().Count == 2, 20), "no copy");
+            var copy = Placed().Single(product => product != shelf);
+            Assert.Equal(shelf.ID, copy.ID);
+            Assert.NotEqual(shelf.transform.position, copy.transform.position);
+            ClearTheSceneAndSignOut();
+        }
+
+        /// <summary>A tap on the product with the add-to-selection key held.</summary>
+        private static void AddToSelection(Component product)
+        {
+            Input.PressKey(KeyCode.LeftControl);
+            FrameLoop.RunFrame();
+            Tap(At(product));
+            Input.ReleaseKey(KeyCode.LeftControl);
+            FrameLoop.RunFrame();
+        }
+
+        [Fact]
+        public void SeveralSelectedProductsAreGroupedAndUngrouped()
+        {
+            var shelf = Place("Shelf 120");
+            var counter = Place("Counter 80");
+            Tap(At(shelf));
+            AddToSelection(counter);
+            ShowsTitle("Shelf 120 (+1)");
+            Assert.Equal("Group", TextOf(GroupButton + "/Label"));
+
+            Program.Click(Program.Find(GroupButton));
+            Assert.True(FrameLoop.RunUntil(() => TextOf(GroupButton + "/Label") == "Ungroup", 20), "the label stays " + TextOf(GroupButton + "/Label"));
+            // grouped, a click on one selects both
+            Tap(Sky);
+            ShowsTitle("Scene settings");
+            Tap(At(counter));
+            ShowsTitle("Shelf 120 (+1)");
+
+            Program.Click(Program.Find(GroupButton));
+            Assert.True(FrameLoop.RunUntil(() => TextOf(GroupButton + "/Label") == "Group", 20), "the label stays " + TextOf(GroupButton + "/Label"));
+            Tap(Sky);
+            Tap(At(counter));
+            ShowsTitle("Counter 80");
+            ClearTheSceneAndSignOut();
+        }
+
+        [Fact]
+        public void TheSelectionIsDeletedFromTheMenuAndByItsKeysAndTheKeysCopyPasteSelectAllAndGroup()
+        {
+            var shelf = Place("Shelf 120");
+            Tap(At(shelf));
+            ShowsTitle("Shelf 120");
+            Program.Click(Reach(Footer + "Delete"));
+            Assert.True(FrameLoop.RunUntil(() => Placed().Count == 0, 20), "the menu's Delete leaves it");
+            ShowsTitle("Scene settings");
+
+            shelf = Place("Shelf 120");
+            Tap(At(shelf));
+            ShowsTitle("Shelf 120");
+            Program.Key(KeyCode.LeftControl, KeyCode.C);
+            Program.Key(KeyCode.LeftControl, KeyCode.V);
+            Assert.True(FrameLoop.RunUntil(() => Placed().Count == 2, 20), "the paste places no copy");
+            Program.Key(KeyCode.LeftControl, KeyCode.A);
+            ShowsTitle("Shelf 120 (+1)");
+            Program.Key(KeyCode.LeftControl, KeyCode.G);
+            Assert.True(FrameLoop.RunUntil(() => TextOf(GroupButton + "/Label") == "Ungroup", 20), "the group key does not group them");
+            Program.Key(KeyCode.Delete);
+            Assert.True(FrameLoop.RunUntil(() => Placed().Count == 0, 20), "the delete key leaves " + Placed().Count);
+            ShowsTitle("Scene settings");
+            ClearTheSceneAndSignOut();
+        }
+
+        [Fact]
+        public void UndoTakesBackEachEditInTurn()
+        {
+            var shelf = Place("Shelf 120");
+            var placedAt = shelf.transform.position;
+            Tap(At(shelf));
+            ShowsTitle("Shelf 120");
+            var yaw = Yaw(shelf);
+            DragOnScene(At(Reach("RotationRing(Clone)").transform), new Vector2(-100, 0));
+            Assert.True(FrameLoop.RunUntil(() => Mathf.Abs(Mathf.DeltaAngle(yaw, Yaw(shelf))) > 29, 20), "not turned");
+            // a drag of the product moves it
+            DragOnScene(At(shelf), new Vector2(150, 0));
+            Assert.True(FrameLoop.RunUntil(() => shelf.transform.position != placedAt, 20), "not moved");
+            Program.Click(Reach(Footer + "Delete"));
+            Assert.True(FrameLoop.RunUntil(() => Placed().Count == 0, 20), "not deleted");
+
+            const string Undo = Quick + "SmallButtonsFooterHandler(Clone)/Undo";
+            Program.Click(Reach(Undo));
+            Assert.True(FrameLoop.RunUntil(() => Placed().Count == 1, 20), "Undo does not bring the shelf back");
+            shelf = Placed()[0];
+            Assert.NotEqual(placedAt, shelf.transform.position);
+            Program.Click(Reach(Undo));
+            Assert.True(FrameLoop.RunUntil(() => Placed().Count == 1 && Vector3.Distance(Placed()[0].transform.position, placedAt) < 0.001f, 20), "Undo does not take the move back");
+            Assert.True(Mathf.Abs(Mathf.DeltaAngle(yaw, Yaw(Placed()[0]))) > 29, "Undo takes the turn back with the move");
+            Program.Click(Reach(Undo));
+            Assert.True(FrameLoop.RunUntil(() => Mathf.Abs(Mathf.DeltaAngle(yaw, Yaw(Placed()[0]))) < 1, 20), "Undo does not take the turn back");
+            Program.Click(Reach(Undo));
+            Assert.True(FrameLoop.RunUntil(() => Placed().Count == 0, 20), "Undo does not take the placing back");
             ClearTheSceneAndSignOut();
         }
     }

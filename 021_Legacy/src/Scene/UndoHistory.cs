@@ -32,7 +32,7 @@ namespace BelnoMex.Scene
 
         public void UndoOneStep()
         {
-            if (history.Count > 1)
+            if (history.Count > 1 && RevisionData.HasChangesToSave(history.Peek(), SceneController.GetCurrent()) == RevisionDelta.None)
                 history.Pop();
 
             if (history.Count > 0)
