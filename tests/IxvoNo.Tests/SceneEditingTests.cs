@@ -100,6 +100,14 @@ namespace IxvoNo.Tests
             FrameLoop.RunFrame();
         }
 
+        private static ProductController PlaceAndSelect(string name)
+        {
+            var product = Place(name);
+            Tap(At(product));
+            ShowsTitle(name);
+            return product;
+        }
+
         private static void ShowsTitle(string title) =>
             Assert.True(FrameLoop.RunUntil(() => Shown(Title) != null && TextOf(Title) == title, 20), "the menu's title is " + (Shown(Title) != null ? TextOf(Title) : "not shown"));
 
@@ -119,9 +127,7 @@ namespace IxvoNo.Tests
         [Fact]
         public void ClickingAPlacedProductSelectsItAndClickingTheFloorRemovesTheSelection()
         {
-            var shelf = Place("Shelf 120");
-            Tap(At(shelf));
-            ShowsTitle("Shelf 120");
+            var shelf = PlaceAndSelect("Shelf 120");
             Assert.NotNull(Reach("RotationRing(Clone)"));
             Assert.Single(UnityEngine.Object.FindObjectsOfType<OptionsMenu>(true)); // one menu, built whole
 
@@ -149,9 +155,7 @@ namespace IxvoNo.Tests
         [Fact]
         public void TheRingTheScaleHandlersAndTheRotationFieldTransformTheSelection()
         {
-            var shelf = Place("Shelf 120");
-            Tap(At(shelf));
-            ShowsTitle("Shelf 120");
+            var shelf = PlaceAndSelect("Shelf 120");
             // the nearer side's scale handler, drawn outwards, widens it (the sizer's size)
             Vector2? grip = null;
             Assert.True(FrameLoop.RunUntil(() => (grip = shelf.GetComponentsInChildren<ScaleHandler>().Where(h => h.Axis.x > 0.5f)
@@ -235,16 +239,12 @@ namespace IxvoNo.Tests
         [Fact]
         public void TheSelectionIsDeletedFromTheMenuAndByItsKeysAndTheKeysCopyPasteSelectAllAndGroup()
         {
-            var shelf = Place("Shelf 120");
-            Tap(At(shelf));
-            ShowsTitle("Shelf 120");
+            var shelf = PlaceAndSelect("Shelf 120");
             Program.Click(Reach(Footer + "Delete"));
             Assert.True(FrameLoop.RunUntil(() => Placed().Count == 0, 20), "the menu's Delete leaves it");
             ShowsTitle("Scene settings");
 
-            shelf = Place("Shelf 120");
-            Tap(At(shelf));
-            ShowsTitle("Shelf 120");
+            shelf = PlaceAndSelect("Shelf 120");
             Program.Key(KeyCode.LeftControl, KeyCode.C);
             Program.Key(KeyCode.LeftControl, KeyCode.V);
             Assert.True(FrameLoop.RunUntil(() => Placed().Count == 2, 20), "the paste places no copy");
