@@ -66,7 +66,7 @@ namespace IxvoNo.Tests
             var bounds = shown.GetComponentInChildren<Collider>().bounds;
             foreach (var offset in new[] { Vector3.zero, Vector3.right, Vector3.left, Vector3.up, Vector3.down, Vector3.forward, Vector3.back })
             {
-                var point = Camera.main.WorldToScreenPoint(bounds.center + Vector3.Scale(offset, bounds.extents) * 0.6f);
+                var point = Root.Root.CameraController.SceneCamera.WorldToScreenPoint(bounds.center + Vector3.Scale(offset, bounds.extents) * 0.6f);
                 if (point.z > 0 && Root.Root.CameraController.Raycast(point, out RaycastHit hit) && hit.collider.transform.IsChildOf(shown.transform)) return point;
             }
             throw new InvalidOperationException(shown.name + " is not in view");
@@ -144,7 +144,7 @@ namespace IxvoNo.Tests
         {
             foreach (var step in new[] { 0f, 0.1f, 0.2f })
             {
-                Vector2 point = Camera.main.WorldToScreenPoint(handler.transform.position + outwards.normalized * step);
+                Vector2 point = Root.Root.CameraController.SceneCamera.WorldToScreenPoint(handler.transform.position + outwards.normalized * step);
                 if (Root.Root.CameraController.Raycast(point, out RaycastHit hit) && hit.collider.transform.IsChildOf(handler.transform)) return point;
             }
             return null;
