@@ -44,6 +44,31 @@ namespace IxvoNo.Tests
         private static List<ProductController> Placed() =>
             UnityEngine.Object.FindObjectsOfType<ProductController>().Where(product => product.gameObject.activeInHierarchy).ToList();
 
+        /// <summary>Waits until the scene holds that many products, their options with their values, and a frame more (the
+        /// scene remembers its state for Undo then).</summary>
+        private static void Holds(int count, string what)
+        {
+            Assert.True(FrameLoop.RunUntil(() => Placed().Count == count && Placed().All(product => product.AllOptions.All(option => !option.HasUnsetValue)), 20), what);
+            FrameLoop.RunFrame();
+            FrameLoop.RunFrame();
+        }
+
+        /// <summary>Shows the category's products (a click on its button, unless it is the one shown).</summary>
+        private static void ChooseCategory(string name)
+        {
+            var categories = Reach(Catalogue + "LeftPanel/Categories").transform;
+            Assert.True(FrameLoop.RunUntil(() => categories.GetComponentsInChildren<IxvoNo.uGUIForms.Controls.ProductsListCategory>().Any(category => category.label.text == name), 20), "no category " + name);
+            var button = categories.GetComponentsInChildren<IxvoNo.uGUIForms.Controls.ProductsListCategory>().First(category => category.label.text == name);
+            if (!button.isOn) Program.Click(button.gameObject);
+        }
+
+        private static void Settles(IxvoNo.Common.Promises.IPromise promise)
+        {
+            bool settled = false;
+            promise.Always(() => settled = true);
+            Assert.True(FrameLoop.RunUntil(() => settled, 20), "no answer from the server");
+        }
+
         /// <summary>Signed in, from the Document form: its button opens the catalogue.</summary>
         private static void OpenTheCatalogue()
         {
@@ -51,7 +76,12 @@ namespace IxvoNo.Tests
             {
                 SignInAndOpenTheMainMenu();
                 Program.Click(MenuEntry("Document"));
+                Assert.True(FrameLoop.RunUntil(() => Shown("MainMenu(Clone)") == null, 20), "the main menu stays open");
             }
+            // the bank has its bundles (it updates them at each sign-in; the busy indicator shows how far)
+            bool ready = false;
+            Core_old.GetProductsBank().PrepareProducts(new List<Guid> { new Guid(Shelf), new Guid(Counter) }).Done(() => ready = true);
+            Assert.True(FrameLoop.RunUntil(() => ready, 20), "the bank does not get its bundles");
             Program.Click(Reach("Document(Clone)/Canvas/ChooseProductForPlace"));
             Reach(Catalogue + "LeftPanel/Back");
         }
@@ -66,13 +96,12 @@ namespace IxvoNo.Tests
         public void TheCatalogueShowsTheCategoriesProductsAndThumbnailsFiltersByNameAndClosesWithBack()
         {
             OpenTheCatalogue();
+            ChooseCategory("Furniture");
             Assert.True(FrameLoop.RunUntil(() => Products().Count(product => product.thumbnail != null) == 2, 20),
                 "the catalogue shows " + string.Join(", ", Products().Select(product => product.name + (product.thumbnail != null ? " (thumbnail)" : ""))));
-            // (the products placed before come first, in the recent ones)
-            Assert.Equal(new[] { "Counter 80", "Shelf 120", "Stool 40" }, Products().Select(product => product.name).OrderBy(name => name));
+            Assert.Equal(new[] { "Shelf 120", "Counter 80", "Stool 40" }, Products().Select(product => product.name));
             Assert.Equal(64, Products().First(product => product.name == "Shelf 120").thumbnail.width);
             Assert.Null(Products().First(product => product.name == "Stool 40").thumbnail); // no bundle, so no thumbnail
-            Assert.Contains("Furniture", Reach(Catalogue + "LeftPanel/Categories").GetComponentsInChildren<TMPro.TMP_Text>().Select(label => label.text));
 
             Program.Type(Reach(Catalogue + "LeftPanel/Search"), "count");
             Assert.True(FrameLoop.RunUntil(() => Products().Select(product => product.name).SequenceEqual(new[] { "Counter 80" }), 20));
@@ -80,6 +109,21 @@ namespace IxvoNo.Tests
 
             Program.Click(Reach(Catalogue + "LeftPanel/Back"));
             Assert.True(FrameLoop.RunUntil(() => Shown("ProductsList(Clone)") == null, 20), "the catalogue stays open");
+
+            // once the team has categories of its own (an administrator adds one), the catalogue shows those instead
+            var teamId = Root.Root.Profile.CurrentTeamInfo.Value.id;
+            var picks = new IxvoNo.DTS.CategoriesList.CategoryInfo { id = Guid.NewGuid(), name = "Team picks", order = 1, products = new IxvoNo.Common.Serialization.GuidSerializable[] { new Guid(Counter) } };
+            Settles(Root.Root.Data.Categories.AddTeam(teamId, picks));
+            try
+            {
+                OpenTheCatalogue();
+                ChooseCategory("Team picks");
+                Assert.True(FrameLoop.RunUntil(() => Products().Select(product => product.name).SequenceEqual(new[] { "Counter 80" }), 20),
+                    "the catalogue shows " + string.Join(", ", Products().Select(product => product.name)));
+                Assert.DoesNotContain("Furniture", Reach(Catalogue + "LeftPanel/Categories").GetComponentsInChildren<TMPro.TMP_Text>().Select(label => label.text));
+                Program.Click(Reach(Catalogue + "LeftPanel/Back"));
+            }
+            finally { Settles(Root.Root.Data.Categories.DeleteTeam(teamId, picks.id)); }
             SignOut();
         }
 
@@ -88,7 +132,7 @@ namespace IxvoNo.Tests
         {
             OpenTheCatalogue();
             Program.Click(Reach(Product("Shelf 120")));
-            Assert.True(FrameLoop.RunUntil(() => Placed().Count == 1 && Placed()[0].AllOptions.All(option => !option.HasUnsetValue), 20), "the shelf is not placed");
+            Holds(1, "the shelf is not placed");
             var shelf = Placed()[0];
             Assert.Equal(Shelf, shelf.ID);
             Assert.True(FrameLoop.RunUntil(() => Shown("ProductsList(Clone)") == null, 20), "the catalogue stays open");
@@ -99,7 +143,7 @@ namespace IxvoNo.Tests
 
             OpenTheCatalogue();
             Program.Click(Reach(Product("Counter 80")));
-            Assert.True(FrameLoop.RunUntil(() => Placed().Count == 2, 20), "the counter is not placed");
+            Holds(2, "the counter is not placed");
             var counter = Placed().Single(product => product != shelf);
             // a ProductCreator product: the converters gave it its controller, thumbnail and snapping option
             Assert.Equal(Counter, counter.ID);
@@ -108,7 +152,7 @@ namespace IxvoNo.Tests
             Assert.NotEqual(shelf.transform.position, counter.transform.position);
 
             Program.Click(Reach(Undo));
-            Assert.True(FrameLoop.RunUntil(() => Placed().Count == 1, 20), "Undo does not remove the counter");
+            Holds(1, "Undo does not remove the counter");
             Assert.Equal(Shelf, Placed()[0].ID);
             Program.Click(Reach(Undo));
             Assert.True(FrameLoop.RunUntil(() => Placed().Count == 0, 20), "Undo does not remove the shelf");
@@ -133,7 +177,7 @@ namespace IxvoNo.Tests
 
             OpenTheCatalogue();
             Program.Click(Reach(Product("Shelf 120")));
-            Assert.True(FrameLoop.RunUntil(() => Placed().Count == 1, 20), "the shelf is not placed after the stool");
+            Holds(1, "the shelf is not placed after the stool");
             Program.Click(Reach(Undo));
             Assert.True(FrameLoop.RunUntil(() => Placed().Count == 0, 20));
             SignOut();
