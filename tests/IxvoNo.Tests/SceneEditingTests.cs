@@ -25,8 +25,9 @@ namespace IxvoNo.Tests
 
         public SceneEditingTests(PlayerFixture fixture) { }
 
+        /// <summary>The products on the scene (other tests' bare controllers, without a product's ID, are not).</summary>
         private static List<ProductController> Placed() =>
-            UnityEngine.Object.FindObjectsOfType<ProductController>().Where(product => product.gameObject.activeInHierarchy).ToList();
+            UnityEngine.Object.FindObjectsOfType<ProductController>().Where(product => product.gameObject.activeInHierarchy && !string.IsNullOrEmpty(product.ID)).ToList();
 
         /// <summary>Signed in (once), from the Document form: the catalogue's product with that name is placed.</summary>
         private static ProductController Place(string name)
@@ -100,6 +101,13 @@ namespace IxvoNo.Tests
             FrameLoop.RunFrame();
         }
 
+        /// <summary>A click on the menu's control once it takes input (the menu comes in and goes out with the selection).</summary>
+        private static void ClickInTheMenu(string path)
+        {
+            Assert.True(FrameLoop.RunUntil(() => Interactable(path), 20), "not active: " + path);
+            Program.Click(Program.Find(path));
+        }
+
         private static ProductController PlaceAndSelect(string name)
         {
             var product = Place(name);
@@ -117,7 +125,7 @@ namespace IxvoNo.Tests
             if (Placed().Count > 0)
             {
                 Program.Key(KeyCode.LeftControl, KeyCode.A);
-                Program.Click(Reach(Footer + "Delete"));
+                ClickInTheMenu(Footer + "Delete");
             }
             Assert.True(FrameLoop.RunUntil(() => Placed().Count == 0, 20), "the scene is not empty");
             Program.Click(Reach(Overlay + "MainMenuButton"));
@@ -171,6 +179,7 @@ namespace IxvoNo.Tests
             Assert.Equal(30f, Mathf.Abs(Mathf.DeltaAngle(yaw, Yaw(shelf))), 1);
 
             // the menu's rotation field sets the angle
+            Assert.True(FrameLoop.RunUntil(() => Interactable(Rotation), 20), "the rotation field takes no input");
             Program.Type(Reach(Rotation), "90");
             Assert.True(FrameLoop.RunUntil(() => Mathf.Abs(Mathf.DeltaAngle(yaw, Yaw(shelf))) > 89, 20), "the field does not turn it: " + Yaw(shelf));
             ClearTheSceneAndSignOut();
@@ -220,7 +229,7 @@ namespace IxvoNo.Tests
             ShowsTitle("Shelf 120 (+1)");
             Assert.Equal("Group", TextOf(GroupButton + "/Label"));
 
-            Program.Click(Program.Find(GroupButton));
+            ClickInTheMenu(GroupButton);
             Assert.True(FrameLoop.RunUntil(() => TextOf(GroupButton + "/Label") == "Ungroup", 20), "the label stays " + TextOf(GroupButton + "/Label"));
             // grouped, a click on one selects both
             Tap(Sky);
@@ -228,7 +237,7 @@ namespace IxvoNo.Tests
             Tap(At(counter));
             ShowsTitle("Shelf 120 (+1)");
 
-            Program.Click(Program.Find(GroupButton));
+            ClickInTheMenu(GroupButton);
             Assert.True(FrameLoop.RunUntil(() => TextOf(GroupButton + "/Label") == "Group", 20), "the label stays " + TextOf(GroupButton + "/Label"));
             Tap(Sky);
             Tap(At(counter));
@@ -240,7 +249,7 @@ namespace IxvoNo.Tests
         public void TheSelectionIsDeletedFromTheMenuAndByItsKeysAndTheKeysCopyPasteSelectAllAndGroup()
         {
             var shelf = PlaceAndSelect("Shelf 120");
-            Program.Click(Reach(Footer + "Delete"));
+            ClickInTheMenu(Footer + "Delete");
             Assert.True(FrameLoop.RunUntil(() => Placed().Count == 0, 20), "the menu's Delete leaves it");
             ShowsTitle("Scene settings");
 
@@ -271,20 +280,20 @@ namespace IxvoNo.Tests
             // a drag of the product moves it
             DragOnScene(At(shelf), new Vector2(150, 0));
             Assert.True(FrameLoop.RunUntil(() => shelf.transform.position != placedAt, 20), "not moved");
-            Program.Click(Reach(Footer + "Delete"));
+            ClickInTheMenu(Footer + "Delete");
             Assert.True(FrameLoop.RunUntil(() => Placed().Count == 0, 20), "not deleted");
 
             const string Undo = Quick + "SmallButtonsFooterHandler(Clone)/Undo";
-            Program.Click(Reach(Undo));
+            ClickInTheMenu(Undo);
             Assert.True(FrameLoop.RunUntil(() => Placed().Count == 1, 20), "Undo does not bring the shelf back");
             shelf = Placed()[0];
             Assert.NotEqual(placedAt, shelf.transform.position);
-            Program.Click(Reach(Undo));
+            ClickInTheMenu(Undo);
             Assert.True(FrameLoop.RunUntil(() => Placed().Count == 1 && Vector3.Distance(Placed()[0].transform.position, placedAt) < 0.001f, 20), "Undo does not take the move back");
             Assert.True(Mathf.Abs(Mathf.DeltaAngle(yaw, Yaw(Placed()[0]))) > 29, "Undo takes the turn back with the move");
-            Program.Click(Reach(Undo));
+            ClickInTheMenu(Undo);
             Assert.True(FrameLoop.RunUntil(() => Mathf.Abs(Mathf.DeltaAngle(yaw, Yaw(Placed()[0]))) < 1, 20), "Undo does not take the turn back");
-            Program.Click(Reach(Undo));
+            ClickInTheMenu(Undo);
             Assert.True(FrameLoop.RunUntil(() => Placed().Count == 0, 20), "Undo does not take the placing back");
             ClearTheSceneAndSignOut();
         }
