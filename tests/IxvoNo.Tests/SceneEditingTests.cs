@@ -15,7 +15,7 @@ namespace IxvoNo.Tests
     /// it: the pointer goes to the click-through form behind the forms, at the screen points where the camera shows
     /// the products and their handles. Each test leaves the scene empty and signs out.</summary>
     [Collection("Player")]
-    public class SceneEditingTests
+    public class SceneEditingTests : IDisposable
     {
         private const string ClickThrough = "Core_old/UIController(Clone)/FormsRootBehind/ClickThrough(Clone)";
         private const string Quick = "OptionsMenu(Clone)/Canvas/QuickPanel/Items/";
@@ -24,6 +24,15 @@ namespace IxvoNo.Tests
         private static readonly Vector2 Sky = new Vector2(100, 1000);
 
         public SceneEditingTests(PlayerFixture fixture) { }
+
+        /// <summary>A test that failed midway leaves no product behind for the tests that follow.</summary>
+        public void Dispose()
+        {
+            if (Placed().Count == 0 || Shown(Footer.TrimEnd('/')) == null && Shown(Title) == null) return;
+            Program.Key(KeyCode.LeftControl, KeyCode.A);
+            if (FrameLoop.RunUntil(() => Interactable(Footer + "Delete"), 10)) Program.Click(Program.Find(Footer + "Delete"));
+            FrameLoop.RunUntil(() => Placed().Count == 0, 10);
+        }
 
         /// <summary>The products on the scene (other tests' bare controllers, without a product's ID, are not).</summary>
         private static List<ProductController> Placed() =>
