@@ -11,9 +11,10 @@ namespace IxvoNo.Root
 {
     /// <summary>
     /// The legacy start-up that Core_old runs on Start: the UI node gets the document state and the data events, its
-    /// callbacks go to the scene's controller (and the scene's controller tells it the selection), the background and the
-    /// welcome screen show, the application updater checks the version, then the first form (sign-in, with the last
-    /// signed-in user when there is one).
+    /// callbacks go to the scene's controller (and the scene's controller tells it the selection), the click-through form
+    /// behind the forms hands the pointer on the scene to the input system, the background and the welcome screen show,
+    /// the application updater checks the version, then the first form (sign-in, with the last signed-in user when there
+    /// is one).
     /// </summary>
     public class Scenario : MonoBehaviour, IScenario
     {
@@ -23,6 +24,7 @@ namespace IxvoNo.Root
             ui.ApplyStateController(Core_old.GetDocumentState());
             ui.ApplyDataBankAndLocalizator();
             JoinScene(ui, NodesController.GetExistingNodeOrCreateNew<NodeSystem.Nodes.SceneController>());
+            Core_old.UIController.Switch();
             ui.ShowWelcomeScreen();
             // over the welcome screen the updater compares this version with the server's; an installer made ready to
             // start is offered by the welcome screen's restart dialog, else the first form comes
