@@ -35,18 +35,18 @@ namespace IxvoNo.Tests
             return result;
         }
 
-        private static string Product(string name)
+        internal static string Product(string name)
         {
             Assert.True(FrameLoop.RunUntil(() => Products().Any(product => product.name == name), 20), "the catalogue does not show " + name);
             return Products().First(product => product.name == name).path;
         }
 
-        private static List<ProductController> Placed() =>
+        internal static List<ProductController> Placed() =>
             UnityEngine.Object.FindObjectsOfType<ProductController>().Where(product => product.gameObject.activeInHierarchy).ToList();
 
         /// <summary>Waits until the scene holds that many products, their options with their values, and a frame more (the
         /// scene remembers its state for Undo then).</summary>
-        private static void Holds(int count, string what)
+        internal static void Holds(int count, string what)
         {
             Assert.True(FrameLoop.RunUntil(() => Placed().Count == count && Placed().All(product => product.AllOptions.All(option => !option.HasUnsetValue)), 20), what);
             FrameLoop.RunFrame();
@@ -70,7 +70,7 @@ namespace IxvoNo.Tests
         }
 
         /// <summary>Signed in, from the Document form: its button opens the catalogue.</summary>
-        private static void OpenTheCatalogue()
+        internal static void OpenTheCatalogue()
         {
             if (Shown("Document(Clone)/Canvas/ChooseProductForPlace") == null)
             {
@@ -86,7 +86,7 @@ namespace IxvoNo.Tests
             Reach(Catalogue + "LeftPanel/Back");
         }
 
-        private static void SignOut()
+        internal static void SignOut()
         {
             Program.Click(Reach(Overlay + "MainMenuButton"));
             SignOutFromTheMainMenu();

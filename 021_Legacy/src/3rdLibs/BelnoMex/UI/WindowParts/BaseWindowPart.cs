@@ -44,7 +44,8 @@ namespace BelnoMex.UI.WindowParts
 
 	/// <summary>
 	/// A window part that is a button: a press of its uGUI button raises OnButtonPressed once; the button stays
-	/// inactive until Reactivate (a press opens or closes something, as the popups and the dialogue choices do).
+	/// inactive until Reactivate (a press opens or closes something, as the popups and the dialogue choices do) or until
+	/// given back (Release), ready for its next use.
 	/// </summary>
 	public abstract class BaseButton : BaseWindowPart
 	{
@@ -70,6 +71,7 @@ namespace BelnoMex.UI.WindowParts
 		public override void Release()
 		{
 			OnButtonPressed = () => { };
+			if (button != null) button.interactable = true;
 			base.Release();
 		}
 	}

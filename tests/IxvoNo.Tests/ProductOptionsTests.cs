@@ -1,0 +1,106 @@
+using System.Linq;
+using IxvoNo.SceneControllers;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using Program = IxvoNo.Player.Program;
+using static IxvoNo.Tests.PlayerStartTests;
+using static IxvoNo.Tests.ProductPlacementTests;
+
+namespace IxvoNo.Tests
+{
+    /// <summary>The options of a selected product, changed through the options menu's controls as a user does it in the
+    /// player: the product is placed from the catalogue, selected (Ctrl+A) and the menu's full panel opened.</summary>
+    [Collection("Player")]
+    public class ProductOptionsTests
+    {
+        private const string Full = "OptionsMenu(Clone)/Canvas/FullPanel/Items/";
+        private const string Popup = "BelnoMex.UI.Windows/OptionsListPopup(Clone)/";
+
+        public ProductOptionsTests(PlayerFixture fixture) { }
+
+        /// <summary>Places the product, selects it and opens the full options menu; gives the placed product.</summary>
+        private static ProductController PlaceAndSelect(string name)
+        {
+            OpenTheCatalogue();
+            Program.Click(Reach(Product(name)));
+            Holds(1, name + " is not placed");
+            const string Header = "OptionsMenu(Clone)/Canvas/QuickPanel/Items/Header(Clone)/Title";
+            Assert.True(FrameLoop.RunUntil(() => { Program.Key(KeyCode.LeftControl, KeyCode.A); return Says(Header) == name; }, 20), "the quick menu shows " + Says(Header));
+            // the menu's controls are made again as the selection settles: a click on the fresh footer's button
+            const string FullMenu = "OptionsMenu(Clone)/Canvas/QuickPanel/Items/SmallButtonsFooterHandler(Clone)/FullMenu";
+            Assert.True(FrameLoop.RunUntil(() => { if (Shown(FullMenu) is GameObject button) Program.Click(button); return Says("OptionsMenu(Clone)/Canvas/FullPanel/MenuName") == name; }, 20), "the menu does not show " + name);
+            return Placed()[0];
+        }
+
+        /// <summary>The text shown at the path, or null.</summary>
+        private static string Says(string path) =>
+            Shown(path) is GameObject shown ? shown.GetComponent<TMPro.TMP_Text>()?.text ?? shown.GetComponent<Text>()?.text : null;
+
+        /// <summary>Accepts the menu's changes, deletes the selected product (Ctrl+Delete) and signs out.</summary>
+        private static void DeleteAndSignOut()
+        {
+            Program.Click(Reach("OptionsMenu(Clone)/Canvas/Accept(Clone)"));
+            Assert.True(FrameLoop.RunUntil(() =>
+            {
+                Program.Key(KeyCode.LeftControl, KeyCode.A);
+                Program.Key(KeyCode.LeftControl, KeyCode.Delete);
+                return Placed().Count == 0;
+            }, 20), "the product is not deleted");
+            SignOut();
+        }
+
+        /// <summary>The menu control whose label (its first text) says the text.</summary>
+        private static string Control(string label)
+        {
+            string path = null;
+            Assert.True(FrameLoop.RunUntil(() => (path = Find(label)) != null, 20), "no control " + label);
+            return path;
+        }
+
+        private static string Find(string label)
+        {
+            var items = Shown(Full.TrimEnd('/'));
+            if (items == null) return null;
+            var counts = new System.Collections.Generic.Dictionary<string, int>();
+            foreach (Transform item in items.transform)
+            {
+                if (!item.gameObject.activeSelf) continue;
+                counts.TryGetValue(item.name, out int k);
+                counts[item.name] = k + 1;
+                var text = item.GetComponentsInChildren<TMPro.TMP_Text>().Select(t => t.text).Concat(item.GetComponentsInChildren<Text>().Select(t => t.text)).FirstOrDefault(t => t.Contains(label));
+                if (text != null) return Full + item.name + (k > 0 ? $"[{k}]" : "");
+            }
+            return null;
+        }
+
+        /// <summary>Clicks the options list popup's option that says the text.</summary>
+        private static void Choose(string option)
+        {
+            GameObject button = null;
+            Assert.True(FrameLoop.RunUntil(() => (button = Shown(Popup + "Options")?.GetComponentsInChildren<BelnoMex.UI.WindowParts.Width270.OptionWithPreviewButton>()
+                .FirstOrDefault(b => b.GetComponentsInChildren<Text>().Any(t => t.text == option))?.gameObject) != null, 20), "the list does not offer " + option);
+            Program.Click(button);
+        }
+
+        [Fact]
+        public void TheDoorsToggleAndTheOptionsAndMaterialListsChangeTheShelfsPartsAndMaterials()
+        {
+            var shelf = PlaceAndSelect("Shelf 120");
+            var doors = shelf.transform.Find("Doors").gameObject;
+            Assert.True(doors.activeSelf);
+            Program.Click(Reach(Control("#Doors#")));
+            Assert.True(FrameLoop.RunUntil(() => !doors.activeSelf, 20), "the doors are still shown");
+
+            Program.Click(Reach(Control("#Top#")));
+            Choose("#TopRail#");
+            Assert.True(FrameLoop.RunUntil(() => shelf.transform.Find("TopRail").gameObject.activeSelf && !shelf.transform.Find("TopFlat").gameObject.activeSelf, 20), "the top is not switched");
+            Assert.Equal("#TopRail#", TextOf(Control("#Top#") + "/Label3"));
+
+            Program.Click(Reach(Control("#Shelves#")));
+            Choose("#Walnut#");
+            Assert.True(FrameLoop.RunUntil(() => shelf.transform.Find("Body").GetComponent<Renderer>().sharedMaterials[1].name == "walnut", 20), "the shelves' material is not switched: " + string.Join(",", shelf.transform.Find("Body").GetComponent<Renderer>().sharedMaterials.Select(m => m ? m.name : "null")) + " " + TextOf(Control("#Shelves#") + "/Label3"));
+            DeleteAndSignOut();
+        }
+    }
+}
