@@ -22,6 +22,7 @@ namespace IxvoNo.Tests
         /// <summary>Places the product, selects it and opens the full options menu; gives the placed product.</summary>
         private static ProductController PlaceAndSelect(string name)
         {
+            Assert.Empty(Placed());
             OpenTheCatalogue();
             Program.Click(Reach(Product(name)));
             Holds(1, name + " is not placed");
@@ -100,6 +101,48 @@ namespace IxvoNo.Tests
             Program.Click(Reach(Control("#Shelves#")));
             Choose("#Walnut#");
             Assert.True(FrameLoop.RunUntil(() => shelf.transform.Find("Body").GetComponent<Renderer>().sharedMaterials[1].name == "walnut", 20), "the shelves' material is not switched: " + string.Join(",", shelf.transform.Find("Body").GetComponent<Renderer>().sharedMaterials.Select(m => m ? m.name : "null")) + " " + TextOf(Control("#Shelves#") + "/Label3"));
+            DeleteAndSignOut();
+        }
+    
+        [Fact]
+        public void TheColourSelectorsColourGoesOnTheShelfsMaterial()
+        {
+            var shelf = PlaceAndSelect("Shelf 120");
+            Program.Click(Reach(Control("#Colour#")));
+            // the palette: one button for each of the option's colours; the third is brown
+            var colours = Reach("ColorSelector(Clone)/SelectorPopup(Clone)/Panel");
+            Assert.True(FrameLoop.RunUntil(() => colours.transform.childCount == 3, 20), "the palette does not show three colours");
+            Program.Click(colours.transform.GetChild(2).gameObject);
+            var brown = new Color(0.63f, 0.32f, 0.18f, 1);
+            Assert.True(FrameLoop.RunUntil(() => shelf.GetComponent<ProductControllerOptionColor>().ValueColor == brown, 20), "the colour is not applied");
+            Assert.Equal(brown, shelf.transform.Find("Body").GetComponent<Renderer>().sharedMaterials[0].GetColor("_Color"));
+            Assert.True(FrameLoop.RunUntil(() => Shown("ColorSelector(Clone)") == null, 20), "the palette stays open");
+            DeleteAndSignOut();
+        }
+
+        [Fact]
+        public void TheDimensionsResizeTheShelfAndTheDrawersSliderMovesItsDrawer()
+        {
+            var shelf = PlaceAndSelect("Shelf 120");
+            var size = Control("#Size#");
+            Program.Type(Reach(size + "/X/Input"), "1.5");
+            Assert.True(FrameLoop.RunUntil(() => shelf.GetComponent<ProductControllerOptionSizer>().ValueVecor3Size.x == 1.5f, 20), "the width is not applied");
+            Assert.Equal(1.5f / 1.2f, shelf.transform.localScale.x, 3);
+
+            var drawer = shelf.transform.Find("Drawer");
+            Program.Type(Reach(Control("#Drawer#") + "/Input"), "100");
+            Assert.True(FrameLoop.RunUntil(() => Mathf.Abs(drawer.localPosition.z - 0.35f) < 0.001f, 20), "the drawer is at " + drawer.localPosition);
+            DeleteAndSignOut();
+        }
+
+        [Fact]
+        public void TheSnappingToggleSwitchesTheShelfsSnapping()
+        {
+            var shelf = PlaceAndSelect("Shelf 120");
+            var snapping = shelf.GetComponent<ProductControllerOptionSnappingSwitcher>();
+            Assert.True(snapping.ValueBool);
+            Program.Click(Reach(Control("#Snapping#")));
+            Assert.True(FrameLoop.RunUntil(() => !snapping.ValueBool, 20), "snapping is still on");
             DeleteAndSignOut();
         }
     }
