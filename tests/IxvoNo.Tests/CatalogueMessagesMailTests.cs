@@ -29,7 +29,7 @@ namespace IxvoNo.Tests
         public void CategoriesGlobalAndOfTheTeamAreListedAddedEditedAndDeleted()
         {
             SignIn();
-            Assert.Equal("Furniture", Settle(data.Categories.GetGlobal(), out _).categories.Single().name);
+            Assert.Equal(new[] { "Furniture", "Signs" }, Settle(data.Categories.GetGlobal(), out _).categories.Select(category => category.name));
             Assert.Equal(CategoriesList.Origin.GLOBAL, Settle(data.Categories.GetActive(TeamId), out _).origin);
 
             var lamps = new CategoriesList.CategoryInfo { id = Guid.NewGuid(), name = "Lamps", order = 2, products = new GuidSerializable[] { Shelf } };
@@ -43,7 +43,7 @@ namespace IxvoNo.Tests
             Assert.Equal("Lights", server.State.teamCategories[TeamId].Single().name);
             var chairs = new CategoriesList.CategoryInfo { id = Guid.NewGuid(), name = "Chairs", order = 0, products = new GuidSerializable[0] };
             Assert.Null(Settle(data.Categories.AddGlobal(chairs)));
-            Assert.Equal(new[] { "Chairs", "Furniture" }, server.State.globalCategories.Select(c => c.name).OrderBy(n => n));
+            Assert.Equal(new[] { "Chairs", "Furniture", "Signs" }, server.State.globalCategories.Select(c => c.name).OrderBy(n => n));
             Assert.Null(Settle(data.Categories.DeleteGlobal(chairs.id)));
             Assert.Null(Settle(data.Categories.DeleteTeam(TeamId, lamps.id)));
             Assert.Empty(server.State.teamCategories[TeamId]);
@@ -54,7 +54,7 @@ namespace IxvoNo.Tests
         public void ProductsAreListedAddedEditedAndDeleted()
         {
             SignIn();
-            Assert.Equal(3, Settle(data.Products.GetAll(), out _).products.Count);
+            Assert.Equal(4, Settle(data.Products.GetAll(), out _).products.Count);
             var lamp = new ProductsList.ProductInfo { id = Guid.NewGuid(), name = "Lamp" };
             Assert.Null(Settle(data.Products.Add(lamp)));
             lamp.name = "Floor lamp";

@@ -54,7 +54,7 @@ namespace IxvoNo.Tests
         }
 
         /// <summary>Shows the category's products (a click on its button, unless it is the one shown).</summary>
-        private static void ChooseCategory(string name)
+        internal static void ChooseCategory(string name)
         {
             var categories = Reach(Catalogue + "LeftPanel/Categories").transform;
             Assert.True(FrameLoop.RunUntil(() => categories.GetComponentsInChildren<IxvoNo.uGUIForms.Controls.ProductsListCategory>().Any(category => category.label.text == name), 20), "no category " + name);

@@ -1,5 +1,6 @@
 using IxvoNo.API.Enums;
 using IxvoNo.DTS;
+using IxvoNo.DTS.Enums;
 using IxvoNo.DTS.Exceptions;
 using IxvoNo.DTS.Products;
 using IxvoNo.RootInterfaces;
@@ -50,6 +51,7 @@ namespace IxvoNo.Root
             ui.onSetSelectionWidgetsState = scene.SetSelectionWidgetsState;
             ui.onRemoveSelection = scene.RemoveSelection;
             ui.onSceneFloorArtboardNeeded = scene.OnSceneFloorArtboardNeeded;
+            ui.onImageUploadRequest = UploadUserImage;
             ui.onStartSelfTest = () => Root.LocalResources.GetInstance<SelfTestBot>(null, false);
         }
 
@@ -71,6 +73,23 @@ namespace IxvoNo.Root
                         .Fail(ex => onSaved(ToServerError(ex), null)))
                     .Fail(ex => onSaved(ToServerError(ex), null));
             }).Fail(ex => onSaved(ToServerError(ex), null));
+        }
+
+        /// <summary>The image the user picks in the file dialog, sent to the server and handed on with its id; a file that
+        /// is not an image is reported (the UI asks again after the message); a cancelled dialog leaves things as they were.</summary>
+        private static void UploadUserImage(System.Action<LocalizationKey> onError, System.Action<System.Guid, Texture2D> onDone)
+        {
+            Root.FileSystemIO.LoadUserImage()
+                .Done(texture =>
+                {
+                    var image = DTS.Image.Create(texture);
+                    Root.Data.Images.Post(image);
+                    onDone(image.id, texture);
+                })
+                .Fail(ex =>
+                {
+                    if (ex is FailToReadImageException) onError(LocalizationKey.ImageFileUploaderWrongFormatText);
+                });
         }
 
         private static ServerError ToServerError(System.Exception ex) =>

@@ -1,0 +1,113 @@
+using System;
+using System.IO;
+using System.Linq;
+using IxvoNo.SceneControllers;
+using UnityEngine;
+using Xunit;
+using Program = IxvoNo.Player.Program;
+using static IxvoNo.Tests.PlayerStartTests;
+using static IxvoNo.Tests.ProductPlacementTests;
+
+namespace IxvoNo.Tests
+{
+    /// <summary>Artboards through the player: the seeded banner's artboard opened from its menu, images put on it from a
+    /// file named in the file dialog, its decals moved, resized, layered and deleted; the floor's artboard.</summary>
+    [Collection("Player")]
+    public class ArtboardTests
+    {
+        private const string Form = "Artboard(Clone)/Canvas/", Panel = Form + "RightPanel/", WorkArea = Form + "WorkArea/";
+        private static readonly Color32 Red = new Color32(255, 0, 0, 255);
+
+        private readonly PlayerFixture fixture;
+
+        public ArtboardTests(PlayerFixture fixture) => this.fixture = fixture;
+
+        /// <summary>Places Banner 200, selects it, opens its full menu and there its artboard; gives the banner.</summary>
+        private static ProductControllerOptionBannerMulti OpenTheBannersArtboard()
+        {
+            Assert.Empty(Placed());
+            OpenTheCatalogue();
+            ChooseCategory("Signs");
+            Program.Click(Reach(Product("Banner 200")));
+            Holds(1, "the banner is not placed");
+            const string Quick = "OptionsMenu(Clone)/Canvas/QuickPanel/Items/";
+            Assert.True(FrameLoop.RunUntil(() => { Program.Key(KeyCode.LeftControl, KeyCode.A); return Shown(Quick + "Header(Clone)") != null; }, 20), "the banner is not selected");
+            Assert.True(FrameLoop.RunUntil(() => { if (Shown(Quick + "SmallButtonsFooterHandler(Clone)/FullMenu") is GameObject full) Program.Click(full); return Shown("OptionsMenu(Clone)/Canvas/FullPanel/Items/ArtboardButton(Clone)") != null; }, 20), "the menu has no artboard button");
+            Program.Click(Reach("OptionsMenu(Clone)/Canvas/FullPanel/Items/ArtboardButton(Clone)"));
+            // the form takes its content a frame after it comes: its base texture gets the artboard's shape (512 x 256)
+            Assert.True(FrameLoop.RunUntil(() => Shown(WorkArea + "BaseTexture")?.transform is RectTransform area && Mathf.Approximately(area.sizeDelta.x, 2 * area.sizeDelta.y), 20), "the artboard does not come");
+            return Placed()[0].GetComponent<ProductControllerOptionBannerMulti>();
+        }
+
+        /// <summary>The Add image button, the file dialog answered with the line (a path, or empty to cancel).</summary>
+        private static void AddImage(string dialogAnswer)
+        {
+            var input = Console.In;
+            Console.SetIn(new StringReader(dialogAnswer + "\n"));
+            try { Program.Click(Reach(Panel + "AddImage")); }
+            finally { Console.SetIn(input); }
+        }
+
+        /// <summary>A PNG file of one colour.</summary>
+        private static string Picture(Color32 colour, int width, int height)
+        {
+            var texture = new Texture2D(width, height, TextureFormat.RGBA32, false);
+            texture.SetPixels32(Enumerable.Repeat(colour, width * height).ToArray());
+            var path = Path.Combine(Path.GetTempPath(), $"artboard-{Guid.NewGuid():N}.png");
+            File.WriteAllBytes(path, texture.EncodeToPNG());
+            return path;
+        }
+
+        /// <summary>The banner's colour at a point of its artboard (0..1 each way), as its material shows it.</summary>
+        private static Color32? BannerColourAt(ProductControllerOptionBannerMulti banner, float u, float v)
+        {
+            var texture = banner.transform.Find("Board").GetComponent<Renderer>().sharedMaterials[0].mainTexture as Texture2D;
+            return texture ? texture.GetPixels32()[(int)(v * texture.height) * texture.width + (int)(u * texture.width)] : (Color32?)null;
+        }
+
+        private static (int, int) Size(byte[] png)
+        {
+            var texture = new Texture2D(2, 2);
+            texture.LoadImage(png);
+            return (texture.width, texture.height);
+        }
+
+        private static void Accept()
+        {
+            Program.Click(Reach(Form + "Accept(Clone)"));
+            Assert.True(FrameLoop.RunUntil(() => Shown("Artboard(Clone)") == null, 20), "the artboard stays open");
+        }
+
+        private static void DeleteTheBanner()
+        {
+            Program.Click(Reach("OptionsMenu(Clone)/Canvas/Accept(Clone)"));
+            Assert.True(FrameLoop.RunUntil(() =>
+            {
+                Program.Key(KeyCode.LeftControl, KeyCode.A);
+                Program.Key(KeyCode.LeftControl, KeyCode.Delete);
+                return Placed().Count == 0;
+            }, 20), "the banner is not deleted");
+            SignOut();
+        }
+
+        [Fact]
+        public void AnImageFromAFileGoesOnTheBannerAndToTheServer()
+        {
+            var banner = OpenTheBannersArtboard();
+            Assert.Equal("Banner 200", TextOf(Panel + "Header"));
+            var file = Picture(Red, 40, 20);
+            AddImage(file);
+            Reach(WorkArea + "Decal(Clone)");
+            Assert.True(FrameLoop.RunUntil(() => BannerColourAt(banner, 0.5f, 0.5f) is Color32 c && c.r == 255 && c.g == 0, 20), "the banner does not show the image");
+            // sent to the server under the decal's image id, as a PNG of the file's picture
+            var imageId = (Guid)Assert.Single(Shown("Artboard(Clone)").GetComponent<IxvoNo.uGUIForms.Artboard>().GetCurrentState()).textureId;
+            Assert.True(FrameLoop.RunUntil(() => { lock (fixture.State) return fixture.State.images.ContainsKey(imageId); }, 20), "the image is not on the server");
+            lock (fixture.State)
+                Assert.Equal((40, 20), Size(fixture.State.images[imageId].body));
+            Accept();
+            Assert.Single(banner.GetDetails(0));
+            Assert.True(FrameLoop.RunUntil(() => BannerColourAt(banner, 0.5f, 0.5f) is Color32 c && c.r == 255 && c.g == 0, 20), "the banner loses the image");
+            DeleteTheBanner();
+        }
+    }
+}
