@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using IxvoNo.SceneControllers;
 using UnityEngine;
+using UnityExtensions.Extensions;
 using Xunit;
 using Program = IxvoNo.Player.Program;
 using static IxvoNo.Tests.PlayerStartTests;
@@ -65,6 +66,13 @@ namespace IxvoNo.Tests
             return texture ? texture.GetPixels32()[(int)(v * texture.height) * texture.width + (int)(u * texture.width)] : (Color32?)null;
         }
 
+        private static bool RedAt(ProductControllerOptionBannerMulti banner, float u) =>
+            BannerColourAt(banner, u, 0.5f) is Color32 c && c.r == 255 && c.g == 0;
+
+        /// <summary>The artboard's one element, as the editor holds it.</summary>
+        private static IxvoNo.DTS.Products.ArtboardElement Element() =>
+            Assert.Single(Shown("Artboard(Clone)").GetComponent<IxvoNo.uGUIForms.Artboard>().GetCurrentState());
+
         private static (int, int) Size(byte[] png)
         {
             var texture = new Texture2D(2, 2);
@@ -107,6 +115,61 @@ namespace IxvoNo.Tests
             Accept();
             Assert.Single(banner.GetDetails(0));
             Assert.True(FrameLoop.RunUntil(() => BannerColourAt(banner, 0.5f, 0.5f) is Color32 c && c.r == 255 && c.g == 0, 20), "the banner loses the image");
+            DeleteTheBanner();
+        }
+    
+        [Fact]
+        public void ADecalMovedResizedLayeredAndDeletedOnTheArtboardChangesTheBanner()
+        {
+            var banner = OpenTheBannersArtboard();
+            AddImage(Picture(Red, 40, 20));
+            // the image (350 x 175 on the 512 x 256 artboard) at the middle: red from x 81 to 431
+            Assert.True(FrameLoop.RunUntil(() => RedAt(banner, 0.2f) && !RedAt(banner, 0.95f), 20), "the banner does not show the image in its middle");
+
+            // moved right by 20 screen points: the work area shows the artboard at 100/512 of the canvas's scale
+            float scale = Shown("Artboard(Clone)").GetComponent<IxvoNo.uGUIForms.Artboard>().Canvas.scaleFactor * 100f / 512;
+            Program.Press(Reach(WorkArea + "Decal(Clone)"), new Vector2(500, 300));
+            Program.Move(new Vector2(520, 300));
+            Program.Release();
+            Assert.Equal(20 / scale, Element().position.x, 1);
+            Assert.True(FrameLoop.RunUntil(() => !RedAt(banner, 0.2f) && RedAt(banner, 0.95f), 20), "the banner does not follow the move");
+
+            // its upper right handle pulled out to half as far again from the lower left corner: half as big again
+            var corner = ((RectTransform)Reach(WorkArea + "Decal(Clone)").transform).GetScreenRect();
+            Program.Press(Reach(WorkArea + "Handles/HandleTR"), corner.max);
+            Program.Move(corner.min + corner.size * 1.5f);
+            Program.Release();
+            Assert.Equal(525f, Element().size.x, 1);
+            Assert.True(FrameLoop.RunUntil(() => RedAt(banner, 0.99f) && BannerColourAt(banner, 0.8f, 0.95f) is Color32 top && top.r == 255, 20), "the banner does not follow the resize");
+
+            // on top, then back to the normal layer
+            Program.Click(Reach(Panel + "LockTop"));
+            Assert.Equal(IxvoNo.DTS.Products.ArtboardElement.Layer.Foreground, Element().layer);
+            Program.Click(Reach(Panel + "LockTop"));
+            Assert.Equal(IxvoNo.DTS.Products.ArtboardElement.Layer.Normal, Element().layer);
+
+            Program.Click(Reach(Panel + "DeleteImage"));
+            Assert.Null(Shown(WorkArea + "Decal(Clone)"));
+            Assert.True(FrameLoop.RunUntil(() => !RedAt(banner, 0.95f), 20), "the banner keeps the deleted image");
+            Accept();
+            Assert.Empty(banner.GetDetails(0));
+            DeleteTheBanner();
+        }
+
+        [Fact]
+        public void CancellingTheFileDialogLeavesTheArtboardAsItWas()
+        {
+            var banner = OpenTheBannersArtboard();
+            int images;
+            lock (fixture.State) images = fixture.State.images.Count;
+            AddImage("");
+            for (int i = 0; i < 5; i++) FrameLoop.RunFrame();
+            Assert.Null(Shown(WorkArea + "Decal(Clone)"));
+            Assert.Empty(Shown("Artboard(Clone)").GetComponent<IxvoNo.uGUIForms.Artboard>().GetCurrentState());
+            lock (fixture.State) Assert.Equal(images, fixture.State.images.Count);
+            Assert.True(Interactable(Panel + "AddImage"));
+            Accept();
+            Assert.Empty(banner.GetDetails(0));
             DeleteTheBanner();
         }
     }
