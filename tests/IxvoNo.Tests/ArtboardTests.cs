@@ -37,6 +37,14 @@ namespace IxvoNo.Tests
             Program.Click(Reach("OptionsMenu(Clone)/Canvas/FullPanel/Items/ArtboardButton(Clone)"));
             // the form takes its content a frame after it comes: its base texture gets the artboard's shape (512 x 256)
             Assert.True(FrameLoop.RunUntil(() => Shown(WorkArea + "BaseTexture")?.transform is RectTransform area && Mathf.Approximately(area.sizeDelta.x, 2 * area.sizeDelta.y), 20), "the artboard does not come");
+            // an empty artboard starts with the last edited one's elements: each selected and deleted
+            while (Shown(WorkArea + "Decal(Clone)") is GameObject decal)
+            {
+                Program.Press(decal, new Vector2(500, 300));
+                Program.Release();
+                Program.Click(Reach(Panel + "DeleteImage"));
+                FrameLoop.RunFrame();
+            }
             return Placed()[0].GetComponent<ProductControllerOptionBannerMulti>();
         }
 
@@ -108,12 +116,13 @@ namespace IxvoNo.Tests
             Reach(WorkArea + "Decal(Clone)");
             Assert.True(FrameLoop.RunUntil(() => BannerColourAt(banner, 0.5f, 0.5f) is Color32 c && c.r == 255 && c.g == 0, 20), "the banner does not show the image");
             // sent to the server under the decal's image id, as a PNG of the file's picture
-            var imageId = (Guid)Assert.Single(Shown("Artboard(Clone)").GetComponent<IxvoNo.uGUIForms.Artboard>().GetCurrentState()).textureId;
+            // (an empty artboard starts with the last edited one's elements: the new image is the last)
+            var imageId = (Guid)Shown("Artboard(Clone)").GetComponent<IxvoNo.uGUIForms.Artboard>().GetCurrentState().Last().textureId;
             Assert.True(FrameLoop.RunUntil(() => { lock (fixture.State) return fixture.State.images.ContainsKey(imageId); }, 20), "the image is not on the server");
             lock (fixture.State)
                 Assert.Equal((40, 20), Size(fixture.State.images[imageId].body));
             Accept();
-            Assert.Single(banner.GetDetails(0));
+            Assert.Equal(imageId, (Guid)banner.GetDetails(0).Last().textureId);
             Assert.True(FrameLoop.RunUntil(() => BannerColourAt(banner, 0.5f, 0.5f) is Color32 c && c.r == 255 && c.g == 0, 20), "the banner loses the image");
             DeleteTheBanner();
         }
@@ -160,17 +169,44 @@ namespace IxvoNo.Tests
         public void CancellingTheFileDialogLeavesTheArtboardAsItWas()
         {
             var banner = OpenTheBannersArtboard();
-            int images;
+            var editor = Shown("Artboard(Clone)").GetComponent<IxvoNo.uGUIForms.Artboard>();
+            int elements = editor.GetCurrentState().Count, decals = Reach(Form + "WorkArea").GetComponentsInChildren<IxvoNo.uGUIForms.Controls.Decal>().Length, images;
             lock (fixture.State) images = fixture.State.images.Count;
             AddImage("");
             for (int i = 0; i < 5; i++) FrameLoop.RunFrame();
-            Assert.Null(Shown(WorkArea + "Decal(Clone)"));
-            Assert.Empty(Shown("Artboard(Clone)").GetComponent<IxvoNo.uGUIForms.Artboard>().GetCurrentState());
+            Assert.Equal(elements, editor.GetCurrentState().Count);
+            Assert.Equal(decals, Reach(Form + "WorkArea").GetComponentsInChildren<IxvoNo.uGUIForms.Controls.Decal>().Length);
             lock (fixture.State) Assert.Equal(images, fixture.State.images.Count);
             Assert.True(Interactable(Panel + "AddImage"));
             Accept();
-            Assert.Empty(banner.GetDetails(0));
+            Assert.Equal(elements, banner.GetDetails(0)?.Count ?? 0);
             DeleteTheBanner();
+        }
+
+        [Fact]
+        public void AnImageGoesOnTheFloorsArtboard()
+        {
+            // nothing selected: the document's menu, in full, offers the floor's artboard
+            const string Items = "OptionsMenu(Clone)/Canvas/FullPanel/Items/", Footer = "OptionsMenu(Clone)/Canvas/QuickPanel/Items/SmallButtonsFooterHandler(Clone)/";
+            SignInAndOpenTheMainMenu();
+            Program.Click(MenuEntry("Document"));
+            Assert.Empty(Placed());
+            // a tap on the sky: the scene's settings
+            Program.Press(Reach("Core_old/UIController(Clone)/FormsRootBehind/ClickThrough(Clone)"), new Vector2(100, 1000));
+            Program.Release();
+            Assert.True(FrameLoop.RunUntil(() => { if (Shown(Footer + "FullMenu") is GameObject full) Program.Click(full); return Shown(Items + "ArtboardButton(Clone)") != null; }, 20), "the scene's settings offer no floor artboard");
+            Program.Click(Program.Find(Items + "ArtboardButton(Clone)"));
+            Assert.True(FrameLoop.RunUntil(() => Shown(Panel + "Header")?.GetComponent<TMPro.TMP_Text>().text == "Floor artboard", 20), "the floor's artboard does not come");
+            for (int i = 0; i < 3; i++) FrameLoop.RunFrame(); // its content comes a frame after its header
+            AddImage(Picture(Red, 20, 20));
+            var floor = GameObject.Find("SceneFloor").GetComponent<Renderer>();
+            Assert.True(FrameLoop.RunUntil(() => floor.sharedMaterials[0].mainTexture is Texture2D t && t.GetPixels32()[t.height / 2 * t.width + t.width / 2].r == 255, 20), "the floor does not show the image");
+            // (an empty artboard starts with the last edited one's elements: the new image is the last)
+            var imageId = Shown("Artboard(Clone)").GetComponent<IxvoNo.uGUIForms.Artboard>().GetCurrentState().Last().textureId.ToString();
+            Accept();
+            Assert.Contains(imageId, BelnoMex.Core.FloorController.GetFloorArtboard());
+            Program.Click(Reach("OptionsMenu(Clone)/Canvas/Accept(Clone)"));
+            SignOut();
         }
     }
 }

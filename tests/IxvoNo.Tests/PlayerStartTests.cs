@@ -164,8 +164,14 @@ namespace IxvoNo.Tests
             Assert.True(FrameLoop.RunUntil(() => Shown(Tutorial) != null || Shown(Overlay + "MainMenuButton") != null, 20),
                 "not signed in; shown: " + string.Join(", ", UnityEngine.Object.FindObjectsOfType<Canvas>().Select(canvas => canvas.transform.root.name).Distinct()));
             if (Shown(Tutorial) != null) Program.Click(Shown(Tutorial));
-            Program.Click(Reach(Overlay + "MainMenuButton"));
-            Reach(Menu + "User(Clone)/Name");
+            // the document opened at the sign-in may hide the forms once more: the button again if the menu went
+            var clicked = DateTime.MinValue;
+            Assert.True(FrameLoop.RunUntil(() =>
+            {
+                if (Shown(Menu + "User(Clone)/Name") != null) return true;
+                if (DateTime.UtcNow > clicked.AddSeconds(3) && Shown(Overlay + "MainMenuButton") is GameObject button) { Program.Click(button); clicked = DateTime.UtcNow; }
+                return false;
+            }, 20), "the main menu does not come");
         }
 
         /// <summary>The main menu's entry with that text.</summary>

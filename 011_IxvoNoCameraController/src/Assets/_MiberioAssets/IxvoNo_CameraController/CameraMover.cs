@@ -127,7 +127,7 @@ namespace IxvoNo.CameraController
 		public void StickToSelection(IProductsSelection selection, Vector3 rotationCenter, Quaternion rotation)
 		{
 			stuckSelection = selection;
-			stuckOffset = rotationCenter - selection.GetCenter();
+			stuckOffset = selection != null ? rotationCenter - selection.GetCenter() : Vector3.zero; // the floor's artboard sticks to no selection
 			focusCenter = rotationCenter;
 			angleY = rotation.eulerAngles.y;
 			stickToSelectionMode.Set(true);
