@@ -24,6 +24,7 @@ namespace IxvoNo.Tests
         {
             Assert.Empty(Placed());
             OpenTheCatalogue();
+            ChooseCategory("Furniture");
             Program.Click(Reach(Product(name)));
             Holds(1, name + " is not placed");
             const string Header = "OptionsMenu(Clone)/Canvas/QuickPanel/Items/Header(Clone)/Title";
@@ -41,7 +42,7 @@ namespace IxvoNo.Tests
         /// <summary>Accepts the menu's changes, deletes the selected product (Ctrl+Delete) and signs out.</summary>
         private static void DeleteAndSignOut()
         {
-            Program.Click(Reach("OptionsMenu(Clone)/Canvas/Accept(Clone)"));
+            if (Shown("OptionsMenu(Clone)/Canvas/Accept(Clone)") is GameObject accept) Program.Click(accept);
             Assert.True(FrameLoop.RunUntil(() =>
             {
                 Program.Key(KeyCode.LeftControl, KeyCode.A);
@@ -88,62 +89,129 @@ namespace IxvoNo.Tests
         public void TheDoorsToggleAndTheOptionsAndMaterialListsChangeTheShelfsPartsAndMaterials()
         {
             var shelf = PlaceAndSelect("Shelf 120");
-            var doors = shelf.transform.Find("Doors").gameObject;
-            Assert.True(doors.activeSelf);
-            Program.Click(Reach(Control("#Doors#")));
-            Assert.True(FrameLoop.RunUntil(() => !doors.activeSelf, 20), "the doors are still shown");
+            try
+            {
+                var doors = shelf.transform.Find("Doors").gameObject;
+                Assert.True(doors.activeSelf);
+                Program.Click(Reach(Control("Doors")));
+                Assert.True(FrameLoop.RunUntil(() => !doors.activeSelf, 20), "the doors are still shown");
 
-            Program.Click(Reach(Control("#Top#")));
-            Choose("#TopRail#");
-            Assert.True(FrameLoop.RunUntil(() => shelf.transform.Find("TopRail").gameObject.activeSelf && !shelf.transform.Find("TopFlat").gameObject.activeSelf, 20), "the top is not switched");
-            Assert.Equal("#TopRail#", TextOf(Control("#Top#") + "/Label3"));
+                Program.Click(Reach(Control("Top")));
+                Choose("Rail");
+                Assert.True(FrameLoop.RunUntil(() => shelf.transform.Find("TopRail").gameObject.activeSelf && !shelf.transform.Find("TopFlat").gameObject.activeSelf, 20), "the top is not switched");
+                Assert.Equal("Rail", TextOf(Control("Top") + "/Label3"));
 
-            Program.Click(Reach(Control("#Shelves#")));
-            Choose("#Walnut#");
-            Assert.True(FrameLoop.RunUntil(() => shelf.transform.Find("Body").GetComponent<Renderer>().sharedMaterials[1].name == "walnut", 20), "the shelves' material is not switched: " + string.Join(",", shelf.transform.Find("Body").GetComponent<Renderer>().sharedMaterials.Select(m => m ? m.name : "null")) + " " + TextOf(Control("#Shelves#") + "/Label3"));
-            DeleteAndSignOut();
+                Program.Click(Reach(Control("Shelves")));
+                Choose("Walnut");
+                Assert.True(FrameLoop.RunUntil(() => shelf.transform.Find("Body").GetComponent<Renderer>().sharedMaterials[1].name == "walnut", 20), "the shelves' material is not switched");
+            }
+            finally { DeleteAndSignOut(); }
         }
-    
+
         [Fact]
         public void TheColourSelectorsColourGoesOnTheShelfsMaterial()
         {
             var shelf = PlaceAndSelect("Shelf 120");
-            Program.Click(Reach(Control("#Colour#")));
-            // the palette: one button for each of the option's colours; the third is brown
-            var colours = Reach("ColorSelector(Clone)/SelectorPopup(Clone)/Panel");
-            Assert.True(FrameLoop.RunUntil(() => colours.transform.childCount == 3, 20), "the palette does not show three colours");
-            Program.Click(colours.transform.GetChild(2).gameObject);
-            var brown = new Color(0.63f, 0.32f, 0.18f, 1);
-            Assert.True(FrameLoop.RunUntil(() => shelf.GetComponent<ProductControllerOptionColor>().ValueColor == brown, 20), "the colour is not applied");
-            Assert.Equal(brown, shelf.transform.Find("Body").GetComponent<Renderer>().sharedMaterials[0].GetColor("_Color"));
-            Assert.True(FrameLoop.RunUntil(() => Shown("ColorSelector(Clone)") == null, 20), "the palette stays open");
-            DeleteAndSignOut();
+            try
+            {
+                Program.Click(Reach(Control("Colour")));
+                // the palette: one button for each of the option's colours; the third is brown
+                var colours = Reach("ColorSelector(Clone)/SelectorPopup(Clone)/Panel");
+                Assert.True(FrameLoop.RunUntil(() => colours.transform.childCount == 3, 20), "the palette does not show three colours");
+                Program.Click(colours.transform.GetChild(2).gameObject);
+                var brown = new Color(0.63f, 0.32f, 0.18f, 1);
+                Assert.True(FrameLoop.RunUntil(() => shelf.GetComponent<ProductControllerOptionColor>().ValueColor == brown, 20), "the colour is not applied");
+                Assert.Equal(brown, shelf.transform.Find("Body").GetComponent<Renderer>().sharedMaterials[0].GetColor("_Color"));
+                Assert.True(FrameLoop.RunUntil(() => Shown("ColorSelector(Clone)") == null, 20), "the palette stays open");
+            }
+            finally { DeleteAndSignOut(); }
         }
 
         [Fact]
         public void TheDimensionsResizeTheShelfAndTheDrawersSliderMovesItsDrawer()
         {
             var shelf = PlaceAndSelect("Shelf 120");
-            var size = Control("#Size#");
-            Program.Type(Reach(size + "/X/Input"), "1.5");
-            Assert.True(FrameLoop.RunUntil(() => shelf.GetComponent<ProductControllerOptionSizer>().ValueVecor3Size.x == 1.5f, 20), "the width is not applied");
-            Assert.Equal(1.5f / 1.2f, shelf.transform.localScale.x, 3);
+            try
+            {
+                var size = Control("Size");
+                Program.Type(Reach(size + "/X/Input"), "1.5");
+                Assert.True(FrameLoop.RunUntil(() => shelf.GetComponent<ProductControllerOptionSizer>().ValueVecor3Size.x == 1.5f, 20), "the width is not applied");
+                Assert.Equal(1.5f / 1.2f, shelf.transform.localScale.x, 3);
 
-            var drawer = shelf.transform.Find("Drawer");
-            Program.Type(Reach(Control("#Drawer#") + "/Input"), "100");
-            Assert.True(FrameLoop.RunUntil(() => Mathf.Abs(drawer.localPosition.z - 0.35f) < 0.001f, 20), "the drawer is at " + drawer.localPosition);
-            DeleteAndSignOut();
+                var drawer = shelf.transform.Find("Drawer");
+                Program.Type(Reach(Control("Drawer") + "/Input"), "100");
+                Assert.True(FrameLoop.RunUntil(() => Mathf.Abs(drawer.localPosition.z - 0.35f) < 0.001f, 20), "the drawer is at " + drawer.localPosition);
+            }
+            finally { DeleteAndSignOut(); }
         }
 
         [Fact]
         public void TheSnappingToggleSwitchesTheShelfsSnapping()
         {
             var shelf = PlaceAndSelect("Shelf 120");
-            var snapping = shelf.GetComponent<ProductControllerOptionSnappingSwitcher>();
-            Assert.True(snapping.ValueBool);
-            Program.Click(Reach(Control("#Snapping#")));
-            Assert.True(FrameLoop.RunUntil(() => !snapping.ValueBool, 20), "snapping is still on");
-            DeleteAndSignOut();
+            try
+            {
+                var snapping = shelf.GetComponent<ProductControllerOptionSnappingSwitcher>();
+                Assert.True(snapping.ValueBool);
+                Program.Click(Reach(Control("Snapping")));
+                Assert.True(FrameLoop.RunUntil(() => !snapping.ValueBool, 20), "snapping is still on");
+            }
+            finally { DeleteAndSignOut(); }
+        }
+
+        [Fact]
+        public void TheRigsFrameHeightBeamWidthAndSlidersResizeRebuildAndMoveItsParts()
+        {
+            var rig = PlaceAndSelect("Rig 60");
+            try
+            {
+                // the partial sizer: the frame's height only
+                Program.Type(Reach(Control("Frame") + "/Y/Input"), "2.5");
+                Assert.True(FrameLoop.RunUntil(() => Mathf.Abs(rig.transform.Find("Frame").localScale.y - 1.25f) < 0.001f, 20), "the frame is not resized");
+                // the truss constructor: the beam gets the segments that its width takes (corners 0.2 each, segments 0.3)
+                Program.Type(Reach(Control("Beam") + "/X/Input"), "1.6");
+                var beam = rig.transform.Find("Beam");
+                Assert.True(FrameLoop.RunUntil(() => beam.GetComponentsInChildren<BoxCollider>().Count(c => c.name.StartsWith("Segment")) == 4, 20),
+                    "the beam has " + beam.GetComponentsInChildren<BoxCollider>().Count(c => c.name.StartsWith("Segment")) + " segments");
+
+                // the 3D mover's height, the transform shifter and the animation's steps
+                Program.Type(Reach(Control("Lamp height") + "/Input"), "1.8");
+                Assert.True(FrameLoop.RunUntil(() => Mathf.Abs(rig.transform.Find("Lamp").localPosition.y - 1.8f) < 0.001f, 20), "the lamp is not moved");
+                Program.Type(Reach(Control("Shelf position") + "/Input"), "1");
+                Assert.True(FrameLoop.RunUntil(() => Mathf.Abs(rig.transform.Find("Board").localPosition.y - 1.5f) < 0.001f, 20), "the board is not moved");
+                Program.Type(Reach(Control("Hook") + "/Input"), "2");
+                Assert.True(FrameLoop.RunUntil(() => rig.transform.Find("HookTop").gameObject.activeSelf, 20), "the hook's last step is not taken");
+                Assert.Equal(1.5f, rig.transform.Find("Hook").localPosition.y, 3);
+                Assert.Equal("30", Says(Control("Hook") + "/Input/Text") ?? Shown(Control("Hook") + "/Input").GetComponent<InputField>().text);
+            }
+            finally { DeleteAndSignOut(); }
+        }
+
+        [Fact]
+        public void TheRigsColourPickerAndStackingTogglesChangeItsFinishAndStacking()
+        {
+            var rig = PlaceAndSelect("Rig 60");
+            try
+            {
+                var colour = rig.GetComponent<ProductControllerOptionColor>();
+                var before = colour.ValueColor;
+                // no palette: the picker; a drag over its area changes the colour, Submit applies it
+                Program.Click(Reach(Control("Finish")));
+                var area = Reach("ColorPicker(Clone)/Canvas/HueSlider");
+                Program.Press(area, new Vector2(960, 540));
+                Program.Move(new Vector2(900, 600));
+                Program.Release();
+                Program.Click(Reach("ColorPicker(Clone)/Canvas/Submit"));
+                Assert.True(FrameLoop.RunUntil(() => colour.ValueColor != before, 20), "the colour is not changed");
+                Assert.Equal(colour.ValueColor, rig.transform.Find("Frame").GetComponent<Renderer>().sharedMaterials[0].GetColor("_Color"));
+                Assert.True(FrameLoop.RunUntil(() => Shown("ColorPicker(Clone)") == null, 20), "the picker stays open");
+
+                Program.Click(Reach(Control("Others stack on it")));
+                Assert.True(FrameLoop.RunUntil(() => !rig.GetComponent<ProductControllerOptionThingsJumpOnMeSwitcher>().ValueBool, 20), "others still stack on it");
+                Program.Click(Reach(Control("Stacks on others")));
+                Assert.True(FrameLoop.RunUntil(() => rig.GetComponent<ProductControllerOptionIJumpOnThingsSwitcher>().ValueBool, 20), "it does not stack on others");
+            }
+            finally { DeleteAndSignOut(); }
         }
     }
 }
