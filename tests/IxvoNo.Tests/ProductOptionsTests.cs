@@ -39,14 +39,15 @@ namespace IxvoNo.Tests
         private static string Says(string path) =>
             Shown(path) is GameObject shown ? shown.GetComponent<TMPro.TMP_Text>()?.text ?? shown.GetComponent<Text>()?.text : null;
 
-        /// <summary>Accepts the menu's changes, deletes the selected product (Ctrl+Delete) and signs out.</summary>
+        /// <summary>Accepts the menu's changes, deletes the selected product (the quick panel's Delete) and signs out.</summary>
         private static void DeleteAndSignOut()
         {
             if (Shown("OptionsMenu(Clone)/Canvas/Accept(Clone)") is GameObject accept) Program.Click(accept);
+            // the quick panel is made again as the selection settles: the fresh panel's button
             Assert.True(FrameLoop.RunUntil(() =>
             {
                 Program.Key(KeyCode.LeftControl, KeyCode.A);
-                Program.Key(KeyCode.LeftControl, KeyCode.Delete);
+                if (Shown("OptionsMenu(Clone)/Canvas/QuickPanel/Items/SmallButtonsFooterHandler(Clone)/Delete") is GameObject delete) Program.Click(delete);
                 return Placed().Count == 0;
             }, 20), "the product is not deleted");
             SignOut();
