@@ -15,6 +15,7 @@ namespace IxvoNo.Tests
     public class ProductOptionsTests
     {
         private const string Full = "OptionsMenu(Clone)/Canvas/FullPanel/Items/";
+        private const string Header = "OptionsMenu(Clone)/Canvas/QuickPanel/Items/Header(Clone)/Title";
         private const string Popup = "BelnoMex.UI.Windows/OptionsListPopup(Clone)/";
 
         public ProductOptionsTests(PlayerFixture fixture) { }
@@ -27,11 +28,8 @@ namespace IxvoNo.Tests
             ChooseCategory("Furniture");
             Program.Click(Reach(Product(name)));
             Holds(1, name + " is not placed");
-            const string Header = "OptionsMenu(Clone)/Canvas/QuickPanel/Items/Header(Clone)/Title";
             Assert.True(FrameLoop.RunUntil(() => { Program.Key(KeyCode.LeftControl, KeyCode.A); return Says(Header) == name; }, 20), "the quick menu shows " + Says(Header));
-            // the menu's controls are made again as the selection settles: a click on the fresh footer's button
-            const string FullMenu = "OptionsMenu(Clone)/Canvas/QuickPanel/Items/SmallButtonsFooterHandler(Clone)/FullMenu";
-            Assert.True(FrameLoop.RunUntil(() => { if (Shown(FullMenu) is GameObject button) Program.Click(button); return Says("OptionsMenu(Clone)/Canvas/FullPanel/MenuName") == name; }, 20), "the menu does not show " + name);
+            OpenTheFullMenu(name);
             return Placed()[0];
         }
 
@@ -39,7 +37,15 @@ namespace IxvoNo.Tests
         private static string Says(string path) =>
             Shown(path) is GameObject shown ? shown.GetComponent<TMPro.TMP_Text>()?.text ?? shown.GetComponent<Text>()?.text : null;
 
-        /// <summary>Accepts the menu's changes, deletes the selected product (the quick panel's Delete) and signs out.</summary>
+        /// <summary>The quick panel's Full menu button, until the full menu names the selection.</summary>
+        private static void OpenTheFullMenu(string name)
+        {
+            // the menu's controls are made again as the selection settles: a click on the fresh footer's button
+            const string FullMenu = "OptionsMenu(Clone)/Canvas/QuickPanel/Items/SmallButtonsFooterHandler(Clone)/FullMenu";
+            Assert.True(FrameLoop.RunUntil(() => { if (Shown(FullMenu) is GameObject button) Program.Click(button); return Says("OptionsMenu(Clone)/Canvas/FullPanel/MenuName") == name; }, 20), "the menu does not show " + name);
+        }
+
+        /// <summary>Accepts the menu's changes, deletes the products on the scene (all selected, the quick panel's Delete) and signs out.</summary>
         private static void DeleteAndSignOut()
         {
             if (Shown("OptionsMenu(Clone)/Canvas/Accept(Clone)") is GameObject accept) Program.Click(accept);
@@ -211,6 +217,52 @@ namespace IxvoNo.Tests
                 Assert.True(FrameLoop.RunUntil(() => !rig.GetComponent<ProductControllerOptionThingsJumpOnMeSwitcher>().ValueBool, 20), "others still stack on it");
                 Program.Click(Reach(Control("Stacks on others")));
                 Assert.True(FrameLoop.RunUntil(() => rig.GetComponent<ProductControllerOptionIJumpOnThingsSwitcher>().ValueBool, 20), "it does not stack on others");
+                // its snapping bar and its side that clip-ons clip onto, switched off
+                Program.Click(Reach(Control("Rail snapping")));
+                Assert.True(FrameLoop.RunUntil(() => !rig.GetComponent<ProductControllerOptionSnappingBar>().ValueBool, 20), "the rail still snaps");
+                Assert.NotNull(rig.transform.Find("BarStart").GetComponentInChildren<BelnoMex.Scene.Snapping.AnchorBar>(true));
+                Program.Click(Reach(Control("Clip-ons")));
+                Assert.True(FrameLoop.RunUntil(() => !rig.GetComponent<ProductControllerClipOnTarget>().ClippedOnEnabled, 20), "clip-ons still clip on");
+            }
+            finally { DeleteAndSignOut(); }
+        }
+    
+        [Fact]
+        public void AClipLampClipsOntoTheRigAndSlidesAlongItWithItsPositionSlider()
+        {
+            Assert.Empty(Placed());
+            try
+            {
+                foreach (var name in new[] { "Rig 60", "Clip lamp" })
+                {
+                    OpenTheCatalogue();
+                    ChooseCategory("Furniture");
+                    Program.Click(Reach(Product(name)));
+                    Holds(name == "Rig 60" ? 1 : 2, name + " is not placed");
+                }
+                var lamp = Placed().Single(product => product.GetComponent<ProductControllerOptionClipOn>() != null);
+                var rig = Placed().Single(product => product != lamp);
+                // a click on the lamp selects it alone
+                SceneEditingTests.Tap(SceneEditingTests.At(lamp));
+                Assert.True(FrameLoop.RunUntil(() => Says(Header) == "Clip lamp", 20), "the lamp is not selected");
+                OpenTheFullMenu("Clip lamp");
+
+                // placed, it clipped onto the rig's front; its toggle takes it off and clips it on again
+                var clipOn = lamp.GetComponent<ProductControllerOptionClipOn>();
+                Assert.Equal(rig.GetComponent<ProductControllerClipOnTarget>(), clipOn.AttachedTarget);
+                Program.Click(Reach(Control("Clip on")));
+                Assert.True(FrameLoop.RunUntil(() => !clipOn.ValueBool && clipOn.AttachedTarget == null, 20), "the lamp stays clipped on");
+                Program.Click(Reach(Control("Clip on")));
+                Assert.True(FrameLoop.RunUntil(() => clipOn.AttachedTarget == rig.GetComponent<ProductControllerClipOnTarget>(), 20), "the lamp does not clip onto the rig");
+                Assert.True(Mathf.Abs(rig.transform.InverseTransformPoint(clipOn.ClipPoint.position).z - 0.3f) < 0.01f, "the lamp is not on the rig's front");
+
+                // the position slider slides it along the front, from one end to the other
+                Program.Type(Reach(Control("Clip position") + "/Input"), "0");
+                Assert.True(FrameLoop.RunUntil(() => Mathf.Abs(rig.transform.InverseTransformPoint(clipOn.ClipPoint.position).x + 0.3f) < 0.01f, 20),
+                    "the lamp is at " + rig.transform.InverseTransformPoint(clipOn.ClipPoint.position));
+                Program.Type(Reach(Control("Clip position") + "/Input"), "50");
+                Assert.True(FrameLoop.RunUntil(() => Mathf.Abs(rig.transform.InverseTransformPoint(clipOn.ClipPoint.position).x - 0.3f) < 0.01f, 20),
+                    "the lamp is at " + rig.transform.InverseTransformPoint(clipOn.ClipPoint.position));
             }
             finally { DeleteAndSignOut(); }
         }

@@ -61,7 +61,7 @@ namespace IxvoNo.Tests
 
         /// <summary>A screen point where the pointer finds the object: the middle of its collider, or another point of
         /// it when something else is in front there.</summary>
-        private static Vector2 At(Component shown)
+        internal static Vector2 At(Component shown)
         {
             var bounds = shown.GetComponentInChildren<Collider>().bounds;
             foreach (var offset in new[] { Vector3.zero, Vector3.right, Vector3.left, Vector3.up, Vector3.down, Vector3.forward, Vector3.back })
@@ -83,7 +83,7 @@ namespace IxvoNo.Tests
             FrameLoop.RunFrame();
         }
 
-        private static void Tap(Vector2 point)
+        internal static void Tap(Vector2 point)
         {
             Press(point);
             Program.Release();
