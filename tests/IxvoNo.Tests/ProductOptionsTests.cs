@@ -266,5 +266,30 @@ namespace IxvoNo.Tests
             }
             finally { DeleteAndSignOut(); }
         }
+    
+        [Fact]
+        public void ThePanelWallsCountsAndBendRebuildIt()
+        {
+            var wall = PlaceAndSelect("Panel wall");
+            try
+            {
+                int Panels(string part) => wall.transform.Find(part).GetComponentsInChildren<BoxCollider>().Count(c => c.name.StartsWith("Full"));
+                Program.Type(Reach(Control("Panels across") + "/Input"), "3");
+                Assert.True(FrameLoop.RunUntil(() => Panels("Panels") == 3, 20), "the wall has " + Panels("Panels") + " panels");
+                Assert.Equal(3f, wall.GetComponent<BoxCollider>().size.x, 3);
+                Program.Type(Reach(Control("Panels high") + "/Input"), "2");
+                Assert.True(FrameLoop.RunUntil(() => Panels("Panels") == 6, 20), "the wall has " + Panels("Panels") + " panels");
+
+                Program.Type(Reach(Control("Curved across") + "/Input"), "4");
+                Assert.True(FrameLoop.RunUntil(() => Panels("Curved") == 4, 20), "the curved wall has " + Panels("Curved") + " panels");
+
+                var right = wall.transform.Find("Canopy/Right");
+                var straight = right.localPosition;
+                Program.Type(Reach(Control("Bend") + "/Input"), "45");
+                Assert.True(FrameLoop.RunUntil(() => wall.GetComponent<ProductControllerOptionBendedMesh>().BendValue == 45f, 20), "the canopy is not bent");
+                Assert.NotEqual(straight, right.localPosition);
+            }
+            finally { DeleteAndSignOut(); }
+        }
     }
 }
