@@ -32,9 +32,11 @@ namespace IxvoNo.uGUIForms
 		{
 			get
 			{
-				return null;
+				return documentsButton ? documentsButton.GetComponentInChildren<Toggle>() : null;
 			}
 		}
+
+		private MainMenuButton documentsButton;
 
 		public Button LogoutButton { get; private set; }
 
@@ -146,7 +148,7 @@ namespace IxvoNo.uGUIForms
 
 		private void InitDocumentsButton(Mode selectedButton, Action onManageMyDocuments)
 		{
-			var documentsButton = MainMenuButton.Create(layoutGroup.transform, 0);
+			documentsButton = MainMenuButton.Create(layoutGroup.transform, 0);
 			documentsButton.Initialize(LocalizationKey.LC_MENU_MYDOCS, MainMenuButton.IconTypes.Documents, selectedButton == Mode.DocumentsMyList, onClick: onManageMyDocuments);
 		}
 
@@ -278,7 +280,7 @@ namespace IxvoNo.uGUIForms
 		private void InitMailboxButton(Action onMailBoxClicked)
 		{
 			RadioButton mailbox = AddRadioButton(Anchor.MiddleRight);
-			mailbox.Initialize(new string[] { "mail" }, "mail", _ => onMailBoxClicked());
+			mailbox.Initialize(new string[] { "mail" }, null, _ => onMailBoxClicked()); // none selected: the button fires on a change
 		}
 
 		private void InitVersionNumber(Action onVersionNumberClicked)
