@@ -177,8 +177,13 @@ namespace IxvoNo.Tests
             Assert.True(FrameLoop.RunUntil(() => Shown(Tutorial) != null || Shown(Overlay + "MainMenuButton") != null, 20),
                 "not signed in; shown: " + string.Join(", ", UnityEngine.Object.FindObjectsOfType<Canvas>().Select(canvas => canvas.transform.root.name).Distinct()));
             if (Shown(Tutorial) != null) Program.Click(Shown(Tutorial));
-            Program.Click(Reach(Overlay + "MainMenuButton"));
-            Reach(Menu + "User(Clone)/Name");
+            // the document that the sign-in opens may close a menu opened before it comes: the button again then
+            Assert.True(FrameLoop.RunUntil(() =>
+            {
+                if (Shown(Menu + "User(Clone)/Name") != null) return true;
+                if (Shown("MainMenu(Clone)") == null && Shown(Overlay + "MainMenuButton") is GameObject button) Program.Click(button);
+                return false;
+            }, 20), "the main menu does not open");
         }
 
         /// <summary>The main menu's entry with that text.</summary>
