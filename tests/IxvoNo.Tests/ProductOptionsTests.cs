@@ -1,5 +1,6 @@
 using System.Linq;
 using IxvoNo.SceneControllers;
+using IxvoNo.SceneControllers.SmartClamps;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -15,19 +16,39 @@ namespace IxvoNo.Tests
     public class ProductOptionsTests
     {
         private const string Full = "OptionsMenu(Clone)/Canvas/FullPanel/Items/";
+        private const string Quick = "OptionsMenu(Clone)/Canvas/QuickPanel/Items/";
         private const string Header = "OptionsMenu(Clone)/Canvas/QuickPanel/Items/Header(Clone)/Title";
         private const string Popup = "BelnoMex.UI.Windows/OptionsListPopup(Clone)/";
 
         public ProductOptionsTests(PlayerFixture fixture) { }
 
+        /// <summary>Places the product from the catalogue's Furniture category beside those on the scene.</summary>
+        private static void Place(string name)
+        {
+            int count = Placed().Count;
+            OpenTheCatalogue();
+            ChooseCategory("Furniture");
+            Program.Click(Reach(Product(name)));
+            Holds(count + 1, name + " is not placed");
+        }
+
+        /// <summary>Places the two products and selects the second alone, by a click on it; gives it and the first.</summary>
+        private static (ProductController second, ProductController first) PlaceBothAndSelectTheSecond(string first, string second)
+        {
+            Place(first);
+            var placedFirst = Placed().Single();
+            Place(second);
+            var placedSecond = Placed().Single(product => product != placedFirst);
+            SceneEditingTests.Tap(SceneEditingTests.At(placedSecond));
+            Assert.True(FrameLoop.RunUntil(() => Says(Header) == second, 20), second + " is not selected");
+            return (placedSecond, placedFirst);
+        }
+
         /// <summary>Places the product, selects it and opens the full options menu; gives the placed product.</summary>
         private static ProductController PlaceAndSelect(string name)
         {
             Assert.Empty(Placed());
-            OpenTheCatalogue();
-            ChooseCategory("Furniture");
-            Program.Click(Reach(Product(name)));
-            Holds(1, name + " is not placed");
+            Place(name);
             Assert.True(FrameLoop.RunUntil(() => { Program.Key(KeyCode.LeftControl, KeyCode.A); return Says(Header) == name; }, 20), "the quick menu shows " + Says(Header));
             OpenTheFullMenu(name);
             return Placed()[0];
@@ -63,13 +84,13 @@ namespace IxvoNo.Tests
         private static string Control(string label)
         {
             string path = null;
-            Assert.True(FrameLoop.RunUntil(() => (path = Find(label)) != null, 20), "no control " + label);
+            Assert.True(FrameLoop.RunUntil(() => (path = Find(Full, label)) != null, 20), "no control " + label);
             return path;
         }
 
-        private static string Find(string label)
+        private static string Find(string panel, string label)
         {
-            var items = Shown(Full.TrimEnd('/'));
+            var items = Shown(panel.TrimEnd('/'));
             if (items == null) return null;
             var counts = new System.Collections.Generic.Dictionary<string, int>();
             foreach (Transform item in items.transform)
@@ -78,9 +99,17 @@ namespace IxvoNo.Tests
                 counts.TryGetValue(item.name, out int k);
                 counts[item.name] = k + 1;
                 var text = item.GetComponentsInChildren<TMPro.TMP_Text>().Select(t => t.text).Concat(item.GetComponentsInChildren<Text>().Select(t => t.text)).FirstOrDefault(t => t.Contains(label));
-                if (text != null) return Full + item.name + (k > 0 ? $"[{k}]" : "");
+                if (text != null) return panel + item.name + (k > 0 ? $"[{k}]" : "");
             }
             return null;
+        }
+
+        /// <summary>The quick panel's control whose label says the text.</summary>
+        private static string QuickControl(string label)
+        {
+            string path = null;
+            Assert.True(FrameLoop.RunUntil(() => (path = Find(Quick, label)) != null, 20), "no control " + label);
+            return path;
         }
 
         /// <summary>Clicks the options list popup's option that says the text.</summary>
@@ -226,25 +255,14 @@ namespace IxvoNo.Tests
             }
             finally { DeleteAndSignOut(); }
         }
-    
+
         [Fact]
         public void AClipLampClipsOntoTheRigAndSlidesAlongItWithItsPositionSlider()
         {
             Assert.Empty(Placed());
             try
             {
-                foreach (var name in new[] { "Rig 60", "Clip lamp" })
-                {
-                    OpenTheCatalogue();
-                    ChooseCategory("Furniture");
-                    Program.Click(Reach(Product(name)));
-                    Holds(name == "Rig 60" ? 1 : 2, name + " is not placed");
-                }
-                var lamp = Placed().Single(product => product.GetComponent<ProductControllerOptionClipOn>() != null);
-                var rig = Placed().Single(product => product != lamp);
-                // a click on the lamp selects it alone
-                SceneEditingTests.Tap(SceneEditingTests.At(lamp));
-                Assert.True(FrameLoop.RunUntil(() => Says(Header) == "Clip lamp", 20), "the lamp is not selected");
+                var (lamp, rig) = PlaceBothAndSelectTheSecond("Rig 60", "Clip lamp");
                 OpenTheFullMenu("Clip lamp");
 
                 // placed, it clipped onto the rig's front; its toggle takes it off and clips it on again
@@ -266,7 +284,7 @@ namespace IxvoNo.Tests
             }
             finally { DeleteAndSignOut(); }
         }
-    
+
         [Fact]
         public void ThePanelWallsCountsAndBendRebuildIt()
         {
@@ -288,6 +306,54 @@ namespace IxvoNo.Tests
                 Program.Type(Reach(Control("Bend") + "/Input"), "45");
                 Assert.True(FrameLoop.RunUntil(() => wall.GetComponent<ProductControllerOptionBendedMesh>().BendValue == 45f, 20), "the canopy is not bent");
                 Assert.NotEqual(straight, right.localPosition);
+            }
+            finally { DeleteAndSignOut(); }
+        }
+
+        /// <summary>A target button of the clamp's menu, then a press on the scene where the camera shows the point.</summary>
+        private static void Target(string button, Vector3 point)
+        {
+            Program.Click(Reach(QuickControl(button)));
+            FrameLoop.RunUntil(() => false, 0.3f); // the picker takes presses from the frame after it began
+            Program.Press(Program.Find("Core_old/UIController(Clone)/FormsRootBehind/ClickThrough(Clone)"), Camera.main.WorldToScreenPoint(point));
+            FrameLoop.RunFrame();
+            Program.Release();
+        }
+
+        [Fact]
+        public void ASmartClampTargetsAWallAndARoofUnlinksThemAndItsTogglesAndFreeHeightChangeIt()
+        {
+            Assert.Empty(Placed());
+            try
+            {
+                var (clamp, wall) = PlaceBothAndSelectTheSecond("Panel wall", "Smart clamp");
+                var option = clamp.GetComponent<ProductControllerOptionSmartClamp>();
+                Assert.False(option.HasWallTarget);
+
+                // the wall: its top edge, picked on the scene; the clamp moves onto it
+                Target("Target Wall", wall.transform.TransformPoint(new Vector3(0, 2.5f, 0)));
+                Assert.True(FrameLoop.RunUntil(() => option.HasWallTarget, 20), "the clamp is not on the wall");
+                Assert.Equal("Panel top", option.WallTargetLabel);
+                // the roof: the canopy's edge
+                Target("Target Roof", wall.transform.TransformPoint(new Vector3(0, 2.7f, 0.3f)));
+                Assert.True(FrameLoop.RunUntil(() => option.HasRoofTarget, 20), "the roof is not linked");
+
+                // the facing, drag and wall-only toggles
+                Program.Click(Reach(QuickControl("Facing Back")));
+                Assert.True(FrameLoop.RunUntil(() => option.Facing == SmartClampFacing.Back, 20), "the clamp does not face back");
+                Program.Click(Reach(QuickControl("Move connected parts with clamp")));
+                Assert.True(FrameLoop.RunUntil(() => option.DragInfluenceMode != SmartClampDragInfluenceMode.ClampOnly, 20), "the drag moves the clamp only");
+                Program.Click(Reach(QuickControl("Wall-only movement")));
+                Assert.True(FrameLoop.RunUntil(() => option.WallOnlyMovement, 20), "the movement is not wall-only");
+
+                // unlinked, the roof and then the wall; free of the wall, its height is free
+                Program.Click(Reach(QuickControl("Unlink Roof")));
+                Assert.True(FrameLoop.RunUntil(() => !option.HasRoofTarget && option.HasWallTarget, 20), "the roof stays linked");
+                Program.Click(Reach(QuickControl("Unlink Wall")));
+                Assert.True(FrameLoop.RunUntil(() => !option.HasWallTarget, 20), "the wall stays linked");
+                OpenTheFullMenu("Smart clamp");
+                Program.Type(Reach(Control("Height") + "/Input"), "0.8");
+                Assert.True(FrameLoop.RunUntil(() => Mathf.Abs(clamp.transform.Find("Body").localPosition.y - 0.8f) < 0.001f, 20), "the free height is not applied");
             }
             finally { DeleteAndSignOut(); }
         }

@@ -19,7 +19,7 @@ namespace IxvoNo.Tests
         private const string Catalogue = "ProductsList(Clone)/Canvas/", List = Catalogue + "Products/List";
         private const string Undo = "OptionsMenu(Clone)/Canvas/QuickPanel/Items/SmallButtonsFooterHandler(Clone)/Undo";
         private const string Shelf = "a1b2c3d4-0001-4000-8000-000000000001", Counter = "a1b2c3d4-0002-4000-8000-000000000002", Rig = "a1b2c3d4-0004-4000-8000-000000000004", Clip = "a1b2c3d4-0005-4000-8000-000000000005",
-            Panels = "a1b2c3d4-0006-4000-8000-000000000006";
+            Panels = "a1b2c3d4-0006-4000-8000-000000000006", Clamp = "a1b2c3d4-0007-4000-8000-000000000007";
 
         public ProductPlacementTests(PlayerFixture fixture) { }
 
@@ -81,7 +81,7 @@ namespace IxvoNo.Tests
             }
             // the bank has its bundles (it updates them at each sign-in; the busy indicator shows how far)
             bool ready = false;
-            Core_old.GetProductsBank().PrepareProducts(new List<Guid> { new Guid(Shelf), new Guid(Counter), new Guid(Rig), new Guid(Clip), new Guid(Panels) }).Done(() => ready = true);
+            Core_old.GetProductsBank().PrepareProducts(new List<Guid> { new Guid(Shelf), new Guid(Counter), new Guid(Rig), new Guid(Clip), new Guid(Panels), new Guid(Clamp) }).Done(() => ready = true);
             Assert.True(FrameLoop.RunUntil(() => ready, 20), "the bank does not get its bundles");
             Program.Click(Reach("Document(Clone)/Canvas/ChooseProductForPlace"));
             Reach(Catalogue + "LeftPanel/Back");
@@ -98,9 +98,9 @@ namespace IxvoNo.Tests
         {
             OpenTheCatalogue();
             ChooseCategory("Furniture");
-            Assert.True(FrameLoop.RunUntil(() => Products().Count(product => product.thumbnail != null) == 5, 20),
+            Assert.True(FrameLoop.RunUntil(() => Products().Count(product => product.thumbnail != null) == 6, 20),
                 "the catalogue shows " + string.Join(", ", Products().Select(product => product.name + (product.thumbnail != null ? " (thumbnail)" : ""))));
-            Assert.Equal(new[] { "Shelf 120", "Counter 80", "Stool 40", "Rig 60", "Clip lamp", "Panel wall" }, Products().Select(product => product.name));
+            Assert.Equal(new[] { "Shelf 120", "Counter 80", "Stool 40", "Rig 60", "Clip lamp", "Panel wall", "Smart clamp" }, Products().Select(product => product.name));
             Assert.Equal(64, Products().First(product => product.name == "Shelf 120").thumbnail.width);
             Assert.Null(Products().First(product => product.name == "Stool 40").thumbnail); // no bundle, so no thumbnail
 
