@@ -209,6 +209,11 @@ namespace IxvoNo.Tests
                 var beam = rig.transform.Find("Beam");
                 Assert.True(FrameLoop.RunUntil(() => beam.GetComponentsInChildren<BoxCollider>().Count(c => c.name.StartsWith("Segment")) == 4, 20),
                     "the beam has " + beam.GetComponentsInChildren<BoxCollider>().Count(c => c.name.StartsWith("Segment")) + " segments");
+                // the two-support truss: its posts, two for each 0.3 of height above its corners (0.2)
+                Program.Type(Reach(Control("Arch") + "/Y/Input"), "1.7");
+                var arch = rig.transform.Find("Arch");
+                Assert.True(FrameLoop.RunUntil(() => arch.GetComponentsInChildren<BoxCollider>().Count(c => c.name.StartsWith("Post")) == 10, 20),
+                    "the arch has " + arch.GetComponentsInChildren<BoxCollider>().Count(c => c.name.StartsWith("Post")) + " posts");
 
                 // the 3D mover's height, the transform shifter and the animation's steps
                 Program.Type(Reach(Control("Lamp height") + "/Input"), "1.8");
