@@ -54,7 +54,7 @@ namespace IxvoNo.Tests
         public void ProductsAreListedAddedEditedAndDeleted()
         {
             SignIn();
-            Assert.Equal(4, Settle(data.Products.GetAll(), out _).products.Count);
+            Assert.Equal(8, Settle(data.Products.GetAll(), out _).products.Count);
             var lamp = new ProductsList.ProductInfo { id = Guid.NewGuid(), name = "Lamp" };
             Assert.Null(Settle(data.Products.Add(lamp)));
             lamp.name = "Floor lamp";
@@ -111,7 +111,7 @@ namespace IxvoNo.Tests
         public void LanguagePacksAndTranslationsAreListedSetAndDeleted()
         {
             SignIn();
-            Assert.Equal(new[] { "en" }, Settle(data.Localization.GetAll(), out _));
+            Assert.Equal(new[] { "en", "de" }, Settle(data.Localization.GetAll(), out _));
             Assert.True(Settle(data.Localization.GetById("en"), out _).TryGet("Delete", out var text));
             Assert.Equal("Delete", text);
             Assert.Null(Settle(data.Localization.SetTranslation("en", "Delete", "Remove")));
