@@ -16,6 +16,7 @@ namespace IxvoNo.Tests
     [Collection("Player")]
     public class ArtboardTests
     {
+        private const string ClickThrough = "Core_old/UIController(Clone)/FormsRootBehind/ClickThrough(Clone)";
         private const string Form = "Artboard(Clone)/Canvas/", Panel = Form + "RightPanel/", WorkArea = Form + "WorkArea/";
         private static readonly Color32 Red = new Color32(255, 0, 0, 255);
 
@@ -23,10 +24,29 @@ namespace IxvoNo.Tests
 
         public ArtboardTests(PlayerFixture fixture) => this.fixture = fixture;
 
+        /// <summary>Signed in, a document open with the Document form: the main menu's entry, or (when none is open) a new one.</summary>
+        private static void OpenADocument()
+        {
+            if (Shown("Document(Clone)/Canvas/ChooseProductForPlace") != null) return;
+            SignInAndOpenTheMainMenu();
+            bool open = Program.Find("MainMenu(Clone)/Canvas/LeftPanel/Items").GetComponentsInChildren<TMPro.TMP_Text>()
+                .Any(text => text.name == "Text" && text.text == "Document");
+            Program.Click(MenuEntry(open ? "Document" : "All documents"));
+            if (!open)
+            {
+                Program.Click(Reach(Overlay + "CreateNewDocumentButton"));
+                Assert.True(FrameLoop.RunUntil(() => Interactable("OptionsMenu(Clone)/Canvas/FullPanel/Items/TitledInput(Clone)/Input"), 20), "no new document");
+                Program.Click(Reach("OptionsMenu(Clone)/Canvas/Accept(Clone)"));
+            }
+            Assert.True(FrameLoop.RunUntil(() => Shown("MainMenu(Clone)") == null && Interactable("Document(Clone)/Canvas/ChooseProductForPlace"), 20), "the document does not come");
+            for (int i = 0; i < 10; i++) FrameLoop.RunFrame(); // the document's forms settle
+        }
+
         /// <summary>Places Banner 200, selects it, opens its full menu and there its artboard; gives the banner.</summary>
         private static ProductControllerOptionBannerMulti OpenTheBannersArtboard()
         {
             Assert.Empty(Placed());
+            OpenADocument();
             OpenTheCatalogue();
             ChooseCategory("Signs");
             Program.Click(Reach(Product("Banner 200")));
@@ -188,8 +208,7 @@ namespace IxvoNo.Tests
         {
             // nothing selected: the document's menu, in full, offers the floor's artboard
             const string Items = "OptionsMenu(Clone)/Canvas/FullPanel/Items/", Footer = "OptionsMenu(Clone)/Canvas/QuickPanel/Items/SmallButtonsFooterHandler(Clone)/";
-            SignInAndOpenTheMainMenu();
-            Program.Click(MenuEntry("Document"));
+            OpenADocument();
             Assert.Empty(Placed());
             // a tap on the sky: the scene's settings
             Program.Press(Reach("Core_old/UIController(Clone)/FormsRootBehind/ClickThrough(Clone)"), new Vector2(100, 1000));
@@ -206,6 +225,44 @@ namespace IxvoNo.Tests
             Accept();
             Assert.Contains(imageId, BelnoMex.Core.FloorController.GetFloorArtboard());
             Program.Click(Reach("OptionsMenu(Clone)/Canvas/Accept(Clone)"));
+            SignOut();
+        }
+    
+        [Fact]
+        public void SavingAsNewWithoutArtboardsClearsTheBanners()
+        {
+            var banner = OpenTheBannersArtboard();
+            AddImage(Picture(Red, 40, 20));
+            Assert.True(FrameLoop.RunUntil(() => RedAt(banner, 0.5f), 20), "the banner does not show the image");
+            Accept();
+            Program.Click(Reach("OptionsMenu(Clone)/Canvas/Accept(Clone)"));
+
+            // nothing selected (a tap on the sky): the document named, then named again and saved as a new one without artboards
+            const string Items = "OptionsMenu(Clone)/Canvas/FullPanel/Items/", Footer = "OptionsMenu(Clone)/Canvas/QuickPanel/Items/SmallButtonsFooterHandler(Clone)/";
+            const string Name = Items + "TitledInput(Clone)/Input", Popup = "RenameOrSaveAsNew(Clone)/OneColumnPopup(Clone)/Panel/";
+            Program.Press(Program.Find(ClickThrough), new Vector2(100, 1000));
+            Program.Release();
+            Assert.True(FrameLoop.RunUntil(() => { if (Shown(Footer + "FullMenu") is GameObject full) Program.Click(full); return Interactable(Name); }, 20), "the scene's settings do not come");
+            Program.Type(Reach(Name), "Signs " + Guid.NewGuid().ToString("N"));
+            Program.Type(Reach(Name), "Signs without artboards");
+            Assert.Equal("Save as new without artboards", TextOf(Popup + "CenteredButton(Clone)[2]/Label"));
+            Program.Click(Reach(Popup + "CenteredButton(Clone)[2]"));
+            ProductControllerOptionBannerMulti copy = null;
+            Assert.True(FrameLoop.RunUntil(() => Placed().Count == 1 && (copy = Placed()[0].GetComponent<ProductControllerOptionBannerMulti>()) != banner
+                && !copy.HasUnsetValue && Interactable(Name), 20), "the new document does not open");
+            Assert.Empty(copy.GetDetails(0) ?? new System.Collections.Generic.List<IxvoNo.DTS.Products.ArtboardElement>());
+            Assert.False(RedAt(copy, 0.5f));
+
+            // the copy's banner selected with a tap on it and deleted
+            Program.Click(Reach("OptionsMenu(Clone)/Canvas/Accept(Clone)"));
+            Assert.True(FrameLoop.RunUntil(() =>
+            {
+                var at = Program.ScreenPoint(copy.GetComponent<Collider>());
+                if (at != null) { Program.Press(Program.Find(ClickThrough), at.Value); Program.Release(); }
+                FrameLoop.RunFrame();
+                Program.Key(KeyCode.LeftControl, KeyCode.Delete);
+                return Placed().Count == 0;
+            }, 20), "the copy's banner is not deleted");
             SignOut();
         }
     }
