@@ -18,7 +18,8 @@ namespace IxvoNo.Tests
     {
         private const string Catalogue = "ProductsList(Clone)/Canvas/", List = Catalogue + "Products/List";
         private const string Undo = "OptionsMenu(Clone)/Canvas/QuickPanel/Items/SmallButtonsFooterHandler(Clone)/Undo";
-        private const string Shelf = "a1b2c3d4-0001-4000-8000-000000000001", Counter = "a1b2c3d4-0002-4000-8000-000000000002";
+        private const string Shelf = "a1b2c3d4-0001-4000-8000-000000000001", Counter = "a1b2c3d4-0002-4000-8000-000000000002", Rig = "a1b2c3d4-0004-4000-8000-000000000004", Clip = "a1b2c3d4-0005-4000-8000-000000000005",
+            Panels = "a1b2c3d4-0006-4000-8000-000000000006", Clamp = "a1b2c3d4-0007-4000-8000-000000000007";
 
         public ProductPlacementTests(PlayerFixture fixture) { }
 
@@ -35,18 +36,18 @@ namespace IxvoNo.Tests
             return result;
         }
 
-        private static string Product(string name)
+        internal static string Product(string name)
         {
             Assert.True(FrameLoop.RunUntil(() => Products().Any(product => product.name == name), 20), "the catalogue does not show " + name);
             return Products().First(product => product.name == name).path;
         }
 
-        private static List<ProductController> Placed() =>
+        internal static List<ProductController> Placed() =>
             UnityEngine.Object.FindObjectsOfType<ProductController>().Where(product => product.gameObject.activeInHierarchy).ToList();
 
         /// <summary>Waits until the scene holds that many products, their options with their values, and a frame more (the
         /// scene remembers its state for Undo then).</summary>
-        private static void Holds(int count, string what)
+        internal static void Holds(int count, string what)
         {
             Assert.True(FrameLoop.RunUntil(() => Placed().Count == count && Placed().All(product => product.AllOptions.All(option => !option.HasUnsetValue)), 20), what);
             FrameLoop.RunFrame();
@@ -54,7 +55,7 @@ namespace IxvoNo.Tests
         }
 
         /// <summary>Shows the category's products (a click on its button, unless it is the one shown).</summary>
-        private static void ChooseCategory(string name)
+        internal static void ChooseCategory(string name)
         {
             var categories = Reach(Catalogue + "LeftPanel/Categories").transform;
             Assert.True(FrameLoop.RunUntil(() => categories.GetComponentsInChildren<IxvoNo.uGUIForms.Controls.ProductsListCategory>().Any(category => category.label.text == name), 20), "no category " + name);
@@ -70,7 +71,7 @@ namespace IxvoNo.Tests
         }
 
         /// <summary>Signed in, from the Document form: its button opens the catalogue.</summary>
-        private static void OpenTheCatalogue()
+        internal static void OpenTheCatalogue()
         {
             if (Shown("Document(Clone)/Canvas/ChooseProductForPlace") == null)
             {
@@ -80,13 +81,13 @@ namespace IxvoNo.Tests
             }
             // the bank has its bundles (it updates them at each sign-in; the busy indicator shows how far)
             bool ready = false;
-            Core_old.GetProductsBank().PrepareProducts(new List<Guid> { new Guid(Shelf), new Guid(Counter) }).Done(() => ready = true);
+            Core_old.GetProductsBank().PrepareProducts(new List<Guid> { new Guid(Shelf), new Guid(Counter), new Guid(Rig), new Guid(Clip), new Guid(Panels), new Guid(Clamp) }).Done(() => ready = true);
             Assert.True(FrameLoop.RunUntil(() => ready, 20), "the bank does not get its bundles");
             Program.Click(Reach("Document(Clone)/Canvas/ChooseProductForPlace"));
             Reach(Catalogue + "LeftPanel/Back");
         }
 
-        private static void SignOut()
+        internal static void SignOut()
         {
             Program.Click(Reach(Overlay + "MainMenuButton"));
             SignOutFromTheMainMenu();
@@ -97,9 +98,9 @@ namespace IxvoNo.Tests
         {
             OpenTheCatalogue();
             ChooseCategory("Furniture");
-            Assert.True(FrameLoop.RunUntil(() => Products().Count(product => product.thumbnail != null) == 2, 20),
+            Assert.True(FrameLoop.RunUntil(() => Products().Count(product => product.thumbnail != null) == 6, 20),
                 "the catalogue shows " + string.Join(", ", Products().Select(product => product.name + (product.thumbnail != null ? " (thumbnail)" : ""))));
-            Assert.Equal(new[] { "Shelf 120", "Counter 80", "Stool 40" }, Products().Select(product => product.name));
+            Assert.Equal(new[] { "Shelf 120", "Counter 80", "Stool 40", "Rig 60", "Clip lamp", "Panel wall", "Smart clamp" }, Products().Select(product => product.name));
             Assert.Equal(64, Products().First(product => product.name == "Shelf 120").thumbnail.width);
             Assert.Null(Products().First(product => product.name == "Stool 40").thumbnail); // no bundle, so no thumbnail
 
