@@ -169,6 +169,10 @@ namespace IxvoNo.Tests
         public void AMessageIsSentFromTheMailboxAndTheInboxMessagesPopUpAfterAPingAndAreDeletedAsRead()
         {
             SignInAndOpenTheMainMenu();
+            // the popup shows one notification at a time: those of earlier tests (errors) go first
+            var queue = typeof(IxvoNo.uGUIForms.Controls.Notification).GetField("notificationsQueue", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            Assert.True(FrameLoop.RunUntil(() => UnityEngine.Object.FindObjectsOfType<IxvoNo.uGUIForms.Controls.Notification>()
+                .All(notification => ((System.Collections.IList)queue.GetValue(notification)).Count == 0), 120), "the earlier notifications stay");
             var me = (Guid)Root.Root.Profile.CurrentUserInfo.Value.id;
             var seeded = Guid.NewGuid();
             lock (fixture.State)

@@ -24,20 +24,16 @@ namespace IxvoNo.Tests
 
         public ArtboardTests(PlayerFixture fixture) => this.fixture = fixture;
 
-        /// <summary>Signed in, a document open with the Document form: the main menu's entry, or (when none is open) a new one.</summary>
+        /// <summary>Signed in, an empty document open with the Document form: the one open, or a new one (the sign-in
+        /// reopens the last document, which an earlier test may have left with products).</summary>
         private static void OpenADocument()
         {
-            if (Shown("Document(Clone)/Canvas/ChooseProductForPlace") != null) return;
+            if (Shown("Document(Clone)/Canvas/ChooseProductForPlace") != null && Placed().Count == 0) return;
             SignInAndOpenTheMainMenu();
-            bool open = Program.Find("MainMenu(Clone)/Canvas/LeftPanel/Items").GetComponentsInChildren<TMPro.TMP_Text>()
-                .Any(text => text.name == "Text" && text.text == "Document");
-            Program.Click(MenuEntry(open ? "Document" : "All documents"));
-            if (!open)
-            {
-                Program.Click(Reach(Overlay + "CreateNewDocumentButton"));
-                Assert.True(FrameLoop.RunUntil(() => Interactable("OptionsMenu(Clone)/Canvas/FullPanel/Items/TitledInput(Clone)/Input"), 20), "no new document");
-                Program.Click(Reach("OptionsMenu(Clone)/Canvas/Accept(Clone)"));
-            }
+            Program.Click(MenuEntry("All documents"));
+            Program.Click(Reach(Overlay + "CreateNewDocumentButton"));
+            Assert.True(FrameLoop.RunUntil(() => Interactable("OptionsMenu(Clone)/Canvas/FullPanel/Items/TitledInput(Clone)/Input"), 20), "no new document");
+            Program.Click(Reach("OptionsMenu(Clone)/Canvas/Accept(Clone)"));
             Assert.True(FrameLoop.RunUntil(() => Shown("MainMenu(Clone)") == null && Interactable("Document(Clone)/Canvas/ChooseProductForPlace"), 20), "the document does not come");
             for (int i = 0; i < 10; i++) FrameLoop.RunFrame(); // the document's forms settle
         }
@@ -45,8 +41,8 @@ namespace IxvoNo.Tests
         /// <summary>Places Banner 200, selects it, opens its full menu and there its artboard; gives the banner.</summary>
         private static ProductControllerOptionBannerMulti OpenTheBannersArtboard()
         {
-            Assert.Empty(Placed());
             OpenADocument();
+            Assert.Empty(Placed());
             OpenTheCatalogue();
             ChooseCategory("Signs");
             Program.Click(Reach(Product("Banner 200")));

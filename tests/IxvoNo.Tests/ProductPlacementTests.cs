@@ -18,6 +18,13 @@ namespace IxvoNo.Tests
     {
         private const string Catalogue = "ProductsList(Clone)/Canvas/", List = Catalogue + "Products/List";
         private const string Undo = "OptionsMenu(Clone)/Canvas/QuickPanel/Items/SmallButtonsFooterHandler(Clone)/Undo";
+
+        /// <summary>The quick panel's Undo once it takes input (the menu comes in with the scene's changes).</summary>
+        private static void ClickUndo()
+        {
+            Assert.True(FrameLoop.RunUntil(() => Interactable(Undo), 20), "Undo is not active");
+            Program.Click(Program.Find(Undo));
+        }
         private const string Shelf = "a1b2c3d4-0001-4000-8000-000000000001", Counter = "a1b2c3d4-0002-4000-8000-000000000002", Rig = "a1b2c3d4-0004-4000-8000-000000000004", Clip = "a1b2c3d4-0005-4000-8000-000000000005",
             Panels = "a1b2c3d4-0006-4000-8000-000000000006", Clamp = "a1b2c3d4-0007-4000-8000-000000000007";
 
@@ -152,10 +159,10 @@ namespace IxvoNo.Tests
             Assert.Single(counter.AllOptions.OfType<ProductControllerOptionSnappingSwitcher>());
             Assert.NotEqual(shelf.transform.position, counter.transform.position);
 
-            Program.Click(Reach(Undo));
+            ClickUndo();
             Holds(1, "Undo does not remove the counter");
             Assert.Equal(Shelf, Placed()[0].ID);
-            Program.Click(Reach(Undo));
+            ClickUndo();
             Assert.True(FrameLoop.RunUntil(() => Placed().Count == 0, 20), "Undo does not remove the shelf");
             SignOut();
         }
@@ -179,7 +186,7 @@ namespace IxvoNo.Tests
             OpenTheCatalogue();
             Program.Click(Reach(Product("Shelf 120")));
             Holds(1, "the shelf is not placed after the stool");
-            Program.Click(Reach(Undo));
+            ClickUndo();
             Assert.True(FrameLoop.RunUntil(() => Placed().Count == 0, 20));
             SignOut();
         }
