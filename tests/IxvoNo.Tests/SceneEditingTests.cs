@@ -66,7 +66,24 @@ namespace IxvoNo.Tests
             Program.Click(element);
             Assert.True(FrameLoop.RunUntil(() => Placed().Count == before.Count + 1 && Placed().All(p => p.AllOptions.All(o => !o.HasUnsetValue))
                 && Shown("ProductsList(Clone)") == null, 20), name + " is not placed: " + Placed().Count + (Shown("ProductsList(Clone)") != null ? ", the catalogue stays" : ""));
+            StillCamera();
             return Placed().Single(product => !before.Contains(product));
+        }
+
+        /// <summary>The screen points are the camera's: once it has stopped moving (it flies to a new pose after a
+        /// document opens or a render job ends).</summary>
+        private static void StillCamera()
+        {
+            var camera = Root.Root.CameraController.SceneCamera.transform;
+            var pose = (camera.position, camera.rotation);
+            int still = 0;
+            Assert.True(FrameLoop.RunUntil(() =>
+            {
+                var now = (camera.position, camera.rotation);
+                still = now == pose ? still + 1 : 0;
+                pose = now;
+                return still >= 10;
+            }, 30), "the camera does not stop");
         }
 
         /// <summary>A screen point where the pointer finds the object: the middle of its collider, or another point of
@@ -120,7 +137,12 @@ namespace IxvoNo.Tests
         private static ProductController PlaceAndSelect(string name)
         {
             var product = Place(name);
-            Tap(At(product));
+            // a tap while the scene is still busy with the placement finds no product: once more then, as a user would
+            for (int i = 0; i < 3; i++)
+            {
+                Tap(At(product));
+                if (FrameLoop.RunUntil(() => Shown(Title) != null && TextOf(Title) == name, 5)) break;
+            }
             ShowsTitle(name);
             return product;
         }
