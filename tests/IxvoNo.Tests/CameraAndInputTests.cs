@@ -219,6 +219,7 @@ namespace IxvoNo.Tests
             Input.PressKey(KeyCode.LeftArrow);
             FrameLoop.RunFrame();
             Assert.Equal(0, input.GetAxis(InputConfig.Axis.AxisX).Value);
+            Input.ReleaseKey(KeyCode.LeftArrow); // held on, it turns the player's camera in the tests after this one
         }
 
         [Fact]
