@@ -246,21 +246,16 @@ namespace IxvoNo.Tests
             System.IO.Directory.CreateDirectory(folder);
             var csv = System.IO.Path.Combine(folder, "products.csv");
             var input = Console.In;
-            var category = Guid.NewGuid();
-            Guid teamId = default;
             try
             {
                 SignInAndOpenTheMainMenu();
                 ForgetThePdfSettings();
                 Assert.True(FrameLoop.RunUntil(ShelfsBundleLoaded, 20), "the bundles are not loaded");
-                // the team's own category, of the products that have their bundles (one without holds the download up)
-                Settle(Root.Root.Data.Categories.AddTeam(teamId = Root.Root.Profile.CurrentTeamInfo.Value.id, new CategoriesList.CategoryInfo { id = category, name = "Report",
-                    products = new IxvoNo.Common.Serialization.GuidSerializable[] { Guid.Parse("a1b2c3d4-0001-4000-8000-000000000001"), Guid.Parse("a1b2c3d4-0002-4000-8000-000000000002") } }));
                 // the dialog saves the units into the team's PDF settings, which it needs there (as the PDF settings form saves them)
                 Settle(Root.Root.Profile.SummaryReport.Save(SummaryReportSettings.Coverage.Team, SummaryReportSettings.Default));
                 var report = Core_old.GetProductReportInfoController();
 
-                // the download: the file dialog names the file; a line for each product of the catalogue and each option
+                // the download: the file dialog names the file; a line for each product of the catalogue and each option (Stool 40, without a bundle, without its options)
                 Console.SetIn(new System.IO.StringReader(csv + "\n" + csv + "\n" + csv + "\n"));
                 Settle(report.SaveAllAvailableProductsToCSV());
                 var lines = System.IO.File.ReadAllLines(csv);
@@ -268,6 +263,7 @@ namespace IxvoNo.Tests
                 var shelf = Array.FindIndex(lines, line => line.StartsWith("\"a1b2c3d4-0001-4000-8000-000000000001\",\"\","));
                 Assert.True(shelf > 0, "no line for the shelf: " + string.Join(" | ", lines));
                 Assert.Contains(lines, line => line.StartsWith("\"a1b2c3d4-0002-4000-8000-000000000002\",\"\","));
+                Assert.Single(lines, line => line.StartsWith("\"a1b2c3d4-0003-4000-8000-000000000003\","));
 
                 // its notes and price filled in (Unity's JsonUtility keeps no nullable, so the price is not kept), the file goes back with the currency and the weight unit of the dialog
                 var cells = lines[shelf].Split(',');
@@ -302,13 +298,11 @@ namespace IxvoNo.Tests
                 lock (fixture.State) Assert.False(fixture.State.teams[Admin().teamId].metaData.ContainsKey("SummaryReportConfig"));
 
                 ForgetThePdfSettings();
-                Settle(Root.Root.Data.Categories.DeleteTeam(teamId, category));
                 SignOutFromTheMainMenu();
             }
             finally
             {
                 Console.SetIn(input);
-                lock (fixture.State) if (fixture.State.teamCategories.TryGetValue(teamId, out var categories)) categories.RemoveAll(c => c.id == category);
                 ForgetThePdfSettings();
                 System.IO.Directory.Delete(folder, true);
             }

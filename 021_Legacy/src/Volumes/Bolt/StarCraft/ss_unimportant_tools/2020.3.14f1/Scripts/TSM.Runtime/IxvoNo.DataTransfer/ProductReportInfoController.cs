@@ -224,7 +224,7 @@ namespace IxvoNo.DataTransfer
                 }
             }
 
-            Deferred.All(productPrefabPromises).Done(() =>
+            Deferred.All(productPrefabPromises).Always(() =>
             {
                 promise.Resolve(result);
             });
