@@ -202,24 +202,28 @@ namespace IxvoNo.Tests
             IxvoNo.uGUIForms.Tutorial.SetAlreadySeenFlag(true);
             try
             {
+                // the first form reads the test tools when it comes up: from the sign-in form, its Cancel
+                ReachSignInForm();
                 // the catalogue opens on the category and name chosen last (an earlier test's): none, as at the start
                 var ui = UnityExtensions.NodeSystem.NodesController.GetExistingNode<NodeSystem.Nodes.UI>();
                 foreach (var filter in new[] { "productListCategoryFilter", "productListNameFilter" })
                     typeof(NodeSystem.Nodes.UI).GetField(filter, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(ui, null);
-                // the first form reads the test tools when it comes up: from the sign-in form, its Cancel
-                ReachSignInForm();
                 Press("LoginFull(Clone)/Canvas/Cancel(Clone)");
                 for (int i = 0; i < 5; i++) Press("SignUpSignIn(Clone)/Canvas/TextLabel(Clone)");
                 Press("SignUpSignIn(Clone)/OneColumnPopup(Clone)/Panel/CenteredButton(Clone)[1]");
                 Assert.True(FrameLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<Utility.SelfTestBot>() != null, 5), "the bot does not start");
 
                 // it signs in, makes and names a document, chooses the catalogue's first product, takes a picture, saves,
-                // signs out and cancels the quick sign-in: that brings the sign-in form (with her e-mail), not the
-                // first form its last steps wait for, so after its minute's wait it stops there; its report is a
+                // signs out and cancels the quick sign-in: that forgets the quick sign-in and brings the sign-in form with
+                // her e-mail (UI.uGUI_LoginHalf), not the first form its last steps wait for, so after its minute's wait
+                // it ends as a failed test: it gives the input back and goes, leaving the sign-in form; its report is a
                 // deferred message, which goes at the next sign-in
                 Assert.True(FrameLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<Utility.SelfTestBot>() == null, 120), "the bot does not end");
                 Assert.True(UnityEngine.Object.FindObjectOfType<UnityEngine.EventSystems.StandaloneInputModule>().enabled);
+                Assert.Equal(ServerTestBase.AdminEMail, Reach(EMail).GetComponent<InputField>().text);
+                Assert.Null(UnityEngine.Object.FindObjectOfType<IxvoNo.uGUIForms.SignUpSignIn>());
                 lock (fixture.State) Assert.Contains(fixture.State.revisions.Values, revision => revision.name == "test bot's document");
+                lock (fixture.State) Assert.DoesNotContain(fixture.State.mails, mail => mail.kind == "system log" && mail.recipients == "tests@ixvono.test");
                 SignInAndOpenTheMainMenu();
                 ServerState.Mail report = null;
                 Assert.True(FrameLoop.RunUntil(() => { lock (fixture.State) return (report = fixture.State.mails.LastOrDefault(mail => mail.kind == "system log" && mail.recipients == "tests@ixvono.test")) != null; }, 20), "no report");
@@ -227,6 +231,7 @@ namespace IxvoNo.Tests
                 Assert.Equal(21, report.bodyText.Split('\n').Count(line => line.Contains("post-execute check completed success")));
                 Assert.Contains("starting step 22 of 23: switching to signup/signin form (clearing quick login)", report.bodyText);
                 Assert.Contains("... error waiting for condition to check executed step", report.bodyText);
+                Assert.DoesNotContain("starting step 23", report.bodyText);
             }
             finally
             {
