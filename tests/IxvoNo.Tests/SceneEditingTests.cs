@@ -134,13 +134,13 @@ namespace IxvoNo.Tests
             Program.Click(Program.Find(path));
         }
 
-        private static ProductController PlaceAndSelect(string name)
+        private static ProductController PlaceAndSelect(string name, string part = null)
         {
             var product = Place(name);
             // a tap while the scene is still busy with the placement finds no product: once more then, as a user would
             for (int i = 0; i < 3; i++)
             {
-                Tap(At(product));
+                Tap(At(part == null ? product : product.transform.Find(part)));
                 if (FrameLoop.RunUntil(() => Shown(Title) != null && TextOf(Title) == name, 5)) break;
             }
             ShowsTitle(name);
@@ -326,6 +326,22 @@ namespace IxvoNo.Tests
             Assert.True(FrameLoop.RunUntil(() => Mathf.Abs(Mathf.DeltaAngle(yaw, Yaw(Placed()[0]))) < 1, 20), "Undo does not take the turn back");
             ClickInTheMenu(Undo);
             Assert.True(FrameLoop.RunUntil(() => Placed().Count == 0, 20), "Undo does not take the placing back");
+            ClearTheSceneAndSignOut();
+        }
+
+        [Fact]
+        public void APressOnTheRigsLampBringsItsMoveHandlersAndDrawingTheTopOneUpRaisesTheLamp()
+        {
+            // a tap on a 3D mover's part (the lamp) selects the product with that part: the move handlers come up around it
+            var rig = PlaceAndSelect("Rig 60", "Lamp");
+            var lamp = rig.transform.Find("Lamp");
+            var (placedAt, height) = (rig.transform.position, lamp.localPosition.y);
+            Vector2? grip = null;
+            Assert.True(FrameLoop.RunUntil(() => (grip = lamp.GetComponentsInChildren<MoveHandler>().Where(h => h.ForwardDirection.y > 0.5f)
+                .Select(h => Visible(h, Vector3.up)).FirstOrDefault(point => point != null)) != null, 20), "no move handler in view");
+            DragOnScene(grip.Value, new Vector2(0, 30));
+            Assert.True(FrameLoop.RunUntil(() => lamp.localPosition.y > height + 0.05f, 20), "the lamp stays at " + lamp.localPosition.y);
+            Assert.True(Vector3.Distance(placedAt, rig.transform.position) < 0.001f, "the rig is moved");
             ClearTheSceneAndSignOut();
         }
     }

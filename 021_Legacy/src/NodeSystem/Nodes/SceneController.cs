@@ -1295,7 +1295,7 @@ namespace IxvoNo.NodeSystem.Nodes
 
         private void CreateSelectionBoxForGroup(ProductsGroup group, bool withProductDragHandlers)
         {
-            if (selectedGroup != null)
+            if (selectedGroup != null && selectedGroup != group)
             {
                 EndSelectedGroupTransformVisualSuppression();
                 selectedGroup.Die();
