@@ -292,7 +292,7 @@ namespace IxvoNo.Tests
             ShowsTitle("Shelf 120 (+1)");
             Program.Key(KeyCode.LeftControl, KeyCode.G);
             Assert.True(FrameLoop.RunUntil(() => TextOf(GroupButton + "/Label") == "Ungroup", 20), "the group key does not group them");
-            Program.Key(KeyCode.Delete);
+            Program.Key(KeyCode.LeftControl, KeyCode.Delete);
             Assert.True(FrameLoop.RunUntil(() => Placed().Count == 0, 20), "the delete key leaves " + Placed().Count);
             ShowsTitle("Scene settings");
             ClearTheSceneAndSignOut();
