@@ -218,22 +218,24 @@ namespace IxvoNo.Tests
 
         private static readonly Guid Seeded = new Guid("e1f2a3b4-0001-4000-8000-000000000001");
 
-        [Fact]
-        public void TheSeededDocumentIsListedInAllDocumentsAndOpeningItLoadsItsProducts()
+        /// <summary>The products of the document's last revision on the server.</summary>
+        private int SavedProducts(Guid id)
         {
-            // (written by a former teammate: not among the user's own documents, so the first sign-in does not open it)
-            OpenTheDocumentsWindow("All documents");
-            BankHasTheShelf();
+            lock (fixture.State) return System.Text.Json.JsonDocument.Parse(fixture.State.revisions[fixture.State.documents[id].revisionIds.Last()].json).RootElement.GetProperty("ProductsArrangement").GetArrayLength();
+        }
+
+        [Fact]
+        public void TheSeededDocumentIsListedInMyAndAllDocumentsAndOpeningItLoadsItsProducts()
+        {
+            // (the user's latest document: the first sign-in opens it, while the products bank updates its bundles)
+            OpenTheDocumentsWindow("My documents");
+            ListedName("Showroom Demo");
+            Program.Click(Reach(Overlay + "MainMenuButton"));
+            Program.Click(MenuEntry("All documents"));
             Program.Click(ListedName("Showroom Demo"));
             Assert.True(FrameLoop.RunUntil(() => Opened == Seeded && Placed() == 2 && Shown(Overlay + "Documents(Clone)") == null, 20), "the seeded document is not opened with its products");
             Assert.True(FrameLoop.RunUntil(() => TextOf(DocumentForm + "DocumentName") == "Showroom Demo", 20), "the document form does not name it");
-            Assert.Equal("Oak", Scene.floorMaterial);
-            // (a new document as the last one: signing in again while the bank updates, the program would wait
-            // forever for the availability of a document that a window listed)
-            Program.Click(Reach(Overlay + "MainMenuButton"));
-            Program.Click(MenuEntry("All documents"));
-            CreateANewDocument();
-            AcceptTheMenu();
+            Assert.Equal(("Oak", 2), (Scene.floorMaterial, SavedProducts(Seeded)));
             SignOutFromTheDocument();
         }
 

@@ -43,7 +43,10 @@ namespace IxvoNo.Root
         private static void JoinScene(NodeSystem.Nodes.UI ui, NodeSystem.Nodes.SceneController scene)
         {
             scene.OnSelectedProductsChanged = ui.SelectedProductsChanged;
-            ui.onDocumentOpened = documentId => Core_old.GetRevisionByDocId(documentId).Done(revision => BelnoMex.Core.SceneController.LoadDocument(revision.data));
+            // the document's products are prepared by the bank (once its update is over) before the scene loads them
+            ui.onDocumentOpened = documentId => Core_old.GetRevisionByDocId(documentId).Done(revision => Core_old.GetProductsBank()
+                .PrepareProducts(new System.Collections.Generic.List<System.Guid>(IxvoNo.Helpers.DocumentHelper.GetAllReferencedProducts(revision)))
+                .Always(() => BelnoMex.Core.SceneController.LoadDocument(revision.data)));
             ui.onNullDocumentOpened = scene.DestroyAll;
             ui.onCloseDocument = scene.DestroyAll;
             ui.onDocumentPropertiesChanged = scene.UpdateDocumentOptions;

@@ -1617,13 +1617,13 @@ namespace IxvoNo.NodeSystem.Nodes
                     uGUI_Tutorial(() =>
                     {
                         Tutorial.SetAlreadySeenFlag(true);
-                        OpenRecentDocument();
+                        Core_old.GetProductsBank().PrepareProducts(new List<Guid>()).Always(OpenRecentDocument);
                     })
                 );
             }
             else
             {
-                OpenRecentDocument();
+                Core_old.GetProductsBank().PrepareProducts(new List<Guid>()).Always(OpenRecentDocument);
             }
         }
 
