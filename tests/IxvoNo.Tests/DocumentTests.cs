@@ -239,6 +239,90 @@ namespace IxvoNo.Tests
             SignOutFromTheDocument();
         }
 
+        /// <summary>A document of the user's team on the server, with a revision of that JSON (or none); removed again by the test.</summary>
+        private Guid AddADocument(string revisionJson)
+        {
+            var id = Guid.NewGuid();
+            lock (fixture.State)
+            {
+                var seeded = fixture.State.documents[Seeded];
+                var document = new IxvoNo.Server.ServerState.Document { id = id, clientId = seeded.clientId, creatorId = seeded.creatorId, createdDate = seeded.createdDate, lastModifiedDate = seeded.createdDate };
+                if (revisionJson != null)
+                {
+                    var revision = new IxvoNo.Server.ServerState.Revision { id = Guid.NewGuid(), documentId = id, authorId = seeded.creatorId, name = "Missing Stool", description = "", json = revisionJson };
+                    fixture.State.revisions[revision.id] = revision;
+                    document.revisionIds.Add(revision.id);
+                }
+                fixture.State.documents[id] = document;
+                fixture.State.clients[seeded.clientId].documentIds.Add(id);
+            }
+            return id;
+        }
+
+        private void RemoveTheDocument(Guid id)
+        {
+            lock (fixture.State)
+            {
+                fixture.State.clients[fixture.State.documents[Seeded].clientId].documentIds.Remove(id);
+                fixture.State.documents.Remove(id);
+            }
+        }
+
+        /// <summary>The documents window's row of that document, once it is listed.</summary>
+        private static IxvoNo.UI.Elements.CompositionSystem.DocumentInfo.InfoRoot ListedRow(Guid id)
+        {
+            IxvoNo.UI.Elements.CompositionSystem.DocumentInfo.InfoRoot Found() => Shown(Grid)?.GetComponentsInChildren<IxvoNo.UI.Elements.CompositionSystem.DocumentInfo.InfoRoot>().FirstOrDefault(row => row.InitData.existing?.documentId == id);
+            Assert.True(FrameLoop.RunUntil(() => Found() != null, 20), "the documents window does not list " + id);
+            return Found();
+        }
+
+        [Fact]
+        public void ADocumentWithNoRevisionIsNotOpenedFromTheList()
+        {
+            var document = AddADocument(null);
+            try
+            {
+                OpenTheDocumentsWindow("All documents");
+                var row = ListedRow(document);
+                // (its row, once the window asked for its revision, stands empty)
+                Assert.True(FrameLoop.RunUntil(() => row.InitData.empty.HasValue, 20), "the row of the document without a revision does not stand empty");
+                Program.Click(row.gameObject);
+                for (int i = 0; i < 20; i++) FrameLoop.RunFrame();
+                Assert.NotEqual(document, Opened);
+                Assert.NotNull(Shown(Overlay + "Documents(Clone)"));
+            }
+            finally { RemoveTheDocument(document); }
+            Program.Click(Reach(Overlay + "MainMenuButton"));
+            SignOutFromTheMainMenu();
+        }
+
+        [Fact]
+        public void OpeningADocumentWithAProductThatTheBankLacksLoadsTheOthersAndNamesIt()
+        {
+            // the seeded revision with its second shelf as Stool 40 (a product without a bundle)
+            const string Shelf = "a1b2c3d4-0001-4000-8000-000000000001", Stool = "a1b2c3d4-0003-4000-8000-000000000003";
+            string json;
+            lock (fixture.State) json = fixture.State.revisions[fixture.State.documents[Seeded].revisionIds.First()].json;
+            int second = json.LastIndexOf(Shelf, StringComparison.Ordinal);
+            var document = AddADocument(json.Remove(second, Shelf.Length).Insert(second, Stool).Replace("\"Name\":\"Showroom Demo\"", "\"Name\":\"Missing Stool\""));
+            try
+            {
+                OpenTheDocumentsWindow("All documents");
+                Program.Click(ListedRow(document).gameObject);
+                const string Message = "MessageOK(Clone)";
+                Assert.True(FrameLoop.RunUntil(() => Opened == document && Placed() == 1 && Shown(Message) != null, 20), "the document is not opened with its other product, or the missing one is not reported");
+                Assert.Contains(Shown(Message).GetComponentsInChildren<TMPro.TMP_Text>(), text => text.text == "The product " + Stool + " can't be loaded");
+                Program.Click(Program.Find(Message + "/OneColumnPopup(Clone)/Panel/DottedButton(Clone)"));
+                // (the seeded document as the last one again: the next sign-in reopens it)
+                Program.Click(Reach(Overlay + "MainMenuButton"));
+                Program.Click(MenuEntry("All documents"));
+                Program.Click(ListedRow(Seeded).gameObject);
+                Assert.True(FrameLoop.RunUntil(() => Opened == Seeded && Placed() == 2, 20), "the seeded document is not opened again");
+            }
+            finally { RemoveTheDocument(document); }
+            SignOutFromTheDocument();
+        }
+
         [Fact]
         public void AChangedSceneIsSavedByItselfOnceThePeriodHasPassedSinceTheLastSave()
         {
