@@ -14,6 +14,7 @@ namespace IxvoNo.Server
             {
                 server.Start(port);
                 Console.WriteLine($"IxvoNo stand-in server listening on 127.0.0.1:{server.Port}");
+                Console.WriteLine($"its HTTPS certificate: {server.CertificatePath}");
                 var stop = new ManualResetEventSlim();
                 Console.CancelKeyPress += (_, e) => { e.Cancel = true; stop.Set(); };
                 AppDomain.CurrentDomain.ProcessExit += (_, _) => stop.Set();

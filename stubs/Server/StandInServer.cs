@@ -1,11 +1,16 @@
 // The stand-in server: accepts connections on 127.0.0.1 (plain TCP, or a web socket on the same port),
 // reads the program's frames ([u16 op code][u32 length][content]) and answers each one, in order, with the
 // same op code and a ServerError byte first. A plain HTTP GET on the port gets one of its files (the products
-// bank's bundles host); "{port}" in a shared setting's value stands for the port it listens on.
+// bank's bundles host); "{port}" in a shared setting's value stands for the port it listens on. A connection that
+// opens with TLS is served the same way over HTTPS, with a self-signed certificate for 127.0.0.1 made at the start
+// and written as PEM to CertificatePath (a client trusts it as a CA, e.g. SSL_CERT_FILE on Linux).
 using System;
 using System.IO;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
 using IxvoNo.API;
@@ -18,6 +23,7 @@ namespace IxvoNo.Server
         public readonly ServerState State;
         private readonly Handlers handlers;
         private TcpListener listener;
+        private X509Certificate2 certificate;
         private readonly CancellationTokenSource stopping = new CancellationTokenSource();
 
         public StandInServer(ServerState state)
@@ -28,6 +34,9 @@ namespace IxvoNo.Server
 
         public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
 
+        /// <summary>The PEM file of the certificate the server's HTTPS answers with.</summary>
+        public string CertificatePath { get; private set; }
+
         /// <summary>Starts listening on 127.0.0.1; port 0 takes a free one.</summary>
         public void Start(int port)
         {
@@ -36,6 +45,18 @@ namespace IxvoNo.Server
                     State.sharedSettings[setting] = State.sharedSettings[setting].Replace("{port}", port.ToString());
             listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
+            using (var key = ECDsa.Create(ECCurve.NamedCurves.nistP256))
+            {
+                var request = new CertificateRequest("CN=127.0.0.1", key, HashAlgorithmName.SHA256);
+                var names = new SubjectAlternativeNameBuilder();
+                names.AddIpAddress(IPAddress.Loopback);
+                request.CertificateExtensions.Add(names.Build());
+                using (var made = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddMinutes(-5), DateTimeOffset.UtcNow.AddYears(1)))
+                    certificate = X509CertificateLoader.LoadPkcs12(made.Export(X509ContentType.Pkcs12), null);
+            }
+            CertificatePath = Path.Combine(Path.GetTempPath(), "IxvoNo", "StandInServer", Port + ".pem");
+            Directory.CreateDirectory(Path.GetDirectoryName(CertificatePath));
+            System.IO.File.WriteAllText(CertificatePath, certificate.ExportCertificatePem());
             Task.Run(AcceptLoop);
         }
 
@@ -43,6 +64,7 @@ namespace IxvoNo.Server
         {
             stopping.Cancel();
             listener?.Stop();
+            if (CertificatePath != null) System.IO.File.Delete(CertificatePath);
         }
 
         private async Task AcceptLoop()
@@ -64,7 +86,7 @@ namespace IxvoNo.Server
                 var session = new Session();
                 try
                 {
-                    var stream = await WebSocketStream.AcceptIfWebSocket(client.GetStream(), File, stopping.Token);
+                    var stream = await WebSocketStream.AcceptIfWebSocket(client.GetStream(), File, certificate, stopping.Token);
                     if (stream == null) return;
                     while (!stopping.IsCancellationRequested)
                     {
@@ -80,7 +102,7 @@ namespace IxvoNo.Server
                         await stream.FlushAsync(stopping.Token);
                     }
                 }
-                catch (Exception ex) when (ex is IOException || ex is ObjectDisposedException || ex is OperationCanceledException || ex is SocketException)
+                catch (Exception ex) when (ex is IOException || ex is ObjectDisposedException || ex is OperationCanceledException || ex is SocketException || ex is System.Security.Authentication.AuthenticationException)
                 {
                 }
                 finally

@@ -2,9 +2,11 @@
 // and each answer goes back as one binary message.
 using System;
 using System.IO;
+using System.Net.Security;
 using System.Net.Sockets;
 using System.Net.WebSockets;
 using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -20,18 +22,25 @@ namespace IxvoNo.Server
         private WebSocketStream(System.Net.WebSockets.WebSocket socket) { this.socket = socket; }
 
         /// <summary>A connection that opens with an HTTP upgrade becomes a web socket; any other stays as it is, but a
-        /// plain HTTP GET is answered with the file at its path (or 404) and gives null.</summary>
-        public static async Task<Stream> AcceptIfWebSocket(NetworkStream stream, Func<string, byte[]> files, CancellationToken cancel)
+        /// plain HTTP GET is answered with the file at its path (or 404) and gives null; one that opens with a TLS
+        /// handshake is served the same way inside TLS with the certificate.</summary>
+        public static async Task<Stream> AcceptIfWebSocket(Stream stream, Func<string, byte[]> files, X509Certificate2 certificate, CancellationToken cancel)
         {
-            var buffered = new BufferedStream(stream);
             var first = new byte[4];
             int read = 0;
             while (read < first.Length)
             {
-                int n = await buffered.ReadAsync(first, read, first.Length - read, cancel);
+                int n = await stream.ReadAsync(first, read, first.Length - read, cancel);
                 if (n == 0) return stream;
                 read += n;
             }
+            if (first[0] == 0x16 && first[1] == 0x03) // a TLS handshake record (no op code starts so)
+            {
+                var tls = new SslStream(new PrefixedStream(first, stream, stream));
+                await tls.AuthenticateAsServerAsync(new SslServerAuthenticationOptions { ServerCertificate = certificate }, cancel);
+                return await AcceptIfWebSocket(tls, files, certificate, cancel);
+            }
+            var buffered = new BufferedStream(stream);
             if (Encoding.ASCII.GetString(first) != "GET ") return new PrefixedStream(first, buffered, stream);
 
             var request = new StringBuilder("GET ");

@@ -50,7 +50,7 @@ namespace IxvoNo.Tests
             File.WriteAllText(path, text.Replace(from, to));
         }
 
-        private Process StartPlayer(string versionOnTheServer)
+        private Process StartPlayer(string versionOnTheServer, string installedIn = null)
         {
             lock (server.State) server.State.sharedSettings["ClientVersion_MacOS"] = versionOnTheServer;
             var start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(folder, "player", "IxvoNo.Player.dll") + "\"")
@@ -59,6 +59,8 @@ namespace IxvoNo.Tests
             };
             start.Environment["IXVONO_PERSISTENT_DATA_PATH"] = Path.Combine(folder, "data" + versionOnTheServer);
             start.Environment["IXVONO_TEMPORARY_CACHE_PATH"] = Cache;
+            if (installedIn != null) start.Environment["IXVONO_DATA_PATH"] = installedIn;
+            start.Environment["SSL_CERT_FILE"] = server.CertificatePath; // the player's host trusts the server's certificate
             var player = Process.Start(start);
             player.OutputDataReceived += (_, line) => { lock (output) output.AppendLine(line.Data); };
             player.ErrorDataReceived += (_, line) => { lock (output) output.AppendLine(line.Data); };
@@ -69,20 +71,26 @@ namespace IxvoNo.Tests
 
         private string Output() { lock (output) return output.ToString(); }
 
+        /// <summary>Asks the player what it shows until the path is among it; the player stays.</summary>
+        private void Shows(Process player, string path)
+        {
+            var until = DateTime.UtcNow.AddSeconds(60);
+            while (!Output().Contains(path) && DateTime.UtcNow < until && !player.HasExited)
+            {
+                player.StandardInput.WriteLine("show");
+                player.WaitForExit(1000);
+            }
+            Assert.False(player.HasExited, "the player quit:\n" + Output());
+            Assert.Contains(path, Output());
+        }
+
         /// <summary>The player comes to its first form and stays there until it is told to quit.</summary>
         private void GoesOnToTheFirstForm(string versionOnTheServer)
         {
             using var player = StartPlayer(versionOnTheServer);
             try
             {
-                var until = DateTime.UtcNow.AddSeconds(60);
-                while (!Output().Contains("SignUpSignIn(Clone)/OneColumnPopup(Clone)/Panel/LinkButton(Clone)") && DateTime.UtcNow < until && !player.HasExited)
-                {
-                    player.StandardInput.WriteLine("show");
-                    player.WaitForExit(1000);
-                }
-                Assert.False(player.HasExited, "the player quit:\n" + Output());
-                Assert.Contains("SignUpSignIn(Clone)/OneColumnPopup(Clone)/Panel/LinkButton(Clone)", Output());
+                Shows(player, "SignUpSignIn(Clone)/OneColumnPopup(Clone)/Panel/LinkButton(Clone)");
                 player.StandardInput.WriteLine("quit");
                 Assert.True(player.WaitForExit(20000), "the player does not quit");
             }
@@ -121,11 +129,42 @@ namespace IxvoNo.Tests
         }
 
         [Fact]
-        public void TheDownloadBranchRefusesTheServersHttpInstallerLink()
+        public void InstalledInApplicationsWithAnotherVersionOnTheServerThePlayerDownloadsTheInstallerAndItsRestartStartsIt()
         {
-            // (taken when the program runs from /Applications) the download never starts from a non-https link
+            // the updater rejects once the installer is downloaded and its script written: the welcome screen offers the
+            // restart, which starts the script (hdiutil: macOS tools; here sh stops there, but runs it: its log is written)
+            int id;
+            using (var player = StartPlayer("1.0.1", "/Applications/IxvoNo.app/Contents"))
+            {
+                id = player.Id;
+                try
+                {
+                    Shows(player, "RootForForms(Clone)/Forms/WelcomeScreen(Clone)/ButtonIxvoNoRestartFloat(Clone)");
+                    Assert.DoesNotContain("SignUpSignIn(Clone)", Output());
+                    player.StandardInput.WriteLine("click RootForForms(Clone)/Forms/WelcomeScreen(Clone)/ButtonIxvoNoRestartFloat(Clone)");
+                    Assert.True(player.WaitForExit(20000) && player.ExitCode == 0, "the player does not quit:\n" + Output());
+                }
+                finally { if (!player.HasExited) player.Kill(); }
+            }
+            var installer = Path.Combine(Cache, "installer_1.0.0.dmg");
+            lock (server.State) Assert.Equal(server.State.files["installer/IxvoNo-1.0.1.dmg"], File.ReadAllBytes(installer));
+            var script = File.ReadAllText(Path.Combine(Cache, "install.sh"));
+            Assert.Contains("OLD_PID=" + id, script);
+            Assert.Contains("/usr/bin/hdiutil attach -mountpoint", script);
+            Assert.Contains("-nobrowse -readonly \"" + installer + "\"", script);
+            Assert.Contains("OLD_APP=\"/Applications/IxvoNo.app\"", script);
+            var until = DateTime.UtcNow.AddSeconds(10);
+            while (!File.Exists(Path.Combine(Cache, "install.log")) && DateTime.UtcNow < until) System.Threading.Thread.Sleep(100);
+            Assert.True(File.Exists(Path.Combine(Cache, "install.log")), "sh did not run the script");
+        }
+
+        [Fact]
+        public void TheDownloadBranchRefusesAnHttpLinkOnTheServer()
+        {
+            // (taken when the program runs from /Applications) the download never starts from a non-https link: here the
+            // server's http one of the bundles host
             string link = null;
-            Root.Root.Data.Settings.GetShared("ClientInstaller_MacOS").Done(value => link = value);
+            Root.Root.Data.Settings.GetShared("BundlesURL_Production_Standalone").Done(value => link = value);
             Assert.True(FrameLoop.RunUntil(() => link != null, 20), "no link");
             Assert.StartsWith("http://", link);
             var updater = (IxvoNo.Common.ApplicationUpdater)Core_old.GetApplicationUpdater();
@@ -136,7 +175,7 @@ namespace IxvoNo.Tests
             try
             {
                 var download = (IPromise<string>)typeof(IxvoNo.Common.ApplicationUpdater).GetMethod("DownloadNewVersion", BindingFlags.Instance | BindingFlags.NonPublic)
-                    .Invoke(updater, new object[] { "ClientInstaller_MacOS", "dmg" });
+                    .Invoke(updater, new object[] { "BundlesURL_Production_Standalone", "dmg" });
                 download.Done(_ => refused = false).Fail(_ => refused = true);
                 Assert.True(FrameLoop.RunUntil(() => refused.HasValue, 20), "no answer");
             }

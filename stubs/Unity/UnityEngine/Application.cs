@@ -42,8 +42,16 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>The player's data folder: the program's folder.</summary>
-        public static string dataPath => AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
+        /// <summary>The player's data folder: the one named by the environment variable IXVONO_DATA_PATH (where the player
+        /// is installed, e.g. /Applications/IxvoNo.app/Contents; not created), else the program's folder.</summary>
+        public static string dataPath
+        {
+            get
+            {
+                var path = Environment.GetEnvironmentVariable("IXVONO_DATA_PATH");
+                return string.IsNullOrEmpty(path) ? AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar) : path;
+            }
+        }
 
         /// <summary>Not a web player: no URL.</summary>
         public static string absoluteURL => "";
