@@ -174,25 +174,30 @@ namespace IxvoNo.Tests
             Assert.True(FrameLoop.RunUntil(() => UnityEngine.Object.FindObjectsOfType<IxvoNo.uGUIForms.Controls.Notification>()
                 .All(notification => ((System.Collections.IList)queue.GetValue(notification)).Count == 0), 120), "the earlier notifications stay");
             var me = (Guid)Root.Root.Profile.CurrentUserInfo.Value.id;
-            var seeded = Guid.NewGuid();
-            lock (fixture.State)
-                fixture.State.messages[seeded] = new ServerState.Message { id = seeded, senderId = me, recipients = new List<Guid> { me }, text = "Welcome aboard" };
-
             Program.Click(Reach("MainMenu(Clone)/Canvas/RadioButton(Clone)/Button"));
             Program.Type(Reach(MailBoxPanel + "TitledInput(Clone)/Input"), "A note to myself");
             Program.Click(Program.Find(MailBoxPanel + "CenteredButton(Clone)"));
-
-            // the popup's notifications show each message in turn; the read ones go from the server
-            var seen = new HashSet<string>();
-            Assert.True(FrameLoop.RunUntil(() =>
-            {
-                seen.UnionWith(Program.Find("PopupMessage(Clone)/Canvas/InfoMessage(Clone)").GetComponentsInChildren<TMPro.TMP_Text>().Select(text => text.text));
-                return seen.Contains("Welcome aboard") && seen.Contains("A note to myself");
-            }, 30), "shown: " + string.Join(", ", seen));
-            Assert.True(FrameLoop.RunUntil(() => { lock (fixture.State) return !fixture.State.messages.Values.Any(message => message.recipients.Contains(me)); }, 20), "the read messages stay in the inbox");
+            // the popup shows the inbox's messages once a ping says there is mail (a change of that flag); the read ones go from the server
+            PopsUpAndIsDeleted("A note to myself", me);
+            Assert.True(FrameLoop.RunUntil(() => !Root.Root.ServerConnector.NewMailAvailable.Value, 20), "the ping still says there is mail");
+            var seeded = Guid.NewGuid();
+            lock (fixture.State)
+                fixture.State.messages[seeded] = new ServerState.Message { id = seeded, senderId = me, recipients = new List<Guid> { me }, text = "Welcome aboard" };
+            PopsUpAndIsDeleted("Welcome aboard", me);
 
             Program.Click(Program.Find("MailBox(Clone)/Canvas/Cancel(Clone)"));
             SignOutFromTheMainMenu();
+        }
+
+        private void PopsUpAndIsDeleted(string text, Guid me)
+        {
+            var seen = new HashSet<string>();
+            Assert.True(FrameLoop.RunUntil(() =>
+            {
+                seen.UnionWith(Program.Find("PopupMessage(Clone)/Canvas/InfoMessage(Clone)").GetComponentsInChildren<TMPro.TMP_Text>().Select(shown => shown.text));
+                return seen.Contains(text);
+            }, 30), "shown: " + string.Join(", ", seen));
+            Assert.True(FrameLoop.RunUntil(() => { lock (fixture.State) return !fixture.State.messages.Values.Any(message => message.recipients.Contains(me)); }, 20), "the read message stays in the inbox");
         }
 
         [Fact]
