@@ -35,23 +35,22 @@ namespace UnityEngine
         {
             get
             {
-                var path = Environment.GetEnvironmentVariable("IXVONO_TEMPORARY_CACHE_PATH");
-                if (string.IsNullOrEmpty(path)) path = Path.Combine(Path.GetTempPath(), "IxvoNo", "Cache");
+                var path = FolderNamed("IXVONO_TEMPORARY_CACHE_PATH", Path.Combine(Path.GetTempPath(), "IxvoNo", "Cache"));
                 Directory.CreateDirectory(path);
                 return path;
             }
         }
 
+        /// <summary>The folder that the environment variable names, else the one given.</summary>
+        private static string FolderNamed(string variable, string otherwise)
+        {
+            var path = Environment.GetEnvironmentVariable(variable);
+            return string.IsNullOrEmpty(path) ? otherwise : path;
+        }
+
         /// <summary>The player's data folder: the one named by the environment variable IXVONO_DATA_PATH (where the player
         /// is installed, e.g. /Applications/IxvoNo.app/Contents; not created), else the program's folder.</summary>
-        public static string dataPath
-        {
-            get
-            {
-                var path = Environment.GetEnvironmentVariable("IXVONO_DATA_PATH");
-                return string.IsNullOrEmpty(path) ? AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar) : path;
-            }
-        }
+        public static string dataPath => FolderNamed("IXVONO_DATA_PATH", AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
 
         /// <summary>Not a web player: no URL.</summary>
         public static string absoluteURL => "";
@@ -73,8 +72,7 @@ namespace UnityEngine
         {
             get
             {
-                var path = Environment.GetEnvironmentVariable("IXVONO_PERSISTENT_DATA_PATH");
-                if (string.IsNullOrEmpty(path)) path = Path.Combine(Path.GetTempPath(), "IxvoNo", "PersistentData");
+                var path = FolderNamed("IXVONO_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "IxvoNo", "PersistentData"));
                 Directory.CreateDirectory(path);
                 return path;
             }
