@@ -344,8 +344,12 @@ namespace IxvoNo.Tests
                 Assert.True(FrameLoop.RunUntil(() => option.HasRoofTarget, 20), "the roof is not linked");
 
                 // the facing, drag and wall-only toggles
-                Program.Click(Reach(QuickControl("Facing Back")));
-                Assert.True(FrameLoop.RunUntil(() => option.Facing == SmartClampFacing.Back, 20), "the clamp does not face back");
+                // (the quick panel is made again as the roof's link settles: a click on the fresh panel's button)
+                Assert.True(FrameLoop.RunUntil(() =>
+                {
+                    if (option.Facing != SmartClampFacing.Back && Shown(QuickControl("Facing Back")) is GameObject facing) Program.Click(facing);
+                    return option.Facing == SmartClampFacing.Back;
+                }, 20), "the clamp does not face back");
                 Program.Click(Reach(QuickControl("Move connected parts with clamp")));
                 Assert.True(FrameLoop.RunUntil(() => option.DragInfluenceMode != SmartClampDragInfluenceMode.ClampOnly, 20), "the drag moves the clamp only");
                 Program.Click(Reach(QuickControl("Wall-only movement")));
