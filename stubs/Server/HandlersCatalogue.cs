@@ -159,7 +159,7 @@ namespace IxvoNo.Server
             request.ReadText();
             request.ReadBoolean();
             foreach (var image in request.ReadArray<AttachmentNoName>()) mail.attachments.Add((documentName, image.body));
-            mail.parts = request.ReadArray<SummaryReportPartInfo>().Length;
+            mail.parts = request.ReadArray<SummaryReportPartInfo>().Select(part => (part.partConfig.GetAsPartConfig().name, (int)part.quantity)).ToList();
             request.ReadText();
             RecordMail(mail, request.ReadBoolean(), request.ReadText());
         }

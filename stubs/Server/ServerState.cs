@@ -83,7 +83,7 @@ namespace IxvoNo.Server
             public string recipients;
             public string subject;
             public string bodyText;
-            public int parts;
+            public List<(string name, int quantity)> parts = new List<(string, int)>();
             public List<(string name, byte[] body)> attachments = new List<(string, byte[])>();
         }
 

@@ -142,7 +142,7 @@ namespace IxvoNo.Tests
 
             var mails = server.State.mails;
             Assert.Equal(("screenshot", "shot.png"), (mails[0].kind, mails[0].attachments.Single().name));
-            Assert.Equal(("summary report", "boss@x", 1, 2), (mails[1].kind, mails[1].recipients, mails[1].parts, mails[1].attachments.Count));
+            Assert.Equal(("summary report", "boss@x", 1, 2), (mails[1].kind, mails[1].recipients, mails[1].parts.Count, mails[1].attachments.Count));
             Assert.Equal(("system log", "dev@x"), (mails[2].kind, mails[2].recipients));
         }
 

@@ -168,7 +168,7 @@ namespace IxvoNo.Tests
         }
 
         /// <summary>From the Document form, the catalogue's product of that name.</summary>
-        private static void PlaceAProduct(string name)
+        internal static void PlaceAProduct(string name)
         {
             int placed = Placed();
             BankHasTheShelf();
@@ -194,9 +194,15 @@ namespace IxvoNo.Tests
             var document = CreateANewDocument();
             AcceptTheMenu();
             PlaceAProduct("Shelf 120");
+            long before = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
             Program.Click(Reach(DocumentForm + "SaveButton(Clone)"));
             Assert.True(FrameLoop.RunUntil(() => RevisionsCount(document) == 1 && TextOf(DocumentForm + "DocumentInfo").StartsWith("Saved "), 20), "not saved");
             Assert.Single(Scene.products);
+            // the revision holds the save's time, which the form shows
+            long saved;
+            lock (fixture.State) saved = DateTimeOffset.Parse(System.Text.Json.JsonDocument.Parse(fixture.State.revisions[fixture.State.documents[document].revisionIds.Last()].json).RootElement.GetProperty("SaveTimeStampUTC").GetString()).ToUnixTimeSeconds();
+            Assert.InRange(saved, before, DateTimeOffset.UtcNow.ToUnixTimeSeconds());
+            Assert.True(FrameLoop.RunUntil(() => TextOf(DocumentForm + "DocumentInfo") == "Saved " + DateTimeOffset.FromUnixTimeSeconds(saved).DateTime.ToLocalTime(), 20), "the form shows " + TextOf(DocumentForm + "DocumentInfo"));
 
             // unchanged: nothing goes to the server
             Program.Click(Reach(DocumentForm + "SaveButton(Clone)"));
@@ -235,7 +241,10 @@ namespace IxvoNo.Tests
             Program.Click(ListedName("Showroom Demo"));
             Assert.True(FrameLoop.RunUntil(() => Opened == Seeded && Placed() == 2 && Shown(Overlay + "Documents(Clone)") == null, 20), "the seeded document is not opened with its products");
             Assert.True(FrameLoop.RunUntil(() => TextOf(DocumentForm + "DocumentName") == "Showroom Demo", 20), "the document form does not name it");
-            Assert.Equal(("Oak", 2), (Scene.floorMaterial, SavedProducts(Seeded)));
+            // its floor as loaded: the floor's renderer has the oak material
+            var floor = UnityEngine.Object.FindObjectOfType<IxvoNo.SceneControllers.SceneFloorController>().MaterialSelector.TargetRenderer;
+            Assert.StartsWith("Oak", floor.sharedMaterial.name);
+            Assert.Equal(2, SavedProducts(Seeded));
             SignOutFromTheDocument();
         }
 

@@ -137,6 +137,7 @@ namespace IxvoNo.Tests
             Assert.False(Interactable(Accept));
             SignIn("wrong");
             Reach(Login + "TitledButton(Clone)/Button"); // the user is not found: the reset-password offer
+            Assert.True(FrameLoop.RunUntil(() => Shown(ErrorPopup) != null && TextOf(ErrorPopup) == "Something went wrong. Please try again.", 20), "the error popup does not say it");
             Assert.NotNull(Shown(EMail));
 
             SignInAndOpenTheMainMenu();
@@ -151,6 +152,7 @@ namespace IxvoNo.Tests
             ReachSignInForm();
         }
 
+        private const string ErrorPopup = "PopupMessage(Clone)/Canvas/ErrorMessage(Clone)/Text(Clone)";
         internal const string Menu = "MainMenu(Clone)/Canvas/LeftPanel/Items/";
         private const string Widget = "Canvas/WindowsManager(Clone)/ServerConnectionStateWidgetForMainMenu/View/StateText";
         internal const string Overlay = "Canvas/WindowsManager(Clone)/";

@@ -38,7 +38,11 @@ namespace IxvoNo.Tests
             }
         }
 
-        /// <summary>Signed in: the team's and all teams' PDF settings and the team's product report go, through the
+        /// <summary>The team's product report that the seed holds (as a manager's upload left it).</summary>
+        private static readonly string SeededProductReport = System.Text.Json.JsonDocument.Parse(System.IO.File.ReadAllText(ServerState.DefaultSeedPath))
+            .RootElement.GetProperty("teams")[0].GetProperty("metaData").GetProperty("SummaryReportConfig").GetString();
+
+        /// <summary>Signed in: the team's and all teams' PDF settings go and the team's product report is the seeded one again, through the
         /// program's data (its caches outlive a sign-out), and from the server.</summary>
         private void ForgetThePdfSettings()
         {
@@ -46,7 +50,7 @@ namespace IxvoNo.Tests
             {
                 var teamId = Root.Root.Profile.CurrentTeamInfo.Value.id;
                 foreach (var promise in new[] { Root.Root.Data.Teams.DeleteMetaData(teamId, IxvoNo.DTS.Enums.TeamMetaDataKey.SummaryReportSettings),
-                    Root.Root.Data.Teams.DeleteMetaData(teamId, IxvoNo.DTS.Enums.TeamMetaDataKey.SummaryReportConfig),
+                    Root.Root.Data.Teams.SetMetaData(teamId, IxvoNo.DTS.Enums.TeamMetaDataKey.SummaryReportConfig, SeededProductReport),
                     Root.Root.Data.Settings.Delete(IxvoNo.DTS.Enums.SettingPrivateKey.SummaryReportSettings) })
                     Settle(promise);
             }
@@ -54,7 +58,7 @@ namespace IxvoNo.Tests
             {
                 var admin = Admin();
                 fixture.State.teams[admin.teamId].metaData.Remove(nameof(SummaryReportSettings));
-                fixture.State.teams[admin.teamId].metaData.Remove("SummaryReportConfig");
+                fixture.State.teams[admin.teamId].metaData["SummaryReportConfig"] = SeededProductReport;
                 admin.settings.Remove(nameof(SummaryReportSettings));
             }
         }
@@ -169,10 +173,6 @@ namespace IxvoNo.Tests
             catch (Exception) { return false; }
         }
 
-        private static GameObject ShelfInTheCatalogue() =>
-            Shown("ProductsList(Clone)/Canvas/Products/List")?.GetComponentsInChildren<TMPro.TMP_Text>()
-                .FirstOrDefault(name => name.name == "Name" && name.text == "Shelf 120")?.transform.parent.gameObject;
-
         /// <summary>The document form's picture button, then the screenshot editor's Accept.</summary>
         private static void SendThePicture()
         {
@@ -181,32 +181,37 @@ namespace IxvoNo.Tests
             Program.Click(Reach("ScreenshotEditor(Clone)/Canvas/Accept(Clone)"));
         }
 
+        /// <summary>From the main menu, a new document of the documents window, its menu accepted.</summary>
+        private static void OpenANewDocument()
+        {
+            Program.Click(MenuEntry("All documents"));
+            Program.Click(Reach(Overlay + "CreateNewDocumentButton"));
+            Assert.True(FrameLoop.RunUntil(() => Interactable("OptionsMenu(Clone)/Canvas/Accept(Clone)"), 20), "no new document");
+            Program.Click(Program.Find("OptionsMenu(Clone)/Canvas/Accept(Clone)"));
+            Assert.True(FrameLoop.RunUntil(() => !UnityEngine.Object.FindObjectsOfType<IxvoNo.SceneControllers.ProductController>().Any(product => product.gameObject.activeInHierarchy), 20), "the new document holds products");
+        }
+
         [Fact]
         public void WithThePdfModeOnThePictureButtonSendsTheSummaryReportOfTheScenesProductsAndWithItOffThePicture()
         {
-            const string Shelf = "a1b2c3d4-0001-4000-8000-000000000001";
-            var parts = new SummaryReportPartsList { parts = new System.Collections.Generic.List<SummaryReportPartsList.PartConfig>
-                { new SummaryReportPartsList.PartConfig { productId = Guid.Parse(Shelf), name = "Shelf 120", showInReport = true } } };
             var settings = SummaryReportSettings.Default;
             settings.PDFModeEnabled = settings.ShowTitlePage = settings.ShowImage2D = settings.ShowImage3D = settings.ShowSummaryPage = true;
             try
             {
                 SignInAndOpenTheMainMenu();
                 Settle(Root.Root.Profile.SummaryReport.Save(SummaryReportSettings.Coverage.Team, settings));
-                Settle(Root.Root.Profile.SummaryReport.Save(parts));
-                Program.Click(MenuEntry("Document"));
-                Assert.True(FrameLoop.RunUntil(() => Interactable("Document(Clone)/Canvas/ChooseProductForPlace") && ShelfsBundleLoaded(), 20), "the catalogue button is not active or the bundles not loaded");
-                Program.Click(Program.Find("Document(Clone)/Canvas/ChooseProductForPlace"));
-                Assert.True(FrameLoop.RunUntil(() => ShelfInTheCatalogue() != null, 20), "the catalogue does not show the shelf");
-                Program.Click(ShelfInTheCatalogue());
-                Assert.True(FrameLoop.RunUntil(() => Shown("ProductsList(Clone)") == null
-                    && UnityEngine.Object.FindObjectsOfType<IxvoNo.SceneControllers.ProductController>().Any(product => product.ID == Shelf), 20), "the shelf is not placed");
+                // the seeded product report lists the products: two shelves and a counter in a new document
+                OpenANewDocument();
+                DocumentTests.PlaceAProduct("Shelf 120");
+                DocumentTests.PlaceAProduct("Shelf 120");
+                DocumentTests.PlaceAProduct("Counter 80");
 
                 int reports = Mails("summary report").Length, pictures = Mails("screenshot").Length;
                 SendThePicture();
                 Assert.True(FrameLoop.RunUntil(() => Mails("summary report").Length == reports + 1, 30), "no summary report; mails: " + string.Join(", ", Mails("screenshot").Length, Mails("summary report").Length));
                 var report = Mails("summary report").Last();
-                Assert.Equal(("Your IxvoNo design", 1), (report.subject.Split(';')[0], report.parts));
+                Assert.Equal("Your IxvoNo design", report.subject.Split(';')[0]);
+                Assert.Equal(new[] { ("Counter 80", 1), ("Shelf 120", 2) }, report.parts.OrderBy(part => part.name));
                 // the team's logo, the 3D picture and the 2D projections
                 Assert.True(report.attachments.Count > 2, "the summary report has " + report.attachments.Count + " attachments");
 
@@ -221,13 +226,9 @@ namespace IxvoNo.Tests
                 Assert.True(FrameLoop.RunUntil(() => Mails("screenshot").Length == pictures + 1, 30), "no picture mail");
                 Assert.Equal(reports + 1, Mails("summary report").Length);
                 Assert.Equal(("IxvoNo", "Here are the pictures of your design."), (Mails("screenshot").Last().sender, Mails("screenshot").Last().bodyText));
-                // a new document, so that the next sign-in does not open the one with the shelf
+                // a new document, so that the next sign-in does not open the one with the products
                 Program.Click(Reach(Overlay + "MainMenuButton"));
-                Program.Click(MenuEntry("All documents"));
-                Program.Click(Reach(Overlay + "CreateNewDocumentButton"));
-                Assert.True(FrameLoop.RunUntil(() => Interactable("OptionsMenu(Clone)/Canvas/Accept(Clone)"), 20), "no new document");
-                Program.Click(Program.Find("OptionsMenu(Clone)/Canvas/Accept(Clone)"));
-                Assert.True(FrameLoop.RunUntil(() => !UnityEngine.Object.FindObjectsOfType<IxvoNo.SceneControllers.ProductController>().Any(product => product.gameObject.activeInHierarchy), 20), "the new document holds the shelf");
+                OpenANewDocument();
                 ForgetThePdfSettings();
                 Program.Click(Reach(Overlay + "MainMenuButton"));
                 SignOutFromTheMainMenu();

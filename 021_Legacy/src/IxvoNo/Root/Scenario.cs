@@ -84,6 +84,7 @@ namespace IxvoNo.Root
                     onSaved(ServerError.ServerResponseIsSuccess, saved.isDefaultRevision ? null : (System.Guid?)(System.Guid)saved.id);
                     return;
                 }
+                current.saveTimeStampUTC = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds();
                 var revision = new DocumentRevisionInfo(System.Guid.NewGuid(), Root.Profile.CurrentUserInfo.Value.id, current, false);
                 Root.Profile.UserDocuments.GetClientIdForNewDocuments()
                     .Done(clientId => Root.Data.Documents.SaveRevision(clientId, documentId, revision)
