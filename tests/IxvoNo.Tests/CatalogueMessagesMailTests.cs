@@ -54,7 +54,7 @@ namespace IxvoNo.Tests
         public void ProductsAreListedAddedEditedAndDeleted()
         {
             SignIn();
-            Assert.Equal(8, Settle(data.Products.GetAll(), out _).products.Count);
+            Assert.Equal(9, Settle(data.Products.GetAll(), out _).products.Count);
             var lamp = new ProductsList.ProductInfo { id = Guid.NewGuid(), name = "Lamp" };
             Assert.Null(Settle(data.Products.Add(lamp)));
             lamp.name = "Floor lamp";

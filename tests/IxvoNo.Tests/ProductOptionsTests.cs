@@ -339,9 +339,18 @@ namespace IxvoNo.Tests
                 Target("Target Wall", wall.transform.TransformPoint(new Vector3(0, 2.5f, 0)));
                 Assert.True(FrameLoop.RunUntil(() => option.HasWallTarget, 20), "the clamp is not on the wall");
                 Assert.Equal("Panel top", option.WallTargetLabel);
-                // the roof: the canopy's edge
-                Target("Target Roof", wall.transform.TransformPoint(new Vector3(0, 2.7f, 0.3f)));
+                // the roof: the roof panel's back edge, at the height where the clamp's roof socket meets it; seconds later
+                // the link holds, and no product is lifted or turned
+                Place("Roof panel");
+                var roof = Placed().Single(product => product != clamp && product != wall);
+                var before = Placed().ToDictionary(product => product, product => (product.transform.position.y, product.transform.rotation));
+                Target("Target Roof", roof.transform.TransformPoint(new Vector3(0, 2.694f, 0.5f)));
                 Assert.True(FrameLoop.RunUntil(() => option.HasRoofTarget, 20), "the roof is not linked");
+                FrameLoop.RunUntil(() => false, 3);
+                Assert.True(option.HasRoofTarget, "the roof's link does not hold");
+                Assert.Equal("Unlink Roof", Says(QuickControl("Unlink Roof") + "/Label"));
+                Assert.All(Placed(), product => Assert.True(Mathf.Abs(product.transform.position.y - before[product].y) < 0.001f &&
+                    Quaternion.Angle(product.transform.rotation, before[product].rotation) < 0.1f, product.name + " is lifted or turned"));
 
                 // the facing, drag and wall-only toggles
                 // (the quick panel is made again as the roof's link settles: a click on the fresh panel's button)

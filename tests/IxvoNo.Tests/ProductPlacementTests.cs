@@ -105,9 +105,9 @@ namespace IxvoNo.Tests
         {
             OpenTheCatalogue();
             ChooseCategory("Furniture");
-            Assert.True(FrameLoop.RunUntil(() => Products().Count(product => product.thumbnail != null) == 6, 20),
+            Assert.True(FrameLoop.RunUntil(() => Products().Count(product => product.thumbnail != null) == 7, 20),
                 "the catalogue shows " + string.Join(", ", Products().Select(product => product.name + (product.thumbnail != null ? " (thumbnail)" : ""))));
-            Assert.Equal(new[] { "Shelf 120", "Counter 80", "Stool 40", "Rig 60", "Clip lamp", "Panel wall", "Smart clamp" }, Products().Select(product => product.name));
+            Assert.Equal(new[] { "Shelf 120", "Counter 80", "Stool 40", "Rig 60", "Clip lamp", "Panel wall", "Smart clamp", "Roof panel" }, Products().Select(product => product.name));
             Assert.Equal(64, Products().First(product => product.name == "Shelf 120").thumbnail.width);
             Assert.Null(Products().First(product => product.name == "Stool 40").thumbnail); // no bundle, so no thumbnail
 
