@@ -460,6 +460,7 @@ namespace IxvoNo.NodeSystem.Nodes.SC
         }
         public void PrepareRaycastGrid()
         {
+            this.Recalculate();
             this.raycastGrid = new List<Vector3>();
 
             int xc = Mathf.Min(Mathf.FloorToInt(bounds.size.x / Defaults.StackDetectGridCellSize), Defaults.MaxStackDetectGridSize);
