@@ -199,8 +199,7 @@ namespace IxvoNo.Tests
             Assert.True(FrameLoop.RunUntil(() => RevisionsCount(document) == 1 && TextOf(DocumentForm + "DocumentInfo").StartsWith("Saved "), 20), "not saved");
             Assert.Single(Scene.products);
             // the revision holds the save's time, which the form shows
-            long saved;
-            lock (fixture.State) saved = DateTimeOffset.Parse(System.Text.Json.JsonDocument.Parse(fixture.State.revisions[fixture.State.documents[document].revisionIds.Last()].json).RootElement.GetProperty("SaveTimeStampUTC").GetString()).ToUnixTimeSeconds();
+            long saved = DateTimeOffset.Parse(LastRevision(document).GetProperty("SaveTimeStampUTC").GetString()).ToUnixTimeSeconds();
             Assert.InRange(saved, before, DateTimeOffset.UtcNow.ToUnixTimeSeconds());
             Assert.True(FrameLoop.RunUntil(() => TextOf(DocumentForm + "DocumentInfo") == "Saved " + DateTimeOffset.FromUnixTimeSeconds(saved).DateTime.ToLocalTime(), 20), "the form shows " + TextOf(DocumentForm + "DocumentInfo"));
 
@@ -224,11 +223,14 @@ namespace IxvoNo.Tests
 
         private static readonly Guid Seeded = new Guid("e1f2a3b4-0001-4000-8000-000000000001");
 
-        /// <summary>The products of the document's last revision on the server.</summary>
-        private int SavedProducts(Guid id)
+        /// <summary>The JSON of the document's last revision on the server.</summary>
+        private System.Text.Json.JsonElement LastRevision(Guid id)
         {
-            lock (fixture.State) return System.Text.Json.JsonDocument.Parse(fixture.State.revisions[fixture.State.documents[id].revisionIds.Last()].json).RootElement.GetProperty("ProductsArrangement").GetArrayLength();
+            lock (fixture.State) return System.Text.Json.JsonDocument.Parse(fixture.State.revisions[fixture.State.documents[id].revisionIds.Last()].json).RootElement;
         }
+
+        /// <summary>The products of the document's last revision on the server.</summary>
+        private int SavedProducts(Guid id) => LastRevision(id).GetProperty("ProductsArrangement").GetArrayLength();
 
         [Fact]
         public void TheSeededDocumentIsListedInMyAndAllDocumentsAndOpeningItLoadsItsProducts()
