@@ -39,7 +39,12 @@ namespace IxvoNo.Tests
         public void Dispose()
         {
             server.Dispose();
-            if (Directory.Exists(folder)) Directory.Delete(folder, true);
+            // an install script that a test started may still be making or removing its mount point there
+            for (var tries = 0; Directory.Exists(folder); tries++)
+            {
+                try { Directory.Delete(folder, true); }
+                catch (IOException) when (tries < 50) { System.Threading.Thread.Sleep(200); }
+            }
         }
 
         private void Edit(string asset, string from, string to)
