@@ -51,7 +51,7 @@ namespace IxvoNo.FileSystemIO.StandaloneIO
                 try
                 {
                     Texture2D texture = new Texture2D(2, 2);
-                    texture.LoadImage(body);
+                    bool decoded = texture.LoadImage(body);
 
                     // check if it's invalid 8x8 texture
                     if (texture.width == 8 && texture.height == 8)
@@ -69,11 +69,12 @@ namespace IxvoNo.FileSystemIO.StandaloneIO
                             texture = new Texture2D(width, height, TextureFormat.RGBA32, false);
                             texture.LoadRawTextureData(body);
                             texture.Apply();
+                            decoded = true;
                         }
                         #endregion
                     }
 
-                    if (texture)
+                    if (texture && decoded)
                     {
                         texture.name = fullPath.Substring(fullPath.LastIndexOf("/") + 1);
                         deferred.Resolve(texture);

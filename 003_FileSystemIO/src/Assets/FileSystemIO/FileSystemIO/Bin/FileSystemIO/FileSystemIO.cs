@@ -185,7 +185,8 @@ namespace IxvoNo.FileSystemIO
                     try
                     {
                         var texture = new Texture2D(2, 2);
-                        texture.LoadImage(file.Body);
+                        if (!texture.LoadImage(file.Body))
+                            throw new IOException("can't decode image: " + path);
                         texture.name = path.Substring(path.LastIndexOf("/") + 1);
                         result.Resolve(texture);
                     }

@@ -16,7 +16,8 @@ namespace IxvoNo.InputManager
 			try
 			{
 				Texture2D tex = new Texture2D(1, 1);
-				tex.LoadImage(File.ReadAllBytes(fileName));
+				if (!tex.LoadImage(File.ReadAllBytes(fileName)))
+					throw new IOException("can't decode image: " + fileName);
 
 				OnTextureDrop(tex);
 			}
