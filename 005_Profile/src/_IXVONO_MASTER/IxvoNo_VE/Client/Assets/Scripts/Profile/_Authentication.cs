@@ -33,6 +33,7 @@ namespace IxvoNo.Profile
         private Reloginer reloginer;
         private bool loginLocked;
         private bool loginCancelled;
+        private int loginAttempt;
 
         public event Action<Exception> OnAutoLoginFailed = ex => { };
 
@@ -138,10 +139,11 @@ namespace IxvoNo.Profile
 
             var result = Deferred.GetFromPool();
             loginCancelled = false;
+            var attempt = ++loginAttempt;
             loginInProgress.Set(true);
             login().Done(loginResult =>
             {
-                if (loginCancelled)
+                if (loginCancelled || attempt != loginAttempt)
                 {
                     serverConnector.API.Logout();
                     result.Reject(new OperationCanceledException("login cancelled"));
@@ -149,6 +151,11 @@ namespace IxvoNo.Profile
                 }
                 LoadUserAndTeam(loginResult.userId, loginResult.teamId).Done(current =>
                 {
+                    if (attempt != loginAttempt)
+                    {
+                        result.Reject(new OperationCanceledException("login cancelled"));
+                        return;
+                    }
                     reloginer = reloginerFor(loginResult);
                     profile.SetUser(current.user, current.team);
                     localCache.Typed.Save(new LastLoggedUser { user = current.user, team = current.team, password = passwordToSave });
@@ -156,12 +163,12 @@ namespace IxvoNo.Profile
                     result.Resolve();
                 }).Fail(ex =>
                 {
-                    loginInProgress.Set(false);
+                    if (attempt == loginAttempt) loginInProgress.Set(false);
                     result.Reject(ex);
                 });
             }).Fail(ex =>
             {
-                loginInProgress.Set(false);
+                if (attempt == loginAttempt) loginInProgress.Set(false);
                 result.Reject(ex);
             });
             return result;
