@@ -54,7 +54,7 @@ namespace ProductCreator.Runtime.Shared
         public static bool operator ==(SerializableGuid a, SerializableGuid b)
         {
             if (a is null || b is null)
-                return false;
+                return a is null && b is null;
             bool aIsGuid = a.TryGetGuid(out var aGuid);
             bool bIsGuid = b.TryGetGuid(out var bGuid);
             return aIsGuid && bIsGuid && aGuid == bGuid;
