@@ -234,8 +234,9 @@ namespace IxvoNo.ServerConnector
                 }
             }).Done(() =>
             {
-                if (hostIPs != null && hostIPs.Length != 0)
-                    deferred.Resolve(hostIPs[UnityEngine.Random.Range(0, hostIPs.Length)]);
+                IPAddress[] ipv4HostIPs = hostIPs?.Where(hostIP => hostIP.AddressFamily == AddressFamily.InterNetwork).ToArray();
+                if (ipv4HostIPs != null && ipv4HostIPs.Length != 0)
+                    deferred.Resolve(ipv4HostIPs[UnityEngine.Random.Range(0, ipv4HostIPs.Length)]);
                 else
                     deferred.Reject(new Exception($"no IP addresses found for host name {hostName}"));
             }).Fail(ex => deferred.Reject(ex));
