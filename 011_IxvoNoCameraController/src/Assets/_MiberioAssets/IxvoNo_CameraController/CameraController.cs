@@ -362,6 +362,7 @@ namespace IxvoNo.CameraController
 					      renderTexture.DiscardContents();
 					      result.Resolve(tex);
 				      })
+				.Fail(ex => result.Reject(ex))
 				.Always(() => Destroy(renderTexture));
 
 			return result;
