@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Text;
 using IxvoNo.Common;
 using IxvoNo.Common.Promises;
 using IxvoNo.Interfaces;
@@ -38,6 +39,7 @@ namespace IxvoNo.Data.Modules
 			// retriev from server
 			resultPromise = data.ServerAPI.GetFile(filePathAndName);
 			memoryCache.Add(filePathAndName, resultPromise);
+			resultPromise.Fail(error => { memoryCache.Remove(filePathAndName); });
 
 			// save result
 			resultPromise.Done(file => { diskCache.Save(cacheFileName, file.Body); });
@@ -47,7 +49,15 @@ namespace IxvoNo.Data.Modules
 
 		private static string GetFileNameFromPath(string filePathAndName)
 		{
-			return "file_" + Path.GetFileNameWithoutExtension(filePathAndName) + ".dat";
+			var name = new StringBuilder("file_");
+			foreach (char c in filePathAndName)
+			{
+				if (c < 128 && char.IsLetterOrDigit(c))
+					name.Append(c);
+				else
+					name.Append('_').Append(((int)c).ToString("x4"));
+			}
+			return name.Append(".dat").ToString();
 		}
 	}
 }
