@@ -63,7 +63,8 @@ namespace IxvoNo.Data.Modules
 			Deferred<List<DTS.Image>> result = Deferred<List<DTS.Image>>.GetFromPool();
 
 			Deferred.All(promiseList)
-				.Done(() => result.Resolve(resultList));
+				.Done(() => result.Resolve(resultList))
+				.Fail(ex => result.Reject(ex));
 			return result;
 		}
 
