@@ -304,6 +304,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options
                             //Place it back in the queue, it's not time yet.
                             task.remainingComponents.Enqueue(component);
                             aggregatedResult.AddResult(stripsElementIdResult);
+                            Object.DestroyImmediate(destComponent);
                             continue;
                         }
 
@@ -327,6 +328,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options
                             //Place it back in the queue, it's not time yet.
                             task.remainingComponents.Enqueue(component);
                             aggregatedResult.AddResult(tubesTopTubeMeshFilterIdResult);
+                            Object.DestroyImmediate(destComponent);
                             continue;
                         }
 
@@ -336,6 +338,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options
                             task.remainingComponents.Enqueue(component);
                             aggregatedResult.AddResult(
                                 TranscodeResult.CreateRequiredReferencesNotReadyYet("GetComponent<MeshFilter> failed"));
+                            Object.DestroyImmediate(destComponent);
                             continue;
                         }
 
@@ -347,6 +350,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options
                             //Place it back in the queue, it's not time yet.
                             task.remainingComponents.Enqueue(component);
                             aggregatedResult.AddResult(tubesBottomTubeMeshFilterIdResult);
+                            Object.DestroyImmediate(destComponent);
                             continue;
                         }
                         if (!tubesBottomTubeMeshFilterGameObject.TryGetComponent<MeshFilter>(out var tubesBottomTubeMeshFilter))
@@ -355,6 +359,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options
                             task.remainingComponents.Enqueue(component);
                             aggregatedResult.AddResult(
                                 TranscodeResult.CreateRequiredReferencesNotReadyYet("GetComponent<MeshFilter> failed"));
+                            Object.DestroyImmediate(destComponent);
                             continue;
                         }
 
