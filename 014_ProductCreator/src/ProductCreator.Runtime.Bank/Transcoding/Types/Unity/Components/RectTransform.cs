@@ -122,7 +122,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.Unity.Components
                 unityRectTransform.localPosition = component.data.Read(ParameterLocalPosition);
                 unityRectTransform.localRotation = UnityQuaternion.Euler(component.data.Read(ParameterLocalRotation));
                 unityRectTransform.localScale = component.data.Read(ParameterLocalScale);
-                unityRectTransform.SetParent(parentTransform != null ? parentTransform : task.productRootParent);
+                unityRectTransform.SetParent(parentTransform != null ? parentTransform : task.productRootParent, false);
                 
                 // Set rect transform
                 unityRectTransform.anchorMin = component.data.Read(ParameterAnchorMin);
