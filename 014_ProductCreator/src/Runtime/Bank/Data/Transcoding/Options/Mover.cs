@@ -47,7 +47,9 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options
                 transcodeResult = task.idGenerators.gameObjects.TryGetByUnityObject(productMover.transformToMove.gameObject, out var panelTransformGameObjectId);
                 if (transcodeResult.type != TranscodeResult.ResultType.Success)
                 {
-                    return transcodeResult;
+                    task.remainingComponents.Enqueue(component);
+                    resultAggregator.AddResult(transcodeResult);
+                    continue;
                 }
                 
                 var bankMoverComponent = Data.Component.Create(panelConstructorGameObjectId, Data.Component.TypeCode.Mover);
@@ -97,7 +99,9 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options
                 transcodeResult = task.idGenerators.gameObjects.TryGetById(component.data.Read(ParameterTransformToMoveGameObjectId), out var moveTransform);
                 if (transcodeResult.type != TranscodeResult.ResultType.Success)
                 {
-                    return transcodeResult;
+                    task.remainingComponents.Enqueue(component);
+                    resultAggregator.AddResult(transcodeResult);
+                    continue;
                 }
                 
                 var productMover = moverGameObject.AddComponent<ProductMover>();
