@@ -48,14 +48,18 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options
 				res = task.idGenerators.gameObjects.TryGetByUnityObject(clipOn.clipPoint.gameObject, out clipPointGameObject);
 				if (res.type != TranscodeResult.ResultType.Success)
 				{
-					return res;
+					task.remainingComponents.Enqueue(unityComponent);
+					results.AddResult(res);
+					continue;
 				}
 
 				int clipFaceGameObject;
 				res = task.idGenerators.gameObjects.TryGetByUnityObject(clipOn.clipFace.gameObject, out clipFaceGameObject);
 				if (res.type != TranscodeResult.ResultType.Success)
 				{
-					return res;
+					task.remainingComponents.Enqueue(unityComponent);
+					results.AddResult(res);
+					continue;
 				}
 
 				// Success
@@ -119,7 +123,9 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options
 					component.data.Read(ParameterClipPointGameObjectId), out clipPointGameObject);
 				if (res.type != TranscodeResult.ResultType.Success)
 				{
-					return res;
+					task.remainingComponents.Enqueue(component);
+					results.AddResult(res);
+					continue;
 				}
 
 				UnityEngine.GameObject clipFaceGameObject;
@@ -127,7 +133,9 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options
 					component.data.Read(ParameterClipFaceGameObjectId), out clipFaceGameObject);
 				if (res.type != TranscodeResult.ResultType.Success)
 				{
-					return res;
+					task.remainingComponents.Enqueue(component);
+					results.AddResult(res);
+					continue;
 				}
 
 				// Success
