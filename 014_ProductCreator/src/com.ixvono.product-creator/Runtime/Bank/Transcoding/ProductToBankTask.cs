@@ -29,7 +29,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding
         {
             var productRootObjects = Array.ConvertAll(productRoot.GetComponentsInChildren<Transform>(true), x => x.gameObject);
             remainingAnimationClips = new Queue<AnimationClip>();
-            remainingComponents = new Queue<Component>(productRoot.GetComponentsInChildren<Component>());
+            remainingComponents = new Queue<Component>(productRoot.GetComponentsInChildren<Component>(true));
             remainingGameObjects = new Queue<GameObject>(productRootObjects);
             remainingMaterials = new Queue<Material>();
             remainingMeshes = new Queue<Mesh>();
