@@ -37,7 +37,13 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.Unity
             while (task.remainingMaterials.Count > 0)
             {
                 var materialData = task.remainingMaterials.Dequeue();
-                var material = new UnityEngine.Material(Shader.Find(materialData.shaderName));
+                var shader = Shader.Find(materialData.shaderName);
+                if (shader == null)
+                {
+                    Debug.LogWarning($"Shader '{materialData.shaderName}' not found for material '{materialData.name}'.");
+                    shader = Shader.Find("Hidden/InternalErrorShader");
+                }
+                var material = new UnityEngine.Material(shader);
                 material.name = materialData.name;
                 task.idGenerators.materials.Add(materialData.id, material);
                 resultAggregator.AddResult(TranscodeResult.Success);
