@@ -11,8 +11,11 @@ namespace IxvoNo.UI.Elements.CompositionSystem.DocumentInfo
 		[SerializeField] private ElementBase fallbackImageElement;
 		[SerializeField] private UnityEngine.UI.Image fallbackImage;
 
+		private int initVersion;
+
 		protected override void OnRootInit()
 		{
+			var version = ++initVersion;
 			fallbackImage.sprite = Scenario.GetApplicationBrandLogo();
 			mainImageElement.SetVisible(false);
 			fallbackImageElement.SetVisible(true);
@@ -25,7 +28,7 @@ namespace IxvoNo.UI.Elements.CompositionSystem.DocumentInfo
 					Scenario.GetImage(existing.thumbnailId.Value)
 					        .Done(texture =>
 					        {
-						        if (this == null) return;
+						        if (this == null || version != initVersion) return;
 						        mainImage.texture = texture;
 						        mainImageElement.SetVisible(true);
 						        fallbackImageElement.SetVisible(false);
