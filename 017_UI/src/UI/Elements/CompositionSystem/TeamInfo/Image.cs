@@ -18,8 +18,11 @@ namespace IxvoNo.UI.Elements.CompositionSystem.TeamInfo
         [SerializeField]
         UnityEngine.UI.Image fallbackImage;
 
+        int avatarRequest;
+
         protected override void OnRootInit()
         {
+            int request = ++avatarRequest;
             fallbackImage.sprite = Scenario.GetApplicationBrandLogo();
             mainImageElement.SetVisible(false);
             fallbackImageElement.SetVisible(true);
@@ -29,7 +32,7 @@ namespace IxvoNo.UI.Elements.CompositionSystem.TeamInfo
                 Scenario.GetImage(avatarId)
                     .Done(texture =>
                     {
-                        if (this == null) return;
+                        if (this == null || request != avatarRequest) return;
 
                         mainImage.texture = texture;
                         mainImageElement.SetVisible(true);

@@ -18,8 +18,11 @@ namespace IxvoNo.UI.Elements.CompositionSystem.UserInfo
         [SerializeField]
         UnityEngine.UI.Image fallbackImage;
 
+        int avatarRequest;
+
         protected override void OnRootInit()
         {
+            int request = ++avatarRequest;
             mainImageElement.SetVisible(false);
             fallbackImageElement.SetVisible(true);
 
@@ -28,7 +31,7 @@ namespace IxvoNo.UI.Elements.CompositionSystem.UserInfo
                 Scenario.GetImage(avatarId)
                     .Done(texture =>
                     {
-                        if (this == null) return;
+                        if (this == null || request != avatarRequest) return;
 
                         mainImage.texture = texture;
                         mainImageElement.SetVisible(true);
