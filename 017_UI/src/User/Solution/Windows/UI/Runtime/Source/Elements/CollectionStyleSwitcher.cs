@@ -32,6 +32,14 @@ public class CollectionStyleSwitcher : ElementBase, IEnumSwitcher<CollectionStyl
 
 	public void SetValue(CollectionStyle collectionStyle)
 	{
+		for (var i = 0; i < styleSets.Length; i++)
+		{
+			if (styleSets[i].style == collectionStyle)
+			{
+				buttonIcon.overrideSprite = styleSets[i].buttonIconSprite;
+			}
+		}
+
 		selectedValue.Set(collectionStyle);
 	}
 
