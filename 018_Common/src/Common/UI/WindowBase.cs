@@ -40,7 +40,8 @@ namespace IxvoNo.FenleLin.UI
 
         private void OnDestroy()
         {
-            SetNewWindowState(WindowState.Destroyed);
+            currentWindowState = WindowState.Destroyed;
+            OnWindowStateChanged(WindowState.Destroyed);
         }
 
         protected void SetNewWindowState(WindowState newWindowState)
