@@ -77,7 +77,7 @@ namespace IxvoNo.ProductsBank
 			{
 				list.AddRange(productsV2.ConvertAll(x => x.productId.ToString()));
 				result.Resolve(list);
-			});
+			}).Fail(ex => result.Reject(ex));
 			
 			return result;
 		}
