@@ -242,13 +242,13 @@ namespace IxvoNo.Common {
                     CreateNoWindow = true,
                 };
                 using (var process = Process.Start(startInfo)) {
-                    var stdOut = process.StandardOutput.ReadToEnd();
-                    var stdErr = process.StandardError.ReadToEnd();
+                    var stdOutTask = process.StandardOutput.ReadToEndAsync();
+                    var stdErrTask = process.StandardError.ReadToEndAsync();
                     if (!process.WaitForExit(30000)) {
                         try { process.Kill(); } catch { }
                         return -1;
                     }
-                    combinedOutput = (stdOut ?? string.Empty) + "\n" + (stdErr ?? string.Empty);
+                    combinedOutput = (stdOutTask.Result ?? string.Empty) + "\n" + (stdErrTask.Result ?? string.Empty);
                     return process.ExitCode;
                 }
             } catch (Exception exception) {
