@@ -199,6 +199,7 @@ namespace IxvoNo.NodeSystem.Nodes
             if (lastKnownUser != null)
             {
                 uGUI_LoginHalf(lastKnownUser.Value);
+                return;
             }
 
             if (!Core_old.GetConfiguration().GetAllowSignUpFlag())
@@ -910,7 +911,7 @@ namespace IxvoNo.NodeSystem.Nodes
 
             if (Root.Root.Profile.UserDocuments.DocumentLock.Value)
             {
-                return Deferred.Rejected(new InvalidOperationException());
+                return Deferred.Resolved();
             }
 
             if (!StateController.CurrentDocument.HasValue)
