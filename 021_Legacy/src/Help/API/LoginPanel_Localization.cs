@@ -20,6 +20,7 @@ namespace IxvoNo.Localization
         private IProfile profile;
         private string userDisplayName;
         private string userEMail;
+        private Deferred latestLanguageRequest;
 
         private void Awake()
         {
@@ -64,6 +65,7 @@ namespace IxvoNo.Localization
         public IPromise TrySetLanguage(Language newLanguage, bool userCommand)
         {
             Deferred deferred = new Deferred();
+            latestLanguageRequest = deferred;
             ProjectLocalization.GetFromServer()
                 .Done((x) => OnLocalizationDataReceived(x, newLanguage, deferred))
                 .Fail(() => OnLocalizationDataReceiveFailed(deferred));
@@ -87,6 +89,10 @@ namespace IxvoNo.Localization
 
             deferred.Fail(() =>
             {
+                if (deferred != latestLanguageRequest)
+                {
+                    return;
+                }
                 currentLanguage = Language.Undefined;
                 currentLocalizationData = null;
             });
@@ -138,9 +144,12 @@ namespace IxvoNo.Localization
                 GetConsolidatedDictionary(localizationToApply)
                     .Done((localizationData) =>
                     {
-                        this.currentLanguage = localizationToApply.Language;
-                        this.currentLocalizationData = localizationData;
-                        this.currentLanguagePackNames = localizationToApply.LanguagePackNames;
+                        if (deferred == latestLanguageRequest)
+                        {
+                            this.currentLanguage = localizationToApply.Language;
+                            this.currentLocalizationData = localizationData;
+                            this.currentLanguagePackNames = localizationToApply.LanguagePackNames;
+                        }
                         deferred.Resolve();
                     })
                     .Fail(() =>
