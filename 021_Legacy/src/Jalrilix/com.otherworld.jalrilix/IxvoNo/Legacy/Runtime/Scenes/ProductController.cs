@@ -138,6 +138,7 @@ namespace IxvoNo.SceneControllers
         private float radius;
         private RotationRing rotationRing;
         private int activeTransformVisualSuppressionCount = 0;
+        private int startedTransformVisualSuppressionCount = 0;
         private readonly Dictionary<Renderer, bool> rendererStatesBeforeTransformSuppression = new Dictionary<Renderer, bool>();
         private Transform[] legacyClampSnappingRoots;
         private bool legacyClampSnappingRootsCached;
@@ -403,11 +404,16 @@ namespace IxvoNo.SceneControllers
             if (!ShouldHideRenderersDuringTransform(mode))
                 return;
 
+            startedTransformVisualSuppressionCount++;
             BeginVisualSuppression();
         }
 
         public void EndTransformVisualSuppression()
         {
+            if (startedTransformVisualSuppressionCount <= 0)
+                return;
+
+            startedTransformVisualSuppressionCount--;
             EndVisualSuppression();
         }
 
@@ -718,6 +724,8 @@ namespace IxvoNo.SceneControllers
             else
                 toScale.localScale = newScale;
 
+            RecalculateRadius();
+
             if (isProductGlobalScale)
             {
                 for (int i = 0; i < AllOptions.Count; i++)
@@ -727,6 +735,17 @@ namespace IxvoNo.SceneControllers
                 for (int i = 0; i < moveHandlers.Count; i++)
                     moveHandlers[i].ProductScaleChanged(newScale);
             }
+        }
+
+        private void RecalculateRadius()
+        {
+            var angle = transform.rotation;
+            transform.rotation = Quaternion.identity;
+            var bounds = productCollider.bounds;
+            bounds.center = transform.InverseTransformPoint(bounds.center);
+            transform.rotation = angle;
+
+            radius = (bounds.size * 0.5f + new Vector3(Mathf.Abs(bounds.center.x), Mathf.Abs(bounds.center.y), Mathf.Abs(bounds.center.z))).magnitude;
         }
 
         void OnDestroy()
