@@ -20,8 +20,8 @@ namespace IxvoNo.ValueAnimator
 
                 if (animation.EndReached)
                 {
-                    animation.FinalizeAnimation();
                     animations.RemoveAt(i);
+                    animation.FinalizeAnimation();
                 }
             }
         }
@@ -72,7 +72,7 @@ namespace IxvoNo.ValueAnimator
                 SetCurrentValue(fromValue.Value);
             }
 
-            changeSpeed = Mathf.Abs((targetValue - GetCurrentValue()) / transitionTime);
+            changeSpeed = transitionTime > 0 ? Mathf.Abs((targetValue - GetCurrentValue()) / transitionTime) : float.PositiveInfinity;
         }
 
         protected override float GetCurrentValue()
@@ -131,7 +131,7 @@ namespace IxvoNo.ValueAnimator
                 SetCurrentValue(fromValue.Value);
             }
 
-            changeSpeed = Mathf.Abs((targetValue - GetCurrentValue()) / transitionTime);
+            changeSpeed = transitionTime > 0 ? Mathf.Abs((targetValue - GetCurrentValue()) / transitionTime) : float.PositiveInfinity;
         }
 
         protected override float GetCurrentValue()

@@ -30,13 +30,11 @@ namespace BelnoMex.Common.Animations
 			OnValueChanged(currentValue);
 			if (Mathf.Approximately(currentValue, goalValue))
 			{
-				OnValueAnimationCompleted(currentValue);
-				if (currentAnimationAwaiter != null)
-				{
-					currentAnimationAwaiter.Resolve();
-					currentAnimationAwaiter = null;
-				}
 				enabled = false;
+				var awaiter = currentAnimationAwaiter;
+				currentAnimationAwaiter = null;
+				OnValueAnimationCompleted(currentValue);
+				awaiter?.Resolve();
 			}
 		}
 
