@@ -274,7 +274,7 @@ namespace IxvoNo.Common
 		}
 
 		public void LogException(Type objectType, LocalizationKey errorKey, Exception ex) {
-			LogError(objectType, errorKey, ("exception occured: " + ex.ToString()));
+			LogError(objectType, errorKey, "exception occured: {0}", ex.ToString());
 		}
 
 		private class ErrorEvent

@@ -236,7 +236,7 @@ namespace IxvoNo.ProductsBank
 				}
 				else
 				{
-					Core_old.GetLogKeeper().LogError(GetType(), LocalizationKey.device_error, "update product bundles process failed: " + ex.Message);
+					Core_old.GetLogKeeper().LogError(GetType(), LocalizationKey.device_error, "update product bundles process failed: {0}", ex.Message);
 					Common.LogHelper.Collector.LogException(ex);
 					Core_old.GetUIRoot().ShowErrorPopup(API.Enums.ServerError.InternalError);
 					busyState.Set(false);
