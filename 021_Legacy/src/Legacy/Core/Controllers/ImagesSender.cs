@@ -225,10 +225,10 @@ namespace BelnoMex.ReportSender
                                         else
                                             Send(screenshotMail, false);
                                     });
-                            }).Fail(ex => { LogHelper.Collector.LogException(ex); });
-                        }).Fail(ex => { LogHelper.Collector.LogException(ex); });
+                            }).Fail(ex => { LogHelper.Collector.LogException(ex); HandleSendImagesResponse(ex, false); });
+                        }).Fail(ex => { LogHelper.Collector.LogException(ex); HandleSendImagesResponse(ex, false); });
                     });
-                }).Fail(ex => { LogHelper.Collector.LogException(ex); });
+                }).Fail(ex => { LogHelper.Collector.LogException(ex); HandleSendImagesResponse(ex, false); });
         }
 
         private void Send(ScreenshotMail mail, bool isRequestQuote)
@@ -391,7 +391,7 @@ namespace BelnoMex.ReportSender
 
             Deferred<SummaryReportMail.PartInfo[]> result = Deferred<SummaryReportMail.PartInfo[]>.GetFromPool();
 
-            Deferred.All(promises).Done(() =>
+            Deferred.All(promises).Always(() =>
             {
                 result.Resolve(output.ToArray());
             });
