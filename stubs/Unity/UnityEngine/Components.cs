@@ -372,6 +372,8 @@ namespace UnityEngine
         public Color[] colors { get; set; } = new Color[0];
         public Bounds bounds { get; private set; }
         public bool isReadable => true;
+        /// <summary>Kept only: the index arrays here hold any int.</summary>
+        public Rendering.IndexFormat indexFormat { get; set; }
 
         public Mesh() { name = ""; }
 

@@ -8,6 +8,8 @@ namespace UnityEngine.Rendering
 
     public enum GraphicsDeviceType { Null = 4 }
 
+    public enum IndexFormat { UInt16 = 0, UInt32 = 1 }
+
     public enum RenderQueue { Background = 1000, Geometry = 2000, AlphaTest = 2450, Transparent = 3000, Overlay = 4000 }
 
     public static class RenderPipelineManager

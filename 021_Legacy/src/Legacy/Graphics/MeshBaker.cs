@@ -176,6 +176,10 @@ namespace IxvoNo.Graphics
             var previousMesh = bakedMesh;
             bakedMesh = new Mesh();
             bakedMesh.name = transform.name + " (baked)";
+            if (vertices.Count > 65535)
+            {
+                bakedMesh.indexFormat = UnityEngine.Rendering.IndexFormat.UInt32;
+            }
             bakedVertices = vertices.ToArray();
             originUVs = uvs.ToArray();
             bakedMesh.vertices = bakedVertices;
