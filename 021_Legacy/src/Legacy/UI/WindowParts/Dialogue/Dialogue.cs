@@ -28,6 +28,7 @@ namespace BelnoMex.UI.WindowParts.Dialogue
                         resultAwaiter = null;
                     }
 
+                    secondsBeforeAutoHide = null;
                     Hide();
                 }
             }
