@@ -35,7 +35,7 @@ namespace UnityEngine
 
         private static readonly Dictionary<string, Object> builtin = new Dictionary<string, Object>();
 
-        /// <summary>One of the engine's own assets (such as the font "Arial.ttf"): an empty one of the type, by name.</summary>
+        /// <summary>One of the engine's own assets (such as the font "LegacyRuntime.ttf"): an empty one of the type, by name.</summary>
         public static T GetBuiltinResource<T>(string path) where T : Object
         {
             if (!builtin.TryGetValue(path, out var asset) || !(asset is T))

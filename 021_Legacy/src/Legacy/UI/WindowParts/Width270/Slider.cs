@@ -132,7 +132,7 @@ namespace BelnoMex.UI.WindowParts.Width270
         public override void Release()
         {
             base.Release();
-            OnManipulatorRelease(this);
+            OnManipulatorRelease?.Invoke(this);
         }
 
         private void ApplyTextVisibility()
@@ -239,7 +239,7 @@ namespace BelnoMex.UI.WindowParts.Width270
                 return fallbackFont;
             }
 
-            return Resources.GetBuiltinResource<Font>("Arial.ttf");
+            return Resources.GetBuiltinResource<Font>("LegacyRuntime.ttf");
         }
     }
 }

@@ -90,7 +90,7 @@ namespace BelnoMex.UI.WindowParts.Width270
 
 		public override void Release()
 		{
-			OnManipulatorRelease.Invoke(this);
+			OnManipulatorRelease?.Invoke(this);
 			base.Release();
 		}
 
@@ -195,7 +195,7 @@ namespace BelnoMex.UI.WindowParts.Width270
 			if (fallbackFont != null)
 				return fallbackFont;
 
-			return Resources.GetBuiltinResource<Font>("Arial.ttf");
+			return Resources.GetBuiltinResource<Font>("LegacyRuntime.ttf");
 		}
 	}
 }

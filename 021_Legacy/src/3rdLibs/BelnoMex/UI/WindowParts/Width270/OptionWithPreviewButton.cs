@@ -149,7 +149,7 @@ namespace BelnoMex.UI.WindowParts.Width270
 			if (fallbackFont != null)
 				return fallbackFont;
 
-			return Resources.GetBuiltinResource<Font>("Arial.ttf");
+			return Resources.GetBuiltinResource<Font>("LegacyRuntime.ttf");
 		}
 	}
 }
