@@ -63,6 +63,7 @@ namespace IxvoNo.uGUIForms
 
         private string categoryFilter;
         private string nameFilter;
+        private int filterPassCounter;
 
         #region Layout
 
@@ -168,6 +169,7 @@ namespace IxvoNo.uGUIForms
             // _____________ RIGHT
 
             ProductsListElement productTemplate = this.GetControlPrefab<ProductsListElement>();
+            int filterPass = ++this.filterPassCounter;
 
             // Clear
             if (this.productElements == null)
@@ -219,8 +221,8 @@ namespace IxvoNo.uGUIForms
                     Root.Root.Data.Products.GetById(productIdGuid)
                         .Done((ProductInfo productInfo) =>
                         {
-                            // check 'this' alive
-                            if (this == false)
+                            // check 'this' alive and the result belongs to the current filter pass
+                            if (this == false || filterPass != this.filterPassCounter)
                                 return;
 
                             // exclude products by 'name' filter
