@@ -705,8 +705,8 @@ namespace IxvoNo.NodeSystem.Nodes
 
         private void RemoveThisPointerFromKnownPressed(PointerEventTypes pointerEventType, PointerEventData pointerEventData)
         {
-            pressedTaps.RemoveAll(x => x.pointerId == pointerEventData.pointerId);
-            if (pointerEventType != PointerEventTypes.Up && pointerEventType != PointerEventTypes.EndDrag)
+            var wasPressed = pressedTaps.RemoveAll(x => x.pointerId == pointerEventData.pointerId) > 0;
+            if ((wasPressed || pointerEventType == PointerEventTypes.Down || pointerEventType == PointerEventTypes.Drag) && pointerEventType != PointerEventTypes.Up && pointerEventType != PointerEventTypes.EndDrag)
             {
                 pressedTaps.Add(pointerEventData);
             }
@@ -1127,7 +1127,7 @@ namespace IxvoNo.NodeSystem.Nodes
 
         public void OnSceneFloorArtboardNeeded(Action<ProductControllerOptionBannerMulti> callback)
         {
-            callback(sceneFloorController.ArtboardController);
+            Common.Timers.Timers.WaitForTrue(() => sceneFloorController != null).Done(() => callback(sceneFloorController.ArtboardController));
         }
 
         public void OnSceneFloorMaterialSelectorNeeded(Action<ProductControllerOptionMaterialSwitcher> callback)
