@@ -846,7 +846,7 @@ namespace IxvoNo.ProductsBank {
                 foreach(var directory in directoriesList) {
                     chain = chain.Then(() => DeleteDirectory(directory));
                 }
-                chain.Done(() => deferred.Resolve());
+                chain.Done(() => deferred.Resolve()).Fail(ex => deferred.Reject(ex));
             });
             
             return deferred;
@@ -884,6 +884,7 @@ namespace IxvoNo.ProductsBank {
         
         private IPromise UnloadThumbnailsAssetBundleOnUpdate(HashSet<string> downloadCandidatesBundles) {
             if (downloadCandidatesBundles.Contains("thumbnails")) {
+                cachedAssetBundles.Remove(NormalizeProductId("thumbnails"));
                 return thumbnailsAssetBundleKeeper.Unload();
             }
             return new Deferred().Resolve();
