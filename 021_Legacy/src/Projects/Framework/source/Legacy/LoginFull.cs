@@ -380,7 +380,7 @@ namespace IxvoNo.uGUIForms
 				resetPassword = InstantiateControl<TitledButton>(Layout.panel.transform.transform);
 				resetPassword.Initialize(() =>
 				{
-					this.onResetPassword(userNameStr);
+					this.onResetPassword(username != null ? username.input.text : userNameStr);
 				});
 				resetPassword.SetWarning(true);
 				resetPassword.SetTitle(LocalizationKey._15_42_reset_password);
