@@ -21,7 +21,7 @@ namespace IxvoNo.uGUIForms
 		public IPromise Initialize(Action<ButtonProcessResultCallbacks> onMessageSend, Action<ButtonProcessResultCallbacks> onClose)
 		{
 			CreateLayout();
-			var messageText = "Hello, World!";
+			var messageText = string.Empty;
 			var input = InstantiateControl<TitledInput>(Layout.panel.transform);
             input.Initialize(value =>
                 {
