@@ -31,6 +31,9 @@ namespace UnityEngine.Video
             remove { }
         }
 
+        /// <summary>Asks for nothing: there is no video decoding here, so the player never becomes prepared.</summary>
+        public void Prepare() { }
+
         /// <summary>Never prepared, so never played: there is no video decoding here.</summary>
         public void Play() { }
     }

@@ -160,6 +160,7 @@ namespace IxvoNo.UI.Forms
 
         private IEnumerator PlayWhenReady(VideoPlayer videoPlayer)
         {
+            videoPlayer.Prepare();
             while (!videoPlayer.isPrepared)
                 yield return null;
 
