@@ -62,6 +62,9 @@ namespace IxvoNo.SceneControllers
                     return;
                 }
             }
+
+            originObject = null;
+            InstallObjects(true);
         }
 
         private void DisableOriginObjects()
