@@ -22,7 +22,13 @@ namespace BelnoMex.Scene.Snapping
         public override Controller.SnapMatchInfo GetMatchInfo(Anchor other)
         {
             if (other is AnchorBar)
-                return other.GetMatchInfo(this);
+            {
+                var barInfo = other.GetMatchInfo(this);
+                barInfo.snapOffset = -barInfo.snapOffset;
+                barInfo.anchor1 = this;
+                barInfo.anchor2 = other;
+                return barInfo;
+            }
 
             var movingPosition = other.transform.position;
             var thisPosition = transform.position;
