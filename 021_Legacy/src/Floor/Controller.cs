@@ -25,8 +25,9 @@ namespace BelnoMex.Scene.Floor
         {
             SetFloorEnabled(true);
 
-            floorMaterialsOnDemand = gameObject.GetComponent<FloorMaterialsOnDemand>() ??
-                                     gameObject.AddComponent<FloorMaterialsOnDemand>();
+            floorMaterialsOnDemand = gameObject.GetComponent<FloorMaterialsOnDemand>();
+            if (floorMaterialsOnDemand == null)
+                floorMaterialsOnDemand = gameObject.AddComponent<FloorMaterialsOnDemand>();
         }
 
         public bool GetFloorEnabled() => floorEnabled;

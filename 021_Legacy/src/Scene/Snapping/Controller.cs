@@ -38,7 +38,9 @@ namespace BelnoMex.Scene.Snapping
         
         private void Awake()
         {
-            anchorCollection = gameObject.GetComponent<AnchorCollection>() ?? gameObject.AddComponent<AnchorCollection>();
+            anchorCollection = gameObject.GetComponent<AnchorCollection>();
+            if (anchorCollection == null)
+                anchorCollection = gameObject.AddComponent<AnchorCollection>();
         }
 
         private void LateUpdate()
