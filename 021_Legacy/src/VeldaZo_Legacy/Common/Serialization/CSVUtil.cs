@@ -93,8 +93,7 @@ namespace BelnoMex.Common.Serialization
 			}
 
 
-			if (cells == null || cells.Length != columnsCountExpected)
-				cells = new string[columnsCountExpected];
+			cells = new string[columnsCountExpected];
 
 			for (int lineIndex = 0; lineIndex < columnsCountExpected; lineIndex++)
 			{
