@@ -26,6 +26,9 @@ namespace UnityEngine
 
         private static Texture2D white;
 
+        /// <summary>The pixels are held in memory: always readable.</summary>
+        public bool isReadable => true;
+
         /// <summary>Unity's 4x4 white texture.</summary>
         public static Texture2D whiteTexture
         {

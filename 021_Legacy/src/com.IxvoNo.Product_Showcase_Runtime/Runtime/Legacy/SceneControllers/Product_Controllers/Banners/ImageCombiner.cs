@@ -120,7 +120,7 @@ namespace BelnoMex.ImageTools
         {
             int width = CombinedImage.width, height = CombinedImage.height;
             var pixels = new Color32[width * height];
-            if (!(backgroundTexture is Texture2D source) || source.width <= 0 || source.height <= 0)
+            if (!(backgroundTexture is Texture2D source) || !source.isReadable || source.width <= 0 || source.height <= 0)
                 return pixels;
 
             var sourcePixels = source.GetPixels32();
