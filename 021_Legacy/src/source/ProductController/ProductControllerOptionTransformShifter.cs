@@ -47,12 +47,12 @@ namespace IxvoNo.SceneControllers
 
         internal Vector3 GetLocalPositionMin()
         {
-            return TransformToMove.localPosition + LocalSpaceMoveDirection.normalized * (MinValue - DefaultValue);
+            return defaultLocalPosition + LocalSpaceMoveDirection.normalized * (MinValue - DefaultValue);
         }
 
         internal Vector3 GetLocalPositionMax()
         {
-            return TransformToMove.localPosition + LocalSpaceMoveDirection.normalized * (MaxValue - DefaultValue);
+            return defaultLocalPosition + LocalSpaceMoveDirection.normalized * (MaxValue - DefaultValue);
         }
 
         protected override string GetValue()
