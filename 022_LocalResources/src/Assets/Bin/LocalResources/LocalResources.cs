@@ -50,7 +50,7 @@ namespace IxvoNo.LocalResources
         protected static Object GetAssetInternal<T>(bool required, string customPath) where T : Object
         {
             System.Type type = typeof(T);
-            if (resourcesCache.ContainsKey(type))
+            if (string.IsNullOrEmpty(customPath) && resourcesCache.ContainsKey(type))
             {
                 return resourcesCache[type];
             }
@@ -66,7 +66,10 @@ namespace IxvoNo.LocalResources
                 }
             }
             
-            resourcesCache[type] = resource;
+            if (string.IsNullOrEmpty(customPath))
+            {
+                resourcesCache[type] = resource;
+            }
         
             return resource;
         }
