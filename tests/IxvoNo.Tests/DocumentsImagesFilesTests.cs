@@ -162,11 +162,17 @@ namespace IxvoNo.Tests
             Assert.Equal(5, Settle(data.Images.Get(imageId), out _).Texture.width);
             data.ClearMemoryCache();
             Assert.Equal(7, Settle(data.Images.Get(imageId), out _).Texture.width);
+            Settle(data.Images.GetImages(new HashSet<Guid> { imageId, Guid.NewGuid() }), out var missingImage);
+            Assert.NotNull(missingImage);
 
             server.State.files["bank/products.bin"] = new byte[] { 4, 5, 6 };
             Assert.Equal(new byte[] { 4, 5, 6 }, Settle(data.Files.Get("bank/products.bin"), out _).Body);
             Settle(data.Files.Get("bank/missing.bin"), out var error);
             Assert.IsType<NotFoundException>(error);
+            server.State.files["bank/missing.bin"] = new byte[] { 7 };
+            Assert.Equal(new byte[] { 7 }, Settle(data.Files.Get("bank/missing.bin"), out _).Body);
+            server.State.files["other/products.bin"] = new byte[] { 8 };
+            Assert.Equal(new byte[] { 8 }, Settle(data.Files.Get("other/products.bin"), out _).Body);
             Quit();
             server.Dispose();
             Start(startServer: false);

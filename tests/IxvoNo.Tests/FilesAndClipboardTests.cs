@@ -81,13 +81,15 @@ namespace IxvoNo.Tests
             var io = NewFileSystemIO();
             var image = new Texture2D(4, 3);
             File.WriteAllBytes(Path.Combine(dataPath, "picture.png"), image.EncodeToPNG());
+            File.WriteAllText(Path.Combine(dataPath, "broken.png"), "not an image");
             var input = Console.In;
             try
             {
-                Console.SetIn(new StringReader(Path.Combine(dataPath, "picture.png") + "\n" + Path.Combine(dataPath, "copy") + "\n\n"));
+                Console.SetIn(new StringReader(Path.Combine(dataPath, "picture.png") + "\n" + Path.Combine(dataPath, "broken.png") + "\n" + Path.Combine(dataPath, "copy") + "\n\n"));
                 Texture2D loaded = null;
                 io.LoadUserImage().Done(t => loaded = t);
                 Assert.Equal((4, 3, "picture.png"), (loaded.width, loaded.height, loaded.name));
+                Assert.IsType<IxvoNo.DTS.Exceptions.FailToReadImageException>(Settled(io.LoadUserImage()).error);
 
                 Assert.True(Settled(io.SaveUserFile("text", "copy", "txt")).ok);
                 Assert.Equal("text", File.ReadAllText(Path.Combine(dataPath, "copy.txt")));

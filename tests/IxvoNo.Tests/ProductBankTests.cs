@@ -78,7 +78,9 @@ namespace IxvoNo.Tests
         public void RebuildsTheSameProductFromTheBank()
         {
             var productId = Guid.NewGuid();
-            new ProductsBank(BankFolder).Pack(Chair(productId), "chair");
+            var chair = Chair(productId);
+            chair.transform.GetChild(1).gameObject.SetActive(false);
+            new ProductsBank(BankFolder).Pack(chair, "chair");
 
             var product = new EditorProductsBankWrapper().LoadProduct(productId);
             Assert.True(product.id == productId);

@@ -44,6 +44,13 @@ namespace IxvoNo.Tests
             Assert.Equal(default(Guid), (Guid)profile.CurrentUserInfo.Value.id);
             Assert.Null(profile.Authentication.GetSavedPassword());
             Assert.Equal(ConnectionState.DatabaseSelected, connector.State.Value);
+
+            var cancelled = profile.Authentication.Login(AdminEMail, AdminPassword, false);
+            profile.Authentication.CancelLogin();
+            var latest = profile.Authentication.Login(AdminEMail, "wrong", false);
+            Assert.IsType<OperationCanceledException>(Settle(cancelled));
+            Assert.NotNull(Settle(latest));
+            Assert.False(profile.UserExists.Value);
         }
 
         [Fact]

@@ -51,6 +51,8 @@ namespace IxvoNo.Tests
             Assert.Null(Settle(data.Teams.Edit(new TeamEditingKit { id = sales.id, name = "Sales EU", showDocuments = true })));
             Assert.Equal("Sales EU", Settle(data.Teams.Get(sales.id, true), out _).name);
             Assert.Contains("Sales EU", changed);
+            Assert.True(data.Teams.TryGetCached(sales.id, out cachedShort));
+            Assert.Equal("Sales EU", cachedShort.name);
 
             var ann = NewUser("Ann", support.id);
             Assert.Null(Settle(data.Users.Add(ann, true)));
