@@ -6,11 +6,11 @@ namespace IxvoNo.FileSystemIO
     {
         public static byte[] ComputeHash(string filePath)
         {
-            using (var sha1 = System.Security.Cryptography.MD5.Create())
+            using (var md5 = System.Security.Cryptography.MD5.Create())
             {
                 using (var stream = File.OpenRead(filePath))
                 {
-                    return sha1.ComputeHash(stream);
+                    return md5.ComputeHash(stream);
                 }
             }
         }
