@@ -465,8 +465,7 @@ namespace IxvoNo.Scenario
 					List<IPromise> tasks = new List<IPromise>();
 					foreach (GuidSerializable clientId in Root.Root.Profile.CurrentTeamInfo.Value.clientIds)
 					{
-						Guid clientIdValue = clientId;
-						tasks.Add(Root.Root.Data.Clients.Get(clientIdValue, false).ToNewTyped().Done((ClientInfo clientInfo) => { clientInfoList.Add(clientInfo); }));
+						tasks.Add(Root.Root.Data.Clients.Get(clientId, false).ToNewTyped().Done((ClientInfo clientInfo) => { clientInfoList.Add(clientInfo); }));
 					}
 					return Deferred.All(tasks);
 				})
