@@ -189,8 +189,7 @@ namespace IxvoNo.Profile
             if (state != ConnectionState.DatabaseSelected || reloginer == null || loginLocked || loginInProgress.Value) return;
 
             loginInProgress.Set(true);
-            var relogin = reloginer;
-            relogin.DoJob().Done(() =>
+            reloginer.DoJob().Done(() =>
             {
                 if (!profile.UserExists.Value) return;
                 LoadUserAndTeam(profile.CurrentUserInfo.Value.id, profile.CurrentUserInfo.Value.teamId).Done(current =>
