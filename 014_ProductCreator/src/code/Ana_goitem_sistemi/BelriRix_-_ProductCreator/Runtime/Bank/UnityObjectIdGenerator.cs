@@ -79,11 +79,9 @@ namespace ProductCreator.Runtime.Bank
 
         int GenerateNewId() {
             int newId;
-            int actuallyNewId;
             do {
-                actuallyNewId = UnityEngine.Random.Range(1000, 10000);
-                newId = actuallyNewId;
-            } while (TryGetById(actuallyNewId, out _).type == TranscodeResult.ResultType.Success);
+                newId = UnityEngine.Random.Range(1000, 10000);
+            } while (TryGetById(newId, out _).type == TranscodeResult.ResultType.Success);
             return newId;
         }
 
