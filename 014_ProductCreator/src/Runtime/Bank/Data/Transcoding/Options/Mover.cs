@@ -36,7 +36,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options
                     continue;
                 }
 
-                var transcodeResult = task.idGenerators.gameObjects.TryGetByUnityObject(productMover.gameObject, out var panelConstructorGameObjectId);
+                var transcodeResult = task.idGenerators.gameObjects.TryGetByUnityObject(productMover.gameObject, out var moverGameObjectId);
                 if (transcodeResult.type != TranscodeResult.ResultType.Success)
                 {
                     task.remainingComponents.Enqueue(component);
@@ -44,7 +44,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options
                     continue;
                 }
                 
-                transcodeResult = task.idGenerators.gameObjects.TryGetByUnityObject(productMover.transformToMove.gameObject, out var panelTransformGameObjectId);
+                transcodeResult = task.idGenerators.gameObjects.TryGetByUnityObject(productMover.transformToMove.gameObject, out var transformToMoveGameObjectId);
                 if (transcodeResult.type != TranscodeResult.ResultType.Success)
                 {
                     task.remainingComponents.Enqueue(component);
@@ -52,14 +52,14 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options
                     continue;
                 }
                 
-                var bankMoverComponent = Data.Component.Create(panelConstructorGameObjectId, Data.Component.TypeCode.Mover);
+                var bankMoverComponent = Data.Component.Create(moverGameObjectId, Data.Component.TypeCode.Mover);
                 var moverData = bankMoverComponent.data;
                 
                 moverData = moverData.Write(ParameterOptionId, productMover.optionId);
                 moverData = moverData.Write(ParameterLocalizationKey, productMover.localizationKey);
                 moverData = moverData.Write(ParameterSliderUnitType, (int)productMover.sliderUnitType);
                 moverData = moverData.Write(ParameterDefaultValue, productMover.defaultValue);
-                moverData = moverData.Write(ParameterTransformToMoveGameObjectId, panelTransformGameObjectId);
+                moverData = moverData.Write(ParameterTransformToMoveGameObjectId, transformToMoveGameObjectId);
                 moverData = moverData.Write(ParameterLocalPositionMin, productMover.localPositionMin);
                 moverData = moverData.Write(ParameterLocalPositionMax, productMover.localPositionMax);
                 moverData = moverData.Write(ParameterValueMin, productMover.valueMin);
@@ -96,7 +96,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options
                     continue;
                 }
                 
-                transcodeResult = task.idGenerators.gameObjects.TryGetById(component.data.Read(ParameterTransformToMoveGameObjectId), out var moveTransform);
+                transcodeResult = task.idGenerators.gameObjects.TryGetById(component.data.Read(ParameterTransformToMoveGameObjectId), out var transformToMoveGameObject);
                 if (transcodeResult.type != TranscodeResult.ResultType.Success)
                 {
                     task.remainingComponents.Enqueue(component);
@@ -110,7 +110,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options
                 productMover.localizationKey = component.data.Read(ParameterLocalizationKey);
                 productMover.sliderUnitType = (Shared.Enums.SliderUnitType)(byte)component.data.Read(ParameterSliderUnitType);
                 productMover.defaultValue = component.data.Read(ParameterDefaultValue);
-                productMover.transformToMove = moveTransform.transform;
+                productMover.transformToMove = transformToMoveGameObject.transform;
                 productMover.localPositionMin = component.data.Read(ParameterLocalPositionMin);
                 productMover.localPositionMax = component.data.Read(ParameterLocalPositionMax);
                 productMover.valueMin = component.data.Read(ParameterValueMin);
