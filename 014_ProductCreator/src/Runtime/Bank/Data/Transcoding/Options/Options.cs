@@ -52,14 +52,14 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options
                 
                 var dataObjectsArrayId = task.result.dataObjectsStorage.SaveArray(dataObjects);
                 
-                var bankPanelConstructorComponent = Data.Component.Create(optionsGameObjectId, Data.Component.TypeCode.Options);
-                var panelConstructorData = bankPanelConstructorComponent.data;
-                panelConstructorData = panelConstructorData.Write(ParameterOptionId, productOptions.optionId);
-                panelConstructorData = panelConstructorData.Write(ParameterLocalizationKey, productOptions.localizationKey);
-                panelConstructorData = panelConstructorData.Write(ParameterDefaultOptionLocalizationKey, productOptions.defaultOptionLocalizationKey);
-                panelConstructorData = panelConstructorData.Write(ParameterOptionsArrayId, dataObjectsArrayId);
+                var bankOptionsComponent = Data.Component.Create(optionsGameObjectId, Data.Component.TypeCode.Options);
+                var optionsData = bankOptionsComponent.data;
+                optionsData = optionsData.Write(ParameterOptionId, productOptions.optionId);
+                optionsData = optionsData.Write(ParameterLocalizationKey, productOptions.localizationKey);
+                optionsData = optionsData.Write(ParameterDefaultOptionLocalizationKey, productOptions.defaultOptionLocalizationKey);
+                optionsData = optionsData.Write(ParameterOptionsArrayId, dataObjectsArrayId);
                 
-                task.result.components.Add(bankPanelConstructorComponent);
+                task.result.components.Add(bankOptionsComponent);
                 resultAggregator.AddResult(TranscodeResult.Success);
             }
 
