@@ -70,7 +70,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Misc.ChristmasTra
         
         
         
-        var componentArrayResult = ComponentsArray<Transform>.TryTranscodeFromBank(ref task, componentAsDataObject.data.Read(ParameterJointPointsGameObjectIds), out var jointPointsGameObjectIds);
+        var componentArrayResult = ComponentsArray<Transform>.TryTranscodeFromBank(ref task, componentAsDataObject.data.Read(ParameterJointPointsGameObjectIds), out var jointPoints);
         if (componentArrayResult.type != TranscodeResult.ResultType.Success) {
           task.remainingComponents.Enqueue(componentAsDataObject);
           resultsAggregator.AddResult(componentArrayResult);
@@ -79,7 +79,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Misc.ChristmasTra
         
         var component = gameObject.AddComponent<ProductCreator.Runtime.Shared.Misc.ChristmasTrain.TrainController>();
         component.speed          = componentAsDataObject.data.Read(ParameterSpeed);
-        component.jointPoints    = jointPointsGameObjectIds;
+        component.jointPoints    = jointPoints;
         
         resultsAggregator.AddResult(TranscodeResult.Success);
       }
