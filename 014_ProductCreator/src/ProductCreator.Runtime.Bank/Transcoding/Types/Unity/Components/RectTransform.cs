@@ -5,7 +5,7 @@ using UnityEngine.UI;
 
 using UnityObject = UnityEngine.Object;
 using UnityQuaternion = UnityEngine.Quaternion;
-using UnityEulerAngles = UnityEngine.Vector3;
+using UnityVector3 = UnityEngine.Vector3;
 
 namespace ProductCreator.Runtime.Bank.Transcoding.Types.Unity.Components
 {
@@ -15,9 +15,9 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.Unity.Components
 
         private static readonly ParameterDescriptor<int> ParameterTransformId = new("transform_id");
         private static readonly ParameterDescriptor<int> ParameterParentTransformId = new("parent_transform_id");
-        private static readonly ParameterDescriptor<UnityEulerAngles> ParameterLocalPosition = new("local_position");
-        private static readonly ParameterDescriptor<UnityEulerAngles> ParameterLocalRotation = new("local_rotation");
-        private static readonly ParameterDescriptor<UnityEulerAngles> ParameterLocalScale = new("local_scale");
+        private static readonly ParameterDescriptor<UnityVector3> ParameterLocalPosition = new("local_position");
+        private static readonly ParameterDescriptor<UnityVector3> ParameterLocalRotation = new("local_rotation");
+        private static readonly ParameterDescriptor<UnityVector3> ParameterLocalScale = new("local_scale");
         private static readonly ParameterDescriptor<Vector2> ParameterAnchorMin = new("anchor_min");
         private static readonly ParameterDescriptor<Vector2> ParameterAnchorMax = new("anchor_max");
         private static readonly ParameterDescriptor<Vector2> ParameterAnchoredPosition = new("anchored_position");
