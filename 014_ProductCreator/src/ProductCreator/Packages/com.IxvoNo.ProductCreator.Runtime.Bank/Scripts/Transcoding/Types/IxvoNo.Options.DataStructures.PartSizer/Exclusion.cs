@@ -20,14 +20,14 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options.DataStruc
             exclusionAsDataObject = DataObject.Create();
 
             TranscodeResult result = task.idGenerators.gameObjects.TryGetByUnityObject(
-                exclusion.transform.gameObject, out var transformId);
+                exclusion.transform.gameObject, out var transformGameObjectId);
             if (result.type != TranscodeResult.ResultType.Success)
             {
                 return result;
             }
 
             exclusionAsDataObject
-                .Write(ParameterTransformGameObjectId, transformId)
+                .Write(ParameterTransformGameObjectId, transformGameObjectId)
                 .Write(ParameterApplyFilter, (int) exclusion.applyFilter);
 
             return TranscodeResult.Success;
@@ -41,12 +41,12 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.IxvoNo.Options.DataStruc
             exclusion = new exclusion();
             
             TranscodeResult result = task.idGenerators.gameObjects.TryGetById(
-                exclusionAsDataObject.Read(ParameterTransformGameObjectId), out var transform);
+                exclusionAsDataObject.Read(ParameterTransformGameObjectId), out var transformGameObject);
             if (result.type != TranscodeResult.ResultType.Success)
             {
                 return result;
             }
-            exclusion.transform = transform.transform;
+            exclusion.transform = transformGameObject.transform;
             
             exclusion.applyFilter =
                 (Shared.Enums.AxesMask) ((byte)exclusionAsDataObject.Read(ParameterApplyFilter));
