@@ -13,7 +13,7 @@ namespace IxvoNo.API.Messages
         {
             request = new Packet(ClientOpCode.ADMIN_LOCK_USER, 17)
                 .WriteGuid(userId)
-                .WriteBoolean(isLocked) as Packet;
+                .WriteBoolean(isLocked);
         }
 
         protected override void PacketToRX(Packet packet, out Empty response, out ServerError error)

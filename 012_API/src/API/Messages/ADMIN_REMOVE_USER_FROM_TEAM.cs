@@ -13,7 +13,7 @@ namespace IxvoNo.API.Messages
         {
             request = new Packet(ClientOpCode.ADMIN_REMOVE_USER_FROM_TEAM, 32)
                 .WriteGuid(userId)
-                .WriteGuid(teamId) as Packet;
+                .WriteGuid(teamId);
         }
 
         protected override void PacketToRX(Packet packet, out Empty response, out ServerError error)

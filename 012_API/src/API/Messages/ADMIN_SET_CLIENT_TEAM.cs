@@ -13,7 +13,7 @@ namespace IxvoNo.API.Messages
         {
             request = new Packet(ClientOpCode.ADMIN_SET_CLIENT_TEAM, 32)
                 .WriteGuid(clientId)
-                .WriteGuid(teamId) as Packet;
+                .WriteGuid(teamId);
         }
 
         protected override void PacketToRX(Packet packet, out Empty response, out ServerError error)

@@ -13,7 +13,7 @@ namespace IxvoNo.API.Messages
         {
             request = new Packet(ClientOpCode.ADMIN_SET_USER_LOGO, 32)
                 .WriteGuid(userId)
-                .WriteGuid(logoId) as Packet;
+                .WriteGuid(logoId);
         }
 
         protected override void PacketToRX(Packet packet, out Empty response, out ServerError error)

@@ -13,7 +13,7 @@ namespace IxvoNo.API.Messages
         {
             request = new Packet(ClientOpCode.ADMIN_SET_USER_PASSWORD, 100)
                 .WriteGuid(userId)
-                .WriteText(password) as Packet;
+                .WriteText(password);
         }
 
         protected override void PacketToRX(Packet packet, out Empty response, out ServerError error)

@@ -12,7 +12,7 @@ namespace IxvoNo.API.Messages
             request = new Packet(ClientOpCode.ADMIN_SPY_LOGIN, 200)
                 .WriteText(eMail)
                 .WriteText(password)
-                .WriteText(spyEMail) as Packet;
+                .WriteText(spyEMail);
         }
 
         protected override void PacketToRX(Packet packet, out LoginResult response, out ServerError error)

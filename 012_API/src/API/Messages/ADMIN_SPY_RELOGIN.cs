@@ -14,7 +14,7 @@ namespace IxvoNo.API.Messages
             request = new Packet(ClientOpCode.ADMIN_SPY_RELOGIN, 100)
                 .WriteText(eMail)
                 .WriteText(token)
-                .WriteText(spyEMail) as Packet;
+                .WriteText(spyEMail);
             
             this.token = token;
         }

@@ -13,7 +13,7 @@ namespace IxvoNo.API.Messages
         {
             request = new Packet(ClientOpCode.CREATE_NEW_DOCUMENT, 32)
                 .WriteGuid(documentId)
-                .WriteGuid(clientId) as Packet;
+                .WriteGuid(clientId);
         }
 
         public override bool AllowDeferredSending => true;

@@ -12,7 +12,7 @@ namespace IxvoNo.API.Messages
         public DELETE_CATEGORY(Guid categoryId)
         {
             request = new Packet(ClientOpCode.DELETE_CATEGORY, 16)
-                .WriteGuid(categoryId) as Packet;
+                .WriteGuid(categoryId);
         }
 
         protected override void PacketToRX(Packet packet, out Empty response, out ServerError error)

@@ -12,7 +12,7 @@ namespace IxvoNo.API.Messages
         public DELETE_DOCUMENT(Guid documentId)
         {
             request = new Packet(ClientOpCode.DELETE_DOCUMENT, 16)
-                .WriteGuid(documentId) as Packet;
+                .WriteGuid(documentId);
         }
 
         protected override void PacketToRX(Packet packet, out Empty response, out ServerError error)

@@ -12,7 +12,7 @@ namespace IxvoNo.API.Messages
         public DELETE_MESSAGE(Guid messageId)
         {
             request = new Packet(ClientOpCode.DELETE_MESSAGE, 16)
-                .WriteGuid(messageId) as Packet;
+                .WriteGuid(messageId);
         }
 
         protected override void PacketToRX(Packet packet, out Empty response, out ServerError error)

@@ -12,7 +12,7 @@ namespace IxvoNo.API.Messages
         public DELETE_PRODUCT(Guid productId)
         {
             request = new Packet(ClientOpCode.DELETE_PRODUCT, 16)
-                .WriteGuid(productId) as Packet;
+                .WriteGuid(productId);
         }
 
         protected override void PacketToRX(Packet packet, out Empty response, out ServerError error)

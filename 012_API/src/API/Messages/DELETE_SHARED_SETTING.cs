@@ -11,7 +11,7 @@ namespace IxvoNo.API.Messages
         public DELETE_SHARED_SETTING(string key)
         {
             request = new Packet(ClientOpCode.DELETE_SHARED_SETTING, 100)
-                .WriteText(key) as Packet;
+                .WriteText(key);
         }
 
         protected override void PacketToRX(Packet packet, out Empty response, out ServerError error)

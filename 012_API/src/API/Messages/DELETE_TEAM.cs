@@ -12,7 +12,7 @@ namespace IxvoNo.API.Messages
         public DELETE_TEAM(Guid teamId)
         {
             request = new Packet(ClientOpCode.DELETE_TEAM, 16)
-                .WriteGuid(teamId) as Packet;
+                .WriteGuid(teamId);
         }
 
         protected override void PacketToRX(Packet packet, out Empty response, out ServerError error)

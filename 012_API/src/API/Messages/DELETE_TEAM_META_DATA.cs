@@ -13,7 +13,7 @@ namespace IxvoNo.API.Messages
         {
             request = new Packet(ClientOpCode.DELETE_TEAM_META_DATA, 100)
                 .WriteGuid(teamId)
-                .WriteText(key) as Packet;
+                .WriteText(key);
         }
 
         protected override void PacketToRX(Packet packet, out Empty response, out ServerError error)

@@ -12,7 +12,7 @@ namespace IxvoNo.API.Messages
         {
             request = new Packet(ClientOpCode.DELETE_TRANSLATION, 100)
                 .WriteText(languagePackId)
-                .WriteText(key) as Packet;
+                .WriteText(key);
         }
 
         protected override void PacketToRX(Packet packet, out Empty response, out ServerError error)

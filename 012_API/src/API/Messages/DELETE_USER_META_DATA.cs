@@ -13,7 +13,7 @@ namespace IxvoNo.API.Messages
         {
             request = new Packet(ClientOpCode.DELETE_USER_META_DATA, 100)
                 .WriteGuid(userId)
-                .WriteText(key) as Packet;
+                .WriteText(key);
         }
 
         protected override void PacketToRX(Packet packet, out Empty response, out ServerError error)

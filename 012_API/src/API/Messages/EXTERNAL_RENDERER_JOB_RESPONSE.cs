@@ -15,7 +15,7 @@ namespace IxvoNo.API.Messages
                 .WriteGuid(jobId)
                 .WriteBoolean(fileExists)
                 .WriteText(fileExists ? image.ImageFile.FileName : string.Empty)
-                .WriteBytes(fileExists ? image.ImageFile.Body : Array.Empty<byte>()) as Packet;
+                .WriteBytes(fileExists ? image.ImageFile.Body : Array.Empty<byte>());
         }
 
         protected override void PacketToRX(Packet packet, out Empty response, out ServerError error)

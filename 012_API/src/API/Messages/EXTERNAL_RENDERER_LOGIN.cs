@@ -11,7 +11,7 @@ namespace IxvoNo.API.Messages
         public EXTERNAL_RENDERER_LOGIN(string rendererId)
         {
             request = new Packet(ClientOpCode.EXTERNAL_RENDERER_LOGIN, 100)
-                .WriteText(rendererId) as Packet;
+                .WriteText(rendererId);
         }
 
         protected override void PacketToRX(Packet packet, out Empty response, out ServerError error)

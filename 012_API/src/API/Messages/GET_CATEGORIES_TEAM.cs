@@ -18,7 +18,7 @@ namespace IxvoNo.API.Messages
             this.teamId = teamId;
             
             request = new Packet(ClientOpCode.GET_CATEGORIES_TEAM, 16)
-                .WriteGuid(teamId) as Packet;
+                .WriteGuid(teamId);
         }
 
         protected override void PacketToRX(Packet packet, out CategoriesList response, out ServerError error)

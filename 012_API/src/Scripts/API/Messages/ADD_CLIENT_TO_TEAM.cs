@@ -13,7 +13,7 @@ namespace IxvoNo.API.Messages
         {
             request = new Packet(Enums.ClientOpCode.MessageAddClientToTeam, 32)
                 .WriteGuid(teamId)
-                .WriteGuid(clientId) as Packet;
+                .WriteGuid(clientId);
         }
 
         protected override void PacketToRX(Packet packet, out Empty response, out Enums.ServerError error)

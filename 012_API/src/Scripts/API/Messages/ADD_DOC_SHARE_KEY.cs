@@ -14,7 +14,7 @@ namespace IxvoNo.API.Messages
         {
             request = new Packet(Enums.ClientOpCode.MessageAddDocShareKey, 32)
                 .WriteGuid(documentId)
-                .WriteGuid(shareKey) as Packet;
+                .WriteGuid(shareKey);
         }
 
         protected override void PacketToRX(Packet packet, out Empty response, out Enums.ServerError error)

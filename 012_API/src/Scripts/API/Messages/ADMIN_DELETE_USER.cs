@@ -12,7 +12,7 @@ namespace IxvoNo.API.Messages
         public ADMIN_DELETE_USER(Guid userId) : base()
         {
             request = new Packet(Enums.ClientOpCode.MessageAdminDeleteUser, 16)
-                .WriteGuid(userId) as Packet;
+                .WriteGuid(userId);
         }
 
         protected override void PacketToRX(Packet packet, out Empty response, out Enums.ServerError error)

@@ -20,7 +20,7 @@ namespace IxvoNo.API.Messages
 		{
 			request = new Packet(ClientOpCode.OPCODE_SAVE_USER_LANGUAGE, 17)
 				.WriteGuid(userId)
-				.WriteByte((byte) language) as Packet;
+				.WriteByte((byte) language);
 		}
 		
 		protected override void PacketToRX(Packet packet, out ResponseT response, out ServerError error)

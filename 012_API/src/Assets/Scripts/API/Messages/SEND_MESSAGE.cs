@@ -20,7 +20,7 @@ namespace IxvoNo.API.Messages
 			request = new Packet(ClientOpCode.OPCODE_SEND_MESSAGE, 1024)
 				.WriteGuid(messageId)
 				.WriteGuidArray(recipients)
-				.WriteText(text) as Packet;
+				.WriteText(text);
 		}
 
 		protected override void PacketToRX(Packet packet, out ResponseT response, out ServerError error)

@@ -17,7 +17,7 @@ namespace IxvoNo.API.Messages
 		{
 			request = new Packet(ClientOpCode.OPCODE_SET_SHARED_SETTING, 200)
 				.WriteText(key)
-				.WriteText(value) as Packet;
+				.WriteText(value);
 		}
 
 		protected override void PacketToRX(Packet packet, out ResponseT response, out ServerError error)

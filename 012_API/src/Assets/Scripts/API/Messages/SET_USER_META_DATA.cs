@@ -14,7 +14,7 @@ namespace IxvoNo.API.Messages
 			request = new Packet(ClientOpCode.OPCODE_SET_USER_META_DATA, 200)
 				.WriteGuid(userId)
 				.WriteText(key)
-				.WriteText(value) as Packet;
+				.WriteText(value);
 		}
 
 		protected override void PacketToRX(Packet packet, out ResponseT response, out ServerError error)
