@@ -103,7 +103,7 @@ namespace IxvoNo.ServerConnector
 		{
 			var message = new RESET_PASSWORD_CONFIRM(eMail, code, newPassword);
 			server.Send(message);
-			((IPromise)message.Promise).Done(server.HandleSuccessLogin);
+			message.Promise.Done(server.HandleSuccessLogin);
 			return message.Promise;
 		}
 		public IPromise EditUser(UserEditingKit user, bool useAdminPrivileges)
@@ -179,35 +179,35 @@ namespace IxvoNo.ServerConnector
 		{
 			var message = new LOGIN(eMail, password);
 			server.Send(message);
-			((IPromise)message.Promise).Done(server.HandleSuccessLogin);
+			message.Promise.Done(server.HandleSuccessLogin);
 			return message.Promise;
 		}
 		public IPromise<LoginResult> AdminSpyLogin(string eMail, string password, string spyEMail)
 		{
 			var message = new ADMIN_SPY_LOGIN(eMail, password, spyEMail);
 			server.Send(message);
-			((IPromise)message.Promise).Done(server.HandleSuccessLogin);
+			message.Promise.Done(server.HandleSuccessLogin);
 			return message.Promise;
 		}
 		public IPromise<LoginResult> Relogin(string eMail, string token)
 		{
 			var message = new RELOGIN(eMail, token);
 			server.Send(message);
-			((IPromise)message.Promise).Done(server.HandleSuccessLogin);
+			message.Promise.Done(server.HandleSuccessLogin);
 			return message.Promise;
 		}
 		public IPromise<LoginResult> AdminSpyRelogin(string eMail, string token, string spyEMail)
 		{
 			var message = new ADMIN_SPY_RELOGIN(eMail, token, spyEMail);
 			server.Send(message);
-			((IPromise)message.Promise).Done(server.HandleSuccessLogin);
+			message.Promise.Done(server.HandleSuccessLogin);
 			return message.Promise;
 		}
 		public IPromise Logout()
 		{
 			var message = new LOGOUT();
 			server.Send(message);
-			((IPromise)message.Promise).Done(server.HandleSuccessLogout);
+			message.Promise.Done(server.HandleSuccessLogout);
 			return message.Promise;
 		}
 		public IPromise<KeyValuePairs> GetAllPrivateSettings()
@@ -494,7 +494,7 @@ namespace IxvoNo.ServerConnector
 		{
 			var message = new EXTERNAL_RENDERER_LOGIN(rendererId);
 			server.Send(message);
-			((IPromise)message.Promise).Done(server.HandleSuccessLogin);
+			message.Promise.Done(server.HandleSuccessLogin);
 			return message.Promise;
 		}
 		public IPromise<DTS.ExternalRendererJobRequest> ExternalRendererJobRequest()
