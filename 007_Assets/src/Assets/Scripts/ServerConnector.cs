@@ -166,7 +166,7 @@ namespace IxvoNo.ServerConnector
             Collector.LogInfo(this, "selecting database...");
             INIT_2 init = new INIT_2(new INIT_2.InitData
             {
-                ClientProtocolVersion = 1326,
+                ClientProtocolVersion = Vars.clientProtocolVersion,
                 DatabaseInstanceID = serverConfig.databaseInstanceId,
                 ClientID = $"{clientCfg.name}_{SystemInfo.deviceUniqueIdentifier}_{globalCfg.appVersion}",
                 SessionID = sessionId.ToString()

@@ -494,7 +494,7 @@ namespace IxvoNo.API.Messages
 				response.ServerProtocolVersion = packet.ReadUInt16 ();
 				LogHelper.Collector.LogException (
 					new NotSupportedException (string.Format("cient API version: {0}, server API version: {1}",
-														(ushort)1326,
+														Vars.clientProtocolVersion,
 														response.ServerProtocolVersion)));
 			}
 			response = default(RX);
