@@ -11,7 +11,7 @@ namespace IxvoNo.API.Messages
     {
         public ADMIN_GET_USER(Guid userId)
         {
-            request = new Packet(ClientOpCode.ADMIN_GET_USER, 16).WriteGuid(userId);
+            request = new Packet(ClientOpCode.ADMIN_GET_USER, Packet.GUID_SIZE).WriteGuid(userId);
         }
 
         protected override void PacketToRX(Packet packet, out UserInfo response, out ServerError error)

@@ -11,7 +11,7 @@ namespace IxvoNo.API.Messages
     {
         public DELETE_CATEGORY(Guid categoryId)
         {
-            request = new Packet(ClientOpCode.DELETE_CATEGORY, 16)
+            request = new Packet(ClientOpCode.DELETE_CATEGORY, Packet.GUID_SIZE)
                 .WriteGuid(categoryId);
         }
 

@@ -11,7 +11,7 @@ namespace IxvoNo.API.Messages
     {
         public DELETE_DOCUMENT(Guid documentId)
         {
-            request = new Packet(ClientOpCode.DELETE_DOCUMENT, 16)
+            request = new Packet(ClientOpCode.DELETE_DOCUMENT, Packet.GUID_SIZE)
                 .WriteGuid(documentId);
         }
 

@@ -11,7 +11,7 @@ namespace IxvoNo.API.Messages
     {
         public DELETE_MESSAGE(Guid messageId)
         {
-            request = new Packet(ClientOpCode.DELETE_MESSAGE, 16)
+            request = new Packet(ClientOpCode.DELETE_MESSAGE, Packet.GUID_SIZE)
                 .WriteGuid(messageId);
         }
 

@@ -11,7 +11,7 @@ namespace IxvoNo.API.Messages
     {
         public DELETE_PRODUCT(Guid productId)
         {
-            request = new Packet(ClientOpCode.DELETE_PRODUCT, 16)
+            request = new Packet(ClientOpCode.DELETE_PRODUCT, Packet.GUID_SIZE)
                 .WriteGuid(productId);
         }
 

@@ -11,7 +11,7 @@ namespace IxvoNo.API.Messages
     {
         public DELETE_TEAM(Guid teamId)
         {
-            request = new Packet(ClientOpCode.DELETE_TEAM, 16)
+            request = new Packet(ClientOpCode.DELETE_TEAM, Packet.GUID_SIZE)
                 .WriteGuid(teamId);
         }
 

@@ -17,7 +17,7 @@ namespace IxvoNo.API.Messages
         {
             this.teamId = teamId;
             
-            request = new Packet(ClientOpCode.GET_CATEGORIES_TEAM, 16)
+            request = new Packet(ClientOpCode.GET_CATEGORIES_TEAM, Packet.GUID_SIZE)
                 .WriteGuid(teamId);
         }
 

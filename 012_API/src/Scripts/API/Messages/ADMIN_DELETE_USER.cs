@@ -11,7 +11,7 @@ namespace IxvoNo.API.Messages
     {
         public ADMIN_DELETE_USER(Guid userId) : base()
         {
-            request = new Packet(Enums.ClientOpCode.MessageAdminDeleteUser, 16)
+            request = new Packet(Enums.ClientOpCode.MessageAdminDeleteUser, Packet.GUID_SIZE)
                 .WriteGuid(userId);
         }
 
