@@ -32,8 +32,7 @@ namespace IxvoNo.API.Messages
 			var contactName = packet.ReadText();
 			var contactInfo = packet.ReadText();
 			var logoId = (GuidSerializable)packet.ReadGuid();
-			var docs_temp = new List<DocumentShort>(packet.ReadArray<DocumentShort>());
-			var docs = docs_temp.ConvertAll(
+			var docs = new List<DocumentShort>(packet.ReadArray<DocumentShort>()).ConvertAll(
 				new Converter ((DocumentShort x) => { return x.ToDocument(); })
 			);
 			response = new ClientInfo(
