@@ -240,8 +240,7 @@ namespace IxvoNo.CameraController
 					      {
 						      jobProgressCallback("encoding video...");
 						      string videoPath = capture.FinishCapture();
-						      var fw = FileWrapper.FromFullPath(videoPath, File.ReadAllBytes(videoPath));
-						      result.Resolve(fw);
+						      result.Resolve(FileWrapper.FromFullPath(videoPath, File.ReadAllBytes(videoPath)));
 					      })
 					.Fail(ex => result.Reject(ex));
 			}
