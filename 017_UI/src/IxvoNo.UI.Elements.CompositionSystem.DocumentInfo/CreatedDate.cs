@@ -13,8 +13,8 @@ namespace IxvoNo.UI.Elements.CompositionSystem.DocumentInfo
 			if (InfoRoot.InitData.existing.HasValue)
 			{
 				localizator.SetVisible(true);
-				var lastModifiedDateOffset = DateTimeOffset.FromUnixTimeSeconds((long)InfoRoot.InitData.existing.Value.createdDate);
-				localizator.Init(lastModifiedDateOffset.DateTime.ToLocalTime().ToString());
+				var createdDateOffset = DateTimeOffset.FromUnixTimeSeconds((long)InfoRoot.InitData.existing.Value.createdDate);
+				localizator.Init(createdDateOffset.DateTime.ToLocalTime().ToString());
 			}
 			else
 			{

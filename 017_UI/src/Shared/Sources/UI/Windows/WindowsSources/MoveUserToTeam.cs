@@ -464,10 +464,10 @@ namespace IxvoNo.UI.Windows
 
         private static void StripTeamRowChrome(InfoRoot root)
         {
-            var expanded = root.transform.Find("Existing/SettingsButton");
-            if (expanded != null)
+            var settingsButton = root.transform.Find("Existing/SettingsButton");
+            if (settingsButton != null)
             {
-                expanded.gameObject.SetActive(false);
+                settingsButton.gameObject.SetActive(false);
             }
 
             var mergeZone = root.transform.Find("Existing/MergeTwoTeamsZone");
