@@ -13,7 +13,7 @@ namespace IxvoNo.UI.Elements.CompositionSystem.DocumentInfo
 			if (InfoRoot.InitData.existing.HasValue)
 			{
 				localizator.SetVisible(true);
-				var createdDateOffset = DateTimeOffset.FromUnixTimeSeconds((long)InfoRoot.InitData.existing.Value.createdDate);
+				var createdDateOffset = DateTimeOffset.FromUnixTimeSeconds(InfoRoot.InitData.existing.Value.createdDate);
 				localizator.Init(createdDateOffset.DateTime.ToLocalTime().ToString());
 			}
 			else

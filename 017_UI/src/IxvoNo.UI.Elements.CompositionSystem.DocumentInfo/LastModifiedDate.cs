@@ -13,7 +13,7 @@ namespace IxvoNo.UI.Elements.CompositionSystem.DocumentInfo
 			if (InfoRoot.InitData.existing.HasValue)
 			{
 				localizator.SetVisible(true);
-				var lastModifiedDateOffset = DateTimeOffset.FromUnixTimeSeconds((long)InfoRoot.InitData.existing.Value.lastModifiedDate);
+				var lastModifiedDateOffset = DateTimeOffset.FromUnixTimeSeconds(InfoRoot.InitData.existing.Value.lastModifiedDate);
 				localizator.Init(lastModifiedDateOffset.DateTime.ToLocalTime().ToString());
 			}
 			else
