@@ -160,8 +160,7 @@ namespace IxvoNo.UI.Windows
 
 		private void OnCancelButtonClicked()
 		{
-			Exception ex = new OperationCanceledException();
-			NotifyAboutResult(Deferred.Rejected(ex));
+			NotifyAboutResult(Deferred.Rejected(new OperationCanceledException()));
 			CloseThisWindow();
 		}
 
