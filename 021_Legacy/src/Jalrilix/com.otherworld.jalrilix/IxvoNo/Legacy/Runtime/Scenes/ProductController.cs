@@ -341,17 +341,17 @@ namespace IxvoNo.SceneControllers
         {
             if (callMeWhenInitialized.Count > 0)
             {
-                bool wellYouSeeItsJustMutexWhichIDontNeedReallyBecauseWholeUnitySceneInitializesInMainThreadBecauseEverythingIsCyka = true;
+                bool allOptionsHaveValues = true;
                 for (int i = 0; i < AllOptions.Count; i++)
                 {
                     if (AllOptions[i].HasUnsetValue)
                     {
-                        wellYouSeeItsJustMutexWhichIDontNeedReallyBecauseWholeUnitySceneInitializesInMainThreadBecauseEverythingIsCyka = false;
+                        allOptionsHaveValues = false;
                         break;
                     }
                 }
 
-                if (wellYouSeeItsJustMutexWhichIDontNeedReallyBecauseWholeUnitySceneInitializesInMainThreadBecauseEverythingIsCyka)
+                if (allOptionsHaveValues)
                 {
                     for (int i = 0; i < callMeWhenInitialized.Count; i++)
                         callMeWhenInitialized[i].Invoke();
