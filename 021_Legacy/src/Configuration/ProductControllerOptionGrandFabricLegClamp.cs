@@ -217,7 +217,7 @@ namespace IxvoNo.SceneControllers {
         /// Seats the Middle head's mesh bounds against the host face.
         /// </summary>
         private bool TrySeatMiddleHeadOnFace(Transform host, float faceSign) {
-            int middleIndex = 1;
+            int middleIndex = (int) GrandFabricLegClampHead.Middle;
             if (Options == null || middleIndex >= Options.Length ||
                 Options[middleIndex].ActivatingObject == null)
                 return false;
