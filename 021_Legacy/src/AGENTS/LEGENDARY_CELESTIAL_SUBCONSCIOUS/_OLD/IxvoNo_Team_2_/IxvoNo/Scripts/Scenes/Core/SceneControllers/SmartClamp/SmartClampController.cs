@@ -4443,12 +4443,12 @@ namespace IxvoNo.SceneControllers.SmartClamps
             ResetToUnattachedRotation();
             // Drop the root onto the floor plane and keep the clamp's height on the height pivot.
             Vector3 rootPosition = rootToMove.position;
-            rootPosition.y = 0f;
+            rootPosition.y = FloorPlaneY;
             rootToMove.position = rootPosition;
 
             Vector3 heightPosition = freeHeightPivot.localPosition;
             heightPosition.y = Mathf.Max(
-                0.03048f,
+                ProductControllerOptionSmartClampFreeHeight.DefaultMinHeight,
                 rootToMove.InverseTransformPoint(preservedFreeHeightWorldPosition).y);
             freeHeightPivot.localPosition = heightPosition;
         }
@@ -4766,7 +4766,7 @@ namespace IxvoNo.SceneControllers.SmartClamps
         private bool IsRoofCompatible(SmartClampSurfaceKind wallKind, SmartClampSurfaceKind roofKind)
         {
             SmartClampVariantId variant = SmartClampVariantUtility.GetVariant(wallKind, roofKind);
-            return (int)variant >= 0 && (int)variant <= 3 && (!limitToConfiguredVariants || HasVariant(variant));
+            return (int)variant >= 0 && (int)variant <= (int)SmartClampVariantId.ELBToELB && (!limitToConfiguredVariants || HasVariant(variant));
         }
 
         private bool TryFindFirstVariantForWall(SmartClampSurfaceKind wallKind, out SmartClampVariantId variantId)
