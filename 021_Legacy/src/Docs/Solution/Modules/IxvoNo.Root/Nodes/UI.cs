@@ -181,8 +181,7 @@ namespace IxvoNo.NodeSystem.Nodes
                 {
                     if (StateController.CurrentDocument.Value.id == docId)
                     {
-                        Action onDone = null;
-                        OpenNullDocument(onDone);
+                        OpenNullDocument(null);
                     }
                 }
             };
