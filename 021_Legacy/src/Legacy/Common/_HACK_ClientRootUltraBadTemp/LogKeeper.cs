@@ -115,9 +115,9 @@ namespace IxvoNo.Common
 			Core_old.GetConfiguration();
 			const ushort platformId = 1326;
 
-			var s = string.Concat("[s", Root.Root.SessionId.ToString(), " v", Root.Root.GlobalConfig.appVersion, " p", platformId.ToString(), " db", Root.Root.ClientConfig.GetServerConfig().databaseInstanceId.ToString(), "] [", SystemInfo.operatingSystem, "][x", reportReason.EventCount.ToString(), "] ", reportReason.LogMessage);
-			var b = GenerateLog();
-			var a = new FileWrapper[]{
+			var subject = string.Concat("[s", Root.Root.SessionId.ToString(), " v", Root.Root.GlobalConfig.appVersion, " p", platformId.ToString(), " db", Root.Root.ClientConfig.GetServerConfig().databaseInstanceId.ToString(), "] [", SystemInfo.operatingSystem, "][x", reportReason.EventCount.ToString(), "] ", reportReason.LogMessage);
+			var bodyText = GenerateLog();
+			var attachments = new FileWrapper[]{
 				GetLogAsAttachment()
 			};
 
@@ -138,7 +138,7 @@ namespace IxvoNo.Common
 						userName = "not logged user";
 					}
 
-					var systemLogMail = new SystemLogMail(SystemLogMail.LogTypes.CrashLog, userName, userEmail, s, recipients, b, a);
+					var systemLogMail = new SystemLogMail(SystemLogMail.LogTypes.CrashLog, userName, userEmail, subject, recipients, bodyText, attachments);
 
 					Root.Root.Data.MailSender.SendSystemLog(systemLogMail).Fail(ex =>
 					{
