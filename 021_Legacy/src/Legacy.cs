@@ -70,11 +70,9 @@ public class Core_old : MonoBehaviour {
     }
 
     public static Common.Configuration GetConfiguration() {
-        var instance = Core_old.instance;
         var configuration = Core_old.instance.cfg ?? Root.Root.LocalResources.GetScriptableObject<Common.Configuration>();
-        Common.Configuration result = configuration;
         instance.cfg = configuration;
-        return result;
+        return configuration;
     }
 
     public static StateNode GetDocumentState() {
