@@ -101,11 +101,11 @@ namespace IxvoNo.uGUIForms
             textLabel.gameObject.AddComponent<ServerStatusObjectSwitcher>() // shown signed out, as the form's buttons (the default is the signed-in state)
                 .Init(new List<ConnectionState> { ConnectionState.ConnectingPingingServer, ConnectionState.RunTestConnection }, 0f);
 
-            var baseForm =
+            var serverConnectionStateWidget =
                 Core.Core.WindowsManager.Overlay.ServerConnectionStateWidgetBottomRight;
 
-            ((IWindowsOverlay.IElement)baseForm).SetVisible(true);
-            baseForm.SetMinimumRequirements(ConnectionState.ConnectingPingingServer);
+            ((IWindowsOverlay.IElement)serverConnectionStateWidget).SetVisible(true);
+            serverConnectionStateWidget.SetMinimumRequirements(ConnectionState.ConnectingPingingServer);
 
             return new Deferred().Resolve();
         }
