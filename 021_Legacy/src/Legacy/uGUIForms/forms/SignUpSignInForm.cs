@@ -104,7 +104,7 @@ namespace IxvoNo.uGUIForms
             var serverConnectionStateWidget =
                 Core.Core.WindowsManager.Overlay.ServerConnectionStateWidgetBottomRight;
 
-            ((IWindowsOverlay.IElement)serverConnectionStateWidget).SetVisible(true);
+            serverConnectionStateWidget.SetVisible(true);
             serverConnectionStateWidget.SetMinimumRequirements(ConnectionState.ConnectingPingingServer);
 
             return new Deferred().Resolve();
