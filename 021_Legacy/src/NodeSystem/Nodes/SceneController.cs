@@ -399,17 +399,17 @@ namespace IxvoNo.NodeSystem.Nodes
                 {
                     for (int v = 0; v <= verticalSamples - 1; ++v)
                     {
-                        var ray = randomCandidatePosition + cameraRight * floorObstacleOffset * h + new Vector3(0f, newProductHeight * 0.5f, 0f) * v;
-                        var point2ScreenDepth3 = Root.Root.CameraController.WorldPointWithinCameraView(ray);
-                        if (point2ScreenDepth3)
+                        var samplePoint = randomCandidatePosition + cameraRight * floorObstacleOffset * h + new Vector3(0f, newProductHeight * 0.5f, 0f) * v;
+                        var samplePointVisible = Root.Root.CameraController.WorldPointWithinCameraView(samplePoint);
+                        if (samplePointVisible)
                         {
-                            if (Physics.Linecast(cameraPosition, ray, out RaycastHit hitInfo))
+                            if (Physics.Linecast(cameraPosition, samplePoint, out RaycastHit hitInfo))
                             {
-                                point2ScreenDepth3 = hitInfo.collider.transform.IsChildOf(product.SceneInstance.transform);
+                                samplePointVisible = hitInfo.collider.transform.IsChildOf(product.SceneInstance.transform);
                             }
                         }
 
-                        if (point2ScreenDepth3)
+                        if (samplePointVisible)
                         {
                             ratio += 1f / ((horizontalSamples) * (verticalSamples));
                         }
