@@ -583,8 +583,7 @@ namespace IxvoNo.ProductsBank {
 
         private IPromise DeleteBundles(LocalBundlesIndex localBundlesIndex, HashSet<string> deleteCandidates) {
             Deferred deferred = new();
-            Deferred barrier = deferred;
-            IPromise chain = barrier;
+            IPromise chain = deferred;
 
             foreach (var deleteCandidate in deleteCandidates) {
                 chain = chain.Then(() => DeleteFile(deleteCandidate))
@@ -664,8 +663,7 @@ namespace IxvoNo.ProductsBank {
 
         private IPromise DownloadGroups(string bundlesUrl, string bundlesPackName, HashSet<string> groupNames, Action<float> progressCallback) {
             Deferred deferred = new();
-            Deferred barrier = deferred;
-            IPromise chain = barrier;
+            IPromise chain = deferred;
             
             float progress = 0;
             float progressStep = 1f / groupNames.Count;
@@ -696,8 +694,7 @@ namespace IxvoNo.ProductsBank {
 
         private IPromise DownloadSingleBundles(string bundlesUrl, string bundlesPackName, HashSet<string> bundleIds, HashSet<string> groupsToSkip, BundlePackMetaData bundlePackMetaData, Action<float> progressCallback) {
             Deferred deferred = new();
-            Deferred barrier = deferred;
-            IPromise chain = barrier;
+            IPromise chain = deferred;
             
             {
                 float progress = 0f;
@@ -745,8 +742,7 @@ namespace IxvoNo.ProductsBank {
 
         private IPromise UnpackGroups(HashSet<string> groupNames) {
             Deferred deferred = new();
-            Deferred barrier = deferred;
-            IPromise chain = barrier;
+            IPromise chain = deferred;
             
             foreach (var groupName in groupNames) {
                 string groupFileName = GetGroupArchiveFileName(groupName);
@@ -783,8 +779,7 @@ namespace IxvoNo.ProductsBank {
 
         private IPromise CheckMD5(HashSet<string> newlyDownloadedBundles, BundlePackMetaData bundlePackMetaData, LocalBundlesIndex localBundlesIndex) {
             Deferred deferred = new();
-            Deferred barrier = deferred;
-            IPromise chain = barrier;
+            IPromise chain = deferred;
 
             foreach (var bundleId in newlyDownloadedBundles) {
                 chain = chain.Then(() => GetMD5(bundleId).Done(md5 => {
@@ -827,8 +822,7 @@ namespace IxvoNo.ProductsBank {
 
         private IPromise DeleteFiles(HashSet<string> deleteCandidates) {
             Deferred deferred = new();
-            Deferred barrier = deferred;
-            IPromise chain = barrier;
+            IPromise chain = deferred;
 
             foreach (var deleteCandidate in deleteCandidates) {
                 chain = chain.Then(() => DeleteFile(deleteCandidate)).Then(WaitBetweenSteps);
