@@ -716,19 +716,19 @@ namespace IxvoNo.ProductsBank {
                     continue;
                 }
                 
-                string fileName1 = bundleId;
-                string fileName2 = GetBundleManifestFileName(bundleId);
+                string bundleFileName = bundleId;
+                string manifestFileName = GetBundleManifestFileName(bundleId);
 
-                string filePath1 = GetStorageFilePath(bundlesPackName, groupName, fileName1);
-                string filePath2 = GetStorageFilePath(bundlesPackName, groupName, fileName2);
+                string bundleFilePath = GetStorageFilePath(bundlesPackName, groupName, bundleFileName);
+                string manifestFilePath = GetStorageFilePath(bundlesPackName, groupName, manifestFileName);
 
                 totalFilesToDownload += 2;
-                chain = chain.Then(() => DownloadBinaryFile(bundlesUrl, filePath1, fileName1, innerProgressCallback))
+                chain = chain.Then(() => DownloadBinaryFile(bundlesUrl, bundleFilePath, bundleFileName, innerProgressCallback))
                             .Done(() => {
                                 innerProgressCallback?.Invoke(1f);
                                 totalFilesDownloaded++;
                             })
-                            .Then(() => DownloadBinaryFile(bundlesUrl, filePath2, fileName2, innerProgressCallback))
+                            .Then(() => DownloadBinaryFile(bundlesUrl, manifestFilePath, manifestFileName, innerProgressCallback))
                             .Done(() => {
                                 LogMessage("bundle {0} downloaded sucessfully", bundleId);
                                 innerProgressCallback?.Invoke(1f);
