@@ -705,7 +705,7 @@ namespace IxvoNo.SceneControllers.SmartClamps
 
         private SmartClampSurfaceMetadata FindBestScreenEdgeCandidate(Vector2 screenPosition, Camera cam, bool requireCompatible, float maxScreenPickRadius, out Vector3 hitPoint, out Vector3 cursorWorld)
         {
-            SmartClampSurfaceMetadata templatedCandidate = null;
+            SmartClampSurfaceMetadata bestCandidate = null;
             float bestSqrDistance = maxScreenPickRadius * maxScreenPickRadius;
             Vector3 bestEdgePoint = transform.position;
 
@@ -731,14 +731,14 @@ namespace IxvoNo.SceneControllers.SmartClamps
                 if (screenDistance < bestSqrDistance)
                 {
                     bestSqrDistance = screenDistance;
-                    templatedCandidate = surface;
+                    bestCandidate = surface;
                     bestEdgePoint = edgePoint;
                 }
             }
 
             hitPoint = bestEdgePoint;
             cursorWorld = bestEdgePoint;
-            return templatedCandidate;
+            return bestCandidate;
         }
 
         private bool TryProjectToSurfaceEdge(SmartClampSurfaceMetadata surface, Vector3 worldPoint, out Vector3 edgePoint, out float sqrDistance)
@@ -776,7 +776,7 @@ namespace IxvoNo.SceneControllers.SmartClamps
 
         private SmartClampSurfaceMetadata FindBestEdgeCandidate(Ray ray, bool requireCompatible, float maxPickAimRadius, out Vector3 hitPoint, out Vector3 cursorWorld)
         {
-            SmartClampSurfaceMetadata templatedCandidate = null;
+            SmartClampSurfaceMetadata bestCandidate = null;
             float bestSqrDist = maxPickAimRadius * maxPickAimRadius;
             Vector3 bestPoint = ray.origin + ray.direction * fallbackCursorDistance;
             float bestRayT = fallbackCursorDistance;
@@ -808,7 +808,7 @@ namespace IxvoNo.SceneControllers.SmartClamps
                 if (sqrDist < bestSqrDist)
                 {
                     bestSqrDist = sqrDist;
-                    templatedCandidate = surface;
+                    bestCandidate = surface;
                     bestPoint = segPoint;
                     bestRayT = rayT;
                 }
@@ -816,7 +816,7 @@ namespace IxvoNo.SceneControllers.SmartClamps
 
             hitPoint = bestPoint;
             cursorWorld = ray.origin + ray.direction * bestRayT;
-            return templatedCandidate;
+            return bestCandidate;
         }
 
         private static void ClosestPointsRayToSegment(Ray ray, Vector3 a, Vector3 b, out float rayT, out Vector3 segPoint)
