@@ -1367,15 +1367,15 @@ namespace IxvoNo.SceneControllers.SmartClamps
             closeButton.targetGraphic = closeImage;
             closeButton.onClick.AddListener(Cancel);
 
-            var closeTextKeeper = CreateOverlayText(closeGo.transform, "Label", Vector2.zero, Vector2.zero, 12, FontStyles.Bold);
-            var closeTextRect = closeTextKeeper.GetComponent<RectTransform>();
+            var closeText = CreateOverlayText(closeGo.transform, "Label", Vector2.zero, Vector2.zero, 12, FontStyles.Bold);
+            var closeTextRect = closeText.GetComponent<RectTransform>();
             closeTextRect.anchorMin = Vector2.zero;
             closeTextRect.anchorMax = Vector2.one;
             closeTextRect.offsetMin = Vector2.zero;
             closeTextRect.offsetMax = Vector2.zero;
-            closeTextKeeper.alignment = TextAlignmentOptions.Center;
-            closeTextKeeper.text = L("Close");
-            closeTextKeeper.color = Color.white;
+            closeText.alignment = TextAlignmentOptions.Center;
+            closeText.text = L("Close");
+            closeText.color = Color.white;
 
             overlayRoot.SetActive(false);
         }
@@ -1455,13 +1455,13 @@ namespace IxvoNo.SceneControllers.SmartClamps
             rect.anchoredPosition = anchoredPosition;
             rect.sizeDelta = size;
 
-            var keeper = go.AddComponent<TextMeshProUGUI>();
-            keeper.fontSize = fontSize;
-            keeper.fontStyle = fontStyle;
-            keeper.alignment = TextAlignmentOptions.Left;
-            keeper.color = new Color(0.12f, 0.12f, 0.12f, 1f);
-            keeper.raycastTarget = false;
-            return keeper;
+            var text = go.AddComponent<TextMeshProUGUI>();
+            text.fontSize = fontSize;
+            text.fontStyle = fontStyle;
+            text.alignment = TextAlignmentOptions.Left;
+            text.color = new Color(0.12f, 0.12f, 0.12f, 1f);
+            text.raycastTarget = false;
+            return text;
         }
 
         private Camera ResolveCamera()
