@@ -142,8 +142,8 @@ namespace IxvoNo.uGUIForms
 
 			//-----------------------------------------
 			TestTools testToolsConfig2;
-			var isRealAccessToThreadKeys =Root.Root.LocalCache.Typed.TryLoad(out testToolsConfig2) && testToolsConfig2.showHardResetButtonAtLoginScreen;
-			if (isRealAccessToThreadKeys)
+			var showHardResetButton =Root.Root.LocalCache.Typed.TryLoad(out testToolsConfig2) && testToolsConfig2.showHardResetButtonAtLoginScreen;
+			if (showHardResetButton)
 			{
 				hardResetButtonClicksCount = 0;
 				Core.Core.WindowsManager.Overlay.DeleteButtonBottomRight.SetVisible(true);
