@@ -160,7 +160,7 @@ namespace BelnoMex.ReportSender
                         else if ( projectionsToInclude==null)
                             projectionsToInclude = defaultProjections;
 
-                        Deferred.Resolved().Then(() => AddTopDownViewImageIfNeeded(screenshotMail.documentName, imageFiles, projectionsToInclude, CameraShotType.TopDown)).Then(() => AddTopDownViewImageIfNeeded(screenshotMail.documentName, imageFiles, projectionsToInclude, CameraShotType.LeftDown)).Then(() => AddTopDownViewImageIfNeeded(screenshotMail.documentName, imageFiles, projectionsToInclude, CameraShotType.RightDown)).Then(() => AddTopDownViewImageIfNeeded(screenshotMail.documentName, imageFiles, projectionsToInclude, CameraShotType.FrontDown)).Then(() => AddTopDownViewImageIfNeeded(screenshotMail.documentName, imageFiles, projectionsToInclude, CameraShotType.BackDown)).Then(() => AddTopDownViewImageIfNeeded(screenshotMail.documentName, imageFiles, projectionsToInclude, CameraShotType.BirdEye)).Done(() =>
+                        Deferred.Resolved().Then(() => AddProjectionImageIfNeeded(screenshotMail.documentName, imageFiles, projectionsToInclude, CameraShotType.TopDown)).Then(() => AddProjectionImageIfNeeded(screenshotMail.documentName, imageFiles, projectionsToInclude, CameraShotType.LeftDown)).Then(() => AddProjectionImageIfNeeded(screenshotMail.documentName, imageFiles, projectionsToInclude, CameraShotType.RightDown)).Then(() => AddProjectionImageIfNeeded(screenshotMail.documentName, imageFiles, projectionsToInclude, CameraShotType.FrontDown)).Then(() => AddProjectionImageIfNeeded(screenshotMail.documentName, imageFiles, projectionsToInclude, CameraShotType.BackDown)).Then(() => AddProjectionImageIfNeeded(screenshotMail.documentName, imageFiles, projectionsToInclude, CameraShotType.BirdEye)).Done(() =>
                         {
                             SceneController sc = NodesController.GetExistingNode<SceneController>();
                             sc.SetManualGridVisibleModeForScreenshot(null);
@@ -289,7 +289,7 @@ namespace BelnoMex.ReportSender
             }
         }
 
-        private IPromise AddTopDownViewImageIfNeeded(string imageName, List<FileWrapper> imagesFilesList, string imagesToAdd, CameraShotType projectionType)
+        private IPromise AddProjectionImageIfNeeded(string imageName, List<FileWrapper> imagesFilesList, string imagesToAdd, CameraShotType projectionType)
         {
             char c = projectionType.ToString().ToLower()[0];
             if (imagesToAdd != null && imagesToAdd.ToLower().IndexOf(c) >= 0)
