@@ -455,9 +455,9 @@ namespace IxvoNo.NodeSystem.Nodes
                 }
             }
 
-            if (SmartClampSceneIntegrity.TryFindFirstSmartClampRoofBelowFloor(liveControllers, out var zfightError))
+            if (SmartClampSceneIntegrity.TryFindFirstSmartClampRoofBelowFloor(liveControllers, out var failureReason))
             {
-                string message = "[SmartClamp] Refusing to save document with invalid SmartClamp roof state: " + zfightError;
+                string message = "[SmartClamp] Refusing to save document with invalid SmartClamp roof state: " + failureReason;
                 Debug.LogError(message, null);
                 throw new InvalidOperationException(message);
             }
