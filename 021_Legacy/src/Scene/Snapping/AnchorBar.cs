@@ -61,9 +61,9 @@ namespace BelnoMex.Scene.Snapping
             float angleBetweenBars = Vector3.Angle(bar1Direction, bar2Direction);
 
             float minAngle = Mathf.Min(angleBetweenBars, 180f-angleBetweenBars);
-            bool bothBarsAreMostOfTheTimeInParralel = minAngle > Core.SnappingController.GetMaxAngleBetweenBarsForParralelMatch();
+            bool barsAreNotParallel = minAngle > Core.SnappingController.GetMaxAngleBetweenBarsForParralelMatch();
 
-            if (bothBarsAreMostOfTheTimeInParralel)
+            if (barsAreNotParallel)
             {
                 var intersection = Vector3Helper.GetLinesIntersection(bar1Start, bar1End, bar2Start, bar2End);
 
