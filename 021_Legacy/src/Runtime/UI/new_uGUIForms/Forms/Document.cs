@@ -402,7 +402,7 @@ namespace IxvoNo.uGUIForms
 			}
 		}
 
-		Vector2 CalculateCopyHandlerHorizontalOffset(float verticalOffset) => Vector2.right * (productsSelection.groupBoundsSize.x + productsSelection.groupBoundsSize.z) * verticalOffset;
+		Vector2 CalculateCopyHandlerHorizontalOffset(float horizontalOffsetFactor) => Vector2.right * (productsSelection.groupBoundsSize.x + productsSelection.groupBoundsSize.z) * horizontalOffsetFactor;
 
 		Vector2 WorldPointToScreen() => WorldPointToScreen(Vector2.zero, Vector2.zero);
 		/// <summary>
