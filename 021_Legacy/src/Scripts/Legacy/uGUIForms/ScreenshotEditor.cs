@@ -51,14 +51,14 @@ namespace IxvoNo.uGUIForms
         {
             var deffered = new Deferred();
             var renderTextureSize = Root.CameraController.GetScreenshotResolution();
-            var getUserDrawingsCallback = null as List<ArtboardElement>;
+            var userDrawings = null as List<ArtboardElement>;
             
             var onScreenshotDataReadyInternal = new Action<ButtonProcessResultCallbacks>((callbacks) =>
                 {
                     //---Save current state of drawings to meta data---
-                    var newArtboardStateIsh = new ArtboardState(getUserDrawingsCallback);
+                    var newArtboardState = new ArtboardState(userDrawings);
                     var myId = Root.Profile.CurrentUserInfo.Value.id;
-                    Root.Data.Users.SetMetaData(myId, UserMetaDataKey.WorkboardState, newArtboardStateIsh);
+                    Root.Data.Users.SetMetaData(myId, UserMetaDataKey.WorkboardState, newArtboardState);
                     var baseTextureNormalizedCornerRect = baseTexture.GetScreenRectNormalized();
                     var normalizedTopPadding = 1.0f - baseTextureNormalizedCornerRect.yMax;
                     var normalizedBottomPadding = baseTextureNormalizedCornerRect.yMin;
@@ -69,7 +69,7 @@ namespace IxvoNo.uGUIForms
                         projectionType = captureType == ExternalRendererJobType.RecordVideo ? CameraShotType.srgb_video_encoding : CameraShotType.srgb,
                         paddingTopNormalized = normalizedTopPadding,
                         paddingBottomNormalized = normalizedBottomPadding,
-                        overlay = getUserDrawingsCallback,
+                        overlay = userDrawings,
                         teamLogoId = Root.Profile.CurrentTeamInfo.Value.logoId,
                         watermark = captureType == ExternalRendererJobType.RecordVideo ? Root.ClientConfig.videoRecordConfig.watermark : Root.ClientConfig.screenshotConfig.watermark
                     };
@@ -79,7 +79,7 @@ namespace IxvoNo.uGUIForms
                 Anchor.LowerRight, onCancel, true,onUploadImageRequest, 
                    () =>
                 {
-                    getUserDrawingsCallback = GetCurrentState();
+                    userDrawings = GetCurrentState();
                 });
             var teamLogoSize = teamLogoScreenSize * Mathf.Sqrt((float)(renderTextureSize.x * renderTextureSize.y) / (Screen.width * Screen.height));
             var teamLogoAnchoredPosition = new Vector2(
