@@ -63,9 +63,9 @@ namespace IxvoNo.SceneControllers.IxvoNo1IxvoNo2Converters
             }
         }
 
-        private static Utility.BendedMeshGenerator.BendMode Convert( ProductCreator.Runtime.Shared.Enums.MeshBendMode sliderUnitType )
+        private static Utility.BendedMeshGenerator.BendMode Convert( ProductCreator.Runtime.Shared.Enums.MeshBendMode bendMode )
         {
-            switch( sliderUnitType )
+            switch( bendMode )
             {
                 case ProductCreator.Runtime.Shared.Enums.MeshBendMode.UShape: return Utility.BendedMeshGenerator.BendMode.UShape;
                 case ProductCreator.Runtime.Shared.Enums.MeshBendMode.SShape: return Utility.BendedMeshGenerator.BendMode.SShape;
