@@ -78,7 +78,7 @@ namespace BelnoMex.Common.Serialization
 			return line;
 		}
 
-		private static string[] UnwrapRowValues(uint columnsCountExpected, int totalRows, string line)
+		private static string[] UnwrapRowValues(uint columnsCountExpected, int lineNumber, string line)
 		{
 			if (string.IsNullOrEmpty(line))
 				return default;
@@ -88,18 +88,18 @@ namespace BelnoMex.Common.Serialization
 			int actualColumns = commaIndices.Count + 1;
 			if (columnsCountExpected > actualColumns)
 			{
-				Collector.LogError(null, $"line {totalRows} has {actualColumns} fields, but {columnsCountExpected} expected, ignoring" + Environment.NewLine + line);
+				Collector.LogError(null, $"line {lineNumber} has {actualColumns} fields, but {columnsCountExpected} expected, ignoring" + Environment.NewLine + line);
 				return default;
 			}
 
 
 			cells = new string[columnsCountExpected];
 
-			for (int lineIndex = 0; lineIndex < columnsCountExpected; lineIndex++)
+			for (int columnIndex = 0; columnIndex < columnsCountExpected; columnIndex++)
 			{
-				var startPos = lineIndex == 0 ? 0 : (commaIndices[lineIndex - 1] + 1);
-				var nextValueLen = (lineIndex >= commaIndices.Count ? line.Length : commaIndices[lineIndex]) - startPos;
-				cells[lineIndex] = UnwrapCellValue(line.Substring(startPos, nextValueLen));
+				var startPos = columnIndex == 0 ? 0 : (commaIndices[columnIndex - 1] + 1);
+				var nextValueLen = (columnIndex >= commaIndices.Count ? line.Length : commaIndices[columnIndex]) - startPos;
+				cells[columnIndex] = UnwrapCellValue(line.Substring(startPos, nextValueLen));
 			}
 			return cells;
 		}
