@@ -222,8 +222,8 @@ namespace IxvoNo.uGUIForms
 
 		private void InitLocalizationsSettingsButton(Mode selectedButton, Action onLocalizationsSettingsEditorClicked)
 		{
-			var serverSettings = MainMenuButton.Create(layoutGroup.transform, 0).Initialize(LocalizationKey.LC_MENU_LOCALIZATIONSETTINGS, MainMenuButton.IconTypes.Language, false, onClick: onLocalizationsSettingsEditorClicked);
-			serverSettings.gameObject.AddComponent<ServerStatusObjectSwitcher>();
+			var localizationsSettings = MainMenuButton.Create(layoutGroup.transform, 0).Initialize(LocalizationKey.LC_MENU_LOCALIZATIONSETTINGS, MainMenuButton.IconTypes.Language, false, onClick: onLocalizationsSettingsEditorClicked);
+			localizationsSettings.gameObject.AddComponent<ServerStatusObjectSwitcher>();
 		}
 
 		private void InitTeamLogo()
