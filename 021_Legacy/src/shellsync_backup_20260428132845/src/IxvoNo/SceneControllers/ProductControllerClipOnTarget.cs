@@ -39,7 +39,7 @@ namespace IxvoNo.SceneControllers
 
         private Collider[] cachedBodyColliders;
         private ProductControllerClipOnHeightProfile heightProfile;
-        private float lastColliderVersion = float.NegativeInfinity;
+        private float lastColliderRefreshTime = float.NegativeInfinity;
         private PathSample[] interpolatedHeightProfileSamples;
         private ProductController ownerProductController;
 
@@ -303,7 +303,7 @@ namespace IxvoNo.SceneControllers
 
         private void RefreshBodyColliders()
         {
-            if (Time.unscaledTime - lastColliderVersion < ColliderSelectionRefreshDelay)
+            if (Time.unscaledTime - lastColliderRefreshTime < ColliderSelectionRefreshDelay)
             {
                 return;
             }
@@ -314,15 +314,15 @@ namespace IxvoNo.SceneControllers
             string ownerName = name;
             bool preferFabricRoot = ownerName.StartsWith("egf_", StringComparison.OrdinalIgnoreCase);
             bool preferLightboxBox = ownerName.StartsWith("lightbox", StringComparison.OrdinalIgnoreCase);
-            Collider minimal = GetComponent<Collider>();
+            Collider rootCollider = GetComponent<Collider>();
 
-            if (preferFabricRoot && IsUsableCollider(minimal))
+            if (preferFabricRoot && IsUsableCollider(rootCollider))
             {
-                bodyColliders.Add(minimal);
+                bodyColliders.Add(rootCollider);
             }
-            else if (preferLightboxBox && minimal != null && minimal is BoxCollider && IsUsableCollider(minimal))
+            else if (preferLightboxBox && rootCollider != null && rootCollider is BoxCollider && IsUsableCollider(rootCollider))
             {
-                bodyColliders.Add(minimal);
+                bodyColliders.Add(rootCollider);
             }
 
             if (!preferFabricRoot && !preferLightboxBox)
@@ -330,7 +330,7 @@ namespace IxvoNo.SceneControllers
                 for (int i = 0; i < colliders.Length; i++)
                 {
                     Collider collider = colliders[i];
-                    if (collider == null || collider == minimal)
+                    if (collider == null || collider == rootCollider)
                     {
                         continue;
                     }
@@ -350,7 +350,7 @@ namespace IxvoNo.SceneControllers
                 for (int i = 0; i < colliders.Length; i++)
                 {
                     Collider collider = colliders[i];
-                    if (collider == null || collider == minimal || !IsUsableCollider(collider))
+                    if (collider == null || collider == rootCollider || !IsUsableCollider(collider))
                     {
                         continue;
                     }
@@ -371,7 +371,7 @@ namespace IxvoNo.SceneControllers
             for (int i = 0; i < colliders.Length; i++)
             {
                 Collider collider = colliders[i];
-                if (collider == null || collider == minimal)
+                if (collider == null || collider == rootCollider)
                 {
                     continue;
                 }
@@ -395,7 +395,7 @@ namespace IxvoNo.SceneControllers
             }
 
             cachedBodyColliders = bodyColliders.ToArray();
-            lastColliderVersion = Time.unscaledTime;
+            lastColliderRefreshTime = Time.unscaledTime;
         }
 
         private static bool IsUsableCollider(Collider collider)
