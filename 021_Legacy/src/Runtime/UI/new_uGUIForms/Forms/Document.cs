@@ -140,7 +140,7 @@ namespace IxvoNo.uGUIForms
 				PDFButton.gameObject.AddComponent<ServerStatusObjectSwitcher>();
 			}
 
-			((IxvoNo.Interfaces.IWindowsOverlay.IElement)Core.Core.WindowsManager.Overlay.ServerConnectionStateWidgetBottomRight).SetVisible(true);
+			Core.Core.WindowsManager.Overlay.ServerConnectionStateWidgetBottomRight.SetVisible(true);
 			Core.Core.WindowsManager.Overlay.ServerConnectionStateWidgetBottomRight.SetMinimumRequirements(ConnectionState.ConnectionEstablished);
 
 			if (!isDocViewerMode)
@@ -240,7 +240,7 @@ namespace IxvoNo.uGUIForms
 			{
 				MenuButton.gameObject.SetActive(false);
 				IxvoNo.Common.Timers.Timers.Wait(0.25f)
-					.Done(() => { ((IxvoNo.Interfaces.IWindowsOverlay.IElement)Core.Core.WindowsManager.Overlay.MainMenuButton).SetVisible(true); });
+					.Done(() => { Core.Core.WindowsManager.Overlay.MainMenuButton.SetVisible(true); });
 				Core.Core.WindowsManager.Overlay.MainMenuButton.OnClick -= ProcessMenuButtonClick;
 				Core.Core.WindowsManager.Overlay.MainMenuButton.OnClick += ProcessMenuButtonClick;
 			}
