@@ -28,8 +28,8 @@ namespace IxvoNo.UI.Forms
 				rect.offsetMin = prefabRect.offsetMin;
 				rect.offsetMax = prefabRect.offsetMax;
 				
-				((Base)copy).uiRoot = Core_old.GetUIRoot();
-				((Base)copy).uiRoot.RegisterForm(copy);
+				copy.uiRoot = Core_old.GetUIRoot();
+				copy.uiRoot.RegisterForm(copy);
 				
 				result.Resolve(copy);
 			}).Fail(()=>result.Reject());
