@@ -16,7 +16,7 @@ namespace BelnoMex.Scene
 		{
 			var stateNode = NodesController.GetExistingNode<StateNode>();
 
-			var result = new RevisionData
+			return new RevisionData
 			{
 				description = stateNode.Description,
 				dimensions = IxvoNo.Root.Root.OpenedDocument.DocumentDimensions.Value,
@@ -32,8 +32,6 @@ namespace BelnoMex.Scene
 				saveTimeStampUTC = stateNode.SaveTimeStampUTC,
 				skyboxBrightness = BelnoMex.Core.EnvironmentController.GetSkyboxBrightness()
 			};
-
-			return result;
 		}
 
 		public IPromise LoadDocument(RevisionData revisionData)

@@ -65,8 +65,7 @@ namespace IxvoNo.NodeSystem.Nodes.SC
         public Product Copy()
         {
 
-            Product copiedProduct = new Product(ProductCloneUtility.CloneProduct(GetProductdData()), BasePrefab);
-            return copiedProduct;
+            return new Product(ProductCloneUtility.CloneProduct(GetProductdData()), BasePrefab);
         }
 
         public ProductData GetProductdData()

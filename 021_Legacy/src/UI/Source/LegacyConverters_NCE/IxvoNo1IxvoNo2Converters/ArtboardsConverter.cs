@@ -22,7 +22,7 @@ namespace IxvoNo.SceneControllers.IxvoNo1IxvoNo2Converters
 
 		private static ProductControllerOptionBannerMulti.BannerInfo Convert(Artboard artboard)
 		{
-			var bannerInfo = new ProductControllerOptionBannerMulti.BannerInfo
+			return new ProductControllerOptionBannerMulti.BannerInfo
 			{
 				bannerRenderer = artboard.renderer,
 				materialIndex = artboard.materialIndex,
@@ -40,7 +40,6 @@ namespace IxvoNo.SceneControllers.IxvoNo1IxvoNo2Converters
 				mirrors = new List<Mirror>(artboard.mirrors).ConvertAll(Convert),
 				optionalParts = new List<OptionalPart>(artboard.optionalParts).ConvertAll(Convert),
 			};
-			return bannerInfo;
 		}
 
 		private static IxvoNo.Data.ImageEditorElementForPrefab Convert(PredefinedElement predefinedElement)

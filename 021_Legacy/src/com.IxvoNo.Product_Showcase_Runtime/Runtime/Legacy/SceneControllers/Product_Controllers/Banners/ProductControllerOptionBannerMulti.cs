@@ -928,8 +928,7 @@ namespace IxvoNo.SceneControllers
             }
             var bannerNormal = -info.activator.transform.forward;
             var dirFromBannerToCamera = (worldCameraPosition - info.activator.transform.position).normalized;
-            var dotProduct = Vector3.Dot(bannerNormal, dirFromBannerToCamera);
-            return dotProduct;
+            return Vector3.Dot(bannerNormal, dirFromBannerToCamera);
         }
 
         public void SetDetails(int bannerIndex, List<ArtboardElement> details, bool additive)
