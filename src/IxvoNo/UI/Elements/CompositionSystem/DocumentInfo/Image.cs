@@ -11,11 +11,9 @@ namespace IxvoNo.UI.Elements.CompositionSystem.DocumentInfo
 		[SerializeField] private ElementBase fallbackImageElement;
 		[SerializeField] private UnityEngine.UI.Image fallbackImage;
 
-		private int initVersion;
-
 		protected override void OnRootInit()
 		{
-			var version = ++initVersion;
+			var lastInitCounter = this.InfoRoot.InitCounter;
 			fallbackImage.sprite = Scenario.GetApplicationBrandLogo();
 			mainImageElement.SetVisible(false);
 			fallbackImageElement.SetVisible(true);
@@ -28,7 +26,7 @@ namespace IxvoNo.UI.Elements.CompositionSystem.DocumentInfo
 					Scenario.GetImage(existing.thumbnailId.Value)
 					        .Done(texture =>
 					        {
-						        if (this == null || version != initVersion) return;
+						        if (this == null || lastInitCounter != this.InfoRoot.InitCounter) return;
 						        mainImage.texture = texture;
 						        mainImageElement.SetVisible(true);
 						        fallbackImageElement.SetVisible(false);

@@ -18,11 +18,9 @@ namespace IxvoNo.UI.Elements.CompositionSystem.TeamInfo
         [SerializeField]
         UnityEngine.UI.Image fallbackImage;
 
-        int avatarRequest;
-
         protected override void OnRootInit()
         {
-            int request = ++avatarRequest;
+            int lastInitCounter = InfoRoot.InitCounter;
             fallbackImage.sprite = Scenario.GetApplicationBrandLogo();
             mainImageElement.SetVisible(false);
             fallbackImageElement.SetVisible(true);
@@ -32,7 +30,7 @@ namespace IxvoNo.UI.Elements.CompositionSystem.TeamInfo
                 Scenario.GetImage(avatarId)
                     .Done(texture =>
                     {
-                        if (this == null || request != avatarRequest) return;
+                        if (this == null || lastInitCounter != InfoRoot.InitCounter) return;
 
                         mainImage.texture = texture;
                         mainImageElement.SetVisible(true);

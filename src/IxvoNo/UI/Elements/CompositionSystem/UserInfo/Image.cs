@@ -18,11 +18,9 @@ namespace IxvoNo.UI.Elements.CompositionSystem.UserInfo
         [SerializeField]
         UnityEngine.UI.Image fallbackImage;
 
-        int avatarRequest;
-
         protected override void OnRootInit()
         {
-            int request = ++avatarRequest;
+            int lastInitCounter = InfoRoot.InitCounter;
             mainImageElement.SetVisible(false);
             fallbackImageElement.SetVisible(true);
 
@@ -31,7 +29,7 @@ namespace IxvoNo.UI.Elements.CompositionSystem.UserInfo
                 Scenario.GetImage(avatarId)
                     .Done(texture =>
                     {
-                        if (this == null || request != avatarRequest) return;
+                        if (this == null || lastInitCounter != InfoRoot.InitCounter) return;
 
                         mainImage.texture = texture;
                         mainImageElement.SetVisible(true);
