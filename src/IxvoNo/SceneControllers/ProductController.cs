@@ -267,13 +267,8 @@ namespace IxvoNo.SceneControllers
         {
             SuppressLegacyClampSnappingRoots();
 
-            var angle = transform.rotation;
-            transform.rotation = Quaternion.identity;
-            productBoundsLocalSpace = productCollider.bounds;
-            productBoundsLocalSpace.center = transform.InverseTransformPoint(productBoundsLocalSpace.center);
-            transform.rotation = angle;
-
-            radius = (productBoundsLocalSpace.size * 0.5f + new Vector3(Mathf.Abs(productBoundsLocalSpace.center.x), Mathf.Abs(productBoundsLocalSpace.center.y), Mathf.Abs(productBoundsLocalSpace.center.z))).magnitude;
+            productBoundsLocalSpace = UnrotatedColliderBounds();
+            radius = BoundingRadius(productBoundsLocalSpace);
 
             if (enableOnSelection != null)
                 foreach (GameObject go in enableOnSelection)
@@ -724,7 +719,7 @@ namespace IxvoNo.SceneControllers
             else
                 toScale.localScale = newScale;
 
-            RecalculateRadius();
+            radius = BoundingRadius(UnrotatedColliderBounds());
 
             if (isProductGlobalScale)
             {
@@ -737,16 +732,19 @@ namespace IxvoNo.SceneControllers
             }
         }
 
-        private void RecalculateRadius()
+        /// <summary>The collider's bounds with the product unrotated, centred in its local space.</summary>
+        private Bounds UnrotatedColliderBounds()
         {
             var angle = transform.rotation;
             transform.rotation = Quaternion.identity;
             var bounds = productCollider.bounds;
             bounds.center = transform.InverseTransformPoint(bounds.center);
             transform.rotation = angle;
-
-            radius = (bounds.size * 0.5f + new Vector3(Mathf.Abs(bounds.center.x), Mathf.Abs(bounds.center.y), Mathf.Abs(bounds.center.z))).magnitude;
+            return bounds;
         }
+
+        private static float BoundingRadius(Bounds bounds) =>
+            (bounds.size * 0.5f + new Vector3(Mathf.Abs(bounds.center.x), Mathf.Abs(bounds.center.y), Mathf.Abs(bounds.center.z))).magnitude;
 
         void OnDestroy()
         {
