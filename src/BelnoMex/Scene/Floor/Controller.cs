@@ -6,6 +6,7 @@ using BelnoMex.UI.Data;
 using BelnoMex.UI.Interfaces;
 using BelnoMex.UI.WindowParts.Width270;
 using UnityEngine;
+using IxvoNo.Extensions;
 using UnityExtensions.NodeSystem;
 
 namespace BelnoMex.Scene.Floor
@@ -25,9 +26,7 @@ namespace BelnoMex.Scene.Floor
         {
             SetFloorEnabled(true);
 
-            floorMaterialsOnDemand = gameObject.GetComponent<FloorMaterialsOnDemand>();
-            if (floorMaterialsOnDemand == null)
-                floorMaterialsOnDemand = gameObject.AddComponent<FloorMaterialsOnDemand>();
+            floorMaterialsOnDemand = gameObject.AddMissingComponent<FloorMaterialsOnDemand>();
         }
 
         public bool GetFloorEnabled() => floorEnabled;

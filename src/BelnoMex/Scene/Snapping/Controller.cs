@@ -2,6 +2,7 @@ using System;
 using IxvoNo.SceneControllers;
 using IxvoNo.uGUIForms;
 using UnityEngine;
+using IxvoNo.Extensions;
 using System.Collections.Generic;
 using System.Linq;
 using UnityExtensions.NodeSystem;
@@ -38,9 +39,7 @@ namespace BelnoMex.Scene.Snapping
         
         private void Awake()
         {
-            anchorCollection = gameObject.GetComponent<AnchorCollection>();
-            if (anchorCollection == null)
-                anchorCollection = gameObject.AddComponent<AnchorCollection>();
+            anchorCollection = gameObject.AddMissingComponent<AnchorCollection>();
         }
 
         private void LateUpdate()
