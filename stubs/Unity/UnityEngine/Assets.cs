@@ -161,9 +161,12 @@ namespace UnityEngine
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
         public Vector4 border { get; private set; }
+        /// <summary>In pixels from the rect's lower left corner; Create takes it as a fraction of the rect.</summary>
+        public Vector2 pivot { get; private set; }
+        public float pixelsPerUnit { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border) =>
-            new Sprite { texture = texture, rect = rect, border = border, name = texture ? texture.name : "" };
+            new Sprite { texture = texture, rect = rect, border = border, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit, name = texture ? texture.name : "" };
     }
 
     [Flags]

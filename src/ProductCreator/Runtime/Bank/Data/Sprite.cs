@@ -12,5 +12,7 @@ namespace ProductCreator.Runtime.Bank.Data
     public string name;
     public Rect rect;
     public Vector4 border;
+    public Vector2 pivot;
+    public float pixelsPerUnit;
   }
 }

@@ -18,7 +18,9 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.Unity {
                         textureId = task.textureBank.TextureToId(r.texture),
                         name = r.name,
                         rect = r.rect,
-                        border = r.border
+                        border = r.border,
+                        pivot = new UnityEngine.Vector2(r.pivot.x / r.rect.width, r.pivot.y / r.rect.height),
+                        pixelsPerUnit = r.pixelsPerUnit
                     });
                     
                 }
@@ -40,8 +42,9 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.Unity {
 
                 var texture = task.textureBank.IdToTexture(spriteData.textureId);
                 var rect = spriteData.rect;
-                var pivot = UnityEngine.Vector2.one * 0.5f;
-                var pixelsPerUnit = 100f;
+                // a bank written before the pivot and the pixels per unit were kept holds 0 for both: the centre and 100, as then
+                var pivot = spriteData.pixelsPerUnit > 0 ? spriteData.pivot : UnityEngine.Vector2.one * 0.5f;
+                var pixelsPerUnit = spriteData.pixelsPerUnit > 0 ? spriteData.pixelsPerUnit : 100f;
                 var extrude = 0u;
                 var meshType = default(SpriteMeshType);
                 var border = spriteData.border;
