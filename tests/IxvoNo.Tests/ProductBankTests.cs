@@ -80,6 +80,9 @@ namespace IxvoNo.Tests
             var productId = Guid.NewGuid();
             var chair = Chair(productId);
             chair.transform.GetChild(1).gameObject.SetActive(false);
+            var seatRenderer = chair.transform.GetChild(0).GetComponent<MeshRenderer>();
+            seatRenderer.sharedMaterials = new[] { seatRenderer.sharedMaterial, new Material(Shader.Find("Standard")) { name = "steel" } };
+            chair.transform.GetChild(1).gameObject.AddComponent<SkinnedMeshRenderer>().sharedMaterials = seatRenderer.sharedMaterials;
             var legs = chair.AddComponent<Options>();
             var icon = Sprite.Create(new Texture2D(8, 8) { name = "legs-icon" }, new Rect(0, 0, 8, 4), Vector2.zero, 50, 0, SpriteMeshType.FullRect, Vector4.zero);
             (legs.optionId, legs.localizationKey, legs.options) = (SerializableGuid.GenerateNew(), "legs", new[] { new Options.Option { localizationKey = "four", icon = icon } });
@@ -96,7 +99,8 @@ namespace IxvoNo.Tests
             var mesh = seat.GetComponent<MeshFilter>().sharedMesh;
             Assert.Equal(("seat-mesh", 3), (mesh.name, mesh.vertices.Length));
             Assert.Equal(new[] { 0, 1, 2 }, mesh.triangles);
-            Assert.Equal("oak", seat.GetComponent<MeshRenderer>().sharedMaterial.name);
+            Assert.Equal(new[] { "oak", "steel" }, seat.GetComponent<MeshRenderer>().sharedMaterials.Select(m => m.name));
+            Assert.Equal(new[] { "oak", "steel" }, root.transform.GetChild(1).GetComponent<SkinnedMeshRenderer>().sharedMaterials.Select(m => m.name));
             var restoredIcon = root.GetComponent<Options>().options.Single().icon;
             Assert.Equal((Vector2.zero, 50f, new Rect(0, 0, 8, 4)), (restoredIcon.pivot, restoredIcon.pixelsPerUnit, restoredIcon.rect));
             Assert.Equal(new Vector3(0.5f, 0.1f, 0.5f), seat.GetComponent<BoxCollider>().size);

@@ -1,3 +1,4 @@
+using System.Linq;
 using ProductCreator.Runtime.Bank.Data;
 
 using UnityEngine;
@@ -10,6 +11,8 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.Unity.Components
         private const Data.Component.TypeCode MyTypeCode = Data.Component.TypeCode.MeshRenderer;
 
         private static readonly ParameterDescriptor<int> ParameterMaterialId = new("material_id");
+        /// <summary>The materials of the submeshes after the first, whose material stays under material_id.</summary>
+        private static readonly ParameterDescriptor<int[]> ParameterOtherMaterialIds = new("other_material_ids");
 
         [ProductToBank]
         internal static TranscodeResult ProductToBank(ref ProductToBankTask task)
@@ -48,8 +51,23 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.Unity.Components
                     continue;
                 }
 
+                var otherMaterials = unityMeshRenderer.sharedMaterials.Skip(1).ToArray();
+                var otherMaterialIds = new int[otherMaterials.Length];
+                for (int m = 0; m < otherMaterials.Length && result.type == TranscodeResult.ResultType.Success; m++)
+                    result = task.idGenerators.materials.TryGetByUnityObject(otherMaterials[m], out otherMaterialIds[m]);
+
+                if (result.type != TranscodeResult.ResultType.Success)
+                {
+                    task.remainingComponents.Enqueue(genericComponent);
+                    foreach (var otherMaterial in otherMaterials)
+                        task.remainingMaterials.Enqueue(otherMaterial);
+                    results.AddResult(result);
+                    continue;
+                }
+
                 Data.Component component = Data.Component.Create(objectId, MyTypeCode);
                 component.data.Write(ParameterMaterialId, sharedMaterialId);
+                component.data.Write(ParameterOtherMaterialIds, otherMaterialIds);
 
                 task.result.components.Add(component);
                 results.AddResult(TranscodeResult.Success);
@@ -92,8 +110,19 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.Unity.Components
                     continue;
                 }
 
+                var otherMaterialIds = component.data.Read(ParameterOtherMaterialIds);
+                var otherMaterials = new UnityEngine.Material[otherMaterialIds.Length];
+                for (int m = 0; m < otherMaterialIds.Length && result.type == TranscodeResult.ResultType.Success; m++)
+                    result = task.idGenerators.materials.TryGetById(otherMaterialIds[m], out otherMaterials[m]);
+                if (result.type != TranscodeResult.ResultType.Success)
+                {
+                    task.remainingComponents.Enqueue(component);
+                    results.AddResult(result);
+                    continue;
+                }
+
                 var meshRenderer = gameObject.AddComponent<UnityEngine.MeshRenderer>();
-                meshRenderer.sharedMaterial = sharedMaterial;
+                meshRenderer.sharedMaterials = otherMaterials.Prepend(sharedMaterial).ToArray();
 
                 results.AddResult(TranscodeResult.Success);
             }
