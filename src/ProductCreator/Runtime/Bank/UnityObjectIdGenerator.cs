@@ -45,6 +45,28 @@ namespace ProductCreator.Runtime.Bank
             return TranscodeResult.CreateRequiredReferencesNotReadyYet("TryGetByUnityObject: reference to object type '" + typeof(T).Name + "' and name '" + unityObject.name + "' not registered yet");
         }
 
+        internal TranscodeResult TryGetByIds(int[] ids, out T[] unityObjects)
+        {
+            unityObjects = new T[ids.Length];
+            for (int i = 0; i < ids.Length; i++) {
+                var result = TryGetById(ids[i], out unityObjects[i]);
+                if (result.type != TranscodeResult.ResultType.Success)
+                    return result;
+            }
+            return TranscodeResult.Success;
+        }
+
+        internal TranscodeResult TryGetByUnityObjects(T[] unityObjects, out int[] ids)
+        {
+            ids = new int[unityObjects.Length];
+            for (int i = 0; i < unityObjects.Length; i++) {
+                var result = TryGetByUnityObject(unityObjects[i], out ids[i]);
+                if (result.type != TranscodeResult.ResultType.Success)
+                    return result;
+            }
+            return TranscodeResult.Success;
+        }
+
         internal void Add(int id, T unityObject) {
             var idIsNull = id == NULL_OBJECT_ID;
             var objectIsNull = unityObject == null;

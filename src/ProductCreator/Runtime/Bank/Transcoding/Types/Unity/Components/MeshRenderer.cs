@@ -52,9 +52,7 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.Unity.Components
                 }
 
                 var otherMaterials = unityMeshRenderer.sharedMaterials.Skip(1).ToArray();
-                var otherMaterialIds = new int[otherMaterials.Length];
-                for (int m = 0; m < otherMaterials.Length && result.type == TranscodeResult.ResultType.Success; m++)
-                    result = task.idGenerators.materials.TryGetByUnityObject(otherMaterials[m], out otherMaterialIds[m]);
+                result = task.idGenerators.materials.TryGetByUnityObjects(otherMaterials, out int[] otherMaterialIds);
 
                 if (result.type != TranscodeResult.ResultType.Success)
                 {
@@ -110,10 +108,8 @@ namespace ProductCreator.Runtime.Bank.Transcoding.Types.Unity.Components
                     continue;
                 }
 
-                var otherMaterialIds = component.data.Read(ParameterOtherMaterialIds);
-                var otherMaterials = new UnityEngine.Material[otherMaterialIds.Length];
-                for (int m = 0; m < otherMaterialIds.Length && result.type == TranscodeResult.ResultType.Success; m++)
-                    result = task.idGenerators.materials.TryGetById(otherMaterialIds[m], out otherMaterials[m]);
+                result = task.idGenerators.materials.TryGetByIds(component.data.Read(ParameterOtherMaterialIds),
+                    out UnityEngine.Material[] otherMaterials);
                 if (result.type != TranscodeResult.ResultType.Success)
                 {
                     task.remainingComponents.Enqueue(component);
