@@ -104,11 +104,12 @@ namespace IxvoNo.Tests
             return null;
         }
 
-        /// <summary>The quick panel's control whose label says the text.</summary>
+        /// <summary>The quick panel's control whose label says the text, once it takes clicks (the menu hides while the
+        /// server is busy, and a click then does nothing).</summary>
         private static string QuickControl(string label)
         {
             string path = null;
-            Assert.True(FrameLoop.RunUntil(() => (path = Find(Quick, label)) != null, 20), "no control " + label);
+            Assert.True(FrameLoop.RunUntil(() => (path = Find(Quick, label)) != null && Interactable(path), 20), "no clickable control " + label);
             return path;
         }
 
